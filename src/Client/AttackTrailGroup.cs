@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Seltalia.Client {
+	public class AttackTrailGroup : EvilBehaviour {
+
+		public AttackTrailGroupEn Group;
+	}
+}

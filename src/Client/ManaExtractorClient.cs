@@ -1,0 +1,9 @@
+namespace Seltalia.Client
+{
+    /// <summary>
+    /// Marker component with no behaviour of its own.
+    /// </summary>
+    public class ManaExtractorClient : EvilBehaviour
+    {
+    }
+}

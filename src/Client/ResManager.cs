@@ -1,0 +1,19 @@
+using UnityEngine;
+namespace Seltalia.Client
+{
+    public static class ResManager
+    {
+        public static void Init()
+        {
+        }
+        /// <summary>
+        /// Returns whatever Resources.Load gives for the path under a Resources folder. That is
+        /// null when no MovieTexture is found there, so callers must check the result.
+        /// </summary>
+        public static MovieTexture LoadVideo(string filename)
+        {
+            MovieTexture movTex = Resources.Load<MovieTexture>(filename);
+            return movTex;
+        }
+    }
+}

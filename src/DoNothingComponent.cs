@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no behaviour of its own.
+/// </summary>
+public class DoNothingComponent : MonoBehaviour {}

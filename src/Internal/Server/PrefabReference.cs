@@ -1,0 +1,31 @@
+namespace Seltalia.Internal.Server
+{
+	using Seltalia.Server;
+	using System;
+	using System.Runtime.CompilerServices;
+	
+	[Shared.Hidden]
+	public class PrefabReference : IComponent, IComponentSynch, IComponentPriorized, Shared.IValidatableObject
+	{
+		/// <summary>
+		/// Not persisted, so it reverts to false after a reload.
+		/// </summary>
+		[NonSerialized]
+		public bool OnlyOnceChild;
+		
+		[Shared.Hidden]
+		[Persist]
+		private int templateIndex = -1;
+		
+		public PrefabReference()
+		{
+		}
+		
+		public Entity Entity { get; private set; }
+		public int TemplateIndex {[MethodImpl(MethodImplOptions.AggressiveInlining)] get { return templateIndex; }}
+		/// <summary>
+		/// Used to order this component among others during entity construction.
+		/// </summary>
+		public ComponentCreationPriority ConstructionPriority { get { return ComponentCreationPriority.PrefabReference; }}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Seltalia.Server
+{
+    public class MonsterTrainingProvider : RingMenuProvider
+    {
+        public MonsterTrainingProvider()
+        {
+        }
+    }
+}

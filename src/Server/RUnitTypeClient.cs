@@ -1,0 +1,16 @@
+using kv=Seltalia.Internal.Server;
+using Seltalia.Shared;
+
+namespace Seltalia.Server
+{
+    /// <summary>
+    /// Stub with no callable members; only the attribute ties it to its client type.
+    /// </summary>
+    [RemoteStubForAttribute("UnitTypeClient")]
+    public class RUnitTypeClient
+    {
+        public RUnitTypeClient()
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Seltalia.Server
+{
+    public class SkillTargetAnyUnit : SkillTargetUnitBase
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Seltalia.Shared;
+
+namespace Seltalia.Server
+{
+    /// <summary>
+    /// Marked Once: a skill is meant to carry a single targeting component.
+    /// </summary>
+    [Once]
+    public abstract class SkillTargeting : SkillComponent
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Seltalia.Shared;
+
+namespace Seltalia.Server
+{
+		[EvilRequireComponent(typeof(UnitSpawnerConstantInterval))]
+		public abstract class UnitSpawnerRestriction : IComponent
+		{
+			public Entity Entity { get; private set; }
+
+			public abstract bool IsCurrentlyRestricted();
+		}
+}

@@ -1,0 +1,13 @@
+namespace Seltalia.Shared{
+    /// <summary>
+    /// Category of a buff; Hidden is not shown to the player.
+    /// </summary>
+    public enum BuffType
+    {
+        Auto,
+        Generic,
+        Heroic,
+        Motivated,
+        Hidden
+    }
+}

@@ -1,0 +1,33 @@
+using Seltalia.Shared;
+
+namespace Seltalia.Shared
+{
+	/// <summary>
+	/// Fixed byte owner ids; 0 is Invalid, so an owner that was never set is invalid.
+	/// </summary>
+	public enum OwnerEn : byte
+	{
+		 Invalid		= 0,
+		 SinglePlayer	= 1,
+		 Player2		= 2,
+		 Player3		= 3,
+		 Player4		= 4,
+		 AIPlayer5		= 5,
+		 AIPlayer6		= 6,
+		 AIPlayer7		= 7,
+		 AIPlayer8		= 8,
+		 AIPlayer9		= 9,
+		 AIPlayer10		= 10,
+		 AIPlayer11		= 11,
+		 AIPlayer12		= 12,
+		 AIPlayer13		= 13,
+		 AIPlayer14		= 14,
+         
+         [Description("Hardwired to an owner that is in no alliance and is hostile to everything except other angry monster.")]
+		 AIAngryMonster15		= 15,
+		 
+		 
+		 [Description("Neutral NPC's and stuff. Never participate in any fight. (similar to 'Combat.ignored')")]
+		 NeutralPlayer16	= 16,
+	}
+}

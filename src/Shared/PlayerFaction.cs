@@ -1,0 +1,14 @@
+namespace Seltalia.Shared {
+    /// <summary>
+    /// Stored in a database, so values must never change.
+    /// </summary>
+    public enum PlayerFaction : byte{
+        // NEVER change these values! Order is database relevant!
+        Horde, 
+        Demon,
+        Hero,
+        Any,
+        Random,
+        Undead,
+    }
+}
