@@ -1,0 +1,1 @@
+namespace UnityEditor { internal class Placeholder { } }
