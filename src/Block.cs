@@ -119,7 +119,7 @@ public struct Block : IEquatable<Block> {
 
     [DebuggerNonUserCode]
     [DebuggerStepThrough]
-    public static Block Parse(string content, bool topLevel)
+    public static Block Parse(string content, bool topLevel = false)
     {
         // The text is encoded as UTF-8 before parsing.
         return Block.Parse(new MemoryStream(Encoding.UTF8.GetBytes(content)), topLevel);

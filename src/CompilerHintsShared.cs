@@ -37,8 +37,8 @@ public class CompilerHintsShared
 		new Seltalia.Evil.Serializers.EnumSerializer<PropertyAccessType>().CreateInstanceFromBlock(ref a, Block.Empty, null);
 		// Loca.Entry is read through Parse from strings, so both string-parsing serializers are
 		// referenced here.
-		new Seltalia.Shared.ParseToStringSerializer<Seltalia.Shared.Loca.Entry>(null);
-		new Seltalia.Shared.ParseToStringSerializerToObj<Seltalia.Shared.Loca.Entry>(null);
+		new Seltalia.Shared.ParseToStringSerializer<Seltalia.Shared.Loca.Entry>((System.Func<string, Seltalia.Shared.Loca.Entry>)null);
+		new Seltalia.Shared.ParseToStringSerializerToObj<Seltalia.Shared.Loca.Entry>((System.Func<string, Seltalia.Shared.Loca.Entry>)null);
 	}
 
 }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Linq;
 using Seltalia.Client;
-using Seltalia.Client.Template;
+using static Seltalia.Client.Template;
 using Seltalia.Server;
 using Seltalia.Shared;
 

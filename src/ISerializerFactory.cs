@@ -6,19 +6,19 @@ using System.IO;
 /// </summary>
 public interface ISerializerFactory<T>
 {
-    void SerializeComplete(T obj, BinaryWriter outStream, SerializationContext context);
+    void SerializeComplete(T obj, BinaryWriter outStream, SerializationContext context = null);
 
-    void Deserialize(ref T obj, BinaryReader inStream, SerializationContext context);
+    void Deserialize(ref T obj, BinaryReader inStream, SerializationContext context = null);
 
-    T Deserialize(BinaryReader inStream, SerializationContext context);
+    T Deserialize(BinaryReader inStream, SerializationContext context = null);
 
-    Block SerializeBlock(T obj, T original, bool useOriginal, SerializationContext context);
+    Block SerializeBlock(T obj, T original = default(T), bool useOriginal = false, SerializationContext context = null);
 
     void SerializeBlockToStream(StreamWriter sw, string name, T obj, T original, bool useOriginal, SerializationContext context, int indentation);
 
-    void DeserializeBlock(ref T obj, Block block, SerializationContext context);
+    void DeserializeBlock(ref T obj, Block block, SerializationContext context = null);
 
-    T DeserializeBlock(Block block, T obj, SerializationContext context);
+    T DeserializeBlock(Block block, T obj = default(T), SerializationContext context = null);
 
     void CloneTo(T original, ref T clone, SerializationContext context);
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Seltalia;
-using Sage;
 using UnityEngine;
 
 namespace Seltalia.Client

@@ -1,4 +1,3 @@
-using Sage;
 using UnityEngine;
 
 namespace Seltalia.Client

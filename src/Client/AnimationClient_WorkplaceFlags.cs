@@ -1,6 +1,5 @@
 using System;
 
-using Sage;
 
 using UnityEngine;
 using Seltalia.Client;

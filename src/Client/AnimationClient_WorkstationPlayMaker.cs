@@ -3,7 +3,6 @@ using System;
 using Seltalia;
 using HutongGames.PlayMaker;
 
-using Sage;
 
 using UnityEngine;
 

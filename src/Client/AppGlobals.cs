@@ -17,7 +17,7 @@ namespace Seltalia.Client
     /// _instance, and any other copy destroys itself when enabled.
     /// </summary>
     [ExecuteInEditMode]
-    public class AppGlobals : EvilBehaviour, IEvilUpdateBase, IEvilUpdateDebug
+    public class AppGlobals : EvilBehaviour, IEvilUpdate
     {
         static bool _setInstance;
         static AppGlobals _instance;

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

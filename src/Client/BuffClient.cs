@@ -1,8 +1,9 @@
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
 
 
 using UnityEngine;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

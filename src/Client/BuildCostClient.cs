@@ -1,5 +1,6 @@
 using Seltalia.Shared;
 using Seltalia.Server;
+using Seltalia.Internal.Client;
 namespace Seltalia.Client
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using Seltalia.Internal.Client;
 using Seltalia.Shared;
-using Sage;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -4,6 +4,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -1,6 +1,7 @@
 using Seltalia.Shared;
 using System;
 using UnityEngine;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

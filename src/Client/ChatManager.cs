@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Seltalia.Internal.Client;
 using System;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
 using Seltalia.Shared;
 using Seltalia.Shared.MasterServer;
 using UnityEngine;
@@ -29,7 +29,7 @@ namespace Seltalia.Client
 		/// Private; instances are made only through Init.
 		/// </summary>
 		private ChatManager()
-			: base(true, false, false)
+			: base(true, false, false, 1, 0, 0)
 		{
 			AddSystemMessage(LocaManager.Get(Loca.ui_menu_master_connecting), true);
 

@@ -12,7 +12,7 @@ namespace Seltalia.Client
 /// </summary>
 [AddComponentMenu("Cheap Object/Evilificator")]
 [ExecuteInEditMode]
-public class CheapObjectEvilificator : EvilBehaviour, IEvilUpdateDebug
+public class CheapObjectEvilificator : EvilBehaviour, IEvilUpdate
 {
 	[System.NonSerialized]
 	CheapObjectManager manager;

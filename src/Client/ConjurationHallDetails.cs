@@ -1,6 +1,7 @@
 namespace Seltalia.Client
 {
     using Seltalia.Shared;
+    using Seltalia.Internal.Client;
 
     /// <summary>
     /// Details panel for a conjuration hall: efficiency, shrine occupancy and the per-workstation

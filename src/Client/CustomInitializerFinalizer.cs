@@ -15,7 +15,7 @@ using Seltalia.Shared;
 namespace Seltalia.Client
 {
     [ExecuteInEditMode]
-    public class CustomInitializerFinalizer : EvilBehaviour, IEvilUpdateBase, IEvilUpdateDebug
+    public class CustomInitializerFinalizer : EvilBehaviour, IEvilUpdate
     {
         bool mapLoadedSentToServer;
         float tellReadyAtTime;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Biped;
-using Sage;
 using Edelweiss.DecalSystem;
 using Bounds=UnityEngine.Bounds;
 using SeltaliaAsync.Evil;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using SageInternal;
-using Sage;
 using Seltalia.Shared;
 using UtilsClient = SeltaliaClientPhysics.UtilsClient;
 

@@ -9,7 +9,7 @@ namespace Seltalia.Client
     /// they registered for is raised.
     /// </summary>
     [ExecuteInEditMode]
-    public class DepInitializer : EvilBehaviour, IEvilUpdateBase, IEvilUpdateDebug
+    public class DepInitializer : EvilBehaviour, IEvilUpdate
     {
         public enum DepEvent
         {

@@ -1,7 +1,8 @@
 using System;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
 using UnityEngine;
 using DarkTonic.MasterAudio;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -7,6 +7,7 @@ namespace Seltalia.Client
     using UnityEngine;
     using UnityEngine.Events;
     using UnityEngine.UI;
+    using Seltalia.Internal.Client;
 
     public class DialogLog : EvilBehaviour
     {

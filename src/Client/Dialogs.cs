@@ -1,5 +1,6 @@
 using UnityEngine;
 using Seltalia.Shared;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

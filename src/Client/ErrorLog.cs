@@ -1,6 +1,7 @@
 using System;
 using Seltalia.Client;
 using Seltalia.Shared;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client{
 	/// <summary>

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using FarseerPhysics.Dynamics;
-using FarseerPhysics.Factories;
-using FarseerPhysics.Common;
-using FarseerPhysics.Collision.Shapes;
 using System.Linq;
 using Seltalia.Client;
 using Seltalia.Shared;

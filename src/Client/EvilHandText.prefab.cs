@@ -4,6 +4,7 @@ using SeltaliaAsync.Evil;
 using Seltalia.Shared;
 using UnityEngine;
 using UnityEngine.UI;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -1,5 +1,5 @@
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
 using SeltaliaAsync.Evil;
 using System;
 using System.Collections.Generic;

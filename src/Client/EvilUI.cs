@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Seltalia.Shared;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

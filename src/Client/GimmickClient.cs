@@ -8,6 +8,7 @@ using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Seltalia.Shared;
 using BitFieldIndex = System.UInt16;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

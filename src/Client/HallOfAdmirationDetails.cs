@@ -4,6 +4,7 @@ using System.Linq;
 using Seltalia.Shared;
 using UnityEngine;
 using UnityEngine.UI;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

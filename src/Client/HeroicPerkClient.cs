@@ -1,6 +1,7 @@
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
 using System.Text;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -7,7 +7,7 @@ using SeltaliaAsync.Evil;
 using Seltalia.Evil;
 using TerrainUtils;
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
 
 namespace Seltalia.Client
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
 using Seltalia.Shared;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -4,6 +4,7 @@ using SkillLocaEffect = Seltalia.Shared.SkillLocaEffect;
 using Loca = Seltalia.Shared.Loca;
 using Buff = Seltalia.Shared.Loca.Buff;
 using UnityEngine;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

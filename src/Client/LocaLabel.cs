@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -1,4 +1,5 @@
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -1,5 +1,6 @@
 using Seltalia.Shared;
 using UnityEngine;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Seltalia.Shared;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Seltalia.Shared;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

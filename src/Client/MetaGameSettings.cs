@@ -4,7 +4,7 @@ using UnityEngine;
 
 using Seltalia.Internal.Client;
 using Seltalia.Shared;
-using Seltalia.Shared.Config;
+using static Seltalia.Shared.Config;
 
 using Seltalia.Client;
 

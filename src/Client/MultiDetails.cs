@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System;
 using Seltalia;
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
 using Seltalia.Internal.Client;
 using System.Linq;
 

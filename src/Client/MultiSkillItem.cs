@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Seltalia.Shared;
 using UnityEngine;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using Seltalia.Internal.Client;
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
-using Seltalia.Shared.NetworkShared;
+using static Seltalia.Shared.Loca;
+using static Seltalia.Shared.NetworkShared;
 using Seltalia;
 
 namespace Seltalia.Client

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Seltalia.Internal.Client;
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
 using Seltalia;
 
 namespace Seltalia.Client

@@ -4,7 +4,8 @@ using System;
 using System.Linq;
 using Seltalia;
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

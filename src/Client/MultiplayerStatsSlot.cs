@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Seltalia.Client;
 using Seltalia.Shared;
-using Sage;
 using Seltalia.Internal.Client;
 using CPlayer = Seltalia.Client.PlayerStatsClient;
 

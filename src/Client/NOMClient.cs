@@ -5,7 +5,7 @@ using UnityEngine;
 using Seltalia.Internal.Client;
 using System.IO;
 using Seltalia.Shared;
-using Seltalia.Shared.NetworkShared;
+using static Seltalia.Shared.NetworkShared;
 
 namespace Seltalia.Client
 {

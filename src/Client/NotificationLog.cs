@@ -4,6 +4,7 @@ using Seltalia.Shared;
 using System;
 using System.Linq;
 using TeamUtility.IO;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

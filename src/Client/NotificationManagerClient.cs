@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Shared;
 using UnityEngine;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -5,6 +5,7 @@ using Seltalia.Shared;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -2,6 +2,7 @@ using System;
 using Seltalia.Shared;
 using UnityEngine;
 using UnityEngine.UI;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

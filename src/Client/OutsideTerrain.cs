@@ -6,7 +6,7 @@ using UnityEditor;
 using UnityEngine;
 using Seltalia.Evil;
 using SeltaliaAsync.Evil;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
 
 namespace Seltalia.Client
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Seltalia.Shared;
+using Seltalia.Internal.Client;
 namespace Seltalia.Client
 {
 	/// <summary>

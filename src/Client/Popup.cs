@@ -3,7 +3,6 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
 using Core;
-using I2.Loc;
 using PigeonCoopToolkit.Effects.Trails;
 using Seltalia.Shared;
 using Seltalia.Server;
@@ -18,6 +17,7 @@ namespace Seltalia.Client
 {
     using ConnectionId = UInt64;
     using EntityId = UInt64;
+    using Seltalia.Internal.Client;
 
     [RPCClientClass]
     public static class Popup

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using GodsUI = Gods.UI;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client {
 	/// <summary>

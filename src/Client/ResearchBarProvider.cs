@@ -10,7 +10,7 @@ namespace Seltalia.Client {
 	/// </summary>
 	public class ResearchBarProvider : ProgressBarProvider {
 		#region SynchedVars
-		[global::SynchFrom((ushort)0x67B6)]
+		[Seltalia.Client.SynchFrom((ushort)0x67B6)]
 		ProducedResearchItemClient currentlyResearching;
 		#endregion SynchedVars
 

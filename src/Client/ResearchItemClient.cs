@@ -1,5 +1,6 @@
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -10,11 +10,11 @@ namespace Seltalia.Client {
 	/// </summary>
 	public class ResurrectionBarProvider : ProgressBarProvider {
 		#region SynchedVars
-		[global::SynchFrom((ushort)0x6F90)]
+		[Seltalia.Client.SynchFrom((ushort)0x6F90)]
 		GameObject currentlyResurrecting;
-		[global::SynchFrom((ushort)0x0B2C)]
+		[Seltalia.Client.SynchFrom((ushort)0x0B2C)]
 		float timeResurrectionFinishes;
-		[global::SynchFrom((ushort)0x5768)]
+		[Seltalia.Client.SynchFrom((ushort)0x5768)]
 		float totalResurrectionDuration;
 		#endregion SynchedVars
 

@@ -8,6 +8,7 @@ using Seltalia.Shared.RPC;
 using SeltaliaAsync.Evil;
 using UnityEngine;
 using UnityEngine.Events;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

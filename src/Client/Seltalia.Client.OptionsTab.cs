@@ -5,6 +5,7 @@ using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 #if UNITY_EDITOR
 using UnityEditor;
+using Seltalia.Internal.Client;
 #endif
 
 namespace Seltalia.Client

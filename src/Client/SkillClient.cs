@@ -1,6 +1,7 @@
 using System;
 using Seltalia.Shared;
 using UnityEngine;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -1,6 +1,7 @@
 using Common;
 using UnityEngine;
 using Seltalia.Shared;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

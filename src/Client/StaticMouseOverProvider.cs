@@ -1,7 +1,8 @@
 using UnityEngine;
 using System.Runtime.InteropServices;
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

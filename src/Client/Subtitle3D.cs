@@ -1,6 +1,7 @@
 using Seltalia.Shared;
 using UnityEngine;
 using UnityEngine.UI;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -6,6 +6,43 @@ namespace Seltalia.Client
  {
  	public readonly ushort SynchID;
  	public readonly bool Mandatory;
+	/// <summary>
+	/// The server member's name, where the generated code gave it.
+	/// </summary>
+	public readonly string SynchName;
+	public readonly SynchFromFlags Flags;
+	/// <summary>
+	/// False marks a member the server no longer sends; it keeps its client-side value.
+	/// </summary>
+	public bool Synced = true;
+
+	/// <summary>
+	/// Without an id, the value is bound by the member's name (SynchID stays 0).
+	/// </summary>
+	public SynchFromAttribute()
+		: this (true)
+	{}
+
+	public SynchFromAttribute(bool mandatory)
+	{
+		Mandatory = mandatory;
+	}
+
+	public SynchFromAttribute(SynchFromFlags flags)
+		: this (true)
+	{
+		Flags = flags;
+	}
+
+	public SynchFromAttribute(SynchableProperty property)
+		: this ((ushort)property, true)
+	{}
+
+	public SynchFromAttribute(ushort synchID, bool mandatory, string synchName)
+		: this (synchID, mandatory)
+	{
+		SynchName = synchName;
+	}
  	/// <summary>
  	/// Omitted flag means mandatory.
  	/// </summary>

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Seltalia.Shared;
 using Seltalia.Client;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

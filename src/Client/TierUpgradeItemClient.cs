@@ -1,5 +1,6 @@
 using Common;
 using Seltalia.Shared;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SeltaliaAsync.Evil;
+using SeltaliaAsync.Evil; using MeshBaking = SeltaliaAsync.Evil.MeshBaking;
 using UnityEditor;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -5,7 +5,7 @@ using System.Linq;
 using Seltalia.Shared;
 using Seltalia.Client;
 using Seltalia.Evil;
-using SeltaliaAsync.Evil;
+using SeltaliaAsync.Evil; using MeshBaking = SeltaliaAsync.Evil.MeshBaking;
 using UnityEditor;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

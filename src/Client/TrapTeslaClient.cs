@@ -1,4 +1,3 @@
-using Sage.Game.Traps;
 using UnityEngine;
 
 namespace Seltalia.Client

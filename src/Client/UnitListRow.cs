@@ -2,6 +2,7 @@ using Seltalia.Shared;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Client
 {

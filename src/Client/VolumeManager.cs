@@ -1,6 +1,6 @@
 using UnityEngine;
 using Seltalia.Internal.Client;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
 using Seltalia;
 using Seltalia.Client;
 using Seltalia.Shared;

@@ -1,28 +1,12 @@
 using System;
 using System.Diagnostics;
 using System.Timers;
-using FarseerPhysics;
-using FarseerPhysics.Collision;
-using FarseerPhysics.Collision.Shapes;
-using FarseerPhysics.Common;
-using FarseerPhysics.Common.ConvexHull;
-using FarseerPhysics.Common.Decomposition;
-using FarseerPhysics.Controllers;
-using FarseerPhysics.Collision.Handlers;
-using FarseerPhysics.Dynamics;
-using FarseerPhysics.Dynamics.Contacts;
-using FarseerPhysics.Dynamics.Handlers;
-using FarseerPhysics.Dynamics.Joints;
-using FarseerPhysics.Factories;
 using UnityEngine;
-using FarseerPhysics.Common;
 using Debug = UnityEngine.Debug;
 using Random = System.Random;
 using SageInternal;
-using SageInternal.ScriptingInterface;
 using System.CodeDom.Compiler;
 using Microsoft.CSharp;
-using SageImplementation;
 using System.Runtime.Remoting.Messaging;
 namespace Seltalia.Client
 {

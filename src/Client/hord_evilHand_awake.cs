@@ -1,21 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Timers;
-using FarseerPhysics;
-using FarseerPhysics.Collision;
-using FarseerPhysics.Collision.Shapes;
-using FarseerPhysics.Common;
-using FarseerPhysics.Common.ConvexHull;
-using FarseerPhysics.Common.Decomposition;
-using FarseerPhysics.Controllers;
-using FarseerPhysics.Collision.Handlers;
-using FarseerPhysics.Dynamics;
-using FarseerPhysics.Dynamics.Contacts;
-using FarseerPhysics.Dynamics.Handlers;
-using FarseerPhysics.Dynamics.Joints;
-using FarseerPhysics.Factories;
 using UnityEngine;
-using FarseerPhysics.Common;
 using Debug = UnityEngine.Debug;
 using Random = System.Random;
 using UnityEngine;
@@ -23,7 +9,6 @@ using Biped;
 using Seltalia.Shared;
 using Seltalia.Client;
 using SageInternal;
-using SageInternal.ScriptingInterface;
 namespace Seltalia.Client
 {
  /// <summary>

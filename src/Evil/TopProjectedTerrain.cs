@@ -420,7 +420,7 @@ public class TopProjectedTerrain : EvilBehaviour, IDepInitialized
 		var size = outsideTerrain.TerrainSize.ToVector2();
 
 		{
-			outsideTerrain.BindMetaTexture(m, with: false, alphamaps: outsideTerrain.PropAlphaMapData);
+			outsideTerrain.BindMetaTexture(m, useTrue_toRemove_setOffset: false, alphaMaps: outsideTerrain.PropAlphaMapData);
 
 			m.SetTexture(MaterialProperties.control.nameId, outsideTerrain.PropAlphaMapData.GetAlphamapTexture(pass));
 			for (int i = 0; i < 4; ++i)

@@ -9,7 +9,7 @@ namespace Seltalia.Server
   /// Base for brain activities. It builds BrainInstructions, and its movement helpers delegate to
   /// the Mover and Follower on the brain's entity.
   /// </summary>
-  public abstract class Activity : IDisposable, IComponent, IComponentCreationCallback, IActivity
+  public abstract class Activity : Logging, IDisposable, IComponent, IComponentCreationCallback, IActivity
   {
     public Entity Entity { get; private set; }
 
@@ -150,6 +150,29 @@ namespace Seltalia.Server
     public void Assert(bool condition)
     { 
       LoggingBase<IComponent>.Assert(this, condition, "General assertion failed in Activity '{0}'", this.GetType().Name);
+    }
+
+    /// <summary>
+    /// Sets a synched field and queues it for the clients when it changed.
+    /// </summary>
+    protected bool Set<T>(ref T field, T value)
+    {
+      return ServerUtils.Set(this, ref field, value);
+    }
+
+    public void Warn(string message, params object[] args)
+    {
+      LoggingBase<IComponent>.Warn(this, message, args);
+    }
+
+    public void Fail(string message, params object[] args)
+    {
+      LoggingBase<IComponent>.Fail(this, message, args);
+    }
+
+    public void Error(string message, params object[] args)
+    {
+      LoggingBase<IComponent>.Error(this, message, args);
     }
 
     [Conditional("DEBUG")]

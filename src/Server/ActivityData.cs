@@ -1,6 +1,7 @@
 namespace Seltalia.Server
 {
   using System;
+  using Seltalia.Shared;
 
   /// <summary>
   /// Stores its typed parameter in BrainData.Parameter, so it persists with the brain data.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Shared;
-using Photon;
 using System;
 
 namespace Seltalia.Server {

@@ -1,5 +1,4 @@
 using Seltalia.Shared;
-using Seltalia.Server.Bot;
 using UnityEngine;
 
 namespace Seltalia.Server

@@ -51,17 +51,6 @@ namespace Seltalia.Server {
 
     }
 
-    /// <summary>
-    /// See ActivatableThroughDirectlyAggroedHelper
-    /// </summary>
-    public interface IActivatableThroughDirectlyAggroed {
-        /// <summary>
-        /// Entity that holds this interface cmp
-        /// </summary>
-        Entity Entity { get; }
-        void OnAggroed();
-    }
-
     public class ActivatableThroughDirectlyAggroedHelper {
         /// <summary>
         /// Inside a raid every member is alarmed and activated, including the caller; outside a

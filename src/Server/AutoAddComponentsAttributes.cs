@@ -11,6 +11,14 @@ namespace Seltalia.Server
 			requirementOrRemote = target;
 		}
 
+		/// <summary>
+		/// The callers only pass an empty list of names, and nothing reads it.
+		/// </summary>
+		public AutoAddComponentAttribute(Type target, string[] properties)
+			: this(target)
+		{
+		}
+
 		private Type requirementOrRemote;
 		public Type Requirement
 		{

@@ -1,5 +1,4 @@
 using Seltalia.Shared;
-using Seltalia.Shared.Protocol;
 
 namespace Seltalia.Server
 {

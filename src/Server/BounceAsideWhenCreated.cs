@@ -31,7 +31,7 @@ namespace Seltalia.Server {
 
             // Monster-owned entities use the region's human-player cost field; if no region exists
             // at the position, they stay where they are.
-            if (Entity.Owner == Owner.Monsters) {
+            if (Entity.Owner == OwnerEn.AIAngryMonster15) {
                 Region region = Region.GetRegion(parent.Position);
                 if (region != null)
                     newPos = ServerUtils.GetFreeSpot(dropArea, region.CostFieldHumanPlayer, parent);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Seltalia.Shared;
-using Photon;
 
 namespace Seltalia.Server
 {

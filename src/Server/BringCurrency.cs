@@ -5,7 +5,6 @@ namespace Seltalia.Server
 	using Seltalia.Shared;
 	using BrainInstr = Seltalia.Shared.BrainInstruction;
 	using PersistAttribute = global::PersistAttribute;
-	using PerSceneAttribute = global::PerSceneAttribute;
 
 	/// <summary>
 	/// Reserves an amount at From, walks there, picks up what it can, then carries it to To.

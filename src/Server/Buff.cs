@@ -293,7 +293,7 @@ namespace Seltalia.Server
                 return;    
     
             // Targets that are already disposed are skipped. The buff still lists them as targets.
-            if (t.Lifetime < Entity.LifetimeEn.Disposed)
+            if (t.Lifetime < Entity.LifetimeEn.Dispose)
             {
                 // The extra component is added before Apply so that parts targeting it find it
                 // through Cmp; otherwise PartComponentProperty.Apply silently skips them.
@@ -309,7 +309,7 @@ namespace Seltalia.Server
             if (t == null)
                 return;
 
-            if (t.Lifetime < Entity.LifetimeEn.Disposed)
+            if (t.Lifetime < Entity.LifetimeEn.Dispose)
                 t.CmpOrAdd<BuffManager>().UnApply(this, keepEffectWhenBuffEnds);
         }
 
@@ -487,7 +487,7 @@ namespace Seltalia.Server
 
         public delegate void AddRemoveTargetFn(Entity target);
 
-        public abstract class Part
+        public abstract class Part : Logging
         {
             [Persist, Hidden]
             public Buff Buff;

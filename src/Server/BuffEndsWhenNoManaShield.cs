@@ -2,7 +2,6 @@ using Seltalia.Server;
 using UnityEngine;
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;
-using AI;
 using System.Linq;
 
 namespace Seltalia.Server

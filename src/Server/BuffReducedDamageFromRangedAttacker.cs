@@ -4,7 +4,7 @@ namespace Seltalia.Server
     /// Buff part that scales incoming damage by damageFactor only when the attacker's Attack
     /// component is ranged.
     /// </summary>
-    public class BuffReducedDamageFromRangedAttacker : global::Buff.Part
+    public class BuffReducedDamageFromRangedAttacker : Buff.Part
     {
 
         /// <summary>

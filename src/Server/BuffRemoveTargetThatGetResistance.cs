@@ -1,4 +1,3 @@
-using Seltalia.Async;
 using System.Linq;
 using UnityEngine;
 using Seltalia.Shared;
@@ -8,7 +7,7 @@ namespace Seltalia.Server {
 /// <summary>
 /// Removes all the targets from its buff when getting a resistance
 /// </summary>
-public class BuffRemoveTargetThatGetResistance : global::Buff.Part
+public class BuffRemoveTargetThatGetResistance : Buff.Part
 {
     /// <summary>
     /// Category whose gain by a target cancels this buff on that target.

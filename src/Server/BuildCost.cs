@@ -1,4 +1,3 @@
-using Seltalia.Async;
 using System;
 using UnityEngine;
 using Seltalia.Shared;
@@ -49,7 +48,7 @@ namespace Seltalia.Server
                 }
                 // An unknown faction logs a failure and then falls through to the mana check,
                 // unlike the static overload, which returns at once.
-                Log.Fail("Missing faction case '{0}'", ManagerComponent<PlayerStats>.GetInstance(Entity.Owner).CurrentFaction);   
+                Logging.Fail("Missing faction case '{0}'", ManagerComponent<PlayerStats>.GetInstance(Entity.Owner).CurrentFaction);   
             }
             if (Mana > 0f && Mana > Entity.GetManager<SpellManager>().Mana)
                 return Loca.not_enough_mana;
@@ -73,7 +72,7 @@ namespace Seltalia.Server
             if (gold > 0f && gold > CurrencyManager<TreasureManager, Treasury>.GetInstance(owner).Current)
                 return Loca.not_enough_gold;
             int workshopPoints = cost.GetDefaultValue<int>("WorkshopPoints");
-            Log.Assert(workshopPoints == 0 || owner != OwnerEn.Invalid, "Only valid owners can build something with WorkshopPoint cost");
+            Logging.Assert(workshopPoints == 0 || owner != OwnerEn.Invalid, "Only valid owners can build something with WorkshopPoint cost");
             if (workshopPoints > 0 && workshopPoints > CurrencyManager<WorkshopManager, Workshop>.GetInstance(owner).Toolboxes)
             {
                 switch (ManagerComponent<PlayerStats>.GetInstance(owner).CurrentFaction)
@@ -85,7 +84,7 @@ namespace Seltalia.Server
                     case PlayerFaction.Undead:
                         return Loca.not_enough_pottery;
                     default:
-                        Log.Fail("Missing faction case '{0}'", ManagerComponent<PlayerStats>.GetInstance(owner).CurrentFaction);
+                        Logging.Fail("Missing faction case '{0}'", ManagerComponent<PlayerStats>.GetInstance(owner).CurrentFaction);
                         return LocaContext.Null;
                 }
             }

@@ -4,7 +4,6 @@ namespace Seltalia.Server
 	using Seltalia.Shared;
 	using BrainInstr = Seltalia.Shared.BrainInstruction;
 	using PersistAttribute = global::PersistAttribute;
-	using PerSceneAttribute = global::PerSceneAttribute;
 
 	public class BuildGimmickJob : JobLocationTarget
 	{

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Linq;
 using System.Text;
 using Seltalia.Shared;
-using Seltalia.Server.Bot;
-using Seltalia.Shared.AI;
 
 namespace Seltalia.Server
 {

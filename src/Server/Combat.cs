@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Seltalia.Server.Perk;
 using Seltalia.Shared;
 using UnityEngine;
 

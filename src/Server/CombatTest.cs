@@ -10,7 +10,7 @@ namespace Seltalia.Server
     /// Test that spawns two groups per instance, runs them against each other and records the
     /// outcome; instances run one after another in Id order.
     /// </summary>
-    public class CombatTest : IComponent, IComponentCreationCallback, IComponentUpdate
+    public class CombatTest : Logging, IComponent, IComponentCreationCallback, IComponentUpdate
     {
         #region Public
 

@@ -8,7 +8,7 @@ using SeltaliaAsync.Evil;
 
 namespace Seltalia.Server
 {
-    public abstract class CurrencyManagerBase : IComponent, IComponentCreationCallback, IValidatableObject
+    public abstract class CurrencyManagerBase : Logging, IComponent, IComponentCreationCallback, IValidatableObject
     {
         #region Members
 

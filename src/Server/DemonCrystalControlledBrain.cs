@@ -29,7 +29,7 @@ namespace Seltalia.Server
 
                 if (CurrentBrain == null)
                 {
-                    Log.Fail(this, "DemonCrystalControlledBrain is being applied on this brainless entity. Denied, you probably don't want to convert spawners and stuff ... fix the targeted/affected units! Or, most likely, deprecate the useless Unit component already.");
+                    Logging.Fail(this, "DemonCrystalControlledBrain is being applied on this brainless entity. Denied, you probably don't want to convert spawners and stuff ... fix the targeted/affected units! Or, most likely, deprecate the useless Unit component already.");
                     return;
                 }
 

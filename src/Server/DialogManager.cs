@@ -1,8 +1,7 @@
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;
 using SeltaliaAsync.Evil.Fun;
-using Seltalia.Shared.Loca;
-using Seltalia.Shared.CMP;
+using static Seltalia.Shared.Loca;
 using System.Collections.Generic;
 
 namespace Seltalia.Server

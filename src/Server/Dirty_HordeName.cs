@@ -49,7 +49,7 @@ public class Dirty_HordeName
 	/// <summary>
 	/// SetDirty the field 'HeroicPerk' and send the new value.
 	/// </summary>
-	public static void HeroicPerk(Entity entity, global::HeroicPerk newValue)
+	public static void HeroicPerk(Entity entity, HeroicPerk newValue)
 	{
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: HeroicPerk");
 		if (entity == null)
@@ -62,7 +62,7 @@ public class Dirty_HordeName
 	/// <summary>
 	/// SetDirty the field 'HeroicPerk' and send the new value.
 	/// </summary>
-	public static void HeroicPerk(IComponent comp, global::HeroicPerk newValue)
+	public static void HeroicPerk(IComponent comp, HeroicPerk newValue)
 	{
 		LoggingBase<IComponent>.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: HeroicPerk");
 		if (comp == null || comp.Entity == null)
@@ -75,7 +75,7 @@ public class Dirty_HordeName
 	/// <summary>
 	/// SetDirty the field 'HeroicPerk' and send the new value.
 	/// </summary>
-	private static void HeroicPerk(int entityId, global::HeroicPerk newValue)
+	private static void HeroicPerk(int entityId, HeroicPerk newValue)
 	{
 		// The HeroicPerk value is passed as is under this key.
 		NOMServer.Instance.SetDirty(entityId, 0xA779, newValue);

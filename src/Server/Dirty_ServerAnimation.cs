@@ -1,10 +1,6 @@
 namespace Seltalia.Server
 {
 	using Seltalia.Server;
-	using Seltalia.Server.NOM;
-	using Seltalia.Server.NOM.Management;
-	using Seltalia.Server.NOM.Synchronisation;
-	using Seltalia.Server.Player;
 	using Seltalia.Shared;
 	using UnityEngine;
 
@@ -22,7 +18,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void AllowIdleAnimation(Entity entity, bool newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: AllowIdleAnimation");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: AllowIdleAnimation");
 			if (entity == null)
 			{
 				return;
@@ -36,7 +32,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void AllowIdleAnimation(IComponent comp, bool newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: AllowIdleAnimation");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: AllowIdleAnimation");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -58,7 +54,7 @@ namespace Seltalia.Server
 
 		public static void CurrentAnimationPartner(Entity entity, Entity newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CurrentAnimationPartner");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CurrentAnimationPartner");
 			if (entity == null)
 			{
 				return;
@@ -68,7 +64,7 @@ namespace Seltalia.Server
 
 		public static void CurrentAnimationPartner(IComponent comp, Entity newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: CurrentAnimationPartner");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: CurrentAnimationPartner");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -85,7 +81,7 @@ namespace Seltalia.Server
 
 		public static void CurrentDragged(Entity entity, Entity newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CurrentDragged");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CurrentDragged");
 			if (entity == null)
 			{
 				return;
@@ -95,7 +91,7 @@ namespace Seltalia.Server
 
 		public static void CurrentDragged(IComponent comp, Entity newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: CurrentDragged");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: CurrentDragged");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -110,7 +106,7 @@ namespace Seltalia.Server
 
 		public static void CurrentAnimationPartnerLookAt(Entity entity, bool newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CurrentAnimationPartnerLookAt");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CurrentAnimationPartnerLookAt");
 			if (entity == null)
 			{
 				return;
@@ -120,7 +116,7 @@ namespace Seltalia.Server
 
 		public static void CurrentAnimationPartnerLookAt(IComponent comp, bool newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: CurrentAnimationPartnerLookAt");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: CurrentAnimationPartnerLookAt");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -135,7 +131,7 @@ namespace Seltalia.Server
 
 		public static void ScriptLookAtTarget(Entity entity, Entity newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: ScriptLookAtTarget");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: ScriptLookAtTarget");
 			if (entity == null)
 			{
 				return;
@@ -145,7 +141,7 @@ namespace Seltalia.Server
 
 		public static void ScriptLookAtTarget(IComponent comp, Entity newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: ScriptLookAtTarget");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: ScriptLookAtTarget");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -164,7 +160,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void SpecialAnimation(Entity entity, string newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: SpecialAnimation");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: SpecialAnimation");
 			if (entity == null)
 			{
 				return;
@@ -174,7 +170,7 @@ namespace Seltalia.Server
 
 		public static void SpecialAnimation(IComponent comp, string newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: SpecialAnimation");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: SpecialAnimation");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -189,7 +185,7 @@ namespace Seltalia.Server
 
 		public static void SpecialAnimationOnce(Entity entity, bool newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: SpecialAnimationOnce");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: SpecialAnimationOnce");
 			if (entity == null)
 			{
 				return;
@@ -199,7 +195,7 @@ namespace Seltalia.Server
 
 		public static void SpecialAnimationOnce(IComponent comp, bool newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: SpecialAnimationOnce");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: SpecialAnimationOnce");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -214,7 +210,7 @@ namespace Seltalia.Server
 
 		public static void GlobalAnimationSpeed(Entity entity, float newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: GlobalAnimationSpeed");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: GlobalAnimationSpeed");
 			if (entity == null)
 			{
 				return;
@@ -224,7 +220,7 @@ namespace Seltalia.Server
 
 		public static void GlobalAnimationSpeed(IComponent comp, float newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: GlobalAnimationSpeed");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: GlobalAnimationSpeed");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -242,7 +238,7 @@ namespace Seltalia.Server
 
 		public static void AnimationAssignmentId(Entity entity, string newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: AnimationAssignmentId");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: AnimationAssignmentId");
 			if (entity == null)
 			{
 				return;
@@ -252,7 +248,7 @@ namespace Seltalia.Server
 
 		public static void AnimationAssignmentId(IComponent comp, string newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: AnimationAssignmentId");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: AnimationAssignmentId");
 			if (comp == null || comp.Entity == null)
 			{
 				return;

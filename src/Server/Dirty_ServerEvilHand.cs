@@ -1,10 +1,6 @@
 namespace Seltalia.Server
 {
 	using Seltalia.Server;
-	using Seltalia.Server.NOM;
-	using Seltalia.Server.NOM.Management;
-	using Seltalia.Server.NOM.Synchronisation;
-	using Seltalia.Server.Player;
 	using Seltalia.Shared;
 	using UnityEngine;
 
@@ -17,7 +13,7 @@ namespace Seltalia.Server
 		
 		public static void Position(Entity entity, global::Pos newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Position");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Position");
 			if (entity == null)
 			{
 				return;
@@ -27,7 +23,7 @@ namespace Seltalia.Server
 
 		public static void Position(IComponent comp, global::Pos newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Position");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Position");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -44,7 +40,7 @@ namespace Seltalia.Server
 
 		public static void Height(Entity entity, float newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Height");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Height");
 			if (entity == null)
 			{
 				return;
@@ -54,7 +50,7 @@ namespace Seltalia.Server
 
 		public static void Height(IComponent comp, float newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Height");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Height");
 			if (comp == null || comp.Entity == null)
 			{
 				return;

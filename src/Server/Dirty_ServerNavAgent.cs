@@ -1,10 +1,6 @@
 namespace Seltalia.Server
 {
 	using Seltalia.Server;
-	using Seltalia.Server.NOM;
-	using Seltalia.Server.NOM.Management;
-	using Seltalia.Server.NOM.Synchronisation;
-	using Seltalia.Server.Player;
 	using Seltalia.Shared;
 	using UnityEngine;
 
@@ -16,7 +12,7 @@ namespace Seltalia.Server
 		
 		public static void Movement(Entity entity, Seltalia.Shared.MovementTypesEn newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Movement");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Movement");
 			if (entity == null)
 			{
 				return;
@@ -26,7 +22,7 @@ namespace Seltalia.Server
 
 		public static void Movement(IComponent comp, Seltalia.Shared.MovementTypesEn newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Movement");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Movement");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -42,7 +38,7 @@ namespace Seltalia.Server
 
 		public static void ServerPosition(Entity entity, global::Pos newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: ServerPosition");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: ServerPosition");
 			if (entity == null)
 			{
 				return;
@@ -52,7 +48,7 @@ namespace Seltalia.Server
 
 		public static void ServerPosition(IComponent comp, global::Pos newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: ServerPosition");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: ServerPosition");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -67,7 +63,7 @@ namespace Seltalia.Server
 
 		public static void SlapOrKnockbackVelocity(Entity entity, global::Pos newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: SlapOrKnockbackVelocity");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: SlapOrKnockbackVelocity");
 			if (entity == null)
 			{
 				return;
@@ -77,7 +73,7 @@ namespace Seltalia.Server
 
 		public static void SlapOrKnockbackVelocity(IComponent comp, global::Pos newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: SlapOrKnockbackVelocity");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: SlapOrKnockbackVelocity");
 			if (comp == null || comp.Entity == null)
 			{
 				return;

@@ -1,10 +1,6 @@
 namespace Seltalia.Server
 {
 	using Seltalia.Server;
-	using Seltalia.Server.NOM;
-	using Seltalia.Server.NOM.Management;
-	using Seltalia.Server.NOM.Synchronisation;
-	using Seltalia.Server.Player;
 	using Seltalia.Shared;
 	using UnityEngine;
 
@@ -16,7 +12,7 @@ namespace Seltalia.Server
 		
 		public static void UseBow(Entity entity, bool newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: UseBow");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: UseBow");
 			if (entity == null)
 			{
 				return;
@@ -26,7 +22,7 @@ namespace Seltalia.Server
 
 		public static void UseBow(IComponent comp, bool newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: UseBow");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: UseBow");
 			if (comp == null || comp.Entity == null)
 			{
 				return;

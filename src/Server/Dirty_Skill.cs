@@ -1,10 +1,6 @@
 namespace Seltalia.Server
 {
 	using Seltalia.Server;
-	using Seltalia.Server.NOM;
-	using Seltalia.Server.NOM.Management;
-	using Seltalia.Server.NOM.Synchronisation;
-	using Seltalia.Server.Player;
 	using Seltalia.Shared;
 	using UnityEngine;
 
@@ -17,7 +13,7 @@ namespace Seltalia.Server
 		
 		public static void IsRunning(Entity entity, bool newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: IsRunning");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: IsRunning");
 			if (entity == null)
 			{
 				return;
@@ -27,7 +23,7 @@ namespace Seltalia.Server
 
 		public static void IsRunning(IComponent comp, bool newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: IsRunning");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: IsRunning");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -44,7 +40,7 @@ namespace Seltalia.Server
 
 		public static void IsAutoCast(Entity entity, bool newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: IsAutoCast");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: IsAutoCast");
 			if (entity == null)
 			{
 				return;
@@ -54,7 +50,7 @@ namespace Seltalia.Server
 
 		public static void IsAutoCast(IComponent comp, bool newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: IsAutoCast");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: IsAutoCast");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -69,7 +65,7 @@ namespace Seltalia.Server
 
 		public static void ProjectileSpeed(Entity entity, float newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: ProjectileSpeed");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: ProjectileSpeed");
 			if (entity == null)
 			{
 				return;
@@ -79,7 +75,7 @@ namespace Seltalia.Server
 
 		public static void ProjectileSpeed(IComponent comp, float newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: ProjectileSpeed");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: ProjectileSpeed");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -94,7 +90,7 @@ namespace Seltalia.Server
 
 		public static void MultiSelectionCastMode(Entity entity, Seltalia.Shared.SkillMultiSelectionCastModeEn newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: MultiSelectionCastMode");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: MultiSelectionCastMode");
 			if (entity == null)
 			{
 				return;
@@ -104,7 +100,7 @@ namespace Seltalia.Server
 
 		public static void MultiSelectionCastMode(IComponent comp, Seltalia.Shared.SkillMultiSelectionCastModeEn newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: MultiSelectionCastMode");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: MultiSelectionCastMode");
 			if (comp == null || comp.Entity == null)
 			{
 				return;

@@ -1,10 +1,6 @@
 namespace Seltalia.Server
 {
 	using Seltalia.Server;
-	using Seltalia.Server.NOM;
-	using Seltalia.Server.NOM.Management;
-	using Seltalia.Server.NOM.Synchronisation;
-	using Seltalia.Server.Player;
 	using Seltalia.Shared;
 	using UnityEngine;
 
@@ -16,7 +12,7 @@ namespace Seltalia.Server
 		
 		public static void NextTimeAvailable(Entity entity, float newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: NextTimeAvailable");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: NextTimeAvailable");
 			if (entity == null)
 			{
 				return;
@@ -26,7 +22,7 @@ namespace Seltalia.Server
 
 		public static void NextTimeAvailable(IComponent comp, float newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: NextTimeAvailable");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: NextTimeAvailable");
 			if (comp == null || comp.Entity == null)
 			{
 				return;

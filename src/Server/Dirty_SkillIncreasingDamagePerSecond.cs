@@ -2,10 +2,6 @@ namespace Seltalia.Server
 {
 	using System.Collections.Generic;
 	using Seltalia.Server;
-	using Seltalia.Server.NOM;
-	using Seltalia.Server.NOM.Management;
-	using Seltalia.Server.NOM.Synchronisation;
-	using Seltalia.Server.Player;
 	using Seltalia.Shared;
 	using UnityEngine;
 
@@ -17,7 +13,7 @@ namespace Seltalia.Server
 		
 		public static void AppliedStages(Entity entity, System.Collections.Generic.List<Seltalia.Shared.DamageStage> newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: AppliedStages");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: AppliedStages");
 			if (entity == null)
 			{
 				return;
@@ -27,7 +23,7 @@ namespace Seltalia.Server
 
 		public static void AppliedStages(IComponent comp, System.Collections.Generic.List<Seltalia.Shared.DamageStage> newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: AppliedStages");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: AppliedStages");
 			if (comp == null || comp.Entity == null)
 			{
 				return;

@@ -2,10 +2,6 @@ namespace Seltalia.Server
 {
 	using System.Collections.Generic;
 	using Seltalia.Server;
-	using Seltalia.Server.NOM;
-	using Seltalia.Server.NOM.Management;
-	using Seltalia.Server.NOM.Synchronisation;
-	using Seltalia.Server.Player;
 	using Seltalia.Shared;
 	using UnityEngine;
 
@@ -18,7 +14,7 @@ namespace Seltalia.Server
 		
 		public static void Skills(Entity entity, System.Collections.Generic.List<Skill> newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Skills");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Skills");
 			if (entity == null)
 			{
 				return;
@@ -28,7 +24,7 @@ namespace Seltalia.Server
 
 		public static void Skills(IComponent comp, System.Collections.Generic.List<Skill> newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Skills");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Skills");
 			if (comp == null || comp.Entity == null)
 			{
 				return;

@@ -2,10 +2,6 @@ namespace Seltalia.Server
 {
 	using System.Collections.Generic;
 	using Seltalia.Server;
-	using Seltalia.Server.NOM;
-	using Seltalia.Server.NOM.Management;
-	using Seltalia.Server.NOM.Synchronisation;
-	using Seltalia.Server.Player;
 	using Seltalia.Shared;
 	using UnityEngine;
 
@@ -17,7 +13,7 @@ namespace Seltalia.Server
 		
 		public static void ChoosenTargets(Entity entity, System.Collections.Generic.List<Combat> newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: ChoosenTargets");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: ChoosenTargets");
 			if (entity == null)
 			{
 				return;
@@ -27,7 +23,7 @@ namespace Seltalia.Server
 
 		public static void ChoosenTargets(IComponent comp, System.Collections.Generic.List<Combat> newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: ChoosenTargets");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: ChoosenTargets");
 			if (comp == null || comp.Entity == null)
 			{
 				return;

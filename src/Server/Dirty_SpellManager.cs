@@ -1,10 +1,6 @@
 namespace Seltalia.Server
 {
 	using Seltalia.Server;
-	using Seltalia.Server.NOM;
-	using Seltalia.Server.NOM.Management;
-	using Seltalia.Server.NOM.Synchronisation;
-	using Seltalia.Server.Player;
 	using Seltalia.Shared;
 	using UnityEngine;
 
@@ -17,7 +13,7 @@ namespace Seltalia.Server
 		
 		public static void Mana(Entity entity, float newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Mana");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Mana");
 			if (entity == null)
 			{
 				return;
@@ -27,7 +23,7 @@ namespace Seltalia.Server
 
 		public static void Mana(IComponent comp, float newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Mana");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Mana");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -44,7 +40,7 @@ namespace Seltalia.Server
 
 		public static void MaxMana(Entity entity, float newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: MaxMana");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: MaxMana");
 			if (entity == null)
 			{
 				return;
@@ -54,7 +50,7 @@ namespace Seltalia.Server
 
 		public static void MaxMana(IComponent comp, float newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: MaxMana");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: MaxMana");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -69,7 +65,7 @@ namespace Seltalia.Server
 
 		public static void CarryMax(Entity entity, float newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CarryMax");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CarryMax");
 			if (entity == null)
 			{
 				return;
@@ -79,7 +75,7 @@ namespace Seltalia.Server
 
 		public static void CarryMax(IComponent comp, float newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: CarryMax");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: CarryMax");
 			if (comp == null || comp.Entity == null)
 			{
 				return;

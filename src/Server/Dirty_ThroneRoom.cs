@@ -1,10 +1,6 @@
 namespace Seltalia.Server
 {
 	using Seltalia.Server;
-	using Seltalia.Server.NOM;
-	using Seltalia.Server.NOM.Management;
-	using Seltalia.Server.NOM.Synchronisation;
-	using Seltalia.Server.Player;
 	using Seltalia.Shared;
 	using UnityEngine;
 
@@ -17,7 +13,7 @@ namespace Seltalia.Server
 		
 		public static void DungeonHeartLocation(Entity entity, global::PosHead newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: DungeonHeartLocation");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: DungeonHeartLocation");
 			if (entity == null)
 			{
 				return;
@@ -27,7 +23,7 @@ namespace Seltalia.Server
 
 		public static void DungeonHeartLocation(IComponent comp, global::PosHead newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: DungeonHeartLocation");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: DungeonHeartLocation");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -43,7 +39,7 @@ namespace Seltalia.Server
 
 		public static void TheLord(Entity entity, Location newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: TheLord");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: TheLord");
 			if (entity == null)
 			{
 				return;
@@ -53,7 +49,7 @@ namespace Seltalia.Server
 
 		public static void TheLord(IComponent comp, Location newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: TheLord");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: TheLord");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -69,7 +65,7 @@ namespace Seltalia.Server
 
 		public static void HideTheLord(Entity entity, bool newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: HideTheLord");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: HideTheLord");
 			if (entity == null)
 			{
 				return;
@@ -79,7 +75,7 @@ namespace Seltalia.Server
 
 		public static void HideTheLord(IComponent comp, bool newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: HideTheLord");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: HideTheLord");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -94,7 +90,7 @@ namespace Seltalia.Server
 
 		public static void Tier(Entity entity, int newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Tier");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: Tier");
 			if (entity == null)
 			{
 				return;
@@ -104,7 +100,7 @@ namespace Seltalia.Server
 
 		public static void Tier(IComponent comp, int newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Tier");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: Tier");
 			if (comp == null || comp.Entity == null)
 			{
 				return;
@@ -120,7 +116,7 @@ namespace Seltalia.Server
 
 		public static void PraiseCenter(Entity entity, global::PosHead newValue)
 		{
-			Log.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: PraiseCenter");
+			Logging.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: PraiseCenter");
 			if (entity == null)
 			{
 				return;
@@ -130,7 +126,7 @@ namespace Seltalia.Server
 
 		public static void PraiseCenter(IComponent comp, global::PosHead newValue)
 		{
-			Log.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: PraiseCenter");
+			Logging.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: PraiseCenter");
 			if (comp == null || comp.Entity == null)
 			{
 				return;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Shared;
-using EvilLib.Shared.Utils;
-using RealmServer;
 
 namespace Seltalia.Server
 {

@@ -1,7 +1,5 @@
 using System;
-using Seltalia.Server.Net;
 using Seltalia.Shared;
-using Seltalia.Shared.Statistics;
 using SeltaliaAsync.Evil.Fun;
 using SeltaliaAsync.Evil;
 

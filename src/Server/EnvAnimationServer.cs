@@ -1,7 +1,4 @@
-using Blaze.Game.Content;
-using RakNetUgs;
 using Seltalia.Shared;
-using Seltalia.Shared.Protocol;
 
 namespace Seltalia.Server
 {

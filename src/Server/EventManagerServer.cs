@@ -6,13 +6,11 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
-using Seltalia.Plugins;
 using Seltalia.Server;
 using Seltalia.Server.Serialization;
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;
 using SeltaliaCommon;
-using SharpIG.Util;
 using Pair = Seltalia.Shared.Pair;
 using Tile = SeltaliaAsync.Evil.Tile;
 

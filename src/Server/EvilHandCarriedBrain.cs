@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Seltalia.Shared;
-using Seltalia.Shared.Template;
 
 namespace Seltalia.Server
 {

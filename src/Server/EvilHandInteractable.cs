@@ -1,11 +1,9 @@
 using Seltalia.Shared;
-using Seltalia.Shared.Rpcs;
-using Seltalia.Server.Rpcs;
 
 namespace Seltalia.Server
 {
 	[AutoAddComponent(typeof (REvilHandInteractableClient))]
-	public class EvilHandInteractable : IComponent
+	public class EvilHandInteractable : Logging, IComponent
 	{
 		[Constant] [Persist] [Synch] bool rightClick;
 

@@ -1,14 +1,11 @@
 using System.Linq;
-using Seltalia.Server.Rpcs;
 using Seltalia.Shared;
-using Seltalia.Shared.Rpcs;
 using System.Diagnostics;
-using SeltaliaShared.Animation;
 
 namespace Seltalia.Server
 {
 	[AutoAddComponent(typeof (REvilHandPickupClient))]
-	public class EvilHandPickup : IComponent, IComponentCreationCallback
+	public class EvilHandPickup : Logging, IComponent, IComponentCreationCallback
 	{
 		public class ReplacementPickup
 		{
@@ -88,7 +85,7 @@ namespace Seltalia.Server
 			get { return waitBecauseEvilHandIsNear; }
 			set
 			{
-				Set(ref waitBecauseEvilHandIsNear, value);
+				this.Set(ref waitBecauseEvilHandIsNear, value);
 			}
 		}
 
@@ -98,7 +95,7 @@ namespace Seltalia.Server
 			get { return carried; }
 			private set
 			{
-				Set(ref carried, value);
+				this.Set(ref carried, value);
 			}
 		}
 

@@ -1,6 +1,4 @@
 using Seltalia.Shared;
-using Seltalia.Shared.Rpcs;
-using Seltalia.Server.Rpcs;
 
 namespace Seltalia.Server
 {

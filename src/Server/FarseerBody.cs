@@ -1,9 +1,6 @@
 using Seltalia.Util;
 using System;
 using Seltalia.Shared;
-using Seltalia.Space2D;
-using Seltalia.Shared.ObjectModel;
-using Seltalia.Shared.Simulation;
 using Seltalia.Shared.Serialization;
 using Microsoft.Xna.Framework;
 

@@ -4,8 +4,6 @@ using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Factories;
-using FarseerPhysics.Shared;
-using FarseerPhysics.Shared.Shapes;
 using Microsoft.Xna.Framework;
 using SeltaliaAsync.Evil;
 using Seltalia.Shared;

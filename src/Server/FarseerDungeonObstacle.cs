@@ -5,8 +5,6 @@ using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Factories;
-using FarseerPhysics.Shared;
-using FarseerPhysics.Shared.Shapes;
 using Microsoft.Xna.Framework;
 using SeltaliaAsync.Evil;
 using Seltalia.Shared;
@@ -21,7 +19,7 @@ namespace Seltalia.Server
 	public class FarseerDungeonObstacle : System.IDisposable, IComponent, IComponentCreationCallback, IValidatableObject
 	{
 		[System.NonSerialized]
-		private World             world;
+		private FarseerPhysics.Dynamics.World world;
 
 		[System.NonSerialized]
 		private TileFieldAccess tf;

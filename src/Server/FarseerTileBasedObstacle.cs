@@ -4,8 +4,6 @@ using FarseerPhysics.Common;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Factories;
-using FarseerPhysics.Shared;
-using FarseerPhysics.Shared.Shapes;
 using Microsoft.Xna.Framework;
 using SeltaliaAsync.Evil;
 using Seltalia.Shared;
@@ -22,7 +20,7 @@ namespace Seltalia.Server
 		private Body parent;
 
 		[System.NonSerialized]
-		private World             world;
+		private FarseerPhysics.Dynamics.World world;
 
 		[System.NonSerialized]
 		private Dictionary<Vector2i, Fixture> fixtures = new Dictionary<Vector2i, Fixture>(Vector2iComparer.Default);

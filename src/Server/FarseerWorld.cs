@@ -4,8 +4,6 @@ using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Factories;
-using FarseerPhysics.Shared;
-using FarseerPhysics.Shared.Shapes;
 using Microsoft.Xna.Framework;
 using Seltalia.Shared;
 
@@ -14,7 +12,7 @@ namespace Seltalia.Server
 	public class FarseerWorld : IComponent, IValidatableObject
 	{
 		[System.NonSerialized]
-		public World World = new World(new Vector2(0, 0));
+		public FarseerPhysics.Dynamics.World World = new FarseerPhysics.Dynamics.World(new Vector2(0, 0));
 
 		public Entity Entity { get; private set; }
 

@@ -1,4 +1,3 @@
-using Evil;
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;
 using System;

@@ -1,8 +1,6 @@
-using Failearly;
 using System.Collections.Generic;
 using System.Linq;
-using Seltalia.Shared.Updater;
-using Seltalia.Core;
+using static Seltalia.Shared.Updater;
 using Loca = Seltalia.Shared.Loca;
 using SeltaliaAsync.Evil;
 using SeltaliaAsync;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Shared;
-using Seltalia.Shared.DbManagement;
-using Seltalia.Shared.Map;
 
 namespace Seltalia.Server
 {

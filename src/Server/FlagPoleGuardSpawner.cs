@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Shared;
-using Seltalia.Shared.DbManagement;
 
 namespace Seltalia.Server
 {

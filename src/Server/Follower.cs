@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using Seltalia.Shared;
-using Seltalia.Shared.Template;
 
 namespace Seltalia.Server
 {

@@ -1,5 +1,5 @@
 using Seltalia.Shared;
-using Seltalia.Shared.Updater;
+using static Seltalia.Shared.Updater;
 using System.Linq;
 
 namespace Seltalia.Server

@@ -3,7 +3,6 @@ namespace Seltalia.Server
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Food;
 using Seltalia.Shared;
 using Seltalia.Client;
 using Seltalia.Internal;
@@ -46,7 +45,7 @@ using System.IO;
 
     public void Dispose()
     {
-      CheckError.Assert(!this.isBooted, "GameLogicServer: Please be nice and ShutDown the server before you dispose me :-(");
+      Logging.Assert(!this.isBooted, "GameLogicServer: Please be nice and ShutDown the server before you dispose me :-(");
       // Dispose still shuts down a booted server after the assertion, so the world is torn down
       // before the NOM server is disposed.
       if (this.isBooted)
@@ -71,7 +70,7 @@ using System.IO;
       }
       else
       {
-        CheckError.Fail("You may not call SetTemplateIndex for a template without a PrefabReference component.");
+        Logging.Fail("You may not call SetTemplateIndex for a template without a PrefabReference component.");
         return block;
       }
 
@@ -125,16 +124,16 @@ using System.IO;
         this.BootServer(param);
       }
       else
-        CheckError.Fail("Could not load savegame: {0}", filename);
+        Logging.Fail("Could not load savegame: {0}", filename);
     }
 
     public void BootServer(BootServerParameter param)
     {
-      Log.NetworkInfo(null, "GameLogicServer.BootServer: {0}", param);
-      CheckError.Assert(!String.IsNullOrEmpty(param.audioLanguage), "BootServer: we need an audio language but got '{0}'", param.audioLanguage);
+      Logging.NetworkInfo(null, "GameLogicServer.BootServer: {0}", param);
+      Logging.Assert(!String.IsNullOrEmpty(param.audioLanguage), "BootServer: we need an audio language but got '{0}'", param.audioLanguage);
       Config.AudioLanguage = param.audioLanguage;
 
-      CheckError.Assert(NetworkServer.Instance.ServerState == ServerState.BootingStarted, "Expected ServerState BootingStarted but is: {0}", NetworkServer.Instance.ServerState);
+      Logging.Assert(NetworkServer.Instance.ServerState == ServerState.BootingStarted, "Expected ServerState BootingStarted but is: {0}", NetworkServer.Instance.ServerState);
       RLoadingManager.OnServerBootingStarted(param.loadedLevelName, NetworkServer.Instance.ServerState);
       try
       {
@@ -182,7 +181,7 @@ using System.IO;
       }
       catch (System.Exception e)
       {
-        Log.Error(e.ModifyMessage("Exception during BootServer: "));
+        Logging.Error(e.ModifyMessage("Exception during BootServer: "));
         NetworkServer.Instance.ServerState = ServerState.BootingError;
         RLoadingManager.OnServerBootingError(NetworkServer.Instance.ServerState);
       }
@@ -202,14 +201,14 @@ using System.IO;
       foreach (Pair<int, string> templateId in this.bootParameters.serverTemplateNames)
       {
         // Template ids must stay below 100000.
-        CheckError.Assert(templateId.First < 100000);
+        Logging.Assert(templateId.First < 100000);
         EntityTemplate et = EntityFactory.Instance.GetEntityTemplate(templateId.Second);
         if (et == null)
-          Log.Error("Unknown entity template {0}? Tell Sam! (It should have been serialized and transfered to the server)", templateId);
+          Logging.Error("Unknown entity template {0}? Tell Sam! (It should have been serialized and transfered to the server)", templateId);
         else
         {
           if (serverTemplates.ContainsKey(templateId.First))
-            CheckError.Fail("Duplicate entity template id: {0} is both {1} and {2}.\nWill crash now ...", templateId.First, templateId.Second, serverTemplates[templateId.First]);
+            Logging.Fail("Duplicate entity template id: {0} is both {1} and {2}.\nWill crash now ...", templateId.First, templateId.Second, serverTemplates[templateId.First]);
 
           serverTemplates.Add(templateId.First, et);
         }
@@ -224,10 +223,10 @@ using System.IO;
 
     public void ShutdownServer()
     {
-      Log.NetworkInfo(null, "GameLogicServer.ShutdownServer() called...");
+      Logging.NetworkInfo(null, "GameLogicServer.ShutdownServer() called...");
       Utils.DumpMemoryInfo("Memory before ShutdownServer");
 
-      CheckError.Assert(this.isBooted);
+      Logging.Assert(this.isBooted);
 
       try
       {
@@ -235,7 +234,7 @@ using System.IO;
       }
       catch (System.Exception e)
       {
-        Log.Error(e);
+        Logging.Error(e);
       }
       this.isBooted = false;
       Utils.DumpMemoryInfo("Memory after ShutdownServer");
@@ -326,7 +325,7 @@ using System.IO;
       }
       catch (System.Exception e)
       {
-        Log.Error(e);
+        Logging.Error(e);
       }
     }
 
@@ -398,7 +397,7 @@ using System.IO;
       // cinematic ends.
       if(CinematicsManager.IsCinematicsRunning) return;
 
-      CheckError.Assert(!string.IsNullOrEmpty(this.doSaveNow));
+      Logging.Assert(!string.IsNullOrEmpty(this.doSaveNow));
       // A longer network timeout covers clients that stall while the save is written.
       NetworkServer.Instance.SetTimeout(Config.NetworkTimeoutLoading);
 
@@ -423,7 +422,7 @@ using System.IO;
         // A timestamp keeps saves with the same name apart: "quicksave" becomes something like
         // "quicksave_20240101_120000".
         string savegameFileName = this.doSaveNow + DateTime.Now.ToString("_yyyyMMdd_HHmmss");
-        Log.Info("GameLogicServer.PerformSave: {0}", savegameFileName);
+        Logging.Info("GameLogicServer.PerformSave: {0}", savegameFileName);
 
         // Sanatize the savegame name in the perform save function too
         string savefilename = savegameFileName.GetSavegamePathSanatized();
@@ -477,7 +476,7 @@ using System.IO;
       catch (Exception e)
       {
         success = false;
-        Log.Error(e);
+        Logging.Error(e);
       }
       finally
       {

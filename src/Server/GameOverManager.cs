@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Seltalia.Server;
 using Seltalia.Server.Scripting;
 using Seltalia.Shared;
-using Seltalia.Shared.Updater;
+using static Seltalia.Shared.Updater;
 
 namespace Seltalia.Server
 {

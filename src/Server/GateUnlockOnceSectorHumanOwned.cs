@@ -24,7 +24,7 @@ namespace Seltalia.Server {
       // The sector is looked up on every creation, loaded or new, so Dispose can always
       // unsubscribe from the sector it holds.
       this.sector = RegionSectors.GetSector(this.Entity.Location.Position, false);
-      CheckError.Assert(this, sector != null, "GateUnlockWhenSectorOwnedByHuman '{0}' is not in a sector", this.Entity);
+      Logging.Assert(this, sector != null, "GateUnlockWhenSectorOwnedByHuman '{0}' is not in a sector", this.Entity);
 
       if (sector == null)
       return;

@@ -1,4 +1,3 @@
-using Factotum;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

@@ -1,7 +1,5 @@
 using System;
 using Seltalia.Shared;
-using EvilLib.Shared.Utils;
-using RealmServer;
 
 namespace Seltalia.Server
 {

@@ -2,9 +2,8 @@
 
 namespace Seltalia.Server
 {
-    using Pathfinding;
     using Seltalia.Shared;
-    using Seltalia.Shared.Updater;
+    using static Seltalia.Shared.Updater;
     using SeltaliaAsync.Evil;
     using System;
     using System.Collections.Generic;

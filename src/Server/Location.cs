@@ -1,5 +1,4 @@
 using System;
-using Pathfinding;
 using SeltaliaAsync.Evil;
 using Seltalia.Shared;
 

@@ -52,11 +52,19 @@ namespace Seltalia.Server
     /// <summary>
     /// T is the concrete subclass itself, so GetInstance returns the derived type without a cast.
     /// </summary>
-    public class ManagerComponent<T> : IComponent
+    public class ManagerComponent<T> : Logging, IComponent
         where T : ManagerComponent<T>
         
     {
         public Entity Entity { get; private set; }
+
+        /// <summary>
+        /// The player this manager belongs to.
+        /// </summary>
+        public OwnerEn Owner
+        {
+            get { return Entity.Owner; }
+        }
 
         public static T GetInstance(OwnerEn owner, bool assertOnMissing = true)
         {

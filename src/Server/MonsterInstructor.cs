@@ -53,7 +53,7 @@ namespace Seltalia.Server
 					return;
 				}
 
-				Synch.Set(value, ref isActive);
+				this.SynchSet(value, ref isActive);
 			}
 		}
 

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Seltalia.Shared;
 using Seltalia.Server;
-using Persist;
-using Seltalia.Server.Extensions;
 
 namespace Seltalia.Server
 {

@@ -1,6 +1,4 @@
-using Seltalia.Server.Extensions;
 using Seltalia.Shared;
-using Persist;
 
 namespace Seltalia.Server
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Shared;
-using Seltalia.Server.Extensions;
-using Persist;
 
 namespace Seltalia.Server
 {

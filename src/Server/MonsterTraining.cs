@@ -145,7 +145,7 @@ namespace Seltalia.Server {
 
             // If an instructor already points at this trainee, adopt it instead of reserving a
             // second one.
-            this.instructor = Enumerable.FirstOrDefault(this.World.CmpList<MonsterInstructor>(this.Entity.Owner), m => m.Trainee == this);
+            this.instructor = Enumerable.FirstOrDefault(World.CmpList<MonsterInstructor>(this.Entity.Owner), m => m.Trainee == this);
             if (this.instructor != null) {
                 LoggingBase<IComponent>.Warn(this, "Non-critical mismatch between MonsterInstructor.Trainee and MonsterTraining.instructor. Let Robin investigate");
                 return;
@@ -153,7 +153,7 @@ namespace Seltalia.Server {
 
             // CanBeAutomaticallyReservedAt keeps a just-reserved instructor from being stolen
             // straight back by automatic reservation.
-            var activeInstructors = this.World.CmpList<MonsterInstructor>(this.Entity.Owner).Where(m => m.EffectiveIsActive && AI.Time >= m.CanBeAutomaticallyReservedAt).ToArray();
+            var activeInstructors = World.CmpList<MonsterInstructor>(this.Entity.Owner).Where(m => m.EffectiveIsActive && AI.Time >= m.CanBeAutomaticallyReservedAt).ToArray();
 
             //find free
             this.instructor = this.FindNearest(activeInstructors.Where(m => m.Trainee == null));
@@ -213,7 +213,7 @@ namespace Seltalia.Server {
             Pos place = this.Entity.Location.Position;
             // Instructors that are free or don't need a worker for activation may take the hand
             // drop.
-            var activeInstructors = this.World.CmpList<MonsterInstructor>(this.Entity.Owner).Where(m => m.Trainee == null||!m.NeedsActivationWithWorker);
+            var activeInstructors = World.CmpList<MonsterInstructor>(this.Entity.Owner).Where(m => m.Trainee == null||!m.NeedsActivationWithWorker);
             var instructorPair = activeInstructors.MinItemAndDistance(s => s.Entity.Location.Position.DistanceSq(place));
             var instructor = instructorPair.First;
             // The distance is squared, so the limit is (2 * EvilInterestDistance)². The
@@ -298,7 +298,7 @@ namespace Seltalia.Server {
         List<MonsterTrainingItem> GetAvailableTraining(out int tier) {
             // Tier comes from the owner's first ThroneRoom and is 0 if there is none, so only
             // tier-0 items are offered then.
-            tier = this.World.CmpList<ThroneRoom>(this.Entity.Owner).FirstOrDefault()?.Tier ?? 0;
+            tier = World.CmpList<ThroneRoom>(this.Entity.Owner).FirstOrDefault()?.Tier ?? 0;
 
             var rmm = ManagerComponent<RingMenuManager>.GetInstance(this.Entity.Owner, true);
             MonsterTrainingProvider provider = this.Entity.Cmp<MonsterTrainingProvider>();
@@ -526,8 +526,8 @@ namespace Seltalia.Server {
                         
                         // Perks buffing the old entity are collected before EndCreate and
                         // destroyed after, so they do not outlive it.
-                        var perks = this.World.CmpList<HeroicPerk>(this.Entity.Owner).Where(p => p.Buff.IsValid() && p.Buff.CurrentTargets.Contains(this.Entity)).ToArray();
-                        this.World.EndCreate(newEntity);
+                        var perks = World.CmpList<HeroicPerk>(this.Entity.Owner).Where(p => p.Buff.IsValid() && p.Buff.CurrentTargets.Contains(this.Entity)).ToArray();
+                        World.EndCreate(newEntity);
 
                         RTSSelectionManager selectionManager = this.Entity.GetManager<RTSSelectionManager>(false);
                         if (selectionManager != null) {
@@ -535,9 +535,9 @@ namespace Seltalia.Server {
                         }
                         // After this Destroy, IsValid below is false, so the finished upgrade
                         // skips the cleanup that a finished UltimateSkill performs.
-                        this.World.Destroy(this.Entity);
+                        World.Destroy(this.Entity);
                         foreach (var hp in perks) {
-                            this.World.Destroy(hp);
+                            World.Destroy(hp);
                         }
 
                         TrainingChanged.Raise(newEntity, TrainingStateType.Finished);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Seltalia.Shared;
-using EvilLib.Shared.Utils;
 
 namespace Seltalia.Server
 {

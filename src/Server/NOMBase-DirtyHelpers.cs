@@ -12,7 +12,7 @@ public class Dirty_NeedsHealingWhenKilled {
 	/// Entity overload. The assert reports a null entity, but it does not stop execution here, so
 	/// the explicit null check below is still needed to avoid dereferencing entity.Id.
 	/// </summary>
-	public static void CurrentlyResurrectingShrine(Entity entity,  global::EvilShrine newValue) {
+	public static void CurrentlyResurrectingShrine(Entity entity,  EvilShrine newValue) {
 		// The message names the property so a report can be traced to this setter. Keep it in step
 		// if the method is renamed.
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CurrentlyResurrectingShrine");
@@ -27,7 +27,7 @@ public class Dirty_NeedsHealingWhenKilled {
 	/// Component overload. Both the component and the entity it belongs to must be non-null,
 	/// because only the entity id is forwarded.
 	/// </summary>
-	public static void CurrentlyResurrectingShrine(IComponent comp,  global::EvilShrine newValue) {
+	public static void CurrentlyResurrectingShrine(IComponent comp,  EvilShrine newValue) {
 		// A component detached from its entity (comp.Entity == null) is treated as an error, just
 		// like a null component.
 		LoggingBase<IComponent>.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: CurrentlyResurrectingShrine");
@@ -42,11 +42,11 @@ public class Dirty_NeedsHealingWhenKilled {
 	/// The two public overloads funnel into this private one, so the property key and value type
 	/// are set in one place per property.
 	/// </summary>
-	private static void CurrentlyResurrectingShrine(int entityId, global::EvilShrine newValue) {
+	private static void CurrentlyResurrectingShrine(int entityId, EvilShrine newValue) {
 			// 24400 is the key this property is marked dirty under. The generic argument must
-			// match the declared property type, here global::EvilShrine. A null shrine is passed
+			// match the declared property type, here EvilShrine. A null shrine is passed
 			// through unchanged, since this layer does not inspect newValue.
-			NOMServer.Instance.SetDirty<global::EvilShrine>(entityId, 24400, newValue);
+			NOMServer.Instance.SetDirty<EvilShrine>(entityId, 24400, newValue);
 		}
 	public static void CurrentlyDragged(Entity entity,  bool newValue) {
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CurrentlyDragged");
@@ -202,14 +202,14 @@ public class Dirty_PerkLevelUpBasicCombat {
 	/// The list is handed to SetDirty by reference. This code makes no copy, so later edits to the
 	/// same list instance are not guarded against here.
 	/// </summary>
-	public static void BasicBuffsSync(Entity entity,  global::System.Collections.Generic.List<global::EntityTemplate> newValue) {
+	public static void BasicBuffsSync(Entity entity,  global::System.Collections.Generic.List<EntityTemplate> newValue) {
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: BasicBuffsSync");
 		if(entity == null) {
 			return;
 		}
 		BasicBuffsSync(entity.Id, newValue);
 	}
-	public static void BasicBuffsSync(IComponent comp,  global::System.Collections.Generic.List<global::EntityTemplate> newValue) {
+	public static void BasicBuffsSync(IComponent comp,  global::System.Collections.Generic.List<EntityTemplate> newValue) {
 		LoggingBase<IComponent>.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: BasicBuffsSync");
 		if(comp == null || comp.Entity == null) {
 			return;
@@ -220,8 +220,8 @@ public class Dirty_PerkLevelUpBasicCombat {
 	/// The type argument spells out the full List&lt;EntityTemplate&gt; so it matches the declared
 	/// type of the synced property exactly.
 	/// </summary>
-	private static void BasicBuffsSync(int entityId,  global::System.Collections.Generic.List<global::EntityTemplate> newValue) {
-			NOMServer.Instance.SetDirty<global::System.Collections.Generic.List<global::EntityTemplate>>(entityId, 52906, newValue);
+	private static void BasicBuffsSync(int entityId,  global::System.Collections.Generic.List<EntityTemplate> newValue) {
+			NOMServer.Instance.SetDirty<global::System.Collections.Generic.List<EntityTemplate>>(entityId, 52906, newValue);
 		}
 }
 /// <summary>
@@ -302,14 +302,14 @@ public class Dirty_PerkLevelUpBasicProduction {
 	private static void XpForCurrentLevelSync(int entityId,  float newValue) {
 			NOMServer.Instance.SetDirty<float>(entityId, 29823, newValue);
 		}
-	public static void BasicBuffsSync(Entity entity,  global::System.Collections.Generic.List<global::EntityTemplate> newValue) {
+	public static void BasicBuffsSync(Entity entity,  global::System.Collections.Generic.List<EntityTemplate> newValue) {
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: BasicBuffsSync");
 		if(entity == null) {
 			return;
 		}
 		BasicBuffsSync(entity.Id, newValue);
 	}
-	public static void BasicBuffsSync(IComponent comp,  global::System.Collections.Generic.List<global::EntityTemplate> newValue) {
+	public static void BasicBuffsSync(IComponent comp,  global::System.Collections.Generic.List<EntityTemplate> newValue) {
 		LoggingBase<IComponent>.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: BasicBuffsSync");
 		if(comp == null || comp.Entity == null) {
 			return;
@@ -319,34 +319,34 @@ public class Dirty_PerkLevelUpBasicProduction {
 	/// <summary>
 	/// The key here is 61637, distinct from the combat perk's 52906 for BasicBuffsSync.
 	/// </summary>
-	private static void BasicBuffsSync(int entityId,  global::System.Collections.Generic.List<global::EntityTemplate> newValue) {
-			NOMServer.Instance.SetDirty<global::System.Collections.Generic.List<global::EntityTemplate>>(entityId, 61637, newValue);
+	private static void BasicBuffsSync(int entityId,  global::System.Collections.Generic.List<EntityTemplate> newValue) {
+			NOMServer.Instance.SetDirty<global::System.Collections.Generic.List<EntityTemplate>>(entityId, 61637, newValue);
 		}
 }
 /// <summary>
-/// There is a single synced property here, AttackSkill, of type global::Skill.
+/// There is a single synced property here, AttackSkill, of type Skill.
 /// </summary>
 public class Dirty_PixieAugustinusFightBrain {
 	public Dirty_PixieAugustinusFightBrain() {
 	}
-	public static void AttackSkill(Entity entity,  global::Skill newValue) {
+	public static void AttackSkill(Entity entity,  Skill newValue) {
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: AttackSkill");
 		if(entity == null) {
 			return;
 		}
 		AttackSkill(entity.Id, newValue);
 	}
-	public static void AttackSkill(IComponent comp,  global::Skill newValue) {
+	public static void AttackSkill(IComponent comp,  Skill newValue) {
 		LoggingBase<IComponent>.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: AttackSkill");
 		if(comp == null || comp.Entity == null) {
 			return;
 		}
 		AttackSkill(comp.Entity.Id, newValue);
 	}
-	private static void AttackSkill(int entityId,  global::Skill newValue) {
+	private static void AttackSkill(int entityId,  Skill newValue) {
 			// AttackSkill also exists in Dirty_PlayerFightActivity under key 3225. This class uses
 			// 4418.
-			NOMServer.Instance.SetDirty<global::Skill>(entityId, 4418, newValue);
+			NOMServer.Instance.SetDirty<Skill>(entityId, 4418, newValue);
 		}
 }
 /// <summary>
@@ -356,22 +356,22 @@ public class Dirty_PixieAugustinusFightBrain {
 public class Dirty_PlayerFightActivity {
 	public Dirty_PlayerFightActivity() {
 	}
-	public static void AttackSkill(Entity entity,  global::Skill newValue) {
+	public static void AttackSkill(Entity entity,  Skill newValue) {
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: AttackSkill");
 		if(entity == null) {
 			return;
 		}
 		AttackSkill(entity.Id, newValue);
 	}
-	public static void AttackSkill(IComponent comp,  global::Skill newValue) {
+	public static void AttackSkill(IComponent comp,  Skill newValue) {
 		LoggingBase<IComponent>.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: AttackSkill");
 		if(comp == null || comp.Entity == null) {
 			return;
 		}
 		AttackSkill(comp.Entity.Id, newValue);
 	}
-	private static void AttackSkill(int entityId,  global::Skill newValue) {
-			NOMServer.Instance.SetDirty<global::Skill>(entityId, 3225, newValue);
+	private static void AttackSkill(int entityId,  Skill newValue) {
+			NOMServer.Instance.SetDirty<Skill>(entityId, 3225, newValue);
 		}
 }
 /// <summary>
@@ -496,7 +496,7 @@ public class Dirty_PlayerStats {
 		ThroneRoomPosition(comp.Entity.Id, newValue);
 	}
 	/// <summary>
-	/// global::Pos and global::Location are different types. The generic argument here must stay
+	/// global::Pos and Location are different types. The generic argument here must stay
 	/// Pos to match the property.
 	/// </summary>
 	private static void ThroneRoomPosition(int entityId,  global::Pos newValue) {
@@ -504,27 +504,27 @@ public class Dirty_PlayerStats {
 		}
 }
 /// <summary>
-/// There is a single synced property here, PraiseTowards, of type global::Location.
+/// There is a single synced property here, PraiseTowards, of type Location.
 /// </summary>
 public class Dirty_PraiseTheLord {
 	public Dirty_PraiseTheLord() {
 	}
-	public static void PraiseTowards(Entity entity,  global::Location newValue) {
+	public static void PraiseTowards(Entity entity,  Location newValue) {
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: PraiseTowards");
 		if(entity == null) {
 			return;
 		}
 		PraiseTowards(entity.Id, newValue);
 	}
-	public static void PraiseTowards(IComponent comp,  global::Location newValue) {
+	public static void PraiseTowards(IComponent comp,  Location newValue) {
 		LoggingBase<IComponent>.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: PraiseTowards");
 		if(comp == null || comp.Entity == null) {
 			return;
 		}
 		PraiseTowards(comp.Entity.Id, newValue);
 	}
-	private static void PraiseTowards(int entityId,  global::Location newValue) {
-			NOMServer.Instance.SetDirty<global::Location>(entityId, 7548, newValue);
+	private static void PraiseTowards(int entityId,  Location newValue) {
+			NOMServer.Instance.SetDirty<Location>(entityId, 7548, newValue);
 		}
 }
 /// <summary>
@@ -567,14 +567,14 @@ public class Dirty_ProducedResearchItem {
 	private static void Current(int entityId,  float newValue) {
 			NOMServer.Instance.SetDirty<float>(entityId, 53373, newValue);
 		}
-	public static void CurrentResearchStation(Entity entity,  global::ResearchStation newValue) {
+	public static void CurrentResearchStation(Entity entity,  ResearchStation newValue) {
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CurrentResearchStation");
 		if(entity == null) {
 			return;
 		}
 		CurrentResearchStation(entity.Id, newValue);
 	}
-	public static void CurrentResearchStation(IComponent comp,  global::ResearchStation newValue) {
+	public static void CurrentResearchStation(IComponent comp,  ResearchStation newValue) {
 		LoggingBase<IComponent>.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: CurrentResearchStation");
 		if(comp == null || comp.Entity == null) {
 			return;
@@ -585,8 +585,8 @@ public class Dirty_ProducedResearchItem {
 	/// A null station reference is forwarded like any other value. Clearing the field is done by
 	/// passing null.
 	/// </summary>
-	private static void CurrentResearchStation(int entityId,  global::ResearchStation newValue) {
-			NOMServer.Instance.SetDirty<global::ResearchStation>(entityId, 8412, newValue);
+	private static void CurrentResearchStation(int entityId,  ResearchStation newValue) {
+			NOMServer.Instance.SetDirty<ResearchStation>(entityId, 8412, newValue);
 		}
 }
 /// <summary>
@@ -666,23 +666,23 @@ public class Dirty_ProductionWalkBetweenWorkplaces {
 public class Dirty_Projectile {
 	public Dirty_Projectile() {
 	}
-	public static void TargetLocation(Entity entity,  global::Location newValue) {
+	public static void TargetLocation(Entity entity,  Location newValue) {
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: TargetLocation");
 		if(entity == null) {
 			return;
 		}
 		TargetLocation(entity.Id, newValue);
 	}
-	public static void TargetLocation(IComponent comp,  global::Location newValue) {
+	public static void TargetLocation(IComponent comp,  Location newValue) {
 		LoggingBase<IComponent>.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: TargetLocation");
 		if(comp == null || comp.Entity == null) {
 			return;
 		}
 		TargetLocation(comp.Entity.Id, newValue);
 	}
-	private static void TargetLocation(int entityId,  global::Location newValue) {
+	private static void TargetLocation(int entityId,  Location newValue) {
 			// Key 40715 is for TargetLocation. TargetPosition below uses 39039.
-			NOMServer.Instance.SetDirty<global::Location>(entityId, 40715, newValue);
+			NOMServer.Instance.SetDirty<Location>(entityId, 40715, newValue);
 		}
 	public static void TargetPosition(Entity entity,  global::Pos newValue) {
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: TargetPosition");
@@ -728,23 +728,23 @@ public class Dirty_Projectile {
 public class Dirty_RelaxBeatWorker {
 	public Dirty_RelaxBeatWorker() {
 	}
-	public static void CurrentlyBeatingUpWorker(Entity entity,  global::GetBeaten newValue) {
+	public static void CurrentlyBeatingUpWorker(Entity entity,  GetBeaten newValue) {
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CurrentlyBeatingUpWorker");
 		if(entity == null) {
 			return;
 		}
 		CurrentlyBeatingUpWorker(entity.Id, newValue);
 	}
-	public static void CurrentlyBeatingUpWorker(IComponent comp,  global::GetBeaten newValue) {
+	public static void CurrentlyBeatingUpWorker(IComponent comp,  GetBeaten newValue) {
 		LoggingBase<IComponent>.Assert(comp, comp != null && comp.Entity != null, "Cannot SetDirty on a null comp/comp.Entity: CurrentlyBeatingUpWorker");
 		if(comp == null || comp.Entity == null) {
 			return;
 		}
 		CurrentlyBeatingUpWorker(comp.Entity.Id, newValue);
 	}
-	private static void CurrentlyBeatingUpWorker(int entityId,  global::GetBeaten newValue) {
+	private static void CurrentlyBeatingUpWorker(int entityId,  GetBeaten newValue) {
 			// A null GetBeaten value is forwarded unchanged. This layer does not interpret it.
-			NOMServer.Instance.SetDirty<global::GetBeaten>(entityId, 34377, newValue);
+			NOMServer.Instance.SetDirty<GetBeaten>(entityId, 34377, newValue);
 		}
 	public static void CurrentlyBeatingUpWorkerAnimationId(Entity entity,  string newValue) {
 		LoggingBase<IComponent>.AssertC(entity, entity != null, "Cannot SetDirty on a null entity: CurrentlyBeatingUpWorkerAnimationId");

@@ -285,6 +285,27 @@ namespace Seltalia.Server
 #endif
 		#endregion
 
+		/// <summary>
+		/// Compares the synched members of the component (or only the one named, case-insensitive)
+		/// with what was sent last and queues the changed ones.
+		/// </summary>
+		public void CheckDirty(IComponent component, string memberName = null)
+		{
+			List<SynchInfoServer> list;
+			if (component.Entity == null || !allSynchItems.TryGetValue(component.Entity.Id, out list))
+				return;
+			foreach (var item in list)
+			{
+				if (!item.ImplMemberInfo.DeclaringType.IsInstanceOfType(component))
+					continue;
+				if (memberName != null && !string.Equals(item.ImplMemberInfo.Name, memberName, StringComparison.OrdinalIgnoreCase))
+					continue;
+				item.CheckValueChange();
+				if (item.IsDirty())
+					AddDirty(component.Entity.Id, item);
+			}
+		}
+
 		public void SetDirty<T>(IComponent component, ushort synchID, T value)
 		{
 			SetDirty(component.Entity, synchID, value);

@@ -1,6 +1,4 @@
 using Seltalia.Shared;
-using EvilLib.Shared;
-using RealmServer;
 
 namespace Seltalia.Server
 {

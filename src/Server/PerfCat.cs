@@ -1,4 +1,4 @@
-using PerfMon;
+using static Seltalia.Server.PerfMon;
 namespace Seltalia.Server{
 /// <summary>
 /// Performance counter categories; the attribute on each entry decides whether values are summed

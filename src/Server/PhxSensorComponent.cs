@@ -50,6 +50,7 @@ namespace Seltalia.Server
 		[Hidden, Persist, AllowNull]
 		protected Location location;
 
+		[Persist, Hidden]
 		private bool enabled;
 
 

@@ -1,7 +1,6 @@
 using Seltalia.Shared;
 using UnityEngine;
 
-using Entry = NOMWorld.Entry;
 
 namespace Seltalia.Server
 {

@@ -7,7 +7,6 @@ namespace Seltalia.Server
 	using Seltalia.Shared;
 	using BrainInstr = Seltalia.Shared.BrainInstruction;
 	using PersistAttribute = global::PersistAttribute;
-	using PerSceneAttribute = global::PerSceneAttribute;
 
 	/// <summary>
 	/// Idle activity: walks to a random praise spot of the owner's throne room and stands facing

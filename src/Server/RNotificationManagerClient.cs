@@ -37,7 +37,7 @@ namespace Seltalia.Server
 
 		private static void SynchNotifications(int entityID, List<Notification> notificationsList)
 		{
-			IComponent.RpcDebug(entityID, "Send NotificationManagerClient.SynchNotifications({0})", notificationsList);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send NotificationManagerClient.SynchNotifications({0})", notificationsList);
 			
 			// The header number selects the receiving method on the client; changing it breaks the
 			// match with the client handler.
@@ -66,7 +66,7 @@ namespace Seltalia.Server
 
 		private static void NotificationAdded(int entityID, Notification notification)
 		{
-			IComponent.RpcDebug(entityID, "Send NotificationManagerClient.NotificationAdded({0})", notification);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send NotificationManagerClient.NotificationAdded({0})", notification);
 			
 			// Same layout as the list sync: entity id, then one notification.
 			var writer = NetworkServer.Instance.SerializeRpcHeader(4500);
@@ -96,7 +96,7 @@ namespace Seltalia.Server
 		/// </summary>
 		private static void NotificationDeleted(int entityID, int id)
 		{
-			IComponent.RpcDebug(entityID, "Send NotificationManagerClient.NotificationDeleted({0})", id);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send NotificationManagerClient.NotificationDeleted({0})", id);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(7085);
 			Factory<int>.Instance.SerializeComplete(entityID, writer, null);

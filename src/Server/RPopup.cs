@@ -24,7 +24,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void Add(OwnerEn player, LocaContext text)
 		{
-			IComponent.Assert(player.IsHuman(), "Non-human player calling receiver required RPC: Popup.Add");
+			LoggingBase<IComponent>.Assert(player.IsHuman(), "Non-human player calling receiver required RPC: Popup.Add");
 			var playerRef = NetworkServer.Instance.GetPlayer(player);
 			if (playerRef == null)
 				return;
@@ -33,7 +33,7 @@ namespace Seltalia.Server
 		public static void Add(Player player, LocaContext text)
 		{
 			// Entity id 0 is passed to the debug log because this message carries no entity id.
-			IComponent.RpcDebug(0, "Send Popup.Add({0})", text);
+			LoggingBase<IComponent>.RpcDebug(0, "Send Popup.Add({0})", text);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(5151);
 			Factory<LocaContext>.Instance.SerializeComplete(text, writer, null);
@@ -49,7 +49,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void CombatDamageOn(Entity target, float damage, DamageTypeEn damageType)
 		{
-			IComponent.RpcDebug(0, "Send Popup.CombatDamageOn({0}, {1}, {2})", target, damage, damageType);
+			LoggingBase<IComponent>.RpcDebug(0, "Send Popup.CombatDamageOn({0}, {1}, {2})", target, damage, damageType);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(7812);
 			Factory<Entity>.Instance.SerializeComplete(target, writer, null);
@@ -63,7 +63,7 @@ namespace Seltalia.Server
 
 		public static void FloatingTextAt(Pos position, LocaContext text)
 		{
-			IComponent.RpcDebug(0, "Send Popup.FloatingTextAt({0}, {1})", position, text);
+			LoggingBase<IComponent>.RpcDebug(0, "Send Popup.FloatingTextAt({0}, {1})", position, text);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(6056);
 			Factory<Pos>.Instance.SerializeComplete(position, writer, null);
@@ -76,7 +76,7 @@ namespace Seltalia.Server
 
 		public static void FloatingTextOn(Entity target, LocaContext text)
 		{
-			IComponent.RpcDebug(0, "Send Popup.FloatingTextOn({0}, {1})", target, text);
+			LoggingBase<IComponent>.RpcDebug(0, "Send Popup.FloatingTextOn({0}, {1})", target, text);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(6484);
 			Factory<Entity>.Instance.SerializeComplete(target, writer, null);
@@ -93,7 +93,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void FloatingNumberAt(Pos position, float number, FloatingNumber type)
 		{
-			IComponent.RpcDebug(0, "Send Popup.FloatingNumberAt({0}, {1}, {2})", position, number, type);
+			LoggingBase<IComponent>.RpcDebug(0, "Send Popup.FloatingNumberAt({0}, {1}, {2})", position, number, type);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(7364);
 			Factory<Pos>.Instance.SerializeComplete(position, writer, null);
@@ -107,7 +107,7 @@ namespace Seltalia.Server
 
 		public static void FloatingNumberOn(Entity target, float number, FloatingNumber type)
 		{
-			IComponent.RpcDebug(0, "Send Popup.FloatingNumberOn({0}, {1}, {2})", target, number, type);
+			LoggingBase<IComponent>.RpcDebug(0, "Send Popup.FloatingNumberOn({0}, {1}, {2})", target, number, type);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(7792);
 			Factory<Entity>.Instance.SerializeComplete(target, writer, null);

@@ -33,7 +33,7 @@ namespace Seltalia.Server
 		}
 		public static void SetFlowFieldCount(int counter)
 		{
-			IComponent.RpcDebug(0, "Send ProfilerClient.SetFlowFieldCount({0})", counter);
+			LoggingBase<IComponent>.RpcDebug(0, "Send ProfilerClient.SetFlowFieldCount({0})", counter);
 			
 			// Only the counter value is sent, with no entity id.
 			var writer = NetworkServer.Instance.SerializeRpcHeader(7851);

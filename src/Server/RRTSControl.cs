@@ -21,7 +21,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void PlayMoveEffect(OwnerEn player, Pos position, Entity target, OrderType type)
 		{
-			IComponent.Assert(player.IsHuman(), "Non-human player calling receiver required RPC: RTSControl.PlayMoveEffect");
+			LoggingBase<IComponent>.Assert(player.IsHuman(), "Non-human player calling receiver required RPC: RTSControl.PlayMoveEffect");
 			var playerRef = NetworkServer.Instance.GetPlayer(player);
 			if (playerRef == null)
 				return;
@@ -29,7 +29,7 @@ namespace Seltalia.Server
 		}
 		public static void PlayMoveEffect(Player player, Pos position, Entity target, OrderType type)
 		{
-			IComponent.RpcDebug(0, "Send RTSControl.PlayMoveEffect({0}, {1}, {2})", position, target, type);
+			LoggingBase<IComponent>.RpcDebug(0, "Send RTSControl.PlayMoveEffect({0}, {1}, {2})", position, target, type);
 			
 			// Written as position, target, then order type; no entity id precedes them.
 			var writer = NetworkServer.Instance.SerializeRpcHeader(6040);

@@ -1,6 +1,6 @@
 using Seltalia;
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
+using static Seltalia.Shared.Loca;
 using Seltalia.Internal.Server;
 
 
@@ -36,7 +36,7 @@ namespace Seltalia.Server
 		/// </summary>
 		private static void PopupText(int entityID, EntryP<Number> popupText, float number)
 		{
-			IComponent.RpcDebug(entityID, "Send RewardClient.PopupText({0}, {1})", popupText, number);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send RewardClient.PopupText({0}, {1})", popupText, number);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(6885);
 			Factory<int>.Instance.SerializeComplete(entityID, writer, null);

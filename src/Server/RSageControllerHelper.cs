@@ -32,7 +32,7 @@ namespace Seltalia.Server
 
 		private static void SetSpecialAnimationImmediate(int entityID, string specialAnimation)
 		{
-			IComponent.RpcDebug(entityID, "Send SageControllerHelper.SetSpecialAnimationImmediate({0})", specialAnimation);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send SageControllerHelper.SetSpecialAnimationImmediate({0})", specialAnimation);
 			
 			// The animation name is sent as a string after the entity id.
 			var writer = NetworkServer.Instance.SerializeRpcHeader(6044);
@@ -58,7 +58,7 @@ namespace Seltalia.Server
 
 		private static void TriggerAttack(int entityID, string attackAnimation)
 		{
-			IComponent.RpcDebug(entityID, "Send SageControllerHelper.TriggerAttack({0})", attackAnimation);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send SageControllerHelper.TriggerAttack({0})", attackAnimation);
 			
 			// Same layout as the immediate special animation, but a different header number routes
 			// it to the attack handler.
@@ -88,7 +88,7 @@ namespace Seltalia.Server
 		/// </summary>
 		private static void TriggerCast(int entityID, bool effectStage, int castState)
 		{
-			IComponent.RpcDebug(entityID, "Send SageControllerHelper.TriggerCast({0}, {1})", effectStage, castState);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send SageControllerHelper.TriggerCast({0}, {1})", effectStage, castState);
 			
 			// Three fields follow the header: entity id, bool, int.
 			var writer = NetworkServer.Instance.SerializeRpcHeader(4447);

@@ -31,7 +31,7 @@ namespace Seltalia.Server
 
 		private static void SetSelectable(int entityID, bool selectable)
 		{
-			IComponent.RpcDebug(entityID, "Send Selectable.SetSelectable({0})", selectable);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send Selectable.SetSelectable({0})", selectable);
 			
 			// Entity id first, then the flag; the message is sent to every client.
 			var writer = NetworkServer.Instance.SerializeRpcHeader(7872);

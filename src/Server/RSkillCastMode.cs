@@ -21,7 +21,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void AnswerCouldPerform(OwnerEn player, Entity obj, bool couldPerform)
 		{
-			IComponent.Assert(player.IsHuman(), "Non-human player calling receiver required RPC: SkillCastMode.AnswerCouldPerform");
+			LoggingBase<IComponent>.Assert(player.IsHuman(), "Non-human player calling receiver required RPC: SkillCastMode.AnswerCouldPerform");
 			var playerRef = NetworkServer.Instance.GetPlayer(player);
 			if (playerRef == null)
 				return;
@@ -29,7 +29,7 @@ namespace Seltalia.Server
 		}
 		public static void AnswerCouldPerform(Player player, Entity obj, bool couldPerform)
 		{
-			IComponent.RpcDebug(0, "Send SkillCastMode.AnswerCouldPerform({0}, {1})", obj, couldPerform);
+			LoggingBase<IComponent>.RpcDebug(0, "Send SkillCastMode.AnswerCouldPerform({0}, {1})", obj, couldPerform);
 			
 			// Object first, then the result flag.
 			var writer = NetworkServer.Instance.SerializeRpcHeader(241);

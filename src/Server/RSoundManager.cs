@@ -21,7 +21,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void PlaySound(OwnerEn player, Entity go, string name, bool isLooped)
 		{
-			IComponent.Assert(player.IsHuman(), "Non-human player calling receiver required RPC: SoundManager.PlaySound");
+			LoggingBase<IComponent>.Assert(player.IsHuman(), "Non-human player calling receiver required RPC: SoundManager.PlaySound");
 			var playerRef = NetworkServer.Instance.GetPlayer(player);
 			if (playerRef == null)
 				return;
@@ -29,7 +29,7 @@ namespace Seltalia.Server
 		}
 		public static void PlaySound(Player player, Entity go, string name, bool isLooped)
 		{
-			IComponent.RpcDebug(0, "Send SoundManager.PlaySound({0}, {1}, {2})", go, name, isLooped);
+			LoggingBase<IComponent>.RpcDebug(0, "Send SoundManager.PlaySound({0}, {1}, {2})", go, name, isLooped);
 			
 			// Written as entity, sound name, loop flag, in that order.
 			var writer = NetworkServer.Instance.SerializeRpcHeader(8171);

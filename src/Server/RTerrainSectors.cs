@@ -31,7 +31,7 @@ namespace Seltalia.Server
 
 		private static void ChangeOwner(int entityID, int sector, OwnerEn newOwner)
 		{
-			IComponent.RpcDebug(entityID, "Send TerrainSectors.ChangeOwner({0}, {1})", sector, newOwner);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send TerrainSectors.ChangeOwner({0}, {1})", sector, newOwner);
 			
 			// Entity id, sector number, then new owner; both leading fields are ints, so their
 			// order must match the reader.

@@ -22,7 +22,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void ShowBubbleOnce(Entity target, string bubbleIcon)
 		{
-			IComponent.RpcDebug(0, "Send ThoughtBubbleProvider.ShowBubbleOnce({0}, {1})", target, bubbleIcon);
+			LoggingBase<IComponent>.RpcDebug(0, "Send ThoughtBubbleProvider.ShowBubbleOnce({0}, {1})", target, bubbleIcon);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(4130);
 			Factory<Entity>.Instance.SerializeComplete(target, writer, null);

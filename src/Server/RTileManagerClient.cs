@@ -41,7 +41,7 @@ namespace Seltalia.Server
 		/// </summary>
 		private static void DiscoverTiles(int entityID, List<SeltaliaAsync.Evil.Tile> tiles, List<int> depths)
 		{
-			IComponent.RpcDebug(entityID, "Send TileManagerClient.DiscoverTiles({0}, {1})", tiles, depths);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send TileManagerClient.DiscoverTiles({0}, {1})", tiles, depths);
 			
 			// The header number identifies the client method; each tile call below uses its own
 			// number, and a duplicate would misroute.
@@ -72,7 +72,7 @@ namespace Seltalia.Server
 		/// </summary>
 		private static void TileDigged(int entityID, SeltaliaAsync.Evil.Tile tile, bool digged)
 		{
-			IComponent.RpcDebug(entityID, "Send TileManagerClient.TileDigged({0}, {1})", tile, digged);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send TileManagerClient.TileDigged({0}, {1})", tile, digged);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(4790);
 			Factory<int>.Instance.SerializeComplete(entityID, writer, null);
@@ -101,7 +101,7 @@ namespace Seltalia.Server
 		/// </summary>
 		private static void TileWallTypeChanged(int entityID, SeltaliaAsync.Evil.Tile tile, SeltaliaAsync.Evil.WallType wallType)
 		{
-			IComponent.RpcDebug(entityID, "Send TileManagerClient.TileWallTypeChanged({0}, {1})", tile, wallType);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send TileManagerClient.TileWallTypeChanged({0}, {1})", tile, wallType);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(4862);
 			Factory<int>.Instance.SerializeComplete(entityID, writer, null);
@@ -131,7 +131,7 @@ namespace Seltalia.Server
 		/// </summary>
 		private static void TileUpgradeWall(int entityID, SeltaliaAsync.Evil.Tile floorTile, SeltaliaAsync.Evil.Tile wallTile, SeltaliaAsync.Evil.WallTier wallTier)
 		{
-			IComponent.RpcDebug(entityID, "Send TileManagerClient.TileUpgradeWall({0}, {1}, {2})", floorTile, wallTile, wallTier);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send TileManagerClient.TileUpgradeWall({0}, {1}, {2})", floorTile, wallTile, wallTier);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(4628);
 			Factory<int>.Instance.SerializeComplete(entityID, writer, null);
@@ -162,7 +162,7 @@ namespace Seltalia.Server
 		/// </summary>
 		private static void TileDiscoveredChanged(int entityID, SeltaliaAsync.Evil.Tile tile, bool state)
 		{
-			IComponent.RpcDebug(entityID, "Send TileManagerClient.TileDiscoveredChanged({0}, {1})", tile, state);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send TileManagerClient.TileDiscoveredChanged({0}, {1})", tile, state);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(6362);
 			Factory<int>.Instance.SerializeComplete(entityID, writer, null);
@@ -191,7 +191,7 @@ namespace Seltalia.Server
 		/// </summary>
 		private static void TileVisualizationChanged(int entityID, SeltaliaAsync.Evil.Tile tile, int index)
 		{
-			IComponent.RpcDebug(entityID, "Send TileManagerClient.TileVisualizationChanged({0}, {1})", tile, index);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send TileManagerClient.TileVisualizationChanged({0}, {1})", tile, index);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(5282);
 			Factory<int>.Instance.SerializeComplete(entityID, writer, null);
@@ -220,7 +220,7 @@ namespace Seltalia.Server
 		/// </summary>
 		private static void GoldTileDamaged(int entityID, SeltaliaAsync.Evil.Tile tile, float left)
 		{
-			IComponent.RpcDebug(entityID, "Send TileManagerClient.GoldTileDamaged({0}, {1})", tile, left);
+			LoggingBase<IComponent>.RpcDebug(entityID, "Send TileManagerClient.GoldTileDamaged({0}, {1})", tile, left);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(5987);
 			Factory<int>.Instance.SerializeComplete(entityID, writer, null);

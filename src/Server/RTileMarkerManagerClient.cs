@@ -22,7 +22,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void HighlightTile(SeltaliaAsync.Evil.Tile tile, MarkerHighlightType type, EntityTemplate room)
 		{
-			IComponent.RpcDebug(0, "Send TileMarkerManagerClient.HighlightTile({0}, {1}, {2})", tile, type, room);
+			LoggingBase<IComponent>.RpcDebug(0, "Send TileMarkerManagerClient.HighlightTile({0}, {1}, {2})", tile, type, room);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(7684);
 			Factory<SeltaliaAsync.Evil.Tile>.Instance.SerializeComplete(tile, writer, null);
@@ -37,7 +37,7 @@ namespace Seltalia.Server
 		/// </summary>
 		public static void RemoveHighlight(SeltaliaAsync.Evil.Tile tile)
 		{
-			IComponent.RpcDebug(0, "Send TileMarkerManagerClient.RemoveHighlight({0})", tile);
+			LoggingBase<IComponent>.RpcDebug(0, "Send TileMarkerManagerClient.RemoveHighlight({0})", tile);
 			
 			var writer = NetworkServer.Instance.SerializeRpcHeader(5266);
 			Factory<SeltaliaAsync.Evil.Tile>.Instance.SerializeComplete(tile, writer, null);

@@ -115,9 +115,9 @@ namespace Seltalia.Server
                 // Walks backwards so RemoveAt does not skip the next element.
                 for (int i = members.Count - 1; i >= 0; --i)
                 {
-                    // Members at or below Dying when the raid is created are kept as inactive, not
+                    // Members still inactive when the raid is created are kept as inactive, not
                     // dropped.
-                    if (members[i] != null && members[i].Entity.Lifetime <= EntityLifetime.Dying)
+                    if (members[i] != null && members[i].Entity.Lifetime <= Entity.LifetimeEn.Inactive)
                     {
                         if (inactiveMembers == null)
                         {

@@ -1,17 +1,9 @@
-using Seltalia.Space2D;
 using System;
 using Seltalia.Util;
-using Seltalia.Util.UberLinq;
 using Dbg = System.Diagnostics.Debug;
 using Seltalia.Shared;
-using Seltalia.Shared.Components.Regions;
 using System.Collections.Generic;
 using System.Linq;
-using Seltalia.Shared.Components.Gameplay;
-using Seltalia.Shared.ObjectModel2.Support;
-using Seltalia.Shared.Simulation;
-using Seltalia.Shared.Serialization.Protobuf;
-using Thread = Seltalia.Util.Threading.CancelableThread;
 
 namespace Seltalia.Server
 {

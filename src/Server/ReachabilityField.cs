@@ -140,8 +140,8 @@ namespace Seltalia.Server
         /// </summary>
         public bool IsReachable(NavCell from, NavCell to)
         {
-            Log.Assert(from.Z >= 0 && from.Z < height && from.X >= 0 && from.X < width, "From-NavCell out of bounds: {0} in {1}x{2}", from, width, height);
-            Log.Assert(to.Z >= 0 && to.Z < height && to.X >= 0 && to.X < width, "To-NavCell out of bounds: {0} in {1}x{2}", to, width, height);
+            Logging.Assert(from.Z >= 0 && from.Z < height && from.X >= 0 && from.X < width, "From-NavCell out of bounds: {0} in {1}x{2}", from, width, height);
+            Logging.Assert(to.Z >= 0 && to.Z < height && to.X >= 0 && to.X < width, "To-NavCell out of bounds: {0} in {1}x{2}", to, width, height);
 
             var fromInd = data[from.Z * width + from.X];
             return (fromInd == 0 || fromInd == data[to.Z * width + to.X]);

@@ -2,7 +2,6 @@ using System;
 using Seltalia.Evil;
 using Seltalia.Server;
 using Seltalia.Shared;
-using Seltalia.Shared.Loca;
 using SeltaliaAsync.Evil;
 
 namespace Seltalia.Server
@@ -12,7 +11,7 @@ namespace Seltalia.Server
     {
         #region Persistent Data
         [Persist] [Synch] [Constant] [ExpectedSceneChanged] [NoAllowNull]
-        EntryP<Loca.Player> name;
+        Loca.EntryP<Loca.Player> name;
         [Persist] [Constant] [ExpectedSceneChanged] [HideInScene]
         Tile size;
         [Persist] [Constant] [ExpectedSceneChanged] [HideInScene]
@@ -64,7 +63,7 @@ namespace Seltalia.Server
         static void RegisterRegion(Region region)
         {
             int id = RegionShared.TileToRegionIndex(region.Position);
-            Log.Assert(id >= 0);
+            Logging.Assert(id >= 0);
 
             // The assert only logs, so a negative index is still skipped here rather than written
             // into the array.
@@ -91,7 +90,7 @@ namespace Seltalia.Server
             // OnEndCreate runs.
             if(region.IsOutside)
             {
-                Log.Assert(region, outsideRegion == null, "There can be only one outside region, and we already have '{0}'", outsideRegion);
+                Logging.Assert(region, outsideRegion == null, "There can be only one outside region, and we already have '{0}'", outsideRegion);
                 outsideRegion = region;
             }
         }
@@ -101,22 +100,22 @@ namespace Seltalia.Server
             // Index is recomputed from Position, so Position must not change between registration
             // and disposal or the wrong slot is cleared.
             int id = region.Index;
-            Log.Assert(id >= 0 && id < regions.Length);
+            Logging.Assert(id >= 0 && id < regions.Length);
             if(id < 0 || id >= regions.Length)
                 return;
 
-            Log.Assert(regions[id] == region, "Are there more regions with the same id (pos)?");
+            Logging.Assert(regions[id] == region, "Are there more regions with the same id (pos)?");
             regions[id] = null;
 
             if(region.Entity.Owner != OwnerEn.Invalid)
             {
-                Log.Assert(homeRegions[(int)region.Entity.Owner] == region, "Are there multiple regions with the same owner?");
+                Logging.Assert(homeRegions[(int)region.Entity.Owner] == region, "Are there multiple regions with the same owner?");
                 homeRegions[(int)region.Entity.Owner] = null;
             }
 
             // A region flagged as outside must be the tracked one, and a region not flagged must
             // not be.
-            Log.Assert(region, region.IsOutside ^ (region != outsideRegion), "Outside region tracking mismatch.");
+            Logging.Assert(region, region.IsOutside ^ (region != outsideRegion), "Outside region tracking mismatch.");
             if(region == outsideRegion)
                 outsideRegion = null;
         }
@@ -142,7 +141,7 @@ namespace Seltalia.Server
 
         public static Region GetRegion(Entity entity)
         {
-            Log.Assert(!(entity == null));
+            Logging.Assert(!(entity == null));
 
             // With no Location the entity's tile area is sampled instead; with neither, the result
             // is null.
@@ -162,7 +161,7 @@ namespace Seltalia.Server
 
         public static Region GetHomeRegion(Entity entity)
         {
-            Log.Assert(entity, entity.Owner != OwnerEn.Invalid, "Region.GetHomeRegion called for invalid owner");
+            Logging.Assert(entity, entity.Owner != OwnerEn.Invalid, "Region.GetHomeRegion called for invalid owner");
             // The owner value indexes a 17 slot array directly, so an owner value of 17 or more
             // would throw.
             return homeRegions[(int)entity.Owner];
@@ -170,7 +169,7 @@ namespace Seltalia.Server
 
         public static Region GetHomeRegion(OwnerEn owner)
         {
-            Log.Assert(owner != OwnerEn.Invalid, "Region.GetHomeRegion called for invalid owner");
+            Logging.Assert(owner != OwnerEn.Invalid, "Region.GetHomeRegion called for invalid owner");
             return homeRegions[(int)owner];
         }
 
@@ -183,7 +182,7 @@ namespace Seltalia.Server
 
         #region Region properties
 
-        public EntryP<Loca.Player> Name
+        public Loca.EntryP<Loca.Player> Name
         {
             get { return name; }
         }

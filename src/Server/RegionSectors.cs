@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Seltalia.Shared;
-using Seltalia.Shared.Map;
 
 namespace Seltalia.Server
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using Photon;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

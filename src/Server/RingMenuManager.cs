@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 using Seltalia.Shared;
-using Photon;
 using System;
 
 namespace Seltalia.Server 

@@ -1,4 +1,3 @@
-using Photon;
 using Seltalia.Shared;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using Photon;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

@@ -1,5 +1,4 @@
 using Seltalia.Shared;
-using Photon;
 
 namespace Seltalia.Server
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Photon;
 using Seltalia.Shared;
 using System.Collections.Generic;
 using Loca = Seltalia.Shared.Loca;

@@ -38,7 +38,7 @@ namespace Seltalia.Server
 				yield break;
 			}
 
-			Synch.Set(true, ref sacrifice);
+			this.SynchSet(true, ref sacrifice);
 			InformWhenDied iwd = Entity.Cmp<InformWhenDied>();
 			if (iwd != null)
 			{

@@ -1,6 +1,4 @@
-using RakNetUgs;
 using Seltalia.Shared;
-using Seltalia.Shared.Protocol;
 
 namespace Seltalia.Server
 {

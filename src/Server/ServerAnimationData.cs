@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Blaze.Game.Content;
-using RakNetUgs;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

@@ -25,7 +25,7 @@ namespace Seltalia.Server
     }
 
     [RPCTarget]
-    private void TryPickup(Shared.Player sendingPlayer, Shared.Game.EvilHandPickup unit)
+    private void TryPickup(Shared.Player sendingPlayer, EvilHandPickup unit)
     {
       if (sendingPlayer.Owner != Entity.Owner)
         return;
@@ -36,7 +36,7 @@ namespace Seltalia.Server
     }
 
     [RPCTarget]
-    private void TryDrop(Shared.Player sendingPlayer, Shared.Game.EvilHandPickup unit, Pos place)
+    private void TryDrop(Shared.Player sendingPlayer, EvilHandPickup unit, Pos place)
     {
       if (sendingPlayer.Owner != Entity.Owner)
         return;

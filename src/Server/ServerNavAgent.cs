@@ -100,7 +100,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
         // if this was a save/resumed server entity: reissue move commands
         if ((Movement & MovementTypesEn.Move) != MovementTypesEn.NONE)
         {
-            Log.Assert(!isNewCreated);
+            Logging.Assert(!isNewCreated);
             // The persisted save fields choose which command to reissue. A direct-line move is
             // checked first, then a multi-point path, then a single target.
             if (saveDirectLine)

@@ -222,7 +222,7 @@ public static class ServerUtils
 				if(!sensor.Entity.IsInitialized(sensor))
 					continue;
 
-				if (sensor.Sensor.Contains(candidate))
+				if (sensor.Sensor.Contains(candidate, 0))
 				{
 					collides = true;
 					break;
@@ -294,6 +294,28 @@ public static class ServerUtils
 		return true;
 	}
 
+
+	/// <summary>
+	/// Sets a synched field whose synch id the caller does not name: the component's changed
+	/// synched members are queued for the clients.
+	/// </summary>
+	public static bool Set<T>(this IComponent self, ref T backingField, T value)
+	{
+		if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(backingField, value))
+			return false;
+
+		backingField = value;
+
+		if (NOMServer.Instance != null)
+			NOMServer.Instance.CheckDirty(self);
+
+		return true;
+	}
+
+	public static bool SynchSet<T>(this IComponent self, T value, ref T backingField)
+	{
+		return self.Set(ref backingField, value);
+	}
 
     /// <summary>
     /// Returns all tiles touched by the given entity (eg. EffectArea or Obstacles)

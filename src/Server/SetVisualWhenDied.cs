@@ -1,6 +1,5 @@
 using System;
 using Seltalia.Shared;
-using Seltalia.Shared.Map;
 using Random = System.Random;
 
 namespace Seltalia.Server

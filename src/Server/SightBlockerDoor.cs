@@ -133,7 +133,7 @@ namespace Seltalia.Server
 		{
 			// A deactivated gimmick or dead door is always open; otherwise it needs the Opened
 			// state and something inside the sensor.
-			return (this.gimmick != null && this.gimmick.Deactivated) || !Combat.IsAlive(this.Entity) || (this.door.State == DoorState.Opened && Enumerable.Any<PhxStimulus>(this.doorOpenSensor.CurrentlyInside));
+			return (this.gimmick != null && this.gimmick.Deactivated) || !Combat.IsAlive(this.Entity) || (this.door.State == DoorStateEn.Unlocked && Enumerable.Any<PhxStimulus>(this.doorOpenSensor.CurrentlyInside));
 		}
 
 		/// <summary>

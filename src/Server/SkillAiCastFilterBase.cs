@@ -1,8 +1,5 @@
 using System;
-using Seltalia.Server.Components;
-using Seltalia.Server.ModActions;
 using Seltalia.Server.Scripting;
-using Seltalia.Server.Values;
 using Seltalia.Shared;
 using UnityEngine;
 

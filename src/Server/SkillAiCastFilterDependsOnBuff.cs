@@ -1,4 +1,3 @@
-using Seltalia.Server.Components;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

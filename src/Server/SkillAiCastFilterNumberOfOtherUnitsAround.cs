@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Seltalia.Server.Components;
 using Seltalia.Server.Scripting;
 using Seltalia.Shared;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using Seltalia.Server.Components;
 
 namespace Seltalia.Server
 {

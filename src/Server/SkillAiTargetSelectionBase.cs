@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Seltalia.Server.Components;
-using Seltalia.Server.ModActions;
 using Seltalia.Server.Scripting;
-using Seltalia.Server.Values;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

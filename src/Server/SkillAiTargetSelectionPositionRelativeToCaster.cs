@@ -1,4 +1,3 @@
-using Seltalia.Server.Components;
 
 namespace Seltalia.Server
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
-using Seltalia.Server.Components;
-using Seltalia.Server.ModActions;
 using Seltalia.Server.Scripting;
-using Seltalia.Server.Values;
 using Seltalia.Shared;
 using UnityEngine;
 using Random = UnityEngine.Random;

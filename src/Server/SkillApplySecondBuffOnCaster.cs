@@ -27,7 +27,7 @@ namespace Seltalia.Server
 			// run out on their own.
 			if (this.buff.IsValid() && this.buff.Duration == -1f)
 			{
-				this.World.Destroy(this.buff);
+				World.Destroy(this.buff);
 			}
 			// Throws if no template was set, because this.buff is then null.
 			this.buff = null;

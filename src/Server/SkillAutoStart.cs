@@ -1,3 +1,5 @@
+using static Seltalia.Shared.Updater;
+using Seltalia.Shared;
 using System;
 using System.Collections.Generic;
 

@@ -99,7 +99,7 @@ namespace Seltalia.Server
         public override void OnStartCasting()
         {
             // Out of reach, neither cooldown nor animation is started.
-            if (Skill.CheckReachTarget(Skill.Data) != SimpleStatus.Finished)
+            if (Skill.CheckReachTarget(Skill.Data, false) != Skill.MovementNeedEn.NoNeed)
                 return;
 
             // The cooldown is jittered ±10%, so 1 s becomes 0.9–1.1 s.
@@ -139,7 +139,7 @@ namespace Seltalia.Server
 
         public override BrainInstruction OnCasting()
         {
-            if (Skill.CheckReachTarget(Skill.Data) != SimpleStatus.Finished) // Target might died
+            if (Skill.CheckReachTarget(Skill.Data, true) != Skill.MovementNeedEn.NoNeed) // Target might died
                                                                        return Skill.Stop();
             // Waits only once: castTime is zeroed so the next call returns null.
             if (castTime > 0)
@@ -156,7 +156,7 @@ namespace Seltalia.Server
             // The target is checked again, since it may have died or moved away during the cast.
             if (!Skill.Data.Target.IsValid())
                 return;
-            if (Skill.CheckReachTarget(Skill.Data) != SimpleStatus.Finished)
+            if (Skill.CheckReachTarget(Skill.Data, true) != Skill.MovementNeedEn.NoNeed)
                 return;
             Combat comb = Skill.Data.Target.Combat;
             if (comb == null)

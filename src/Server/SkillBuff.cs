@@ -69,7 +69,7 @@ namespace Seltalia.Server
 			buff.Caster = this.Skill.Master;
 			// Only single-target buffs get the hit entity attached. Other buffs are created once
 			// per hit and pick their own targets.
-			if (buff.BuffTargetEntity == Buff.BuffTargetEnum.SingleTarget)
+			if (buff.BuffTargetEntity == Buff.BuffTargetEntityEn.Auto)
 			{
 				buff.AddTarget(target);
 				this.Log("Add Buff {0} to {1}", (object)template, (object)target);
@@ -80,7 +80,7 @@ namespace Seltalia.Server
 			}
 			// Caster and target must be set between BeginCreate and EndCreate, so they exist
 			// before the buff starts.
-			this.World.EndCreate(instantiationOfTemplate);
+			World.EndCreate(instantiationOfTemplate);
 			this.buffs.Add(buff);
 		}
 
@@ -103,7 +103,7 @@ namespace Seltalia.Server
 						// Returns right after removing, because the set cannot be modified while
 						// it is being enumerated. Only the first matching buff is removed.
 						this.buffs.Remove(buff);
-						this.World.Destroy(buff);
+						World.Destroy(buff);
 						return;
 					}
 				}
@@ -122,7 +122,7 @@ namespace Seltalia.Server
 						// default.
 						if (this.whenSkillEnds == BuffRemoval.RemoveBuff || buff.Duration < 0)
 						{
-							this.World.Destroy(buff);
+							World.Destroy(buff);
 						}
 					}
 				}

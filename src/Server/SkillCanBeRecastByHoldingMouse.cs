@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Pathfinding;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

@@ -10,7 +10,7 @@ namespace Seltalia.Server
 	/// reducing mana, cost for the casting or explode.
 	 /// </summary>
 	[EvilRequireComponent(typeof(Skill))]
-	public abstract class SkillComponent : IComponent, IComponentCreationCallback, IValidatableObject
+	public abstract class SkillComponent : Logging, IComponent, IComponentCreationCallback, IValidatableObject
 	{
 		/// <summary>
 		/// This is the skill the component belongs to. Every hook below reads Master, Data and

@@ -65,11 +65,11 @@ namespace Seltalia.Server
 				Buff buff = buffEntity.Cmp<Buff>();
 				buff.Caster = this.Skill.Master;
 				// Only single-target buffs are attached to the hit unit.
-				if (buff.BuffTargetEntity == Buff.BuffTargetEnum.SingleTarget)
+				if (buff.BuffTargetEntity == Buff.BuffTargetEntityEn.Auto)
 				{
 					buff.AddTarget(info.target);
 				}
-				this.World.EndCreate(buffEntity);
+				World.EndCreate(buffEntity);
 			}
 			if (RandomUtil.NextChance(this.knockbackProbability))
 			{

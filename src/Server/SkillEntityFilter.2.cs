@@ -287,7 +287,7 @@ namespace Seltalia.Server
 			var nav = entity.Cmp<ServerNavAgent>();
 			// Entities without a nav agent cannot be pushed, so they pass.
 			if (nav == null) return true;
-			return (nav.Movement & ServerNavAgent.MovementFlags.Push) == 0;
+			return (nav.Movement & MovementTypesEn.Pushed) == 0;
 		}
 	}
 

@@ -114,7 +114,7 @@ namespace Seltalia.Server
 					Buff cBuff = buffEntity.Cmp<Buff>();
 					cBuff.Caster = this.Skill.Master;
 					cBuff.AddTarget(entity);
-					this.World.EndCreate(buffEntity);
+					World.EndCreate(buffEntity);
 					this.buffs.Add(cBuff);
 				}
 			}
@@ -128,7 +128,7 @@ namespace Seltalia.Server
 			{
 				if (buff.IsValid())
 				{
-					this.World.Destroy(buff);
+					World.Destroy(buff);
 				}
 			}
 			this.buffs.Clear();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Seltalia.Shared;
-using Seltalia.StdLib;
 
 namespace Seltalia.Server
 {

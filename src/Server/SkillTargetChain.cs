@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Seltalia.Common;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

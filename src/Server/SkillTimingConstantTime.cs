@@ -1,3 +1,4 @@
+using Seltalia.Shared;
 namespace Seltalia.Server
 {
 	/// <summary>

@@ -1,3 +1,4 @@
+using Seltalia.Shared;
 using System;
 using System.Linq;
 

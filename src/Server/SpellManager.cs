@@ -5,7 +5,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Entry = NOMWorld.Entry;
 
 namespace Seltalia.Server
 {

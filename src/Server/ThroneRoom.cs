@@ -453,7 +453,7 @@ namespace Seltalia.Server {
                 return (LocaContext)Loca.not_enough_gold;
 
             Entity newE;
-            bool retn = spawner.TrySpawn(type, out newE);
+            bool retn = spawner.TrySpawn(type, out newE, true);
             if (!retn) {
                 Logging.Fail(this, "spawner.TrySpawn unexpectedly could not spawn type {0}.", type);
                 // Spawning failed after payment, so the gold is given back.

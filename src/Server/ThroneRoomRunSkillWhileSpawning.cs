@@ -1,11 +1,9 @@
 using UnityEngine;
 using Seltalia.Shared;
-using Seltalia.Shared.MVC;
 using SeltaliaAsync;
 using Seltalia.Internal;
 using Seltalia.Internal.Client;
 using Seltalia.Internal.Server;
-using Seltalia.Internal.Client.MVC;
 
 namespace Seltalia.Server {
 /// <summary>

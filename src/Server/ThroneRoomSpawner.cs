@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Seltalia.Shared;
-using Seltalia.Shared.MVC;
 using SeltaliaAsync;
 using Seltalia.Internal;
 using Seltalia.Internal.Client;
 using Seltalia.Internal.Server;
-using Seltalia.Internal.Client.MVC;
 
 namespace Seltalia.Server {
 /// <summary>
@@ -247,7 +245,7 @@ void CancelOneToBeSpawned(int type) {
 			treasureManager.AddOrCreateLootGlobal(cost, new global::Pos());
 			var instance = ThroneRoom.GetInstance(Entity.Owner);
 			if(instance != null)
-				global::RPopup.FloatingNumberAt(instance.dismissHole.CenterInside, cost, FloatingNumber.Gold);
+				RPopup.FloatingNumberAt(instance.dismissHole.CenterInside, cost, FloatingNumber.Gold);
 		}
 		
 		break;

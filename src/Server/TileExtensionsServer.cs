@@ -47,6 +47,15 @@ namespace Seltalia.Server
             }
         }
 
+        /// <summary>
+        /// A random position on the tile, a quarter unit away from its edges.
+        /// </summary>
+        public static Pos GetRandomPoint(this Tile self)
+        {
+            const float half = Tile.SIZE * 0.5f - 0.25f;
+            return self.Center + new Pos(RandomUtil.NextFloat(-half, half), RandomUtil.NextFloat(-half, half));
+        }
+
         public static System.Collections.Generic.IEnumerable<Tile> GetAround(this Entity e, float distance, bool diggedOnly, bool reachableOnly)
         {
             // The digged-only case reuses the unfiltered enumeration and drops undug tiles, so

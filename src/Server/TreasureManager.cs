@@ -1,6 +1,6 @@
 using SeltaliaAsync.Evil;
 using Seltalia.Shared;
-using Seltalia.Shared.Updater;
+using static Seltalia.Shared.Updater;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,7 +8,6 @@ using System.Linq;
 using System;
 
 using Random = UnityEngine.Random;
-using Entry = NOMWorld.Entry;
 
 namespace Seltalia.Server
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using SeltaliaAsync.Evil;
 using Seltalia.Shared;
-using Entry = NOMWorld.Entry;
 
 namespace Seltalia.Server
 {

@@ -1,5 +1,4 @@
 using Seltalia.Shared;
-using Seltalia.Shared.Template;
 using System;
 
 namespace Seltalia.Server

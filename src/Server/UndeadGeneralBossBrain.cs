@@ -47,7 +47,7 @@ namespace Seltalia.Server
         {
             if (path == null || path.Count == 0)
             {
-                Log.Fail(this, "Misconfigured brain, path is empty or null");
+                Logging.Fail(this, "Misconfigured brain, path is empty or null");
                 return BrainDead();
             }
             // currentFightIndex is persisted and wraps in GoToNextIndex. It assumes the path has

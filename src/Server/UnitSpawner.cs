@@ -2,17 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Server;
-using Seltalia.Server.Validation;
 using Seltalia.Shared;
-using Seltalia.Shared.Validation;
 
 namespace Seltalia.Server
 {
 	[EvilRequireComponent ( typeof ( UnitSpawnerProcess ) )]
 	[EvilRequireComponent ( typeof ( Location ) )]
 	[EvilRequireComponent ( typeof ( UnitSpawnerSelection ) )]
-	public class UnitSpawner : IComponent
+	public class UnitSpawner : Logging, IComponent
 	{
+		public Entity Entity { get; private set; }
+
 		[Persist, ExpectedSceneChanged, Description ( "If set, units spawned by this spanwer will get their enemy player set to this, presuming they have a brain component like AttackDungeonHeart or AttackNearestEnemy" )]
 		public OwnerEn EnemyPlayer;
 

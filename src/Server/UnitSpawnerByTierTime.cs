@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Seltalia.CodeBase.AI.FlowField;
 using SeltaliaAsync.Evil;
 using Seltalia.Shared;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Seltalia.CodeBase.Shared.Geometry;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Server;
-using Seltalia.Server.Validation;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Server;
-using Seltalia.Server.Validation;
 using Seltalia.Shared;
-using Seltalia.Shared.Validation;
 
 namespace Seltalia.Server
 {

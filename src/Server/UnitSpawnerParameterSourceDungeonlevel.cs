@@ -1,16 +1,15 @@
 using System.Linq;
 using Seltalia.Server;
-using Seltalia.Server.Validation;
 using Seltalia.Shared;
-using UI;
-using UI.MasteringState;
 
 namespace Seltalia.Server
 {
 	[EvilRequireComponent ( typeof ( UnitSpawnerListByParameter ) ), EvilRequireComponent ( typeof ( UnitSpawner ) )]
 	[Description ( "Use the EnemyPlayer's Dungeonlevel as a parameter source for the UnitSpawnerListByParameter" )]
-	public class UnitSpawnerParameterSourceDungeonlevel : IComponent, IUnitSpawnerListParameterSource
+	public class UnitSpawnerParameterSourceDungeonlevel : Logging, IComponent, IUnitSpawnerListParameterSource
 	{
+		public Entity Entity { get; private set; }
+
 		/// <summary>
 		/// Reads the dungeon level of the EnemyPlayer, not of the spawner's owner.
 		/// </summary>

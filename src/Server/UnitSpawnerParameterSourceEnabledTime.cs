@@ -1,5 +1,4 @@
 using Seltalia.Server;
-using Seltalia.Server.Validation;
 using Seltalia.Shared;
 
 namespace Seltalia.Server
@@ -8,6 +7,8 @@ namespace Seltalia.Server
 	[Description ( "Use the time since this spawner was enabled in seconds as a parameter source for the UnitSpawnerListByParameter" )]
 	public class UnitSpawnerParameterSourceEnabledTime : IComponent, IUnitSpawnerListParameterSource
 	{
+		public Entity Entity { get; private set; }
+
 		/// <summary>
 		/// Counts time active on the required UnitSpawnerConstantInterval, not global time, and
 		/// rounds down to whole seconds.

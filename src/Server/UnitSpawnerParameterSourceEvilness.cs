@@ -1,16 +1,15 @@
 using System.Linq;
 using Seltalia.Server;
-using Seltalia.Server.Validation;
 using Seltalia.Shared;
-using UI;
-using UI.MasteringState;
 
 namespace Seltalia.Server
 {
 	[EvilRequireComponent ( typeof ( UnitSpawnerListByParameter ) ), EvilRequireComponent ( typeof ( UnitSpawner ) )]
 	[Description ( "Use the EnemyPlayer's Evilness as a parameter source for the UnitSpawnerListByParameter" )]
-	public class UnitSpawnerParameterSourceEvilness : IComponent, IUnitSpawnerListParameterSource
+	public class UnitSpawnerParameterSourceEvilness : Logging, IComponent, IUnitSpawnerListParameterSource
 	{
+		public Entity Entity { get; private set; }
+
 		/// <summary>
 		/// Returns 0 when no EvilnessManager exists, so the lowest bracket is chosen.
 		/// </summary>

@@ -1,6 +1,5 @@
 using Seltalia.Server;
 using Seltalia.Server.Scripting;
-using Seltalia.Server.Validation;
 using Seltalia.Shared;
 
 namespace Seltalia.Server
@@ -9,6 +8,8 @@ namespace Seltalia.Server
 	[Description ( "Use a script int variable as a parameter source for UnitSpawnerListByParameter" )]
 	public class UnitSpawnerParameterSourceScript : IComponent, IUnitSpawnerListParameterSource
 	{
+		public Entity Entity { get; private set; }
+
 		[Persist, GlobalScriptVariable ( Type = typeof ( int ) )]
 		string parameterVariable;
 

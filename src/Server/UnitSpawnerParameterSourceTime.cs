@@ -1,5 +1,4 @@
 using Seltalia.Server;
-using Seltalia.Server.Validation;
 using Seltalia.Shared;
 
 namespace Seltalia.Server
@@ -8,6 +7,8 @@ namespace Seltalia.Server
 	[Description ( "Use the global time in seconds as a parameter source for the UnitSpawnerListByParameter" )]
 	public class UnitSpawnerParameterSourceTime : IComponent, IUnitSpawnerListParameterSource
 	{
+		public Entity Entity { get; private set; }
+
 		/// <summary>
 		/// Rounds down, so 59.9 seconds counts as 59 and doesn't yet reach a bracket set at 60.
 		/// </summary>

@@ -12,7 +12,7 @@ namespace Seltalia.Server
     /// </summary>
     [EvilRequireComponent(typeof(UnitSpawner))]
     [Description("Makes the spaws use a random portal that lead from the outside world to the EnemyPlayer's dungeon. Only portals currently connected to the heart will be considered. Will only be used if the spawn's brain will tries to move the unit into the EnemyPlayer's dungeon, e.g. by a AttackDungeonHeart activity")]
-    public class UnitSpawnerPortalRandomOpen : IComponent, IUnitSpawnerModifier, IValidatableObject
+    public class UnitSpawnerPortalRandomOpen : Logging, IComponent, IUnitSpawnerModifier, IValidatableObject
     {
         [ExpectedSceneChanged]
         [Description("List of portals that are never allowed")]

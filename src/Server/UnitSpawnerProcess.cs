@@ -6,7 +6,7 @@ namespace Seltalia.Server
 {
     [EvilRequireComponent(typeof(UnitSpawner))]
     [Once]
-    public abstract class UnitSpawnerProcess : IComponent, IValidatableObject
+    public abstract class UnitSpawnerProcess : Logging, IComponent, IValidatableObject
     {
         public abstract void FinishSpawn(List<Entity> units, Raid raid);
 

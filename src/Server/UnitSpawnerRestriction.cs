@@ -3,7 +3,7 @@ using Seltalia.Shared;
 namespace Seltalia.Server
 {
 		[EvilRequireComponent(typeof(UnitSpawnerConstantInterval))]
-		public abstract class UnitSpawnerRestriction : IComponent
+		public abstract class UnitSpawnerRestriction : Logging, IComponent
 		{
 			public Entity Entity { get; private set; }
 

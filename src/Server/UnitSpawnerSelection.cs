@@ -1,15 +1,14 @@
 using System.Collections.Generic;
 using Seltalia.Server;
-using Seltalia.Server.Validation;
-using Seltalia.Server.Prefabs;
-using Prefabs;
 using Seltalia.Shared;
 
 namespace Seltalia.Server
 {
 	[OnceAttribute, RequireValidOwner ]
-	public abstract class UnitSpawnerSelection : IComponent
+	public abstract class UnitSpawnerSelection : Logging, IComponent
 	{
+		public Entity Entity { get; private set; }
+
 
 		/// <summary>
 		/// May return null or an empty list, and both mean nothing is spawned.

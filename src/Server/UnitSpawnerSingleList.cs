@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Seltalia.Server;
-using Seltalia.Server.Validation;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

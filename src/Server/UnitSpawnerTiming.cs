@@ -4,7 +4,7 @@ namespace Seltalia.Server
 {
     [EvilRequireComponent(typeof(UnitSpawner))]
     [Once]
-    public abstract class UnitSpawnerTiming : IComponent, IValidatableObject
+    public abstract class UnitSpawnerTiming : Logging, IComponent, IValidatableObject
     {
         [PersistAttribute]
         protected bool Enabled;

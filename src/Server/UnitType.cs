@@ -4,7 +4,6 @@ using System.Linq;
 using BitStream = RakNet.BitStream;
 using Seltalia.Server;
 using Seltalia.Shared;
-using I18N = Seltalia.Shared.I18N;
 
 namespace Seltalia.Server
 {

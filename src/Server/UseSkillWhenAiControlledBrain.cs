@@ -32,7 +32,7 @@ namespace Seltalia.Server
                 return Wait(skillCache, skillData, Seltalia.Shared.BrainAbortAction.Abort);
             }
 
-            Log.Warn(this, "Skill {0} not found on {1}", skill, this);
+            Logging.Warn(this, "Skill {0} not found on {1}", skill, this);
             return BrainDead();
         }
 

@@ -1,5 +1,3 @@
-using RakNetUgs;
-using Seltalia.Shared.Protocol;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

@@ -6,7 +6,6 @@ namespace Seltalia.Server
 	using Seltalia.Shared;
 	using BrainInstr = Seltalia.Shared.BrainInstruction;
 	using PersistAttribute = global::PersistAttribute;
-	using PerSceneAttribute = global::PerSceneAttribute;
 
 	/// <summary>
 	/// Top-level worker activity: runs the current job, otherwise falls back to WorkerIdle, and

@@ -7,7 +7,6 @@ namespace Seltalia.Server
 	using Seltalia.Shared;
 	using BrainInstr = Seltalia.Shared.BrainInstruction;
 	using PersistAttribute = global::PersistAttribute;
-	using PerSceneAttribute = global::PerSceneAttribute;
 
 	/// <summary>
 	/// Gathers reserved toolboxes from piles, carries them to the gimmick's tile until the boxes

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Seltalia.Server;
-using Seltalia.Server.Rest;
 using Seltalia.Shared;
-using Seltalia.Shared.Rest;
 using SeltaliaAsync.Evil;
 using UnityEngine;
 

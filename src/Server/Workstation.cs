@@ -2,7 +2,6 @@ using System;
 using Seltalia.Shared;
 using System.Linq;
 using System.Collections.Generic;
-using Seltalia.Server.AI.Actions.Skills;
 
 namespace Seltalia.Server
 {

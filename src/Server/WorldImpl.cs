@@ -8,7 +8,7 @@ using Seltalia.Evil;
 using Seltalia.Internal.Server;
 using Seltalia.Server.Serialization;
 using Seltalia.Shared;
-using Seltalia.Shared.Updater;
+using static Seltalia.Shared.Updater;
 using UnityEngine;
 
 namespace Seltalia.Server

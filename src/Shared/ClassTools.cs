@@ -77,7 +77,7 @@ public static class ClassTools
         }
     }
     #endif
-    public static IEnumerable<MemberInfo> GetAllFields(Type type)
+    public static IEnumerable<MemberInfo> GetAllFields(this Type type)
     {
         while(type != null)
         {
@@ -134,7 +134,7 @@ public static class ClassTools
         return false;
     }
 	
-	public static bool HasGenericParent(Type actualType, Type genericParent)
+	public static bool HasGenericParent(this Type actualType, Type genericParent)
     {
         if (genericParent.IsGenericType)
             genericParent = genericParent.GetGenericTypeDefinition();

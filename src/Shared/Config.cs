@@ -170,7 +170,7 @@ namespace Seltalia.Shared
         public static SceneUpscaleFilter ExperimentalFullscreenFilter;
 
         // ( GFX RESOLUTION )
-        [StringConfigItem("Graphic.Resolution", string.Empty, "Screen resolution")]
+        [StringConfigItem("Graphic.Resolution", "", "Screen resolution")]
         public static string Resolution;
 
         // ( GFX FULLSCREEN && VSYNC && FRAME-RATE )
@@ -410,7 +410,7 @@ namespace Seltalia.Shared
         [StringConfigItem("Input.KeyboardScheme", "wasd", "The XXX in the keybindings-XXX.txt resource that defines the keybindings.")]
         public static string KeyboardScheme = "wasd";
 
-        [StringConfigItem("Gameplay.SuppressDialogTags", string.Empty, "The narrator plays general quips")]
+        [StringConfigItem("Gameplay.SuppressDialogTags", "", "The narrator plays general quips")]
         public static string SuppressDialogTags = string.Empty;
 
         [BoolConfigItem("AutosaveOnQuit", true, "Do an autosave when quit the game")]

@@ -1,4 +1,4 @@
-using Loca = SeltaliaAsync.Loca;
+using Loca = Seltalia.Shared.Loca;
 namespace Seltalia.Shared{
 
 /// <summary>

@@ -5,4 +5,10 @@ namespace Seltalia.Shared {
     public interface IEditorAccess {
         void Edit(IPropertyAccess value, ITokenDump tokens, bool drawLabel);
     }
+
+    /// <summary>
+    /// Custom editor for values of type T; TypeUtilsCaches maps T to the implementing type.
+    /// </summary>
+    public interface IEditorAccess<T> : IEditorAccess {
+    }
 }

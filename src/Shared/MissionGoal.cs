@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Loca;
+using static Seltalia.Shared.Loca;
 
 namespace Seltalia.Shared
 {

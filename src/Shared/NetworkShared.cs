@@ -9,7 +9,7 @@ using Seltalia.Shared.LogSystem;
 
 namespace Seltalia.Shared
 {
-    public abstract class NetworkShared
+    public abstract class NetworkShared : LoggingBase<int>
     {
         /// <summary>
         /// One received RPC: the ID is read eagerly from the first two bytes, the rest on

@@ -39,11 +39,9 @@ namespace Seltalia.Shared
 			}
 		}
 
-		[DllImport("EmbeddedServer")]
-		private static extern void SendToServer(Byte[] data, Int32 len);
+		private static void SendToServer(Byte[] data, Int32 len) { EmbeddedMessageQueue.ToServer.Send(data, len); }
 
-		[DllImport("EmbeddedServer")]
-		private static extern Int32 RecvFromServer(Byte[] buffer, Int32 len);
+		private static Int32 RecvFromServer(Byte[] buffer, Int32 len) { return EmbeddedMessageQueue.ToClient.Recv(buffer, len); }
 
 		public Int64 recvCounter;
 		public Int64 recvBytes;

@@ -60,7 +60,7 @@ namespace Seltalia.Shared
         internal enum UserPackets : byte
         {
             // Server sends this message to clients if something's wrong. User always knows servers IP thanks to Raknet
-            INetworkMessage = DefaultMessageIDTypes.ID_USER_PACKET_ENUM + 0,
+            INetworkMessage = (byte)DefaultMessageIDTypes.ID_USER_PACKET_ENUM + 0,
             ChangeName,
             LauncherId,
             CheckVersion,
@@ -93,7 +93,26 @@ namespace Seltalia.Shared
             QuickgameSomeoneWaitsForPlayers,
 
             GlobalChatSendMessage,
-            GlobalChatRecvMessage
+            GlobalChatRecvMessage,
+
+            // Other names the senders use for the ids above.
+            UserPacket = INetworkMessage,
+            SERVER_SEND_TO_ONE = INetworkMessage,
+            CLIENT_RECV_FROM_ONE = INetworkMessage,
+            SetLauncherId = LauncherId,
+            MASTER_START_QUICKGAME = StartLookingForQuickgame,
+            MASTER_STOP_QUICKGAME = StopLookingForQuickgame,
+            GAMESERVER_READY = QuickgameServerIsReady,
+            MASTER_GET_HOST_OF_SESSIONID = GetHostOfSessionId
+        }
+
+        /// <summary>
+        /// Requests of a game server to the master server.
+        /// </summary>
+        internal enum MasterServerPackets : byte
+        {
+            RequestCreateSessionId = UserPackets.CreateSessionId,
+            QuickgameServerReady = UserPackets.QuickgameServerIsReady
         }
 
         public abstract void SetTimeout(uint timeoutMs);

@@ -385,8 +385,7 @@ namespace Seltalia.Shared
         #endregion
 
         #region singleplayer trigger
-        [DllImport("__Internal")]
-        private extern static int RecvFromClient(Byte[] buffer, int len);
+        private static int RecvFromClient(Byte[] buffer, int len) { return EmbeddedMessageQueue.ToServer.Recv(buffer, len); }
 
         private int FetchSinglePlayerData()
         {

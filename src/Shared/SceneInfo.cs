@@ -325,7 +325,7 @@ namespace Seltalia.Shared
 					Block block;
 					block = Block.Parse (text);
 				
-					Block[] blockInfos = block.FindChildren("SceneInfo");
+					Block[] blockInfos = block.FindChildren("SceneInfo").ToArray();
 					foreach ( var blockInfo in blockInfos )
 					{
 						var info = new SceneInfo(blockInfo, Block.Empty, string.Empty);

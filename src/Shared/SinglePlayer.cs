@@ -13,8 +13,7 @@ namespace Seltalia.Shared
 	{
 		#region external
 
-		[DllImport("__Internal")]
-		static extern void SendToClient(byte[] data, int len);
+		static void SendToClient(byte[] data, int len) { EmbeddedMessageQueue.ToClient.Send(data, len); }
 
 		#endregion
 

@@ -1,5 +1,5 @@
 using System;
-using Loca = SeltaliaAsync.Loca;
+using Loca = Seltalia.Shared.Loca;
 
 namespace Seltalia.Shared {
 	/// <summary>

@@ -53,6 +53,77 @@ namespace Seltalia.Evil.Serializers
       }
     }
 
+    /// <summary>
+    /// Nothing (Invalid) when useOriginal and the content equals the original's. Items that are
+    /// all simple values without spaces are collapsed into one space-separated value, otherwise
+    /// each is a child named "Item"; unsorted collections write their items in a fixed order.
+    /// </summary>
+    public override Block SerializeBlock(ListType obj, ListType original, bool useOriginal, SerializationContext context)
+    {
+      if (useOriginal && original != null && this.IsSameContent(obj, original))
+      {
+        return Block.Invalid;
+      }
+
+      var items = new List<Block>();
+      bool collapse = this.CanCollapse;
+      foreach (ItemType item in obj)
+      {
+        Block itemBlock = Factory<ItemType>.Instance.SerializeBlock(item, default(ItemType), false, context);
+        collapse &= itemBlock.IsSimple && !string.IsNullOrEmpty(itemBlock.Value) && !itemBlock.Value.Contains(" ");
+        items.Add(itemBlock);
+      }
+
+      if (this.Unsorted)
+      {
+        items.Sort(new BlockComparer());
+      }
+
+      if (items.Count == 0)
+      {
+        return Block.Empty;
+      }
+
+      if (collapse)
+      {
+        return Block.Simple(string.Join(" ", items.Select(b => b.Value).ToArray()));
+      }
+
+      Block result = Block.Empty;
+      foreach (Block itemBlock in items)
+      {
+        result = result.Add("Item", itemBlock);
+      }
+      return result;
+    }
+
+    /// <summary>
+    /// The clone is registered before its items are cloned, so items that refer back to the
+    /// collection get the clone.
+    /// </summary>
+    public override void CloneTo(ListType original, ref ListType clone, SerializationContext context)
+    {
+      var items = new List<ItemType>();
+      foreach (ItemType item in original)
+      {
+        items.Add(item);
+      }
+
+      clone = this.CreateInstance(clone, items.Count);
+      if (context != null)
+      {
+        context.RefAwareness.AddCloneReference(original, clone);
+      }
+
+      for (int i = 0; i < items.Count; i++)
+      {
+        ItemType itemClone = default(ItemType);
+        Factory<ItemType>.Instance.CloneTo(items[i], ref itemClone, context);
+        items[i] = itemClone;
+      }
+      this.SetItems(ref clone, items);
+    }
+
     public override void CreateInstanceFromBlock(ref ListType obj, Block block, SerializationContext context)
     {
       if (this.CanCollapse && block.Value != null)

@@ -286,6 +286,7 @@ namespace Seltalia.Internal.Client
 		}
 
 		public int SessionId { get; private set; }
+		public ulong LocalPlayerUniqueID { get { return LocalPlayer.UniqueID; } }
 		
 		SavedClientData GetClientData()
 		{
@@ -506,7 +507,7 @@ namespace Seltalia.Internal.Client
 			}
 		}
 
-		[RPCTarget(SpecialRPC.LobbyOnKicked, defaultTargets: true)]
+		[RPCTarget(SpecialRPC.LobbyOnKicked, receiverRequired: true)]
 		static void OnKicked()
 		{
 			if (Instance.OnGotKicked != null)
@@ -516,7 +517,7 @@ namespace Seltalia.Internal.Client
 			Instance.DisconnectFromGame();
 		}
 
-		[RPCTarget(SpecialRPC.LobbyPlayerColorUsed, defaultTargets: true)]
+		[RPCTarget(SpecialRPC.LobbyPlayerColorUsed, receiverRequired: true)]
 		static void PlayerColorUsed()
 		{
 			if (Instance.OnPlayerColorUsed != null)

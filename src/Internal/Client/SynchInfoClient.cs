@@ -123,9 +123,12 @@ namespace Seltalia.Internal.Client
 		/// null entry for that ID.
 		/// </summary>
 		public static SynchInfoClient CreateSynchInfoClient(ushort synchID, string synchName, string clientTypeName) {
+			return CreateSynchInfoClient(synchID, synchName, TypeUtils.Get(clientTypeName, true));
+		}
+
+		public static SynchInfoClient CreateSynchInfoClient(ushort synchID, string synchName, Type clientType) {
 			SynchInfoClient synchInfo = null;
 
-			Type clientType = TypeUtils.Get(clientTypeName, true);
 			// It was decided that it's not an error to have an ID that does not exist on the client 
 
 			if (clientType != null) { // Allow type be null, the server might have outdated functionality, just ignore it, but keep track of the callbacks

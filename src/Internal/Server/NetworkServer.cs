@@ -1,7 +1,7 @@
 namespace Seltalia.Internal.Server
 {
-    using Seltalia.Shared.NetworkShared;
-    using Seltalia.Shared.RakNetNetwork;
+    using static Seltalia.Shared.NetworkShared;
+    using static Seltalia.Shared.RakNetNetwork;
     using Seltalia.Internal.Shared;
 
     using System.Collections.Generic;

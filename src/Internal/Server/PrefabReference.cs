@@ -4,8 +4,8 @@ namespace Seltalia.Internal.Server
 	using System;
 	using System.Runtime.CompilerServices;
 	
-	[Shared.Hidden]
-	public class PrefabReference : IComponent, IComponentSynch, IComponentPriorized, Shared.IValidatableObject
+	[Seltalia.Shared.Hidden]
+	public class PrefabReference : IComponent, IComponentSynch, IComponentPriorized, Seltalia.Shared.IValidatableObject
 	{
 		/// <summary>
 		/// Not persisted, so it reverts to false after a reload.
@@ -13,7 +13,7 @@ namespace Seltalia.Internal.Server
 		[NonSerialized]
 		public bool OnlyOnceChild;
 		
-		[Shared.Hidden]
+		[Seltalia.Shared.Hidden]
 		[Persist]
 		private int templateIndex = -1;
 		

@@ -121,6 +121,17 @@ namespace Seltalia.Internal.Server
             return list;
         }
         /// <summary>
+        /// Every registered synch prototype; RemotesClient reads the wire types of the ids from
+        /// them.
+        /// </summary>
+        internal static IEnumerable<SynchInfoServer> GetAllSynchInfos()
+        {
+            InitServer();
+            foreach (var list in synchInfoServerTypeMap.Values)
+                foreach (var info in list)
+                    yield return info;
+        }
+        /// <summary>
         /// Fills all three tables. Every ID and name must match what the other side of the
         /// connection uses, since messages carry only the numeric ID. IDs are ushort, 0 to 65535,
         /// and a few are written in hex; the base of a literal does not matter, only its value.

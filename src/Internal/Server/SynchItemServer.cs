@@ -99,9 +99,9 @@ namespace Seltalia.Internal.Server
                 if (typeof(T) == typeof(Entity))
                 {
                     var entity = Value as Entity;
-                    // A null entity passes this check. Only an entity at Lifetimes.Terminal or
-                    // later is flagged.
-                    LoggingBase<Entity>.Assert(entity, entity == null || entity.Lifetime < Lifetimes.Terminal,
+                    // A null entity passes this check. Only an entity at Destroyed, where
+                    // Entity.Valid ends, is flagged.
+                    LoggingBase<Entity>.Assert(entity, entity == null || entity.Lifetime < Entity.LifetimeEn.Destroyed,
                             "Trying to serialize an invalid entity {0} to the client: ", ToString());
                 }
 

@@ -61,7 +61,7 @@ namespace Seltalia.Server.Scripting
 			foreach (var unit in World.CmpList<Unit>())
 			{
 				LoggingBase.Assert(unit.Entity.IsInitialized(unit), "Uninitialized unit.... here? -> call sam");
-				yield return unit.Cmp<T>();
+				yield return unit.Entity.Cmp<T>();
 			}
 		}
 	}

@@ -4,7 +4,6 @@ namespace Seltalia.Server.Scripting
 	using System.Collections;
 	using System.Collections.Generic;
 	using Shared;
-	using Shared.EventManager;
 
 	[ScriptVariableConvertibleFromEntity]
 	public class EntityListVariable : ScriptVariable<List<Entity>>, IValidatableObject

@@ -44,7 +44,7 @@ namespace Seltalia.Server.Scripting
 		{
 			var entity = this.GetValue(container);
 			// Relies on Lifetime ordering, so states before Destroying count as alive.
-			return (entity != null && entity.Lifetime < Lifetime.Destroying) ? entity.Cmp<T>() : default(T);
+			return (entity != null && entity.Lifetime < Entity.LifetimeEn.Dispose) ? entity.Cmp<T>() : default(T);
 		}
 	}
 }

@@ -85,7 +85,7 @@ namespace Seltalia.Server.Scripting {
             base.OnEndCreate(isNewCreated);
             // Only newly created activities are registered, so reloading a saved game does not
             // register the same script twice.
-            if (isNewCreated && this.parent.Priority != ScriptPriority.low) {
+            if (isNewCreated && this.parent.Priority != ScriptContainer.ScriptPriority.None) {
                 World.Cmp<ScriptManager>().AddPriorityScript(this);
             }
         }

@@ -197,7 +197,7 @@ namespace Seltalia.Server.Scripting
             {
                 foreach (var template in this.Entity.Template.Childs)
                 {
-                    var child = this.Entity.BeginCreateChild(template);
+                    var child = this.Entity.BeginCreateChild(template, true);
                     World.EndCreate(child);
                 }
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Server;
-using Seltalia.Server.Validation;
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;
 
@@ -13,6 +12,8 @@ namespace Seltalia.Server.Scripting
 	/// </summary>
 	public class TileMarkerManager : IComponent, IComponentCreationCallback
 	{
+		public Entity Entity { get; private set; }
+
 		[Persist]
 		private Dictionary<Tile, Pair<MarkerHighlightType, EntityTemplate>> highlightedTiles = new Dictionary<Tile, Pair<MarkerHighlightType, EntityTemplate>> ( TileComparer.Default );
 

@@ -3,7 +3,6 @@ using System;
 
 namespace UnityEngine
 {
-	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute
 	{
 	}
@@ -15,7 +14,6 @@ namespace UnityEngine
 
 	public abstract class PropertyAttribute : Attribute
 	{
-		public int order { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
@@ -58,49 +56,9 @@ namespace UnityEngine
 	{
 		public readonly float height;
 
-		public SpaceAttribute()
-		{
-			height = 8f;
-		}
-
 		public SpaceAttribute(float height)
 		{
 			this.height = height;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class MultilineAttribute : PropertyAttribute
-	{
-		public readonly int lines;
-
-		public MultilineAttribute()
-		{
-			lines = 3;
-		}
-
-		public MultilineAttribute(int lines)
-		{
-			this.lines = lines;
-		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-	public sealed class TextAreaAttribute : PropertyAttribute
-	{
-		public readonly int minLines;
-		public readonly int maxLines;
-
-		public TextAreaAttribute()
-		{
-			minLines = 3;
-			maxLines = 3;
-		}
-
-		public TextAreaAttribute(int minLines, int maxLines)
-		{
-			this.minLines = minLines;
-			this.maxLines = maxLines;
 		}
 	}
 
@@ -124,17 +82,10 @@ namespace UnityEngine
 	public sealed class AddComponentMenu : Attribute
 	{
 		public readonly string componentMenu;
-		public readonly int componentOrder;
 
 		public AddComponentMenu(string menuName)
 		{
 			componentMenu = menuName;
-		}
-
-		public AddComponentMenu(string menuName, int order)
-		{
-			componentMenu = menuName;
-			componentOrder = order;
 		}
 	}
 
@@ -142,25 +93,10 @@ namespace UnityEngine
 	public sealed class RequireComponent : Attribute
 	{
 		public Type m_Type0;
-		public Type m_Type1;
-		public Type m_Type2;
 
 		public RequireComponent(Type requiredComponent)
 		{
 			m_Type0 = requiredComponent;
-		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-			m_Type2 = requiredComponent3;
 		}
 	}
 
@@ -168,23 +104,12 @@ namespace UnityEngine
 	public sealed class DisallowMultipleComponent : Attribute
 	{
 	}
-
-	[AttributeUsage(AttributeTargets.Class)]
-	public sealed class SelectionBase : Attribute
-	{
-	}
 }
 
 namespace UnityEngine.Serialization
 {
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
-	public class FormerlySerializedAsAttribute : Attribute
+	// The code names this namespace in using directives but none of its types; this marker keeps the namespace in being.
+	internal static class NamespaceMarker
 	{
-		public string oldName { get; }
-
-		public FormerlySerializedAsAttribute(string oldName)
-		{
-			this.oldName = oldName;
-		}
 	}
 }

@@ -21,6 +21,16 @@ namespace UnityEngine
 		DontRequireReceiver = 1
 	}
 
+	public enum PrimitiveType
+	{
+		Sphere = 0,
+		Capsule = 1,
+		Cylinder = 2,
+		Cube = 3,
+		Plane = 4,
+		Quad = 5
+	}
+
 	public enum Space
 	{
 		World = 0,

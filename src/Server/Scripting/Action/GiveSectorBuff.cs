@@ -20,7 +20,7 @@ namespace Seltalia.Server.Scripting.Action
         public override void Perform(ScriptActivity parent)
         {
             var units = World.CmpList<Unit>(player).ToArray();
-            var actualSector = sector.GetValue(parent).GetSector();
+            var actualSector = RegionSectors.GetSector(sector.GetValue(parent));
             var buffCmp = buff.GetValue(parent).Cmp<Buff>();
             // Units outside the sector, or indoors, lose the buff, so the buffed set always
             // matches the sector on each call. A target is only added when it is not already

@@ -16,7 +16,7 @@ namespace Seltalia.Server.Scripting.Action
         public override void Perform(ScriptActivity parent)
         {
             var sectorValue = sector.GetValue(parent);
-            var actualSector = sectorValue.GetSector();
+            var actualSector = RegionSectors.GetSector(sectorValue);
             if (actualSector != null)
             {
                 // A sector value that resolves to no sector is ignored and produces no error.

@@ -13,7 +13,7 @@ namespace Seltalia.Server.Scripting.Action
         {
             // A disabled script only causes an assert; it is triggered anyway.
             parent.Assert(script.Enabled, "Tried to trigger disabled script {0} from {1}", script, parent.Parent);
-            script.DoTrigger();
+            script.DoTrigger(null);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Seltalia.Server.Scripting.Action
 
             // CmpOrAdd ensures the PuppetAnimation component exists before it becomes the unit's
             // order activity.
-            entity.Puppet.SetOrderActivity(entity.CmpOrAdd<PuppetAnimation>(), info, this.addToQueue, this.blockUserInput);
+            entity.Puppet.SetOrderActivity(entity.CmpOrAdd<PuppetAnimation>(), info, this.addToQueue, this.blockUserInput, true);
         }
     }
 
@@ -76,7 +76,7 @@ namespace Seltalia.Server.Scripting.Action
             {
                 // For an attack the position is unused and passed as zero; the target entity
                 // carries the meaning.
-                entity.Puppet.SetOrder(OrderType.Attack, Pos.Zero, target, this.addToQueue, this.blockUserInput);
+                entity.Puppet.SetOrder(OrderType.Attack, Pos.Zero, target, this.addToQueue, this.blockUserInput, true);
             }
         }
     }
@@ -105,7 +105,7 @@ namespace Seltalia.Server.Scripting.Action
         /// </summary>
         public void Perform(Entity entity, ScriptActivity parent)
         {
-            entity.Puppet.SetOrder(OrderType.Move, this.target.Position, null, this.addToQueue, this.blockUserInput);
+            entity.Puppet.SetOrder(OrderType.Move, this.target.Position, null, this.addToQueue, this.blockUserInput, true);
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace Seltalia.Server.Scripting.Action
             var puppet = entity.Puppet;
             var move = entity.CmpOrAdd<PuppetMove>();
             var data = new Mover.MovementData() { Target = target.location, FormationOffset = offset, FormationSpeedFactor = speedFactor };
-            puppet.SetOrderActivity(move, data, addToQueue, blockUserInput);
+            puppet.SetOrderActivity(move, data, addToQueue, blockUserInput, true);
         }
     }
 #pragma warning restore 1591
@@ -140,7 +140,7 @@ namespace Seltalia.Server.Scripting.Action
         /// <inheritdoc/>
         public void Perform(Entity entity, ScriptActivity parent)
         {
-            entity.Puppet.SetOrder(OrderType.MoveAttack, this.target.Position, null, this.addToQueue, this.blockUserInput);
+            entity.Puppet.SetOrder(OrderType.MoveAttack, this.target.Position, null, this.addToQueue, this.blockUserInput, true);
         }
     }
 

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Seltalia.Shared;
-using Seltalia.Server.Variables;
 using Seltalia.Server;
 using Seltalia.Server.Scripting;
 using SeltaliaAsync.Evil;

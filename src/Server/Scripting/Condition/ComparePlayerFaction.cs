@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Seltalia.Shared;
-using Seltalia.Server.Variables;
 using Seltalia.Server;
 using Seltalia.Server.Scripting;
 using SeltaliaAsync.Evil;

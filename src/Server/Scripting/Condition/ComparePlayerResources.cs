@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Seltalia.Server;
 using Seltalia.Shared;
-using Seltalia.Server.Variables;
 using Seltalia.Server.Scripting;
 using SeltaliaAsync.Evil;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Seltalia.Shared;
-using Seltalia.Server.Variables;
 using Seltalia.Server;
 using Seltalia.Server.Scripting;
 using SeltaliaAsync.Evil;

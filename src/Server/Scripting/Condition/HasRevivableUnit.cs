@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Linq;
 using Seltalia.Shared;
-using Seltalia.Server.Variables;
 using Seltalia.Server;
 using Seltalia.Server.Scripting;
 

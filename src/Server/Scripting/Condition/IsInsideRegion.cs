@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Seltalia.Server;
-using Seltalia.Server.Variables;
 using Seltalia.Server.Scripting;
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using Seltalia.Shared;
-using Seltalia.Server.Variables;
 using Seltalia.Server;
 using Seltalia.Server.Scripting;
 using SeltaliaAsync.Evil;

@@ -1,6 +1,5 @@
 using System.ComponentModel;
 
-using Seltalia.SeltaliaAsync.Logging;
 using Seltalia.Shared;
 
 namespace Seltalia.Server.Scripting.Trigger

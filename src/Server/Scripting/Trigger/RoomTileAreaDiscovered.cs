@@ -1,7 +1,6 @@
 using System;
 using SeltaliaAsync.Evil;
 
-using Seltalia.SeltaliaAsync.Logging;
 using Seltalia.Shared;
 
 namespace Seltalia.Server.Scripting.Trigger

@@ -2,8 +2,15 @@ namespace Seltalia.Server.Scripting.Trigger
 {
     using Seltalia.Shared;
 
-    public abstract class ScriptTrigger : IValidatableObject
+    public abstract class ScriptTrigger : Logging, IValidatableObject
     {
+        /// <summary>
+        /// Logging under the trigger's own name, e.g. Context.Fail(ctx, fmt, args).
+        /// </summary>
+        protected class Context : Logging
+        {
+        }
+
         [Persist]
         [Hidden]
         public IScriptTriggerTarget Parent

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
-using Seltalia.SeltaliaAsync.Logging;
 using Seltalia.Shared;
 
 namespace Seltalia.Server.Scripting.Trigger

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 
 using SeltaliaAsync;
-using Seltalia.SeltaliaAsync.Logging;
 using Seltalia.Server;
 using Seltalia.Shared;
 

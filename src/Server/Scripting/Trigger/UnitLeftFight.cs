@@ -1,6 +1,5 @@
 using System.ComponentModel;
 
-using Seltalia.SeltaliaAsync.Logging;
 using Seltalia.Server;
 using Seltalia.Shared;
 

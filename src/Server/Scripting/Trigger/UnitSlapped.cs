@@ -1,6 +1,5 @@
 using System.ComponentModel;
 
-using Seltalia.SeltaliaAsync;
 using Seltalia.Server;
 using Seltalia.Shared;
 

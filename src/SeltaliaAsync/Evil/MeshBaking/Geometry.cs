@@ -1,0 +1,383 @@
+// Stand-in for the renderer's mesh baking: the thread-safe math and 2D mesh types it bakes with.
+// They hold their values; cutting leaves a mesh as it is.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+[Serializable]
+public struct float3
+{
+	public float x, y, z;
+
+	public float3(float x, float y, float z)
+	{
+		this.x = x;
+		this.y = y;
+		this.z = z;
+	}
+
+	public static float3 operator +(float3 a, float3 b)
+	{
+		return new float3(a.x + b.x, a.y + b.y, a.z + b.z);
+	}
+
+	public static float3 operator -(float3 a, float3 b)
+	{
+		return new float3(a.x - b.x, a.y - b.y, a.z - b.z);
+	}
+
+	public static float3 operator *(float3 a, float f)
+	{
+		return new float3(a.x * f, a.y * f, a.z * f);
+	}
+
+	public Pos ToPos()
+	{
+		return new Pos(x, z);
+	}
+}
+
+[Serializable]
+public struct float4
+{
+	public float x, y, z, w;
+
+	public float4(float x, float y, float z, float w)
+	{
+		this.x = x;
+		this.y = y;
+		this.z = z;
+		this.w = w;
+	}
+
+	public static float4 operator +(float4 a, float4 b)
+	{
+		return new float4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
+	}
+
+	public static float4 operator *(float4 a, float f)
+	{
+		return new float4(a.x * f, a.y * f, a.z * f, a.w * f);
+	}
+}
+
+[Serializable]
+public struct rfBounds
+{
+	public float3 min, max;
+
+	public static readonly rfBounds Nothingness = new rfBounds { min = new float3(float.MaxValue, float.MaxValue, float.MaxValue), max = new float3(float.MinValue, float.MinValue, float.MinValue) };
+	public static readonly rfBounds FarAway = new rfBounds { min = new float3(1e9f, 1e9f, 1e9f), max = new float3(1e9f, 1e9f, 1e9f) };
+}
+
+[Serializable]
+public struct rfBounds2D
+{
+	public Pos min, max;
+}
+
+[Serializable]
+public struct rfCircle
+{
+	public Pos center;
+	public float radius;
+}
+
+[Serializable]
+public struct rfSphere
+{
+	public float3 center;
+	public float radius;
+}
+
+public class rfEdge
+{
+	public float3 start, end;
+}
+
+public struct rfEdge2D
+{
+	public Pos start, end;
+}
+
+public static class UnityToRf
+{
+	public static float3 Convert(Vector3 v)
+	{
+		return new float3(v.x, v.y, v.z);
+	}
+
+	public static Pos Convert(Vector2 v)
+	{
+		return new Pos(v.x, v.y);
+	}
+
+	public static float4 Convert(Vector4 v)
+	{
+		return new float4(v.x, v.y, v.z, v.w);
+	}
+}
+
+public static class RfToUnity
+{
+	public static Vector3 Convert(float3 v)
+	{
+		return new Vector3(v.x, v.y, v.z);
+	}
+}
+
+public static class RfConvertExtensions
+{
+	public static float3 Convert(this Vector3 v)
+	{
+		return UnityToRf.Convert(v);
+	}
+
+	public static Pos Convert(this Vector2 v)
+	{
+		return UnityToRf.Convert(v);
+	}
+
+	public static float4 Convert(this Vector4 v)
+	{
+		return UnityToRf.Convert(v);
+	}
+
+	public static Vector3 Convert(this float3 v)
+	{
+		return RfToUnity.Convert(v);
+	}
+
+	public static Vector4 Convert(this float4 v)
+	{
+		return new Vector4(v.x, v.y, v.z, v.w);
+	}
+
+	public static Vector2 Convert(this Pos v)
+	{
+		return new Vector2(v.X, v.Z);
+	}
+}
+
+public static class Swizzle
+{
+	public static Vector2 XZ(Vector3 v)
+	{
+		return new Vector2(v.x, v.z);
+	}
+
+	public static Vector3 XZY(Vector3 v)
+	{
+		return new Vector3(v.x, v.z, v.y);
+	}
+}
+
+namespace SeltaliaAsync.Evil
+{
+	/// <summary>
+	/// Vertex data carried along a 2D mesh and blended when triangles are split.
+	/// </summary>
+	public interface ILerpData<T>
+	{
+		void AddWeighted(T right, float weight);
+	}
+
+	/// <summary>
+	/// Vertex data read from a mesh vertex.
+	/// </summary>
+	public interface IFetchVertex
+	{
+		void FetchVertex(MeshBaking.AsyncMesh mesh, int index);
+	}
+
+	public struct V2DEmpty : ILerpData<V2DEmpty>, IFetchVertex
+	{
+		public void AddWeighted(V2DEmpty right, float weight)
+		{
+		}
+
+		public void FetchVertex(MeshBaking.AsyncMesh mesh, int index)
+		{
+		}
+	}
+
+	/// <summary>
+	/// A vertex on the ground plane with its cargo.
+	/// </summary>
+	public struct V2D<T> where T : ILerpData<T>
+	{
+		public Pos pos;
+		public T cargo;
+	}
+
+	public struct Triangle<T> where T : ILerpData<T>
+	{
+		public V2D<T> v0, v1, v2;
+
+		public V2D<T> this[int i]
+		{
+			get { return i == 0 ? v0 : i == 1 ? v1 : v2; }
+		}
+
+		public float Area
+		{
+			get { return Math.Abs((v1.pos.X - v0.pos.X) * (v2.pos.Z - v0.pos.Z) - (v2.pos.X - v0.pos.X) * (v1.pos.Z - v0.pos.Z)) * 0.5f; }
+		}
+	}
+
+	/// <summary>
+	/// Triangles on the ground plane (X/Z).
+	/// </summary>
+	public class TriangleMesh2D<T> where T : ILerpData<T>
+	{
+		public List<Triangle<T>> triangles = new List<Triangle<T>>();
+
+		public TriangleMesh2D()
+		{
+		}
+
+		/// <summary>
+		/// The triangles of the mesh's first submesh, flattened onto the ground plane.
+		/// </summary>
+		public TriangleMesh2D(MeshBaking.AsyncMesh mesh)
+		{
+			if (mesh.SubMeshCount == 0) return;
+			for (int i = 0; i + 2 < mesh.GetIndexCount(0); i += 3)
+			{
+				triangles.Add(new Triangle<T>
+				{
+					v0 = Vertex(mesh, mesh.GetIndex(0, i)),
+					v1 = Vertex(mesh, mesh.GetIndex(0, i + 1)),
+					v2 = Vertex(mesh, mesh.GetIndex(0, i + 2)),
+				});
+			}
+		}
+
+		static V2D<T> Vertex(MeshBaking.AsyncMesh mesh, int index)
+		{
+			var p = mesh.GetPosition(index);
+			object cargo = default(T);
+			var fetch = cargo as IFetchVertex;
+			if (fetch != null)
+			{
+				fetch.FetchVertex(mesh, index);
+				cargo = fetch;
+			}
+			return new V2D<T> { pos = new Pos(p.x, p.z), cargo = (T)cargo };
+		}
+
+		public int TriangleCount
+		{
+			get { return triangles.Count; }
+		}
+
+		public float Area
+		{
+			get
+			{
+				float area = 0;
+				foreach (var t in triangles)
+				{
+					area += t.Area;
+				}
+				return area;
+			}
+		}
+
+		public Triangle<T> GetTriangle(int index)
+		{
+			return triangles[index];
+		}
+
+		public void Add(Triangle<T> triangle)
+		{
+			triangles.Add(triangle);
+		}
+
+		/// <summary>
+		/// Finds the triangle holding point; barycentric gets the weights of its corners.
+		/// </summary>
+		public bool IsPointInside(Pos point, out int triangle, out float3 barycentric)
+		{
+			for (int i = 0; i < triangles.Count; i++)
+			{
+				var t = triangles[i];
+				float d = (t.v1.pos.Z - t.v2.pos.Z) * (t.v0.pos.X - t.v2.pos.X) + (t.v2.pos.X - t.v1.pos.X) * (t.v0.pos.Z - t.v2.pos.Z);
+				if (d == 0) continue;
+				float a = ((t.v1.pos.Z - t.v2.pos.Z) * (point.X - t.v2.pos.X) + (t.v2.pos.X - t.v1.pos.X) * (point.Z - t.v2.pos.Z)) / d;
+				float b = ((t.v2.pos.Z - t.v0.pos.Z) * (point.X - t.v2.pos.X) + (t.v0.pos.X - t.v2.pos.X) * (point.Z - t.v2.pos.Z)) / d;
+				float c = 1 - a - b;
+				if (a >= 0 && b >= 0 && c >= 0)
+				{
+					triangle = i;
+					barycentric = new float3(a, b, c);
+					return true;
+				}
+			}
+			triangle = -1;
+			barycentric = new float3();
+			return false;
+		}
+	}
+
+	/// <summary>
+	/// Would cut holes into a 2D mesh; the stand-in cuts nothing and hands the mesh back.
+	/// </summary>
+	public class TriangleCutter2D<T> where T : ILerpData<T>
+	{
+		readonly TriangleMesh2D<T> mesh;
+
+		public TriangleCutter2D(TriangleMesh2D<T> mesh, Matrix4x4 transform)
+		{
+			this.mesh = mesh;
+		}
+
+		public bool CutMesh(TriangleMesh2D<V2DEmpty> cutout, Matrix4x4 transform)
+		{
+			return false;
+		}
+
+		public TriangleMesh2D<T> GetResult()
+		{
+			return mesh;
+		}
+	}
+
+	/// <summary>
+	/// A light of a tile variation, relative to the tile.
+	/// </summary>
+	public struct TilingPointLight
+	{
+		public Pos position;
+		public float range;
+		public float intensity;
+	}
+
+	/// <summary>
+	/// Seeded random numbers that can be used off the main thread.
+	/// </summary>
+	public class RandomMono
+	{
+		System.Random random = new System.Random();
+
+		public void Reinitialize(int seed)
+		{
+			random = new System.Random(seed);
+		}
+
+		public int Next(int max)
+		{
+			return random.Next(max);
+		}
+
+		public int Next(int min, int max)
+		{
+			return random.Next(min, max);
+		}
+
+		public float NextFloat()
+		{
+			return (float)random.NextDouble();
+		}
+	}
+}

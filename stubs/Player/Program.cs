@@ -1,0 +1,45 @@
+// Stand-in for the engine's player: the engine is the game's host and is not rebuilt. It creates the root
+// objects of the boot scene with the game's classes, runs the engine stand-in's frames until Application.Quit,
+// and creates the root objects of each scene the game loads. Scene files are not written: each scene is the
+// list of classes its jobs start from, found by name as the engine finds a scene's scripts.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+static class Program
+{
+	const string BootScene = "FirstScene";
+	const string MainMenuScene = "MainMenu";
+
+	static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>
+	{
+		// AppGlobalsEditor makes AppGlobals exist before FirstScene uses it.
+		{ BootScene, new[] { "Seltalia.Client.AppGlobalsEditor", "FirstScene" } },
+		{ MainMenuScene, new[] { "Seltalia.Client.MainMenu" } },
+	};
+	static readonly string[] MapScene = { "Seltalia.Client.Globals", "Seltalia.Client.GodsCamera", "Seltalia.Client.DungeonInitializer" };
+
+	static int Main(string[] args)
+	{
+		Engine.SceneLoading = CreateRootObjects;
+		// The player loads its first scene as any other: at the end of the first frame.
+		Application.LoadLevel(BootScene);
+		while (!Engine.QuitRequested)
+			Engine.RunFrame();
+		return 0;
+	}
+
+	static void CreateRootObjects(string scene)
+	{
+		string[] classes;
+		if (!Scenes.TryGetValue(scene, out classes))
+			classes = MapScene;
+		Debug.Log("Player: scene " + scene);
+		foreach (string name in classes)
+		{
+			Type type = Type.GetType(name + ", Assembly-CSharp", true);
+			new GameObject(type.Name, type);
+		}
+	}
+}

@@ -1,1 +1,0 @@
-namespace UnityEditor { internal class Placeholder { } }

@@ -1,0 +1,36 @@
+// Stand-in for the Unity engine: QualitySettings and SystemInfo keep what is set on them.
+namespace UnityEngine
+{
+	public enum AnisotropicFiltering
+	{
+		Disable = 0,
+		Enable = 1,
+		ForceEnable = 2
+	}
+
+	public sealed class QualitySettings
+	{
+		static readonly string[] s_Names = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
+		static int s_Level = 5;
+
+		public static string[] names { get { return (string[])s_Names.Clone(); } }
+		public static int vSyncCount { get; set; } = 1;
+		public static int antiAliasing { get; set; }
+		public static AnisotropicFiltering anisotropicFiltering { get; set; } = AnisotropicFiltering.Enable;
+
+		public static void SetQualityLevel(int index)
+		{
+			s_Level = Mathf.Clamp(index, 0, s_Names.Length - 1);
+		}
+
+		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
+		{
+			SetQualityLevel(index);
+		}
+	}
+
+	public sealed class SystemInfo
+	{
+		public static string graphicsDeviceVersion { get { return "Null Device"; } }
+	}
+}

@@ -1,0 +1,34 @@
+// Stand-in for the Unity engine (ScriptableObject): a data object; CreateInstance calls Awake and OnEnable.
+using System;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+	public class ScriptableObject : Object
+	{
+		public ScriptableObject()
+		{
+			Engine.Register(this);
+		}
+
+		public void SetDirty()
+		{
+		}
+
+		public static ScriptableObject CreateInstance(string className)
+		{
+			Type t = Engine.FindType(className);
+			return t == null ? null : CreateInstance(t);
+		}
+
+		public static ScriptableObject CreateInstance(Type type)
+		{
+			return Engine.CreateScriptableObject(type);
+		}
+
+		public static T CreateInstance<T>() where T : ScriptableObject
+		{
+			return (T)Engine.CreateScriptableObject(typeof(T));
+		}
+	}
+}

@@ -1,0 +1,22 @@
+// Stand-in for the Unity engine (NavMeshAgent): an agent keeps whether it is stopped and moves nowhere.
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("UnityEditor")]
+
+namespace UnityEngine
+{
+	public sealed class NavMeshAgent : Behaviour
+	{
+		public bool isStopped { get; private set; }
+
+		public void Stop()
+		{
+			isStopped = true;
+		}
+
+		public void Resume()
+		{
+			isStopped = false;
+		}
+	}
+}
