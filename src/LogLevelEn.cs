@@ -7,5 +7,7 @@ public enum LogLevelEn : byte
 	Info = 1,
 	Warn = 2,
 	Error = 3,
-	Nothing = 4
+	Nothing = 4,
+	/// <summary>Same level as Warn (default of the client setting).</summary>
+	Warn1 = Warn
 }

@@ -12,6 +12,7 @@ using ICSharpCode.SharpZipLib.GZip;
 using Seltalia.Shared;
 using TypeUtils = Seltalia.Shared.TypeUtils;
 using UnityEditor;
+using Logging = Seltalia.Shared.LogSystem.Logging;
 
 public static class Utils
 {

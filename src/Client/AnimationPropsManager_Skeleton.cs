@@ -1,8 +1,6 @@
 using UnityEngine;
 
-using Shared;
 using Engine.Shared;
-using Engine.Client;
 using Seltalia.Shared;
 
 

@@ -1,8 +1,5 @@
-using Seltalia.Client.Network;
 using Seltalia.Client.Rendering;
-using Seltalia.Client.Security;
 using Seltalia.Client.Utils;
-using Seltalia.Client.Utils.Ai;
 using Seltalia.Evil;
 using Seltalia.Evil.Serializers;
 using Seltalia.Internal.Client;

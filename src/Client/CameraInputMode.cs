@@ -4,7 +4,6 @@ using UnityEngine;
 using TeamUtility.IO;
 using Seltalia.Internal.Client;
 using System.IO;
-using Seltalia.Shared.Map;
 
 namespace Seltalia.Client {
 	/// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Biped;
 using Seltalia.Common;
-using Seltalia.CommonExtras;
 using UnityEngine;
 
 namespace Seltalia.Client

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Seltalia;
 using Seltalia.Evil;
-using Seltalia.Values;
 using SeltaliaAsync.Evil;
 using UnityEngine;
 using System.Linq;

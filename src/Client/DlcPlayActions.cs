@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Seltalia.Internal.Client;
 using Seltalia.Shared;
-using Seltalia.Shared.Protocol;
 using UnityEngine;
 
 namespace Seltalia.Client

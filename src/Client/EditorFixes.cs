@@ -1,17 +1,11 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using SPELLS;
 using WorldMap;
-using TerrainData;
 using Seltalia.Data;
-using Seltalia.Data.Assets;
 using Seltalia.Data.Database;
-using Seltalia.Data.Entities;
 using Seltalia.Data.Items;
-using Seltalia.Common.Messaging;
 using Seltalia.Client;
-using BuildingSystem;
 using UnityEditor;
 
 namespace Seltalia.Client {

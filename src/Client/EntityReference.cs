@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Seltalia.Evil;
-using Seltalia.Evil.Types;
 using Seltalia.Internal.Client;
 
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Seltalia.Client.Skills;
 using Seltalia.Evil;
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;

@@ -1,5 +1,4 @@
 using System;
-using Seltalia.Exceptions;
 using SeltaliaAsync.Evil;
 using Seltalia.Shared;
 using UnityEngine;

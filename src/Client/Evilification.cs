@@ -1,5 +1,4 @@
 using Seltalia.Evil;
-using Seltalia.Meta.Affixes;
 using Seltalia.Shared;
 using System;
 using System.Collections.Generic;

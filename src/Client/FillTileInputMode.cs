@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Seltalia.Net.Packet.Shared;
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Seltalia.Shared;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -1,5 +1,4 @@
 using SeltaliaAsync.Evil;
-using Seltalia.Client.Internal;
 using Seltalia.Internal.Client;
 using Seltalia.Shared;
 using UI;

@@ -5,7 +5,6 @@ using UnityEngine;
 using Seltalia.Evil;
 using Seltalia.Evil.Serializers;
 using Seltalia.Shared;
-using Seltalia.Evil.Types;
 
 namespace Seltalia.Client
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Biped.Client;
 using Seltalia.Client;
 using Seltalia.Internal.Client;
 using Seltalia.Shared;

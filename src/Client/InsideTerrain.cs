@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Object = UnityEngine.Object;
 using SeltaliaAsync.Evil;
 using Seltalia.Evil;
-using TerrainUtils;
 using Seltalia.Shared;
 using static Seltalia.Shared.Loca;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Biped;
 using UnityEditor;
 using UnityEngine;
-using Seltalia.Unity3DExtensions;
 
 namespace Seltalia.Client
 {

@@ -2,7 +2,6 @@
 
 using System;
 using System.Security.Cryptography.X509Certificates;
-using Core;
 using PigeonCoopToolkit.Effects.Trails;
 using Seltalia.Shared;
 using Seltalia.Server;

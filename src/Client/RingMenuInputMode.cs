@@ -1,6 +1,5 @@
 using Seltalia.Client;
 using Seltalia.Shared;
-using UI.EvilInput;
 using UnityEngine;
 using Time = UnityEngine.Time;
 

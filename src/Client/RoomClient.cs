@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Seltalia.Shared.RPC;
 using SeltaliaAsync.Evil;
 using UnityEngine;
 using UnityEngine.Events;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using SeltaliaAsync.Evil;
 using SeltaliaAsync.Evil.MeshBaking;
-using Seltalia.Core;
 using Seltalia.Shared;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

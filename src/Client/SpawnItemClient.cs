@@ -1,4 +1,3 @@
-using Common;
 using UnityEngine;
 using Seltalia.Shared;
 using Seltalia.Internal.Client;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Common;
 using Seltalia.Shared;
 
 namespace Seltalia.Client

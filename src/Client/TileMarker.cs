@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Pool;
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Seltalia.Shared.Interface;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using Biped;
-using Common;
 using Seltalia.Shared;
 using UnityEngine;
 

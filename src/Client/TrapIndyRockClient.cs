@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Seltalia.Shared;
-using Common;
 
 namespace Seltalia.Client
 {

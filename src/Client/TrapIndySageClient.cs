@@ -1,7 +1,6 @@
 using UnityEngine;
 using Seltalia.Shared;
 using System;
-using Common;
 
 namespace Seltalia.Client
 {

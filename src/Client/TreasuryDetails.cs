@@ -1,5 +1,4 @@
 using System;
-using Seltalia.Shared.Interface;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Seltalia.Shared.Interface;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Seltalia.Shared.Interface;
 
 namespace Seltalia.Client {
     /// <summary>

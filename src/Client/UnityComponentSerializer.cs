@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using UnityEngine;
 
-using NOMShared;
 
 using Seltalia.Evil;
 using Seltalia.Evil.Serializers;

@@ -4,7 +4,6 @@ using DarkTonic.MasterAudio;
 using SeltaliaAsync.Evil;
 using UnityEngine;
 using Seltalia.Shared;
-using Seltalia.Shared.RPC;
 
 namespace Seltalia.Client
 {

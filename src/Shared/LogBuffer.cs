@@ -28,7 +28,7 @@ namespace Seltalia.Shared {
         private long nextWrite;
         private long nextRead;
 
-        public LogBuffer(string prefix, bool synchMessageFormat, bool deleteOld) {
+        public LogBuffer(string prefix, bool synchMessageFormat = false, bool deleteOld = false) {
             this.allEntries = new LogEntry[RingBufferSize];
 
             // The folder name is shared by every buffer created in this process, so all loggers

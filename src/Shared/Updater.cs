@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Debug = UnityEngine.Debug;
+using Logging = Seltalia.Shared.LogSystem.Logging;
 
 namespace Seltalia.Shared
 {

@@ -345,11 +345,6 @@ namespace UnityEditor
 			object v;
 			return data.TryGetValue(type, out v) ? v : null;
 		}
-
-		public static void SetGenericData(string type, object value)
-		{
-			data[type] = value;
-		}
 	}
 
 	// Without the editor, nothing is a prefab or linked to one.
@@ -598,10 +593,7 @@ namespace UnityEditor
 	{
 		public SerializedObject(Object obj)
 		{
-			targetObject = obj;
 		}
-
-		public Object targetObject { get; private set; }
 
 		public SerializedProperty GetIterator()
 		{

@@ -1,5 +1,4 @@
 using System;
-using NamedExtentions;
 using Seltalia.Client.Networking;
 using Seltalia.Shared;
 using SageInternal;

@@ -10,6 +10,7 @@ namespace Seltalia.Internal.Server
 
     using Seltalia.Shared;
     using Seltalia.Server;
+    using LOG = Seltalia.Server.Logging;
 
     // RakNetServer handles network (master server communication, broadcasting, etc...)
     // NetworkServer handles game logic (RPCs, synchronization, savegames, etc...)

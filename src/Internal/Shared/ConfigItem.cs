@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Seltalia;
 using Seltalia.Shared;
+using Logging = Seltalia.Shared.LogSystem.Logging;
 
 namespace Seltalia.Internal.Shared
 {

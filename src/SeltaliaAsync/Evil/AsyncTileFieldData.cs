@@ -91,6 +91,29 @@ namespace SeltaliaAsync.Evil
 			}
 		}
 
+		public IEnumerable<SubTile> allSub
+		{
+			get
+			{
+				foreach (var tile in all)
+				{
+					for (int i = 0; i < 4; i++)
+					{
+						yield return new SubTile(tile, i);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Distance in tiles from a point (in tiles from the field start) to the nearest field
+		/// edge.
+		/// </summary>
+		public float GetBorderDistance(float x, float z)
+		{
+			return Math.Min(Math.Min(x, z), Math.Min(width - x, height - z));
+		}
+
 		public byte[] GetFlagsReference()
 		{
 			return flags;

@@ -53,6 +53,14 @@ namespace SeltaliaAsync.Evil
 			get { return (Z & 1) == 0 ? -1 : 1; }
 		}
 
+		/// <summary>
+		/// Centre of the quarter in world units.
+		/// </summary>
+		public Pos Center
+		{
+			get { return new Pos((X + 0.5f) * Tile.SIZE * 0.5f, (Z + 0.5f) * Tile.SIZE * 0.5f); }
+		}
+
 		public SubTile GetDelta(int dx, int dz)
 		{
 			var s = this;

@@ -49,6 +49,26 @@ namespace SeltaliaAsync.Evil
 			get { return new Tile(X - 1, Z); }
 		}
 
+		public Tile NorthEast
+		{
+			get { return new Tile(X + 1, Z + 1); }
+		}
+
+		public Tile NorthWest
+		{
+			get { return new Tile(X - 1, Z + 1); }
+		}
+
+		public Tile SouthEast
+		{
+			get { return new Tile(X + 1, Z - 1); }
+		}
+
+		public Tile SouthWest
+		{
+			get { return new Tile(X - 1, Z - 1); }
+		}
+
 		public Tile Delta(int dx, int dz)
 		{
 			return new Tile(X + dx, Z + dz);
@@ -62,9 +82,9 @@ namespace SeltaliaAsync.Evil
 			get { return (X & 0xffff) | (Z << 16); }
 		}
 
-		public int Compressed
+		public static int Compressed(int x, int z)
 		{
-			get { return compressed; }
+			return new Tile(x, z).compressed;
 		}
 
 		public static Tile Uncompress(int value)
@@ -73,11 +93,6 @@ namespace SeltaliaAsync.Evil
 		}
 
 		public bool IsValid(AsyncTileFieldData field)
-		{
-			return field != null && field.IsInTileField(this);
-		}
-
-		public bool IsValid(TileFieldAccess field)
 		{
 			return field != null && field.IsInTileField(this);
 		}
@@ -95,16 +110,28 @@ namespace SeltaliaAsync.Evil
 			return list;
 		}
 
+		public SmallTileList FourNeighboursAndSelf(AsyncTileFieldData field)
+		{
+			var list = new SmallTileList();
+			list.AddIfValid(this, field);
+			var n = FourNeighbours(field);
+			for (int i = 0; i < n.Length; i++)
+			{
+				list.Add(n[i]);
+			}
+			return list;
+		}
+
 		/// <summary>
 		/// The side neighbours first, then the diagonals, each only when inside the field.
 		/// </summary>
 		public SmallTileList EightNeighbours(AsyncTileFieldData field)
 		{
 			var list = FourNeighbours(field);
-			list.AddIfValid(new Tile(X + 1, Z + 1), field);
-			list.AddIfValid(new Tile(X - 1, Z + 1), field);
-			list.AddIfValid(new Tile(X + 1, Z - 1), field);
-			list.AddIfValid(new Tile(X - 1, Z - 1), field);
+			list.AddIfValid(NorthEast, field);
+			list.AddIfValid(NorthWest, field);
+			list.AddIfValid(SouthEast, field);
+			list.AddIfValid(SouthWest, field);
 			return list;
 		}
 
@@ -163,6 +190,11 @@ namespace SeltaliaAsync.Evil
 		public override string ToString()
 		{
 			return "(" + X + ", " + Z + ")";
+		}
+
+		public string GetName()
+		{
+			return ToString();
 		}
 	}
 

@@ -31,20 +31,6 @@ namespace SeltaliaAsync.Evil
 			get { return _data.all; }
 		}
 
-		public IEnumerable<SubTile> allSub
-		{
-			get
-			{
-				foreach (var tile in _data.all)
-				{
-					for (int i = 0; i < 4; i++)
-					{
-						yield return new SubTile(tile, i);
-					}
-				}
-			}
-		}
-
 		public bool IsInTileField(Tile tile)
 		{
 			return _data.IsInTileField(tile);

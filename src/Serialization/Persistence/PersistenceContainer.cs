@@ -1,4 +1,5 @@
 using System.IO;
+using Logging = Seltalia.Shared.LogSystem.Logging;
 
 namespace Seltalia.Serialization.Persistence
 {

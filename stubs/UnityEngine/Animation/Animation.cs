@@ -34,8 +34,6 @@ namespace UnityEngine
 
 		public float length { get; set; }
 
-		public float frameRate { get; set; } = 60f;
-
 		public WrapMode wrapMode { get; set; }
 
 		public bool legacy { get; set; }
@@ -48,11 +46,6 @@ namespace UnityEngine
 				clipEvents.Clear();
 				clipEvents.AddRange(value);
 			}
-		}
-
-		public void AddEvent(AnimationEvent evt)
-		{
-			clipEvents.Add(evt);
 		}
 
 		public void SampleAnimation(GameObject go, float time)
@@ -69,8 +62,6 @@ namespace UnityEngine
 		public string stringParameter { get; set; }
 
 		public float floatParameter { get; set; }
-
-		public int intParameter { get; set; }
 
 		public Object objectReferenceParameter { get; set; }
 
@@ -104,8 +95,6 @@ namespace UnityEngine
 
 		public WrapMode wrapMode { get; set; }
 
-		public AnimationBlendMode blendMode { get; set; }
-
 		public float length
 		{
 			get { return clip != null ? clip.length : 0f; }
@@ -126,12 +115,6 @@ namespace UnityEngine
 		{
 			mixing.Add(mix);
 		}
-	}
-
-	public enum AnimationBlendMode
-	{
-		Blend = 0,
-		Additive = 1
 	}
 
 	// Keeps its clips as states; playing marks a state as running, but time never moves it on.
@@ -157,26 +140,10 @@ namespace UnityEngine
 			get { return states.Find(s => s.name == name); }
 		}
 
-		public int GetClipCount()
-		{
-			return states.Count;
-		}
-
 		public void AddClip(AnimationClip clip, string newName)
 		{
-			RemoveClip(newName);
+			states.RemoveAll(s => s.name == newName);
 			states.Add(new AnimationState(clip, newName));
-		}
-
-		public void RemoveClip(string clipName)
-		{
-			states.RemoveAll(s => s.name == clipName);
-		}
-
-		public AnimationClip GetClip(string name)
-		{
-			AnimationState state = this[name];
-			return state != null ? state.clip : null;
 		}
 
 		public bool IsPlaying(string name)
@@ -265,7 +232,6 @@ namespace UnityEngine
 
 	public class RuntimeAnimatorController : Object
 	{
-		public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
 	}
 
 	public class Avatar : Object
@@ -274,13 +240,11 @@ namespace UnityEngine
 
 	public struct AnimatorStateInfo
 	{
-		public int fullPathHash { get; internal set; }
-
-		public int shortNameHash { get; internal set; }
+		internal int hash;
 
 		public int nameHash
 		{
-			get { return fullPathHash; }
+			get { return hash; }
 		}
 
 		public float normalizedTime { get; internal set; }
@@ -288,12 +252,6 @@ namespace UnityEngine
 		public float length { get; internal set; }
 
 		public bool loop { get; internal set; }
-
-		public bool IsName(string name)
-		{
-			int hash = Animator.StringToHash(name);
-			return hash == fullPathHash || hash == shortNameHash;
-		}
 	}
 
 	// Keeps its parameters and the state last asked for; nothing is played.
@@ -340,16 +298,12 @@ namespace UnityEngine
 		public float GetFloat(int id) => floats.TryGetValue(id, out float v) ? v : 0f;
 		public void SetInteger(string name, int value) => ints[StringToHash(name)] = value;
 		public void SetInteger(int id, int value) => ints[id] = value;
-		public int GetInteger(string name) => GetInteger(StringToHash(name));
-		public int GetInteger(int id) => ints.TryGetValue(id, out int v) ? v : 0;
 		public void SetBool(string name, bool value) => bools[StringToHash(name)] = value;
 		public void SetBool(int id, bool value) => bools[id] = value;
 		public bool GetBool(string name) => GetBool(StringToHash(name));
 		public bool GetBool(int id) => bools.TryGetValue(id, out bool v) && v;
 		public void SetTrigger(string name) => bools[StringToHash(name)] = true;
 		public void SetTrigger(int id) => bools[id] = true;
-		public void ResetTrigger(string name) => bools[StringToHash(name)] = false;
-		public void ResetTrigger(int id) => bools[id] = false;
 
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
@@ -370,7 +324,7 @@ namespace UnityEngine
 		{
 			int hash;
 			stateHashes.TryGetValue(layerIndex, out hash);
-			return new AnimatorStateInfo { fullPathHash = hash, shortNameHash = hash };
+			return new AnimatorStateInfo { hash = hash };
 		}
 	}
 }

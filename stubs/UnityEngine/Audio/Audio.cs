@@ -9,8 +9,6 @@ namespace UnityEngine
 		public int samples { get; set; }
 
 		public int channels { get; set; } = 1;
-
-		public int frequency { get; set; } = 44100;
 	}
 
 	public sealed class AudioSource : Behaviour
@@ -23,13 +21,9 @@ namespace UnityEngine
 
 		public bool loop { get; set; }
 
-		public bool mute { get; set; }
-
 		public float time { get; set; }
 
 		public float dopplerLevel { get; set; } = 1f;
-
-		public float spatialBlend { get; set; }
 
 		public bool isPlaying { get; private set; }
 
@@ -52,10 +46,6 @@ namespace UnityEngine
 		public void UnPause()
 		{
 			isPlaying = clip != null;
-		}
-
-		public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-		{
 		}
 
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f)

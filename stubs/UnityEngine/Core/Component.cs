@@ -166,6 +166,11 @@ namespace UnityEngine
 			m_GameObject.SendMessage(methodName, value, options);
 		}
 
+		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+		{
+			m_GameObject.SendMessageUpwards(methodName, value, options);
+		}
+
 		public void BroadcastMessage(string methodName)
 		{
 			m_GameObject.BroadcastMessage(methodName);

@@ -15,11 +15,12 @@ namespace UnityEngine
 
 	public sealed class Debug
 	{
-
 		static void Write(LogType type, string message, string stackTrace)
 		{
 			if (type == LogType.Log)
 				Console.Out.WriteLine(message);
+			else if (type == LogType.Exception)
+				Console.Error.WriteLine(type + ": " + message + Environment.NewLine + stackTrace);
 			else
 				Console.Error.WriteLine(type + ": " + message);
 			Application.CallLogCallbacks(message, stackTrace, type);

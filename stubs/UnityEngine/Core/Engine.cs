@@ -85,11 +85,6 @@ namespace UnityEngine.StandIn
 			return found;
 		}
 
-		internal static bool HasMethod(Object target, string name)
-		{
-			return FindMethod(target.GetType(), name, false) != null;
-		}
-
 		// Calls a message on one object; returns whether it had the method. Exceptions are logged, as the engine does.
 		internal static bool Call(Object target, string name, object arg, bool hasArg, out object result)
 		{
@@ -148,6 +143,24 @@ namespace UnityEngine.StandIn
 				Debug.LogError("SendMessage " + methodName + " has no receiver!", go);
 		}
 
+		internal static void SendMessageUpwards(GameObject go, string methodName, object value, SendMessageOptions options)
+		{
+			bool received = false;
+			for (Transform t = go.m_Transform; t != null; t = t.m_Parent)
+			{
+				if (!t.gameObject.activeInHierarchy)
+					continue;
+				foreach (Component c in t.gameObject.m_Components.ToArray())
+				{
+					object result;
+					if (c is MonoBehaviour && !c.m_Destroyed && Call(c, methodName, value, true, out result))
+						received = true;
+				}
+			}
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + methodName + " has no receiver!", go);
+		}
+
 		internal static void BroadcastMessage(GameObject go, string methodName, object value, bool hasValue, SendMessageOptions options)
 		{
 			bool received = false;
@@ -172,32 +185,6 @@ namespace UnityEngine.StandIn
 				if (t.Name == name || t.FullName == name)
 					return true;
 			return false;
-		}
-
-		internal static Type FindType(string name)
-		{
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type t = a.GetType(name, false);
-				if (t != null)
-					return t;
-			}
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type[] types;
-				try
-				{
-					types = a.GetTypes();
-				}
-				catch (ReflectionTypeLoadException e)
-				{
-					types = e.Types;
-				}
-				foreach (Type t in types)
-					if (t != null && t.Name == name)
-						return t;
-			}
-			return null;
 		}
 
 		internal static void CollectComponents(GameObject go, Type type, List<Component> list)
@@ -505,6 +492,8 @@ namespace UnityEngine.StandIn
 				else
 				{
 					copy = original.CloneRaw();
+					map[original] = copy;
+					CopyFields(original, copy, map);
 				}
 				copy.name = original.name + "(Clone)";
 				copy.hideFlags = original.hideFlags;
@@ -621,19 +610,59 @@ namespace UnityEngine.StandIn
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (engine)
-					{
-						object v = f.GetValue(src);
-						Object o = v as Object;
-						Object mapped;
-						if (o != null && map.TryGetValue(o, out mapped))
-							v = mapped;
-						f.SetValue(dst, v);
-					}
+						f.SetValue(dst, CloneEngineValue(f.GetValue(src), map, depth));
 					else if (IsSerializedField(f))
 						f.SetValue(dst, CloneValue(f.GetValue(src), f.FieldType, map, depth));
 				}
 			}
 			AfterDeserialize(dst);
+		}
+
+		// An engine stand-in's own field: references into the copied tree point at the copies, collections and the
+		// engine's classes are copied, listeners (delegates) are not, as the engine keeps only serialized state.
+		static object CloneEngineValue(object value, Dictionary<Object, Object> map, int depth)
+		{
+			if (value == null || value is Delegate)
+				return null;
+			Object o = value as Object;
+			if ((object)o != null)
+			{
+				Object mapped;
+				return map.TryGetValue(o, out mapped) ? mapped : o;
+			}
+			Type t = value.GetType();
+			if (t.IsValueType || value is string || depth > 7)
+				return value;
+			Array a = value as Array;
+			if (a != null)
+			{
+				Array copy = (Array)a.Clone();
+				if (a.Rank == 1 && !t.GetElementType().IsValueType)
+					for (int i = 0; i < copy.Length; i++)
+						copy.SetValue(CloneEngineValue(a.GetValue(i), map, depth + 1), i);
+				return copy;
+			}
+			if (t.IsGenericType && t.Namespace == "System.Collections.Generic" && (value is IList || value is IDictionary))
+			{
+				object copy = Activator.CreateInstance(t);
+				if (value is IList)
+				{
+					foreach (object e in (IList)value)
+						if (!(e is Delegate))
+							((IList)copy).Add(CloneEngineValue(e, map, depth + 1));
+				}
+				else
+				{
+					foreach (DictionaryEntry e in (IDictionary)value)
+						((IDictionary)copy)[e.Key] = CloneEngineValue(e.Value, map, depth + 1);
+				}
+				return copy;
+			}
+			if (t.Assembly != typeof(Object).Assembly)
+				return value;
+			object result = FormatterServices.GetUninitializedObject(t);
+			CopyFields(value, result, t, map, depth + 1);
+			return result;
 		}
 
 		static bool IsSerializedField(FieldInfo f)
@@ -791,7 +820,7 @@ namespace UnityEngine.StandIn
 		static void Forget(MonoBehaviour mb)
 		{
 			StopCoroutines(mb, co => true);
-			s_Invokes.RemoveAll(i => i.Target == mb);
+			s_Invokes.RemoveAll(i => i.Target == (object)mb);
 		}
 
 		internal static void DontDestroyOnLoad(Object target)
@@ -999,7 +1028,7 @@ namespace UnityEngine.StandIn
 		public static void RunFrame()
 		{
 			float real = RealTime;
-			float unscaled = FixedFrameTime > 0f ? FixedFrameTime : real - s_LastRealTime;
+			float unscaled = FixedFrameTime > 0f ? FixedFrameTime : Time.frameCount == 0 ? Time.fixedDeltaTime : real - s_LastRealTime;
 			s_LastRealTime = real;
 			Time.Advance(unscaled);
 
@@ -1024,14 +1053,10 @@ namespace UnityEngine.StandIn
 					Message(mb, "LateUpdate");
 			StepCoroutines(true);
 
-			foreach (KeyValuePair<Object, float> d in s_PendingDestroys.ToArray())
-			{
-				if (d.Value <= Time.time)
-				{
-					s_PendingDestroys.Remove(d);
-					DestroyNow(d.Key);
-				}
-			}
+			List<KeyValuePair<Object, float>> due = s_PendingDestroys.FindAll(d => d.Value <= Time.time);
+			s_PendingDestroys.RemoveAll(d => d.Value <= Time.time);
+			foreach (KeyValuePair<Object, float> d in due)
+				DestroyNow(d.Key);
 			if (s_PendingLevel != null)
 				LoadPendingLevel();
 			if (QuitRequested)

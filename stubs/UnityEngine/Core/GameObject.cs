@@ -207,6 +207,11 @@ namespace UnityEngine
 			Engine.SendMessage(this, methodName, value, true, options);
 		}
 
+		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+		{
+			Engine.SendMessageUpwards(this, methodName, value, options);
+		}
+
 		public void BroadcastMessage(string methodName)
 		{
 			Engine.BroadcastMessage(this, methodName, null, false, SendMessageOptions.RequireReceiver);

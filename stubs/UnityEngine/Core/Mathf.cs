@@ -17,7 +17,6 @@ namespace UnityEngine
 		public static float Tan(float f) { return (float)Math.Tan(f); }
 		public static float Asin(float f) { return (float)Math.Asin(f); }
 		public static float Acos(float f) { return (float)Math.Acos(f); }
-		public static float Atan(float f) { return (float)Math.Atan(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Abs(float f) { return Math.Abs(f); }
@@ -142,6 +141,5 @@ namespace UnityEngine
 		}
 
 		public static float GammaToLinearSpace(float value) { return Pow(value, 2.2f); }
-		public static float LinearToGammaSpace(float value) { return Pow(value, 1f / 2.2f); }
 	}
 }

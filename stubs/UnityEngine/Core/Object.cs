@@ -123,6 +123,11 @@ namespace UnityEngine
 			Engine.DestroyNow(obj);
 		}
 
+		public static void DestroyObject(Object obj)
+		{
+			Engine.Destroy(obj, 0f);
+		}
+
 		public static void DontDestroyOnLoad(Object target)
 		{
 			Engine.DontDestroyOnLoad(target);

@@ -193,7 +193,7 @@ namespace UnityEngine
 		public void Normalize() { this = Normalize(this); }
 		public Quaternion normalized { get { return Normalize(this); } }
 
-		public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
+		static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
 		{
 			float cos = Dot(a, b);
 			if (cos < 0f)
@@ -219,7 +219,7 @@ namespace UnityEngine
 
 		public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
 
-		public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
+		static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
 		{
 			if (Dot(a, b) < 0f)
 				b = new Quaternion(-b.x, -b.y, -b.z, -b.w);

@@ -11,16 +11,6 @@ namespace UnityEngine
 			Engine.Register(this);
 		}
 
-		public void SetDirty()
-		{
-		}
-
-		public static ScriptableObject CreateInstance(string className)
-		{
-			Type t = Engine.FindType(className);
-			return t == null ? null : CreateInstance(t);
-		}
-
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			return Engine.CreateScriptableObject(type);

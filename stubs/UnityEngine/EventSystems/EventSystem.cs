@@ -44,47 +44,17 @@ namespace UnityEngine.EventSystems
 		void OnScroll(PointerEventData eventData);
 	}
 
-	public interface ISelectHandler : IEventSystemHandler
-	{
-		void OnSelect(BaseEventData eventData);
-	}
-
-	public interface IDeselectHandler : IEventSystemHandler
-	{
-		void OnDeselect(BaseEventData eventData);
-	}
-
 	public class BaseEventData
 	{
-		readonly EventSystem eventSystem;
-
 		public BaseEventData(EventSystem eventSystem)
 		{
-			this.eventSystem = eventSystem;
 		}
 
 		public bool used { get; private set; }
 
-		public GameObject selectedObject
-		{
-			get { return eventSystem != null ? eventSystem.currentSelectedGameObject : null; }
-			set
-			{
-				if (eventSystem != null)
-				{
-					eventSystem.SetSelectedGameObject(value, this);
-				}
-			}
-		}
-
 		public void Use()
 		{
 			used = true;
-		}
-
-		public void Reset()
-		{
-			used = false;
 		}
 	}
 
@@ -107,34 +77,18 @@ namespace UnityEngine.EventSystems
 
 		public Vector2 delta { get; set; }
 
-		public Vector2 pressPosition { get; set; }
-
 		public Vector2 scrollDelta { get; set; }
 
 		public int clickCount { get; set; }
 
 		public float clickTime { get; set; }
 
-		public int pointerId { get; set; }
-
 		public bool dragging { get; set; }
-
-		public GameObject pointerEnter { get; set; }
-
-		public GameObject pointerPress { get; set; }
 	}
 
 	public class UIBehaviour : MonoBehaviour
 	{
-		protected virtual void Awake()
-		{
-		}
-
 		protected virtual void OnEnable()
-		{
-		}
-
-		protected virtual void Start()
 		{
 		}
 
@@ -142,18 +96,9 @@ namespace UnityEngine.EventSystems
 		{
 		}
 
-		protected virtual void OnDestroy()
-		{
-		}
-
 		public virtual bool IsActive()
 		{
 			return isActiveAndEnabled;
-		}
-
-		public bool IsDestroyed()
-		{
-			return this == null;
 		}
 	}
 
@@ -168,13 +113,6 @@ namespace UnityEngine.EventSystems
 			set { currentSystem = value; }
 		}
 
-		public GameObject currentSelectedGameObject
-		{
-			get { return selected; }
-		}
-
-		public bool sendNavigationEvents { get; set; } = true;
-
 		// No pointer exists, so it is never over a user interface object.
 		public bool IsPointerOverGameObject()
 		{
@@ -188,18 +126,7 @@ namespace UnityEngine.EventSystems
 
 		public void SetSelectedGameObject(GameObject selected)
 		{
-			SetSelectedGameObject(selected, new BaseEventData(this));
-		}
-
-		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
-		{
-			if (selected == this.selected)
-			{
-				return;
-			}
-			ExecuteEvents.Execute(this.selected, pointer, ExecuteEvents.deselectHandler);
 			this.selected = selected;
-			ExecuteEvents.Execute(selected, pointer, ExecuteEvents.selectHandler);
 		}
 
 		protected override void OnEnable()
@@ -228,10 +155,6 @@ namespace UnityEngine.EventSystems
 		public static readonly EventFunction<IPointerDownHandler> pointerDownHandler = (h, e) => h.OnPointerDown((PointerEventData)e);
 		public static readonly EventFunction<IPointerUpHandler> pointerUpHandler = (h, e) => h.OnPointerUp((PointerEventData)e);
 		public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, e) => h.OnPointerClick((PointerEventData)e);
-		public static readonly EventFunction<IDragHandler> dragHandler = (h, e) => h.OnDrag((PointerEventData)e);
-		public static readonly EventFunction<IScrollHandler> scrollHandler = (h, e) => h.OnScroll((PointerEventData)e);
-		public static readonly EventFunction<ISelectHandler> selectHandler = (h, e) => h.OnSelect(e);
-		public static readonly EventFunction<IDeselectHandler> deselectHandler = (h, e) => h.OnDeselect(e);
 
 		// Calls the handler on every active and enabled component of the target that implements T;
 		// true when there was at least one.

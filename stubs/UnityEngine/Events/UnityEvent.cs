@@ -26,11 +26,6 @@ namespace UnityEngine.Events
 			return persistent[index].Target as Object;
 		}
 
-		public string GetPersistentMethodName(int index)
-		{
-			return persistent[index].Method.Name;
-		}
-
 		public void RemoveAllListeners()
 		{
 			runtime.Clear();

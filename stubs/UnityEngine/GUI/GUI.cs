@@ -18,14 +18,6 @@ namespace UnityEngine
 		LowerRight = 8
 	}
 
-	public enum FontStyle
-	{
-		Normal = 0,
-		Bold = 1,
-		Italic = 2,
-		BoldAndItalic = 3
-	}
-
 	public enum EventType
 	{
 		MouseDown = 0,
@@ -123,13 +115,7 @@ namespace UnityEngine
 
 		public int fontSize { get; set; }
 
-		public FontStyle fontStyle { get; set; }
-
 		public TextAnchor alignment { get; set; }
-
-		public bool wordWrap { get; set; }
-
-		public bool richText { get; set; } = true;
 
 		// Nothing is laid out; a line of text counts as 16 units high and 8 per character wide.
 		public Vector2 CalcSize(GUIContent content)
@@ -140,8 +126,7 @@ namespace UnityEngine
 
 		public float CalcHeight(GUIContent content, float width)
 		{
-			Vector2 oneLine = CalcSize(content);
-			return wordWrap && width > 0f ? Mathf.Max(1f, (float)System.Math.Ceiling(oneLine.x / width)) * oneLine.y : oneLine.y;
+			return CalcSize(content).y;
 		}
 	}
 
@@ -224,8 +209,6 @@ namespace UnityEngine
 		static readonly Dictionary<KeyValuePair<Type, int>, object> stateObjects = new Dictionary<KeyValuePair<Type, int>, object>();
 
 		public static int keyboardControl { get; set; }
-
-		public static int hotControl { get; set; }
 
 		// The system clipboard is not reached; the buffer lives as long as the program.
 		public static string systemCopyBuffer { get; set; } = "";

@@ -7,7 +7,7 @@ namespace UnityEngine
 {
 	public sealed class NavMeshAgent : Behaviour
 	{
-		public bool isStopped { get; private set; }
+		bool isStopped;
 
 		public void Stop()
 		{

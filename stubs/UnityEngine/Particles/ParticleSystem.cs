@@ -2,48 +2,23 @@
 // settings and play state and emits no particles.
 namespace UnityEngine
 {
-	public enum ParticleSystemSimulationSpace
-	{
-		Local = 0,
-		World = 1
-	}
-
 	public sealed class ParticleSystem : Component
 	{
 		public bool isPlaying { get; private set; }
 
-		public bool isPaused { get; private set; }
-
-		public bool isStopped
-		{
-			get { return !isPlaying && !isPaused; }
-		}
+		bool isPaused;
 
 		public bool loop { get; set; } = true;
-
-		public bool playOnAwake { get; set; } = true;
 
 		public float duration { get; set; } = 5f;
 
 		public float time { get; set; }
 
-		public float playbackSpeed { get; set; } = 1f;
-
-		public float startDelay { get; set; }
-
-		public float startLifetime { get; set; } = 5f;
-
-		public float startSpeed { get; set; } = 5f;
-
 		public float startSize { get; set; } = 1f;
 
 		public Color startColor { get; set; } = Color.white;
 
-		public float emissionRate { get; set; } = 10f;
-
 		public bool enableEmission { get; set; } = true;
-
-		public ParticleSystemSimulationSpace simulationSpace { get; set; }
 
 		// No particle is ever emitted.
 		public int particleCount

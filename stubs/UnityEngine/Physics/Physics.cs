@@ -12,13 +12,6 @@ namespace UnityEngine
 		VelocityChange = 2
 	}
 
-	public enum QueryTriggerInteraction
-	{
-		UseGlobal = 0,
-		Ignore = 1,
-		Collide = 2
-	}
-
 	public enum ConfigurableJointMotion
 	{
 		Locked = 0,
@@ -48,11 +41,6 @@ namespace UnityEngine
 		{
 			get { return collider != null ? collider.transform : null; }
 		}
-
-		public Rigidbody rigidbody
-		{
-			get { return collider != null ? collider.attachedRigidbody : null; }
-		}
 	}
 
 	public class Collision
@@ -68,15 +56,11 @@ namespace UnityEngine
 		{
 			get { return collider != null ? collider.transform : null; }
 		}
-
-		public Vector3 relativeVelocity { get; internal set; }
 	}
 
 	public class Physics
 	{
 		static readonly HashSet<long> ignoredLayers = new HashSet<long>();
-
-		public const int DefaultRaycastLayers = -5;
 
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
@@ -86,29 +70,29 @@ namespace UnityEngine
 			return false;
 		}
 
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask = DefaultRaycastLayers)
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask = -5)
 		{
 			hitInfo = new RaycastHit();
 			return false;
 		}
 
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask = DefaultRaycastLayers)
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask = -5)
 		{
 			hitInfo = new RaycastHit();
 			return false;
 		}
 
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask = DefaultRaycastLayers)
+		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask = -5)
 		{
 			return new RaycastHit[0];
 		}
 
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask = DefaultRaycastLayers)
+		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask = -5)
 		{
 			return new RaycastHit[0];
 		}
 
-		public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers)
+		public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = -5)
 		{
 			return false;
 		}
@@ -128,11 +112,6 @@ namespace UnityEngine
 			{
 				ignoredLayers.Remove(key);
 			}
-		}
-
-		public static bool GetIgnoreLayerCollision(int layer1, int layer2)
-		{
-			return ignoredLayers.Contains((long)Mathf.Min(layer1, layer2) << 32 | (uint)Mathf.Max(layer1, layer2));
 		}
 	}
 
@@ -180,13 +159,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-
-		public bool isTrigger { get; set; }
-
-		public Rigidbody attachedRigidbody
-		{
-			get { return GetComponentInParent<Rigidbody>(); }
-		}
 
 		public Bounds bounds
 		{
@@ -242,8 +214,6 @@ namespace UnityEngine
 		public float limit { get; set; }
 
 		public float bounciness { get; set; }
-
-		public float contactDistance { get; set; }
 	}
 
 	public struct SoftJointLimitSpring
@@ -269,14 +239,6 @@ namespace UnityEngine
 		public Rigidbody connectedBody { get; set; }
 
 		public Vector3 anchor { get; set; }
-
-		public Vector3 connectedAnchor { get; set; }
-
-		public bool autoConfigureConnectedAnchor { get; set; } = true;
-
-		public float breakForce { get; set; } = float.PositiveInfinity;
-
-		public float breakTorque { get; set; } = float.PositiveInfinity;
 	}
 
 	public sealed class SpringJoint : Joint

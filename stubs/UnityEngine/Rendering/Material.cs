@@ -12,13 +12,6 @@ namespace UnityEngine
 
 		public static int globalMaximumLOD { get; set; }
 
-		public int maximumLOD { get; set; }
-
-		public bool isSupported
-		{
-			get { return true; }
-		}
-
 		// Shaders are compiled assets of the engine: Find hands out one that keeps its name.
 		public static Shader Find(string name)
 		{
@@ -86,7 +79,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>Named shader values, shared by Material and MaterialPropertyBlock.</summary>
-	public class ShaderProperties
+	internal class ShaderProperties
 	{
 		internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
@@ -119,19 +112,11 @@ namespace UnityEngine
 		{
 			shader = source.shader;
 			name = source.name;
-			renderQueue = source.renderQueue;
 			source.props.CopyTo(props);
 			keywords.AddRange(source.keywords);
 		}
 
 		public Shader shader { get; set; }
-
-		public int renderQueue { get; set; }
-
-		public int passCount
-		{
-			get { return 1; }
-		}
 
 		public Color color
 		{
@@ -223,11 +208,6 @@ namespace UnityEngine
 	public sealed class MaterialPropertyBlock
 	{
 		readonly ShaderProperties props = new ShaderProperties();
-
-		public bool isEmpty
-		{
-			get { return props.values.Count == 0; }
-		}
 
 		public void Clear() => props.values.Clear();
 		public void SetFloat(string name, float value) => props.values[name] = value;

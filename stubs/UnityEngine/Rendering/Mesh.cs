@@ -52,8 +52,6 @@ namespace UnityEngine
 
 		public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
 
-		public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
-
 		public Bounds bounds { get; set; }
 
 		public int subMeshCount
@@ -108,7 +106,6 @@ namespace UnityEngine
 				uv2 = uv2,
 				colors = colors,
 				boneWeights = boneWeights,
-				bindposes = bindposes,
 				bounds = bounds,
 				subMeshes = new List<int[]>(subMeshes),
 				topologies = new List<MeshTopology>(topologies)
@@ -132,16 +129,6 @@ namespace UnityEngine
 			subMeshes = new List<int[]> { new int[0] };
 			topologies = new List<MeshTopology> { MeshTopology.Triangles };
 			bounds = new Bounds();
-		}
-
-		public int[] GetTriangles(int submesh)
-		{
-			return (int[])subMeshes[submesh].Clone();
-		}
-
-		public void SetTriangles(int[] triangles, int submesh)
-		{
-			SetIndices(triangles, MeshTopology.Triangles, submesh);
 		}
 
 		public int[] GetIndices(int submesh)
@@ -173,19 +160,6 @@ namespace UnityEngine
 				max = Vector3.Max(max, v);
 			}
 			bounds = new Bounds((min + max) * 0.5f, max - min);
-		}
-
-		public void RecalculateNormals()
-		{
-			normals = new Vector3[verts.Length];
-		}
-
-		public void MarkDynamic()
-		{
-		}
-
-		public void UploadMeshData(bool markNoLongerReadable)
-		{
 		}
 
 		// Joins the given meshes: into one submesh when mergeSubMeshes, else one submesh per instance;
@@ -256,20 +230,5 @@ namespace UnityEngine
 
 	public struct BoneWeight
 	{
-		public int boneIndex0 { get; set; }
-
-		public int boneIndex1 { get; set; }
-
-		public int boneIndex2 { get; set; }
-
-		public int boneIndex3 { get; set; }
-
-		public float weight0 { get; set; }
-
-		public float weight1 { get; set; }
-
-		public float weight2 { get; set; }
-
-		public float weight3 { get; set; }
 	}
 }

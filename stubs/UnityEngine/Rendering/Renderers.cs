@@ -14,8 +14,6 @@ namespace UnityEngine
 
 		public bool receiveShadows { get; set; } = true;
 
-		public int sortingOrder { get; set; }
-
 		// Nothing is drawn, so nothing is ever seen by a camera.
 		public bool isVisible
 		{
@@ -70,7 +68,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				Instantiate();
+				InstantiateMaterials();
 				return sharedMaterial;
 			}
 			set
@@ -84,7 +82,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				Instantiate();
+				InstantiateMaterials();
 				return sharedMaterials;
 			}
 			set
@@ -110,7 +108,7 @@ namespace UnityEngine
 			}
 		}
 
-		void Instantiate()
+		void InstantiateMaterials()
 		{
 			if (instanced)
 			{
@@ -174,8 +172,6 @@ namespace UnityEngine
 	{
 		Vector3[] positions = new Vector3[0];
 
-		public bool useWorldSpace { get; set; } = true;
-
 		public void SetVertexCount(int count)
 		{
 			System.Array.Resize(ref positions, count);
@@ -184,14 +180,6 @@ namespace UnityEngine
 		public void SetPosition(int index, Vector3 position)
 		{
 			positions[index] = position;
-		}
-
-		public void SetWidth(float start, float end)
-		{
-		}
-
-		public void SetColors(Color start, Color end)
-		{
 		}
 	}
 }

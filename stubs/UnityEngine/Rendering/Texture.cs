@@ -116,7 +116,7 @@ namespace UnityEngine
 			}
 		}
 
-		public Color GetPixel(int x, int y)
+		Color GetPixel(int x, int y)
 		{
 			x = Mathf.Clamp(x, 0, width - 1);
 			y = Mathf.Clamp(y, 0, height - 1);
@@ -425,11 +425,6 @@ namespace UnityEngine
 			created = false;
 		}
 
-		public bool IsCreated()
-		{
-			return created;
-		}
-
 		public RenderBuffer colorBuffer
 		{
 			get { return new RenderBuffer(); }
@@ -438,10 +433,6 @@ namespace UnityEngine
 		public RenderBuffer depthBuffer
 		{
 			get { return new RenderBuffer(); }
-		}
-
-		public void DiscardContents()
-		{
 		}
 
 		public void MarkRestoreExpected()

@@ -9,22 +9,17 @@ namespace UnityEngine
 		public float heightScale;
 		public float rotation;
 		public Color32 color;
-		public Color32 lightmapColor;
 		public int prototypeIndex;
 	}
 
 	public sealed class TreePrototype
 	{
 		public GameObject prefab { get; set; }
-
-		public float bendFactor { get; set; }
 	}
 
 	public sealed class SplatPrototype
 	{
 		public Texture2D texture { get; set; }
-
-		public Texture2D normalMap { get; set; }
 
 		public Vector2 tileSize { get; set; } = new Vector2(15f, 15f);
 
@@ -212,16 +207,6 @@ namespace UnityEngine
 		public Vector3 GetPosition()
 		{
 			return transform.position;
-		}
-
-		public float SampleHeight(Vector3 worldPosition)
-		{
-			if (terrainData == null)
-			{
-				return 0f;
-			}
-			Vector3 local = worldPosition - transform.position;
-			return terrainData.GetInterpolatedHeight(local.x / terrainData.size.x, local.z / terrainData.size.z);
 		}
 	}
 

@@ -20,14 +20,6 @@ namespace UnityEngine
 		public RenderMode renderMode { get; set; }
 
 		public Camera worldCamera { get; set; }
-
-		public float scaleFactor { get; set; } = 1f;
-
-		public int sortingOrder { get; set; }
-
-		public bool overrideSorting { get; set; }
-
-		public bool pixelPerfect { get; set; }
 	}
 
 	public sealed class CanvasGroup : Behaviour
@@ -37,8 +29,6 @@ namespace UnityEngine
 		public bool interactable { get; set; } = true;
 
 		public bool blocksRaycasts { get; set; } = true;
-
-		public bool ignoreParentGroups { get; set; }
 	}
 
 	public sealed class CanvasRenderer : Component
@@ -52,11 +42,6 @@ namespace UnityEngine
 		public void SetAlpha(float alpha)
 		{
 			this.alpha = alpha;
-		}
-
-		public float GetAlpha()
-		{
-			return alpha;
 		}
 
 		public void Clear()
@@ -100,17 +85,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector2 offsetMin
-		{
-			get { return anchoredPosition - Vector2.Scale(sizeDelta, pivot); }
-			set
-			{
-				Vector2 offset = value - offsetMin;
-				sizeDelta -= offset;
-				anchoredPosition += Vector2.Scale(offset, Vector2.one - pivot);
-			}
-		}
-
 		public Vector2 offsetMax
 		{
 			get { return anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); }
@@ -129,15 +103,6 @@ namespace UnityEngine
 			delta[i] = size - ParentSize[i] * (anchorMax[i] - anchorMin[i]);
 			sizeDelta = delta;
 		}
-
-		public void GetWorldCorners(Vector3[] fourCornersArray)
-		{
-			Rect r = rect;
-			fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
-			fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
-			fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
-			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
-		}
 	}
 
 	public sealed class Sprite : Object
@@ -146,14 +111,9 @@ namespace UnityEngine
 
 		public Rect rect { get; private set; }
 
-		public Rect textureRect
-		{
-			get { return rect; }
-		}
-
 		public Vector2 pivot { get; private set; }
 
-		public float pixelsPerUnit { get; private set; } = 100f;
+		float pixelsPerUnit = 100f;
 
 		public Bounds bounds
 		{

@@ -35,8 +35,6 @@ namespace UnityEngine.UI
 			get { return null; }
 		}
 
-		public bool raycastTarget { get; set; } = true;
-
 		public RectTransform rectTransform
 		{
 			get { return transform as RectTransform; }
@@ -53,31 +51,14 @@ namespace UnityEngine.UI
 			get { return GetComponentInParent<Canvas>(); }
 		}
 
-		public CanvasRenderer canvasRenderer
-		{
-			get { return GetComponent<CanvasRenderer>(); }
-		}
-
-		// There is no tween: the target alpha or colour is reached at once.
+		// There is no tween: the target alpha is reached at once.
 		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale)
 		{
+			var canvasRenderer = GetComponent<CanvasRenderer>();
 			if (canvasRenderer != null)
 			{
 				canvasRenderer.SetAlpha(alpha);
 			}
-		}
-
-		public void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
-		{
-			if (canvasRenderer != null)
-			{
-				canvasRenderer.color = targetColor;
-			}
-		}
-
-		public virtual void SetAllDirty()
-		{
-			SetVerticesDirty();
 		}
 
 		// Nothing is drawn, so no mesh is ever rebuilt.
@@ -97,7 +78,6 @@ namespace UnityEngine.UI
 
 	public abstract class MaskableGraphic : Graphic
 	{
-		public bool maskable { get; set; } = true;
 	}
 
 	public class Image : MaskableGraphic
@@ -110,26 +90,19 @@ namespace UnityEngine.UI
 			Filled = 3
 		}
 
-		public enum FillMethod
-		{
-			Horizontal = 0,
-			Vertical = 1,
-			Radial90 = 2,
-			Radial180 = 3,
-			Radial360 = 4
-		}
-
 		float amount = 1f;
+		Sprite spriteOverride;
 
 		public Sprite sprite { get; set; }
 
-		public Sprite overrideSprite { get; set; }
+		// As in the engine, the sprite shown: the override when there is one, else the sprite.
+		public Sprite overrideSprite
+		{
+			get { return spriteOverride == null ? sprite : spriteOverride; }
+			set { spriteOverride = value; }
+		}
 
 		public Type type { get; set; }
-
-		public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-
-		public bool preserveAspect { get; set; }
 
 		public float fillAmount
 		{
@@ -141,14 +114,14 @@ namespace UnityEngine.UI
 		{
 			get
 			{
-				Sprite s = overrideSprite ?? sprite;
+				Sprite s = overrideSprite;
 				return s != null ? s.texture : null;
 			}
 		}
 
 		public override void SetNativeSize()
 		{
-			Sprite s = overrideSprite ?? sprite;
+			Sprite s = overrideSprite;
 			if (s != null && rectTransform != null)
 			{
 				rectTransform.anchorMax = rectTransform.anchorMin;
@@ -160,8 +133,6 @@ namespace UnityEngine.UI
 	public class RawImage : MaskableGraphic
 	{
 		public Texture texture { get; set; }
-
-		public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
 		public override Texture mainTexture
 		{
@@ -187,11 +158,7 @@ namespace UnityEngine.UI
 
 		public int fontSize { get; set; } = 14;
 
-		public FontStyle fontStyle { get; set; }
-
 		public TextAnchor alignment { get; set; }
-
-		public bool supportRichText { get; set; } = true;
 
 		// No glyphs are laid out; a character counts as half the font size wide, a line as the font size high.
 		public virtual float preferredWidth
@@ -238,29 +205,11 @@ namespace UnityEngine.UI
 		}
 	}
 
-	[Serializable]
-	public struct ColorBlock
-	{
-		public Color normalColor { get; set; }
-
-		public Color highlightedColor { get; set; }
-
-		public Color pressedColor { get; set; }
-
-		public Color disabledColor { get; set; }
-
-		public float colorMultiplier { get; set; }
-
-		public float fadeDuration { get; set; }
-	}
-
-	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
 	{
 		public bool interactable { get; set; } = true;
 
-		public Graphic targetGraphic { get; set; }
-
-		public ColorBlock colors { get; set; }
+		Graphic targetGraphic;
 
 		public Image image
 		{
@@ -296,14 +245,6 @@ namespace UnityEngine.UI
 		public virtual void OnPointerExit(PointerEventData eventData)
 		{
 		}
-
-		public virtual void OnSelect(BaseEventData eventData)
-		{
-		}
-
-		public virtual void OnDeselect(BaseEventData eventData)
-		{
-		}
 	}
 
 	public class Button : Selectable, IPointerClickHandler
@@ -337,8 +278,6 @@ namespace UnityEngine.UI
 
 		public Graphic graphic { get; set; }
 
-		public ToggleGroup group { get; set; }
-
 		public bool isOn
 		{
 			get { return on; }
@@ -349,10 +288,6 @@ namespace UnityEngine.UI
 					return;
 				}
 				on = value;
-				if (on && group != null)
-				{
-					group.NotifyToggleOn(this);
-				}
 				onValueChanged.Invoke(on);
 			}
 		}
@@ -362,22 +297,6 @@ namespace UnityEngine.UI
 			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
 			{
 				isOn = !isOn;
-			}
-		}
-	}
-
-	public class ToggleGroup : UIBehaviour
-	{
-		public bool allowSwitchOff { get; set; }
-
-		public void NotifyToggleOn(Toggle toggle)
-		{
-			foreach (var t in FindObjectsOfType<Toggle>())
-			{
-				if (t != toggle && t.group == this)
-				{
-					t.isOn = false;
-				}
 			}
 		}
 	}
@@ -405,10 +324,6 @@ namespace UnityEngine.UI
 		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
 		public Direction direction { get; set; }
-
-		public RectTransform fillRect { get; set; }
-
-		public RectTransform handleRect { get; set; }
 
 		public float minValue
 		{
@@ -444,12 +359,6 @@ namespace UnityEngine.UI
 		{
 			get { return whole ? Mathf.Round(current) : current; }
 			set { Set(value); }
-		}
-
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(min, max) ? 0f : Mathf.InverseLerp(min, max, value); }
-			set { this.value = Mathf.Lerp(min, max, value); }
 		}
 
 		void Set(float input)
@@ -491,8 +400,6 @@ namespace UnityEngine.UI
 		public Direction direction { get; set; }
 
 		public int numberOfSteps { get; set; }
-
-		public RectTransform handleRect { get; set; }
 
 		public float size
 		{
@@ -559,8 +466,6 @@ namespace UnityEngine.UI
 
 		public CharacterValidation characterValidation { get; set; }
 
-		public bool isFocused { get; private set; }
-
 		public string text
 		{
 			get { return value; }
@@ -584,37 +489,15 @@ namespace UnityEngine.UI
 			}
 		}
 
+		// There is no keyboard focus to give.
 		public void ActivateInputField()
 		{
-			isFocused = true;
 		}
-
-		public void DeactivateInputField()
-		{
-			if (isFocused)
-			{
-				isFocused = false;
-				onEndEdit.Invoke(value);
-			}
-		}
-	}
-
-	[RequireComponent(typeof(RectTransform))]
-	public class Mask : UIBehaviour
-	{
-		public bool showMaskGraphic { get; set; } = true;
 	}
 
 	[RequireComponent(typeof(Canvas))]
 	public class CanvasScaler : UIBehaviour
 	{
-		public enum ScaleMode
-		{
-			ConstantPixelSize = 0,
-			ScaleWithScreenSize = 1,
-			ConstantPhysicalSize = 2
-		}
-
 		public enum ScreenMatchMode
 		{
 			MatchWidthOrHeight = 0,
@@ -622,31 +505,6 @@ namespace UnityEngine.UI
 			Shrink = 2
 		}
 
-		public ScaleMode uiScaleMode { get; set; }
-
 		public ScreenMatchMode screenMatchMode { get; set; }
-
-		public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-
-		public float matchWidthOrHeight { get; set; }
-
-		public float scaleFactor { get; set; } = 1f;
-	}
-
-	public abstract class BaseMeshEffect : UIBehaviour
-	{
-	}
-
-	public class Shadow : BaseMeshEffect
-	{
-		public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
-
-		public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-
-		public bool useGraphicAlpha { get; set; } = true;
-	}
-
-	public class Outline : Shadow
-	{
 	}
 }

@@ -204,7 +204,9 @@ namespace SeltaliaAsync.Evil.MeshBaking
 	public struct UnityRef
 	{
 		public int unityId;
-		public Matrix4x4 transform;
+		public Vector3 position;
+		public Quaternion orientation;
+		public Vector3 scale;
 	}
 
 	/// <summary>

@@ -219,6 +219,7 @@ namespace SeltaliaAsync.Evil
 			Mesh,
 			Collision,
 			CollisionPlane,
+			Walls,
 		}
 
 		public readonly ContentTypes ContentType;

@@ -35,6 +35,11 @@ public struct float3
 	{
 		return new Pos(x, z);
 	}
+
+	public Vector3 ToUnity()
+	{
+		return new Vector3(x, y, z);
+	}
 }
 
 [Serializable]
@@ -66,6 +71,60 @@ public struct rfBounds
 {
 	public float3 min, max;
 
+	public rfBounds(float3 center, float3 size)
+	{
+		min = center - size * 0.5f;
+		max = center + size * 0.5f;
+	}
+
+	public float3 center
+	{
+		get { return (min + max) * 0.5f; }
+	}
+
+	public float3 size
+	{
+		get { return max - min; }
+	}
+
+	public void Extend(float3 p)
+	{
+		min = new float3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
+		max = new float3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
+	}
+
+	public void Extend(rfSphere s)
+	{
+		var r = new float3(s.radius, s.radius, s.radius);
+		Extend(s.center - r);
+		Extend(s.center + r);
+	}
+
+	/// <summary>
+	/// The box around the transformed corners.
+	/// </summary>
+	public rfBounds Transformed(float4x4 transform)
+	{
+		var result = Nothingness;
+		for (int i = 0; i < 8; i++)
+		{
+			var corner = new float3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z);
+			result.Extend(transform.value.MultiplyPoint3x4(corner.ToUnity()).Convert());
+		}
+		return result;
+	}
+
+	public float3 Closest(float3 p)
+	{
+		return new float3(Math.Max(min.x, Math.Min(max.x, p.x)), Math.Max(min.y, Math.Min(max.y, p.y)), Math.Max(min.z, Math.Min(max.z, p.z)));
+	}
+
+	public rfSphere GetSphere()
+	{
+		var s = size;
+		return new rfSphere { center = center, radius = (float)Math.Sqrt(s.x * s.x + s.y * s.y + s.z * s.z) * 0.5f };
+	}
+
 	public static readonly rfBounds Nothingness = new rfBounds { min = new float3(float.MaxValue, float.MaxValue, float.MaxValue), max = new float3(float.MinValue, float.MinValue, float.MinValue) };
 	public static readonly rfBounds FarAway = new rfBounds { min = new float3(1e9f, 1e9f, 1e9f), max = new float3(1e9f, 1e9f, 1e9f) };
 }
@@ -74,6 +133,11 @@ public struct rfBounds
 public struct rfBounds2D
 {
 	public Pos min, max;
+
+	public bool Contains(Pos p)
+	{
+		return p.X >= min.X && p.Z >= min.Z && p.X <= max.X && p.Z <= max.Z;
+	}
 }
 
 [Serializable]
@@ -81,6 +145,20 @@ public struct rfCircle
 {
 	public Pos center;
 	public float radius;
+
+	public bool Contains(Pos p)
+	{
+		float dx = p.X - center.X, dz = p.Z - center.Z;
+		return dx * dx + dz * dz <= radius * radius;
+	}
+}
+
+/// <summary>
+/// A transform matrix in the bakers' form.
+/// </summary>
+public struct float4x4
+{
+	public Matrix4x4 value;
 }
 
 [Serializable]
@@ -156,6 +234,36 @@ public static class RfConvertExtensions
 	public static Vector2 Convert(this Pos v)
 	{
 		return new Vector2(v.X, v.Z);
+	}
+
+	public static float4x4 Convert(this Matrix4x4 m)
+	{
+		return new float4x4 { value = m };
+	}
+
+	public static rfBounds Convert(this Bounds b)
+	{
+		return new rfBounds(b.center.Convert(), b.size.Convert());
+	}
+
+	/// <summary>
+	/// World bounds of all renderers below the object; an empty box at its position without any.
+	/// </summary>
+	public static rfBounds GetBounds(this GameObject go)
+	{
+		var result = rfBounds.Nothingness;
+		foreach (var r in go.GetComponentsInChildren<Renderer>(true))
+		{
+			var b = r.bounds.Convert();
+			result.Extend(b.min);
+			result.Extend(b.max);
+		}
+		if (result.min.x > result.max.x)
+		{
+			var p = go.transform.position.Convert();
+			result = new rfBounds(p, new float3());
+		}
+		return result;
 	}
 }
 
@@ -340,6 +448,73 @@ namespace SeltaliaAsync.Evil
 		public TriangleMesh2D<T> GetResult()
 		{
 			return mesh;
+		}
+	}
+
+	/// <summary>
+	/// Would find the outline edges of a mesh; the stand-in finds none.
+	/// </summary>
+	public class EdgeExtractor
+	{
+		public readonly List<rfEdge> Edges = new List<rfEdge>();
+
+		public EdgeExtractor(MeshBaking.AsyncMesh mesh)
+		{
+		}
+	}
+
+	/// <summary>
+	/// A closed outline on the ground plane.
+	/// </summary>
+	public class rfShape2D
+	{
+		public enum ShapeState
+		{
+			Unknown,
+			Open,
+			AreaShape,
+		}
+
+		public readonly List<Pos> points = new List<Pos>();
+
+		public ShapeState State { get; private set; }
+
+		public void Analyze()
+		{
+			State = points.Count >= 3 ? ShapeState.AreaShape : ShapeState.Open;
+		}
+
+		/// <summary>
+		/// Fans the outline into triangles from its first point.
+		/// </summary>
+		public TriangleMesh2D<V2DEmpty> TriangulateXZ()
+		{
+			var mesh = new TriangleMesh2D<V2DEmpty>();
+			for (int i = 1; i + 1 < points.Count; i++)
+			{
+				mesh.Add(new Triangle<V2DEmpty>
+				{
+					v0 = new V2D<V2DEmpty> { pos = points[0] },
+					v1 = new V2D<V2DEmpty> { pos = points[i] },
+					v2 = new V2D<V2DEmpty> { pos = points[i + 1] },
+				});
+			}
+			return mesh;
+		}
+	}
+
+	/// <summary>
+	/// Would join edges into closed outlines; the stand-in returns none.
+	/// </summary>
+	public class ConcaveHull2D
+	{
+		public ConcaveHull2D(float maxDistFromEdge)
+		{
+		}
+
+		public List<rfShape2D> ExtractClosedShapes(List<rfEdge2D> edges)
+		{
+			return new List<rfShape2D>();
 		}
 	}
 

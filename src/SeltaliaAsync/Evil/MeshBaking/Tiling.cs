@@ -18,6 +18,19 @@ public class FrustumCullCamera
 	{
 		FarClip = farClip;
 	}
+
+	/// <summary>
+	/// The stand-in culls nothing.
+	/// </summary>
+	public bool IsAABBVisible(rfBounds bounds)
+	{
+		return true;
+	}
+
+	public bool IsSphereVisible(rfSphere sphere)
+	{
+		return true;
+	}
 }
 
 namespace SeltaliaAsync.Evil
@@ -55,7 +68,7 @@ namespace SeltaliaAsync.Evil
 	public class DetailData : ScriptableObject
 	{
 		[SerializeField]
-		Vector3 size;
+		Tile size;
 
 		[NonSerialized]
 		byte[] evilification;
@@ -65,10 +78,9 @@ namespace SeltaliaAsync.Evil
 
 		public void Init(Terrain terrain)
 		{
-			if (terrain != null && terrain.terrainData != null) size = terrain.terrainData.size;
 		}
 
-		public void OnRegionResize(Vector3 newSize)
+		public void OnRegionResize(Tile newSize)
 		{
 			size = newSize;
 		}
