@@ -172,7 +172,7 @@ namespace Seltalia.Client
 			itemsDirty = true;
 		}
 
-		void IEvilUpdate.EvilUpdate()
+		public virtual void EvilUpdate()
 		{
 			if (!itemsDirty)
 				return;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Engine.Shared;
 using Seltalia.Shared;
 
 

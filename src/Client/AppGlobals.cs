@@ -1,5 +1,3 @@
-using Seltalia.Client.Rendering;
-using Seltalia.Client.Utils;
 using Seltalia.Evil;
 using Seltalia.Evil.Serializers;
 using Seltalia.Internal.Client;

@@ -2,7 +2,7 @@ using System;
 using Seltalia.Shared;
 using Biped;
 using UnityEngine;
-using UtilsClient = SeltaliaClientPhysics.UtilsClient;
+using UtilsClient = Seltalia.Client.UtilsClient;
 
 namespace Seltalia.Client
 {

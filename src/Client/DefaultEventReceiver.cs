@@ -1,7 +1,7 @@
 using UnityEngine;
 using SageInternal;
 using Seltalia.Shared;
-using UtilsClient = SeltaliaClientPhysics.UtilsClient;
+using UtilsClient = Seltalia.Client.UtilsClient;
 
 namespace Seltalia.Client
 {

@@ -1,10 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using WorldMap;
-using Seltalia.Data;
-using Seltalia.Data.Database;
-using Seltalia.Data.Items;
 using Seltalia.Client;
 using UnityEditor;
 

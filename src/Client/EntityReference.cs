@@ -4,9 +4,7 @@ using Seltalia.Evil;
 using Seltalia.Internal.Client;
 
 using UnityEngine;
-using Vector3=Seltalia.Evil.Types.Vector3;
 
-using NOMShared;
 
 using Seltalia.Shared;
 using Seltalia.Server;

@@ -1,7 +1,6 @@
 using SeltaliaAsync.Evil;
 using Seltalia.Internal.Client;
 using Seltalia.Shared;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -7,6 +7,7 @@ using SeltaliaAsync.Evil;
 using Seltalia.Evil;
 using Seltalia.Shared;
 using static Seltalia.Shared.Loca;
+using Player = Seltalia.Shared.Loca.Player;
 
 namespace Seltalia.Client
 {

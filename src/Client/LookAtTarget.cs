@@ -8,7 +8,7 @@ namespace Seltalia.Client
     /// when done or picked up.
     /// </summary>
     [UpdateSpread(50)]
-    public class LookAtTarget : EvilBehaviour, IEvilUpdateCulled
+    public class LookAtTarget : EvilBehaviour, IEvilUpdateCulled, IEvilUpdate
     {
         [SynchFrom((ushort)5648, Synced = false)]
         private float maxSpeed = 3.5f;

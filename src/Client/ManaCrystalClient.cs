@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Seltalia.Shared;
-using Position = Seltalia.Shared.Position;
 
 namespace Seltalia.Client
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Seltalia.Shared;
 using UnityEngine;
 using UnityEngine.UI;
-using GodsUI = Gods.UI;
 
 namespace Seltalia.Client {
 	/// <summary>

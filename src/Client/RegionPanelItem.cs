@@ -2,7 +2,6 @@ using System;
 using Seltalia.Shared;
 using UnityEngine;
 using UnityEngine.UI;
-using GodsUI = Gods.UI;
 
 namespace Seltalia.Client {
 	/// <summary>

@@ -4,7 +4,6 @@ using Seltalia.Shared;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using GodsUI = Gods.UI;
 using Seltalia.Internal.Client;
 
 namespace Seltalia.Client {

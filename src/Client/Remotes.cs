@@ -72,6 +72,25 @@ namespace Seltalia.Client
             Factory<Pos>.Instance.SerializeComplete(place, bw);
             Seltalia.Internal.Client.NetworkClient.Instance.SendToServer(bw);
         }
+        public static void FireUnit(UnityEngine.GameObject gameObject, UnityEngine.Component unit)
+        {
+            FireUnit(UtilsClient.GetServerEntityId(gameObject), unit);
+        }
+        public static void FireUnit(UnityEngine.Component comp, UnityEngine.Component unit)
+        {
+            FireUnit(UtilsClient.GetServerEntityId(comp), unit);
+        }
+        /// <summary>
+        /// Entity id, then the unit the hand dropped into the dismiss hole.
+        /// </summary>
+        private static void FireUnit(int entityID, UnityEngine.Component unit)
+        {
+            MyLogger.RpcInfo(entityID, "Send ServerEvilHand.FireUnit({0})", unit);
+            var bw = Seltalia.Internal.Client.NetworkClient.Instance.SerializeRpcHeader(10723);
+            Factory<int>.Instance.SerializeComplete(entityID, bw);
+            Factory<UnityEngine.Component>.Instance.SerializeComplete(unit, bw);
+            Seltalia.Internal.Client.NetworkClient.Instance.SendToServer(bw);
+        }
     }
     /// <summary>
     /// Stubs for skill commands. The methods that take a skills array carry no entity id of their

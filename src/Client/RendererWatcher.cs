@@ -10,7 +10,7 @@ namespace Seltalia.Client
 	/// behind the frame it was expected in.
 	/// </summary>
 	[UpdateSpread(300)]
-	public class RendererWatcher : EvilBehaviour, IEvilUpdateCulled
+	public class RendererWatcher : EvilBehaviour, IEvilUpdateCulled, IEvilUpdate
 	{
 		private bool watcherEnabled;
 		/// A counting event, where multiple subscriptions are allowed.

@@ -1,7 +1,6 @@
 using System;
 using Seltalia.Shared;
 using UnityEngine;
-using GodsUI = Gods.UI;
 
 namespace Seltalia.Client {
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Seltalia.Shared;
-using Common.Math;
 
 namespace Seltalia.Client
 {

@@ -165,6 +165,22 @@ namespace Seltalia.Client {
 			}
 		}
 
+		/// <summary>
+		/// The library variable of this name, looked up once it exists; initVariations first runs
+		/// InitAnimationVariations, which takes LibraryRuntime from the SageController.
+		/// </summary>
+		private T Cached<T>(string name, ref T cache, bool initVariations) where T : SageVariable {
+			if(cache == null) {
+				if(initVariations) {
+					this.InitAnimationVariations();
+				}
+				if(this.LibraryRuntime != null) {
+					cache = this.LibraryRuntime.FindVariable(name) as T;
+				}
+			}
+			return cache;
+		}
+
 		private SageEnumVariable cast_stateCache;
 		private SageEnumVariable cast_state { get { return this.Cached("cast_state", ref this.cast_stateCache, false); } }
 		private SageTriggerVariable trigger_castCache;

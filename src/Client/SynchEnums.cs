@@ -24,4 +24,11 @@ namespace Seltalia.Client
 		/// <summary>A method that is called once for each element added to or removed from a synced collection.</summary>
 		Collections = 1,
 	}
+
+	/// <summary>What a [SynchFrom] member takes from a synchronized entity.</summary>
+	public enum SynchFromType
+	{
+		/// <summary>The Transform of the entity's client object.</summary>
+		Transform,
+	}
 }

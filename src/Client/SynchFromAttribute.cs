@@ -11,6 +11,7 @@ namespace Seltalia.Client
 	/// </summary>
 	public readonly string SynchName;
 	public readonly SynchFromFlags Flags;
+	public readonly SynchFromType? Type;
 	/// <summary>
 	/// False marks a member the server no longer sends; it keeps its client-side value.
 	/// </summary>
@@ -32,6 +33,12 @@ namespace Seltalia.Client
 		: this (true)
 	{
 		Flags = flags;
+	}
+
+	public SynchFromAttribute(SynchFromType type)
+		: this (true)
+	{
+		Type = type;
 	}
 
 	public SynchFromAttribute(SynchableProperty property)

@@ -23,7 +23,7 @@ namespace Seltalia.Client
         GameObject projectile;
 	    Transform shootHole;
 
-        void IAssetLinkCallbacks.OnAssetLinkCreated(global::AssetLink owner, GameObject instance)
+        void IAssetLinkCallbacks.OnAssetLinkCreated(AssetLink owner, GameObject instance)
         {
             // The linked asset is built later, so the shoot holes are read again from the new
             // instance.

@@ -3,6 +3,25 @@ namespace Seltalia.Client
 	public static class TransformExtensions
 	{
 		/// <summary>
+		/// Coroutine that moves and turns the transform from where it is to the local pose within
+		/// duration seconds, ending exactly there.
+		/// </summary>
+		public static System.Collections.IEnumerator LocalMoveTo(this UnityEngine.Transform transform, UnityEngine.Vector3 localPosition, UnityEngine.Quaternion localRotation, float duration)
+		{
+			var startPosition = transform.localPosition;
+			var startRotation = transform.localRotation;
+			for (float t = 0f; t < duration; t += UnityEngine.Time.deltaTime)
+			{
+				float f = t / duration;
+				transform.localPosition = UnityEngine.Vector3.Lerp(startPosition, localPosition, f);
+				transform.localRotation = UnityEngine.Quaternion.Slerp(startRotation, localRotation, f);
+				yield return null;
+			}
+			transform.localPosition = localPosition;
+			transform.localRotation = localRotation;
+		}
+
+		/// <summary>
 		/// Only x and z are compared, so a change in height alone never moves the transform; a move
 		/// snaps y to the ground via ToVector3Ground.
 		/// </summary>

@@ -5,7 +5,6 @@ using UnityEngine;
 
 using Seltalia.Evil;
 using Seltalia.Evil.Serializers;
-using Seltalia.Evil.Types;
 using Seltalia.Shared;
 
 namespace Seltalia.Client

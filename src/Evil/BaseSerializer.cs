@@ -8,7 +8,7 @@ namespace Seltalia.Evil
 {
   [SuppressMessage("StyleCop.CSharp.NamingRules", "SA1313:ParameterNamesMustBeginWithLowerCaseLetter", Justification = "Reviewed. Suppression is OK here.")]
   [SuppressMessage("StyleCop.CSharp.NamingRules", "SA1305:FieldNamesMustNotUseHungarianNotation", Justification = "Reviewed. Suppression is OK here.")]
-  public abstract class BaseSerializer<T> : ISerializer<T>
+  public abstract class BaseSerializer<T> : LoggingBase<int>, ISerializer<T>
   {
     /// <summary>
     /// Leading flag byte of every reference-type value in binary form; zero means null and nothing

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Reflection;
 using UnityEngine;
 
-using Debug=SeltaliaDebug;
 
 using Seltalia.Shared;
 

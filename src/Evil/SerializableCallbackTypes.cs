@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Light = UnityEngine.Light;
-using Debug=SeltaliaDebug;
 
 using Seltalia.Shared;
 

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Diagnostics;
 
-using Debug=SeltaliaDebug;
 
 using UnityEngine;
 using System.Collections.Generic;

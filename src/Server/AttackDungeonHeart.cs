@@ -93,7 +93,7 @@ namespace Seltalia.Server {
             base.OnEndCreate(isNewCreated);
 
             if (isNewCreated) {
-                if (Entity.Lifetime >= Lifetime.OnSpawn && Entity.Brain != null) {
+                if (Entity.Lifetime >= Entity.LifetimeEn.EndCreate && Entity.Brain != null) {
                     Entity.Brain.CheckBrain();
                 }
 

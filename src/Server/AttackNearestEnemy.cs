@@ -59,7 +59,7 @@ namespace Seltalia.Server {
         {
             IEnumerable<Combat> all =
                 attackThisPlayer == OwnerEn.SinglePlayer ? World.CmpList<Combat>() : World.CmpList<Combat>(attackThisPlayer);
-            nearestEnemy = BrainUtils.FindNearest(Entity, all.Where(CanUseAsTarget), asComponent: true);
+            nearestEnemy = BrainUtils.FindNearest(Entity, all.Where(CanUseAsTarget));
             return nearestEnemy != null;
         }
 

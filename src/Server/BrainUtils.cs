@@ -79,7 +79,7 @@ namespace Seltalia.Server
 				if (pair.First > nearestDist)
 					break;
 
-				float dist = !pathDistance ? from.Distance(pos(pair.Second)) : costField.DistancePath(from, pos(pair.Second));
+				float dist = !pathDistance ? from.Distance(pos(pair.Second)) : ServerUtils.DistancePath(costField, from, pos(pair.Second));
 				if (dist < nearestDist)
 				{
 					nearestDist = dist;

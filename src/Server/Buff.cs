@@ -103,6 +103,24 @@ namespace Seltalia.Server
             OnRemoveTarget.Raise(t);
         }
 
+        /// <summary>
+        /// Entities whose BuffManager has this buff applied right now (targets where it is
+        /// suppressed are not among them). The managers fill it again after a load.
+        /// </summary>
+        [System.NonSerialized]
+        private HashSet<Entity> appliedTargets;
+
+        public void AddBuffTarget(Entity t)
+        {
+            (appliedTargets ?? (appliedTargets = new HashSet<Entity>())).Add(t);
+        }
+
+        public void RemoveBuffTarget(Entity t)
+        {
+            if (appliedTargets != null)
+                appliedTargets.Remove(t);
+        }
+
         public bool HasTarget(Entity t)
         {
             return t != null && targets.Contains(t);

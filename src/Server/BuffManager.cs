@@ -221,7 +221,7 @@ namespace Seltalia.Server
             foreach (var part in buff.Parts)
             {
                 BuffPartCategoriesEn category = part.Category;
-                if (category != BuffPartCategoriesEn.Nothing && HasResistance(category))
+                if (category != BuffPartCategoriesEn.None && HasResistance(category))
                 {
                     return true;
                 }

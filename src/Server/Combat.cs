@@ -173,7 +173,7 @@ namespace Seltalia.Server
     [Buffable]
     public RefCountedBool Ignored
     {
-      get { return ignored.With(this, "Ignored", hashCode: 64472); }
+      get { return ignored.With(this, "Ignored", synchId: 64472); }
     }
 
     [Hidden]
@@ -512,7 +512,7 @@ namespace Seltalia.Server
     [Buffable(BuffPartCategoriesEn.Slow)]
     public RefCountedBool Stunned
     {
-      get { return stunned.With(this, "Stunned", hashCode: 28057); }
+      get { return stunned.With(this, "Stunned", synchId: 28057); }
     }
 
     // Events
@@ -599,7 +599,7 @@ namespace Seltalia.Server
 
     public RefCountedBool WeaponDrawn
     {
-      get { return weaponDrawn.With(this, "WeaponDrawn", hashCode: 1780); }
+      get { return weaponDrawn.With(this, "WeaponDrawn", synchId: 1780); }
     }
 
     [Hidden]
@@ -675,7 +675,7 @@ namespace Seltalia.Server
         if (diff >= 1)
           RPopup.FloatingNumberOn(Entity, diff, FloatingNumber.Health);
         else if (diff < -1)
-          RPopup.CombatDamageOn(Entity, -diff);
+          RPopup.CombatDamageOn(Entity, -diff, DamageTypeEn.Normal);
       }
     }
 
@@ -852,7 +852,7 @@ namespace Seltalia.Server
         // creation; stale DoT events are cleared first so one never runs twice.
         if (damageOverTime.Count > 0)
         {
-          AI.Updater.RemoveAllEvents(OnDamageOverTime);
+          AI.Updater.RemoveEvent(OnDamageOverTime);
           AI.Updater.AddPeriodicEvent(OnDamageOverTime, 1);
         }
 
@@ -942,7 +942,7 @@ namespace Seltalia.Server
     public void _Cheat_AlwaysKill()
     {
       // to ensure crit/death visualization we need to deal as much damage as the unit has at once
-      RHealthBasedAttachments.ReceiveCombatDamage(this.Entity, null, Health, critical: false); // visualize the kill with maximum damage
+      RHealthBasedAttachments.ReceiveCombatDamage(this.Entity, null, Health, isCrit: false); // visualize the kill with maximum damage
       DamageTaken = MaxHealth;
       OnDied(null);
     }
@@ -957,7 +957,7 @@ namespace Seltalia.Server
       // Invulnerable, Ignored or already dead units are left untouched; Unkillable units are left
       // at 1 health but OnDied still runs and grants XP.
       if (Invulnerable || Ignored || !Alive) return;
-      RHealthBasedAttachments.ReceiveCombatDamage(this.Entity, attacker.IsValidReference() ? attacker.Entity : null, Health, critical: false); // visualize the kill with maximum damage
+      RHealthBasedAttachments.ReceiveCombatDamage(this.Entity, attacker.IsValid() ? attacker.Entity : null, Health, isCrit: false); // visualize the kill with maximum damage
       DamageTaken = Unkillable ? MaxHealth - 1 : MaxHealth;
       OnDied(attacker);
     }
@@ -1061,10 +1061,10 @@ namespace Seltalia.Server
           if (Invulnerable && ShowInvulnerableAsImmuneText)
             RPopup.FloatingTextOn(Entity, Loca.floating_immune);
           else
-            RPopup.CombatDamageOn(Entity, damage, critMod > 1 ? DamageTypeEn.Crit : DamageTypeEn.Normal);
+            RPopup.CombatDamageOn(Entity, damage, critMod > 1 ? DamageTypeEn.Critical : DamageTypeEn.Normal);
         }
 
-        RHealthBasedAttachments.ReceiveCombatDamage(this.Entity, data.Attacker.IsValidReference() ? data.Attacker.Entity : null, damage, critical: critMod != 1);
+        RHealthBasedAttachments.ReceiveCombatDamage(this.Entity, data.Attacker.IsValid() ? data.Attacker.Entity : null, damage, isCrit: critMod != 1);
       }
       else if (absorbed > 0 && !data.NoVisualization && !NoDamageVisualization)
       {
@@ -1159,7 +1159,7 @@ namespace Seltalia.Server
 
       this.Entity.Log("LeaveFightWith {0}", attacker);
 
-      if (attacker.IsValidReference())
+      if (attacker.IsValid())
         attacker.Entity.OnBeforeDestroyed.Unregister(LeaveFightWith);
     }
 
@@ -1169,7 +1169,7 @@ namespace Seltalia.Server
       // terminate all relations
       foreach (Combat attacker in enemies)
       {
-        if (!attacker.IsValidReference())
+        if (!attacker.IsValid())
           continue;
 
         this.Entity.Log("LeaveFightWithEveryone {0}", attacker);
@@ -1278,7 +1278,7 @@ namespace Seltalia.Server
 
       // same alliance
       AllianceEn alliance = PlayerStats.GetAlliance(owner1);
-      if (alliance != AllianceEn.Unknown0)
+      if (alliance != AllianceEn.None)
       {
         AllianceEn alliance2 = PlayerStats.GetAlliance(owner2);
         if (alliance == alliance2)

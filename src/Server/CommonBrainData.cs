@@ -19,7 +19,7 @@ namespace Seltalia.Server {
 			if(isNewCreated)
             {
                 if (Entity.Pickup != null)
-                    Entity.Pickup.PutdownFinished.Register(OnPutdown);
+                    Entity.Pickup.PutdownFinished.Register0(OnPutdown);
 
                 GettingSlapped slapped = Entity.Cmp<GettingSlapped>();
                 if (slapped != null)

@@ -13,7 +13,7 @@ namespace Seltalia.Server
       componentType = instance.GetType();
       template = instance.Entity.Template;
       foreach (var member in instance.GetType().GetPersistableMembers())
-        properties.Add(member, ClassTools.GetValue(member, instance).Clone(context));
+        properties.Add(member, Factory.Clone(ClassTools.GetValue(member, instance), context));
     }
 
     System.Type IComponentTemplate.ComponentType { get {return componentType;} }
@@ -27,7 +27,7 @@ namespace Seltalia.Server
     void IComponentTemplate.Apply(IComponent component, SerializationContext context)
     {
       foreach (var kvp in properties)
-        ClassTools.SetValue(kvp.Key, component, kvp.Value.Clone(context));
+        ClassTools.SetValue(kvp.Key, component, Factory.Clone(kvp.Value, context));
     }
 
     EntityTemplate IComponentTemplate.Template {get {return template;}}

@@ -49,7 +49,7 @@ namespace Seltalia.Server
 			}
 		}
 
-		public static void RegisterDirty( this ICostField field, ChangeableCostFieldDirtyFn action, ChangeableCostFieldDirtyFn actionNoWalkable )
+		public static void RegisterDirty( this ICostField field, ChangeableCostFieldDirtyFn action, ChangeableCostFieldDirtyFn actionNoWalkable = null )
 		{
 			if ( field is ICostFieldChangeable ) {
 				ICostFieldChangeable changeable = (( ICostFieldChangeable ) field );
@@ -71,7 +71,7 @@ namespace Seltalia.Server
 			}
 		}
 
-		public static void UnregisterDirty( this ICostField field, ChangeableCostFieldDirtyFn action, ChangeableCostFieldDirtyFn actionNoWalkable )
+		public static void UnregisterDirty( this ICostField field, ChangeableCostFieldDirtyFn action, ChangeableCostFieldDirtyFn actionNoWalkable = null )
 		{
 			if ( field is ICostFieldChangeable ) {
 				ICostFieldChangeable changeable = ( ICostFieldChangeable ) field;

@@ -105,7 +105,7 @@ namespace Seltalia.Server
 						}
 
 					var region = Entity.Region;
-					if (region != null) region.CostFieldEnemy.Add(this); // manual register, because ICostField is too generic to register it to regions
+					if (region != null) region.CostFieldEnemy.Add(this, true); // manual register, because ICostField is too generic to register it to regions
 					}
 				}
 			}
@@ -130,7 +130,7 @@ namespace Seltalia.Server
 			if (costFieldInfo.Variations != null)
 				{
 				var region = Entity.Region;
-				if (region != null) region.CostFieldEnemy.Remove(this); // manual register, because ICostField is too generic to register it to regions
+				if (region != null) region.CostFieldEnemy.Remove(this, true); // manual register, because ICostField is too generic to register it to regions
 				}
 			}
 

@@ -120,7 +120,7 @@ namespace Seltalia.Server
             // were dead.
             if (sc == null)
                 return EvilEnumerable.Empty<Entity>();
-            return sc.GetValue<List<Entity>>(followersList) ?? EvilEnumerable.Empty<Entity>();
+            return (IEnumerable<Entity>)sc.GetValue<List<Entity>>(followersList) ?? EvilEnumerable.Empty<Entity>();
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Seltalia.Server
             // Brainless entities get no activity run, so death is watched directly through the
             // Died event and a timed despawn.
             if (isNewCreated && Entity.Brain == null) {
-                Entity.Combat.Died.Register(OnDied);
+                Entity.Combat.Died.Register0(OnDied);
             }
         }
 

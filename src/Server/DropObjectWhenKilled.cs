@@ -28,7 +28,7 @@ namespace Seltalia.Server
 				// Without Combat, the drop is tied to a raid's last member dying instead, at that
 				// member's position.
 				if(Entity.Combat!=null)
-					Entity.Combat.Died.Register(DoDrop);
+					Entity.Combat.Died.Register0(DoDrop);
 				else {
 					Raid raid = Entity.Cmp<Raid>();
 					if(raid != null) raid.OnLastMemberDied.Register(OnLastRaidMemberDied);

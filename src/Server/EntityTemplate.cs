@@ -31,7 +31,7 @@ namespace Seltalia.Server
 		
 		public OwnerEn Owner { get; private set; }
 		
-		public IList<EntityTemplate> Childs { get { return childs ?? Shared.EvilEnumerable.Empty<EntityTemplate>(); }}
+		public IList<EntityTemplate> Childs { get { return (IList<EntityTemplate>)childs ?? Shared.EvilEnumerable.Empty<EntityTemplate>(); }}
 		
 		public EntityTemplate Child(string name)
 		{

@@ -871,7 +871,7 @@ namespace Seltalia.Server
                     // Other overloads with the same name disqualify the method. A separate
                     // MethodInfo with equal parameters does not, for example the same method
                     // reported again for another declaring type.
-                    if ((m != method) && (!m.GetParameters().ArrayEquals(method.GetParameters())))
+                    if ((m != method) && (!Utils.ArrayEquals(m.GetParameters(), method.GetParameters())))
                     {
                         LoggingBase<IComponent>.Warn("Event target {0}.{1} is not the only method named {1}. Cannot use compact save format. Consider renaming all other methods.", type.Name, m.Name);
                         return false;

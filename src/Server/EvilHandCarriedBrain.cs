@@ -34,7 +34,7 @@ namespace Seltalia.Server
                     if (pickup.CanBeDismissed) {
                         pickup.OnDecideEvilInterest.Register(OnDecideEvilInterest);
                     }
-                    pickup.PutdownFinished.Register(OnPutdownFinished);
+                    pickup.PutdownFinished.Register0(OnPutdownFinished);
                 }
             }
         }

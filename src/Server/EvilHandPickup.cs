@@ -109,7 +109,7 @@ namespace Seltalia.Server
 			if( Carried || inHand != null )
 			{
 				// don't be carried without hand
-				AI.Updater.AddTimedEvent(DropAtThroneRoom);
+				AI.Updater.AddNextFrame(DropAtThroneRoom);
 			}
 		}
 

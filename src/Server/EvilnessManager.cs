@@ -33,7 +33,7 @@ namespace Seltalia.Server
 			if (ServerUtils.CurrentGameMode == GameMode.TeamDeathmatch || ServerUtils.CurrentGameMode == GameMode.TeamDomination)
 				{
 				var stats = ManagerComponent<PlayerStats>.GetInstance(owner, false);
-				if (stats != null && stats.Alliance != Alliance.None)
+				if (stats != null && stats.Alliance != AllianceEn.None)
 					{
 					foreach (var ps in World.CmpList<PlayerStats>())
 						{

@@ -38,7 +38,7 @@ namespace Seltalia.Server
 			world	= World.Cmp<FarseerWorld>().World;
 			TileManager tm = Entity.Cmp<TileManager>();
 			tf = tm.TileField;
-			this.costField = Entity.Cmp<Region>().CostFieldForest;
+			this.costField = Entity.Cmp<ICostField>();
 
 			// Undug tiles only get a whole-tile box when they touch a dug tile. Dug tiles get
 			// their own colliders later through the cost field callback.

@@ -6,6 +6,7 @@ using FarseerPhysics.Dynamics.Contacts;
 using FarseerPhysics.Factories;
 using Microsoft.Xna.Framework;
 using Seltalia.Shared;
+using Mathf = UnityEngine.Mathf;
 
 namespace Seltalia.Server
 {
@@ -103,7 +104,7 @@ namespace Seltalia.Server
 			ServerNavAgent serverNavAgent = e.Cmp<ServerNavAgent>();
 			// The physics rotation is taken only while the agent moves forward or back. Otherwise
 			// the entity keeps its heading.
-			bool heading = serverNavAgent != null && (serverNavAgent.Movement & (NavAgent.MovementType.Forward | NavAgent.MovementType.Back)) != 0;
+			bool heading = serverNavAgent != null && (serverNavAgent.Movement & MovementTypesEn.Normal) != 0;
 			PosHead newLoc = new PosHead(position.ToPos(),  !heading ? loc.Heading : new Heading(-body.Rotation * Mathf.Rad2Deg));
 
 			//Actual difference (because we have some numerical impression - A LOT of numerical impression.. aaaargh).

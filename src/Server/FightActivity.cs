@@ -324,7 +324,7 @@ namespace Seltalia.Server
 			if (Entity.Has<CommonBrainData>())
 				Thought.Every(1.0f).Do(DecreaseBoredomWhileFighting).Quiet();
 
-			SetEvil(ref inFight, true);
+			Set(ref inFight, true);
 			// Passing null as the timed event runs the enemy list update even if no transition is
 			// installed.
 			UpdateEnemyList(0, null);
@@ -381,7 +381,7 @@ namespace Seltalia.Server
 				var whiteboard2 = Entity.WhiteboardOwner;
 				whiteboard2.Remove(Role);
 			}
-			SetEvil(ref inFight, false);
+			Set(ref inFight, false);
 			combatStartedAt = 0;
 		}
 
@@ -739,7 +739,7 @@ namespace Seltalia.Server
 			// Leaving is done after the loop because it changes the list being enumerated.
 			if (leave != null)
 				foreach (var combat in leave)
-					Combat.LeaveFightWithCombat(combat, false);
+					Combat.LeaveFightWithCombat(combat);
 
 			if (closeInRange.Count == 1)
 				return closeInRange[0];

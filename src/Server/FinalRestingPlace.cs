@@ -44,8 +44,8 @@ namespace Seltalia.Server
 
         public Entity TryCreateRestingPlace(EntityTemplate restingPlaceTemplate, Pos fromPoint, bool displaceOthers)
         {
-            // Returns null whenever the room's Lifetime is below Dying.
-            if (this.Entity.Lifetime < Lifetime.Dying)
+            // Returns null while the room is not yet created.
+            if (this.Entity.Lifetime < Entity.LifetimeEn.EndCreate)
             {
                 return null;
             }

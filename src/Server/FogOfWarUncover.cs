@@ -15,7 +15,7 @@ namespace Seltalia.Server {
         public float Radius {
             get { return radius; }
             set {
-                if (ServerUtils.Set(this, (ushort)Component.FogOfWarUncover, ref radius, value)) {
+                if (ServerUtils.Set(this, 61013, ref radius, value)) {
                     // RadiusSqr is the square of half the radius: radius 50 gives 25 * 25 = 625.
                     // It is only recomputed when Set reports that the value changed.
                     RadiusSqr = radius / 2 * (radius / 2);

@@ -168,7 +168,7 @@ namespace Seltalia.Server
 
 			// A repath happens only once the target has moved 3 or more units, or while the agent
 			// is still waiting for a path.
-			if (!targetPos.InRange(lastSeenTargetPosition, 3) || agent.Movement == NavAgentMovement.WaitForPath) {
+			if (!targetPos.InRange(lastSeenTargetPosition, 3) || agent.Movement == 0) {
 				// TargetPosition changed a bit: repath
 				Repath();
             }

@@ -215,7 +215,7 @@ using System.IO;
       }
 
 
-      string savegamepath = this.bootParameters.savefilename.GetSavegamePath();
+      string savegamepath = Utils.GetSavegamePath(this.bootParameters.savefilename);
       ((WorldImpl)World.Instance).CreateAll(serverTemplates, ti, savegamepath);
 
       ProfilerShared.Stop(ProfilerType.BootServer, "CreateServerEntities()");
@@ -425,14 +425,14 @@ using System.IO;
         Logging.Info("GameLogicServer.PerformSave: {0}", savegameFileName);
 
         // Sanatize the savegame name in the perform save function too
-        string savefilename = savegameFileName.GetSavegamePathSanatized();
+        string savefilename = Utils.GetSavegamePathSanatized(savegameFileName);
 
         string dir = Path.GetDirectoryName(savefilename);
         if (!Directory.Exists(dir))
           Directory.CreateDirectory(dir);
 
         using (
-          StreamWriter fs = new StreamWriter(savefilename.GetSavegameStream(true)))
+          StreamWriter fs = new StreamWriter(Utils.GetSavegameStream(savefilename, true)))
         {
           fs.Write(this.GetSaveGameHeader(this.doSaveNow).ToNamedString());
           Block block = Block.Empty;

@@ -16,7 +16,7 @@ namespace Seltalia.Server
         public void Scare(Entity scarer)
         {
             var wc = Entity.Cmp<WorkerBrain>();
-            if (wc != null && wc.Data != null && wc.Data.Stage < Job.Progress.Finished && wc.Data.Stage > Job.Progress.NotStarted)
+            if (wc != null && wc.Data != null && wc.Data.Stage < Job.Progress.Finished && wc.Data.Stage > Job.Progress.Unstarted)
             {
                 wc.Data.Stage = Job.Progress.Partial;
             }

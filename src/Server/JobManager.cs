@@ -94,8 +94,8 @@ namespace Seltalia.Server
                 // Two timers: every 1.1 seconds for all categories except fortify, and every 7.9
                 // seconds for the costlier fortify scan. Both are registered only on first
                 // creation, not when the component is loaded.
-                AI.Updater.AddPeriodicEvent(new Updater.TimedCallback(this.UpdateJobsExceptFortify), 1.1f, false);
-                AI.Updater.AddPeriodicEvent(new Updater.TimedCallback(this.UpdateFortifyJobs), 7.9f, false);
+                AI.Updater.AddPeriodicEvent(new Updater.TimedCallback(this.UpdateJobsExceptFortify), 1.1f, null, false);
+                AI.Updater.AddPeriodicEvent(new Updater.TimedCallback(this.UpdateFortifyJobs), 7.9f, null, false);
                 Region.GetHomeRegion(base.Entity.Owner).CostFieldUnitsInHomeRegion.Dirty.Register0(new Action(this.OnCostFieldDirty));
             }
             // Movement data is set up on every creation, loaded ones included. Dispose releases it

@@ -141,7 +141,7 @@ namespace Seltalia.Server {
             }
         }
 
-        public void SetPositionEx(Pos position, bool raiseOnTeleport, bool synchToClient) {
+        public void SetPositionEx(Pos position, bool raiseOnTeleport = true, bool synchToClient = true) {
             SetLocationEx(new PosHead(position, _location.Heading), raiseOnTeleport, synchToClient);
         }
 
@@ -149,7 +149,7 @@ namespace Seltalia.Server {
         /// NaN positions and positions outside every region are asserted against. An out-of-region
         /// position is also ignored, leaving the location unchanged.
         /// </summary>
-        public void SetLocationEx(PosHead location, bool raiseOnTeleport, bool synchToClient) {
+        public void SetLocationEx(PosHead location, bool raiseOnTeleport = true, bool synchToClient = true) {
             LoggingBase<IComponent>.Assert(this, !float.IsNaN(location.Position.X) && !float.IsNaN(location.Position.Z), "Location: position contains NaN!");
             LoggingBase<IComponent>.Assert(this, Entity.IsInitialized(this) == false || (CanNotMove == false) || (location.Position == Position),
                    "You can not set the position of a CanNotMove-Location after EndCreate.");

@@ -136,7 +136,7 @@ namespace Seltalia.Server
 			{
 				// nearestBarrel was set by the priority check or the previous pass of the loop.
 				currentBarrel = nearestBarrel;
-				barrelToken = Entity.GetManager<BeerManager>().Reserve(currentBarrel.ToTile());
+				barrelToken = Entity.GetManager<BeerManager>().Reserve(currentBarrel.ToTile(), 1f);
 				if (barrelToken == null || !barrelToken.IsAvailable)
 				{
 					Warn("Failed to reserve a token for position {0}", currentBarrel);

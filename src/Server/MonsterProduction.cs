@@ -72,7 +72,7 @@ namespace Seltalia.Server
 
             // Only rooms with a usable free workplace are considered; with none, bestWorkstation
             // becomes null and HasNoWorkplace reports true.
-            var productionRoom = FindNearestRoom(World.CmpList<ProductionRoom>(RoomTypeForEvilInterest, Entity.Owner)
+            var productionRoom = FindNearestRoom(World.CmpList(RoomTypeForEvilInterest, Entity.Owner).OfType<ProductionRoom>()
                 .Where(CanWorkInRoom));
             var roomCollection = productionRoom == null ? null : productionRoom.Entity.Cmp<RoomCollection>();
             if (roomCollection != null)

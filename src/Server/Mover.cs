@@ -209,7 +209,7 @@ public class Mover : ActivityData<Mover.MovementData>, IActivityPerformAll
 		public Pos FormationOffset;
 		public float FormationSpeedFactor = 1;
 
-		public static MovementData Move(Pos target, float distance)
+		public static MovementData Move(Pos target, float distance = 0)
 		{
 			return new MovementData {
 				Target = new PosHead(target, Heading.Identity),

@@ -125,7 +125,7 @@ namespace Seltalia.Server
 					var clientStub = autoAdd.Requirement.GetCustomAttribute<RemoteStubForAttribute>();
 					LoggingBase<IComponent>.Assert(clientStub != null, "Cannot AutoAddComponent({0}) to component: \"{1}\" - if you specify a client component, you have to use the R-Types (RemoteTypes)", autoAdd.Requirement, comp);
 					if (clientStub != null)
-						requirementList.Add(clientStub.ComponentTypeName);
+						requirementList.Add(clientStub.ClassName);
 				}
 
 				// check if the component has synch attributes.

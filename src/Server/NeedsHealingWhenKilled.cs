@@ -175,7 +175,7 @@ namespace Seltalia.Server
 		{
 			// Only living enemies of another owner count, so units of the same owner never delay
 			// the despawn.
-			return e.Entity.IsAlive() && e.Entity.AreEnemies(Entity) && e.Entity.Owner != Entity.Owner;
+			return Combat.IsAlive(e.Entity) && Combat.AreEnemies(e.Entity, Entity) && e.Entity.Owner != Entity.Owner;
 		}
 
 		protected virtual EvilShrine GetShrine()

@@ -49,7 +49,7 @@ namespace Seltalia.Server
                 wasIgnored = true;
             }
 
-            Entity.ServerAnimation.SetSpecialAnimation(animation, noLoop: true);
+            Entity.ServerAnimation.SetSpecialAnimation(animation, once: true);
         }
 
         public BrainInstruction Perform()

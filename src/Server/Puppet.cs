@@ -65,7 +65,7 @@ namespace Seltalia.Server
             // Registered only on first creation, so a loaded unit does not add a second Died
             // handler on top of the persisted one.
             if (isNewCreated && !ExecuteOrdersWhenDead && Entity.Combat != null)
-                Entity.Combat.Died.Register(ClearOrders);//Reset orders when dead (even if not in active brain element)
+                Entity.Combat.Died.Register0(ClearOrders);//Reset orders when dead (even if not in active brain element)
         }
         #endregion
 
@@ -150,7 +150,7 @@ namespace Seltalia.Server
             }
         }
 
-        public void SetOrderActivity(Activity activity, object param, bool queue, bool blockUserInput, bool isScriptOrder)
+        public void SetOrderActivity(Activity activity, object param, bool queue = false, bool blockUserInput = false, bool isScriptOrder = false)
         {
             // An invalid activity is reported and then ignored, leaving the queue untouched.
             Assert(activity.IsValid(), "Trying to give an invalid order '{0}'. Tell Dana.", activity);

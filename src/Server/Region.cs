@@ -161,7 +161,7 @@ namespace Seltalia.Server
 
         public static Region GetHomeRegion(Entity entity)
         {
-            Logging.Assert(entity, entity.Owner != OwnerEn.Invalid, "Region.GetHomeRegion called for invalid owner");
+            Logging.AssertC(entity, entity.Owner != OwnerEn.Invalid, "Region.GetHomeRegion called for invalid owner");
             // The owner value indexes a 17 slot array directly, so an owner value of 17 or more
             // would throw.
             return homeRegions[(int)entity.Owner];

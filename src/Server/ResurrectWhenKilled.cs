@@ -111,7 +111,7 @@ namespace Seltalia.Server
 			this.Entity.Combat.Died.Register0(OnDied);
 			// A unit that is created already dead is handled as if it had just died, so its wait
 			// starts.
-			if (isNewCreated && !this.Entity.IsAlive()) OnDied();
+			if (isNewCreated && !Combat.IsAlive(this.Entity)) OnDied();
 		}
 
 		private void OnDied()
@@ -134,7 +134,7 @@ namespace Seltalia.Server
 				Entity.Combat.Revive(100);
 				return Stop();
 			}
-			if (this.Entity.IsAlive())
+			if (Combat.IsAlive(this.Entity))
 			{
 				return Stop();
 			}
@@ -220,7 +220,7 @@ namespace Seltalia.Server
 			var graveyard = Room.Get<Graveyard>(this.Entity.Location.Tile);
 			if (graveyard != null && graveyard.Entity.Owner == this.Entity.Owner)
 			{
-				var s = graveyard.Entity.Cmp<RoomCollection>().Workstations.OfType<EvilShrine>().Where(CanResurrectHere).FindNearest(this.Entity, true);
+				var s = this.Entity.FindNearest(graveyard.Entity.Cmp<RoomCollection>().Workstations.OfType<EvilShrine>().Where(CanResurrectHere), true);
 				if (s != null) return s;
 			}
 			var l = World.CmpList<EvilShrine>(this.Entity.Owner).Where(CanResurrectHere).ToList();

@@ -81,7 +81,7 @@ namespace Seltalia.Server
 			set { ServerUtils.Set(this, 6265, ref specialAnimationOnce, value); }
 		}
 
-		public void SetSpecialAnimation(string animation, bool once)
+		public void SetSpecialAnimation(string animation, bool once = false)
 		{
 			SpecialAnimation = animation;
 			SpecialAnimationOnce = once;

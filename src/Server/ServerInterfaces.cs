@@ -73,7 +73,7 @@ namespace Seltalia.Server
 
         object GetDefaultValue(string propertyName);
 
-        void Apply(IComponent component, global::SerializationContext context);
+        void Apply(IComponent component, global::SerializationContext context = null);
 
         void ApplySaveGame(IComponent component, global::SerializationContext context);
 

@@ -39,7 +39,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
             this.Set(56440, ref movement, value);
             // While the Move flag is set, the body may pass through enemies.
             if (body != null)
-                body.UpdatePassThroughEnemyBecauseAiMovement((Movement & MovementTypesEn.Move) != MovementTypesEn.NONE);
+                body.UpdatePassThroughEnemyBecauseAiMovement((Movement & MovementTypesEn.Normal) != 0);
         }
     }
 
@@ -57,7 +57,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
     public void SetServerPositionForFastLerp(Pos p)
     {
         ServerPosition = p;
-        Entity.Location.SetPositionEx(p, snap: false);
+        Entity.Location.SetPositionEx(p, raiseOnTeleport: false);
     }
 
     [NonSerialized]
@@ -98,7 +98,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
         OnTeleport();
 
         // if this was a save/resumed server entity: reissue move commands
-        if ((Movement & MovementTypesEn.Move) != MovementTypesEn.NONE)
+        if ((Movement & MovementTypesEn.Normal) != 0)
         {
             Logging.Assert(!isNewCreated);
             // The persisted save fields choose which command to reissue. A direct-line move is
@@ -134,14 +134,14 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
 
     public void Update()
     {
-        if ((Movement & MovementTypesEn.Move) != MovementTypesEn.NONE)
+        if ((Movement & MovementTypesEn.Normal) != 0)
             HandleMove();
         else // handle knockback
             HandlePush();
 
         // Zeroing the velocity after the move or push step leaves an externally controlled body
         // standing still.
-        if ((Movement & MovementTypesEn.ExternalControlled) > 0 && body != null)
+        if ((Movement & MovementTypesEn.External) > 0 && body != null)
             body.SetVelocity(Pos.Zero, false, false);
 
         // Runs every update in both branches, so slap and knockback velocities decay even while
@@ -152,9 +152,9 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
     private void HandlePush()
     {
         // Under external control the Push flag is dropped and the body is not touched.
-        if ((Movement & MovementTypesEn.ExternalControlled) > 0)
+        if ((Movement & MovementTypesEn.External) > 0)
         {
-            Movement &= ~MovementTypesEn.Push;
+            Movement &= ~MovementTypesEn.Pushed;
             return;
         }
         if (body != null && body.Disabled)
@@ -164,11 +164,8 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
 
         if (SlapOrKnockbackVelocity != Pos.Zero && body != null)
         {
-            var slap = (Movement & MovementTypesEn.Slap) != MovementTypesEn.NONE;
-            var knockback = (Movement & MovementTypesEn.Knockback) != MovementTypesEn.NONE;
-            // A slap keeps its velocity on collision, while a knockback is cleared by it. Only a
-            // pure slap hides in explosions.
-            body.SetVelocity(SlapOrKnockbackVelocity, clearVelocityOnCollision: !slap, hideInExplosions: slap && !knockback);
+            // A slap or knockback moves the body without turning it.
+            body.SetVelocity(SlapOrKnockbackVelocity, true, false);
         }
         else if (body != null)
             body.SetVelocity(Pos.Zero, false, false);
@@ -176,20 +173,20 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
         // Moving more than 0.1 since the last update counts as being pushed.
         if (!ServerPosition.AlmostEquals(entPosition, 0.1f))
         {
-            Movement |= MovementTypesEn.Push;
+            Movement |= MovementTypesEn.Pushed;
             ServerPosition = entPosition;     // SHOULD ANOTHER BODY BLOCK US, THIS IS THE POSITION ON THE CLIENTS
-            Entity.Location.SetPositionEx(ServerPosition, snap: false);
+            Entity.Location.SetPositionEx(ServerPosition, raiseOnTeleport: false);
         }
         else    // we are not pushing, because we hit something, or came to a standstill
         {
-            Movement &= ~MovementTypesEn.Push;
+            Movement &= ~MovementTypesEn.Pushed;
             ServerPosition = entPosition;     // current position
         }
     }
 
     private void HandleMove()
     {
-        if ((Movement & MovementTypesEn.ExternalControlled) > 0)
+        if ((Movement & MovementTypesEn.External) > 0)
             return;
         
         var entPosition = Entity.Location.Position;
@@ -211,13 +208,13 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
                 // The Move flag is only cleared when the finished command was not replaced by a
                 // new one.
                 if (finished)
-                    Movement &= ~MovementTypesEn.Move;       // next move may be next frame
+                    Movement &= ~MovementTypesEn.Normal;       // next move may be next frame
             }
         }
 
         // set velocity
         if (body != null)
-            body.SetVelocity(velocity + SlapOrKnockbackVelocity, clearVelocityOnCollision: (Movement & MovementTypesEn.Slap) == MovementTypesEn.NONE, hideInExplosions: true);
+            body.SetVelocity(velocity + SlapOrKnockbackVelocity, true, false);
 
         // this happens only after the body.SetVelocity
         ServerPosition = entPosition + (velocity + SlapOrKnockbackVelocity) * AI.DeltaTime;
@@ -226,9 +223,9 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
         if (body == null || body.Disabled)
         {
             if (velocity.AlmostEquals(Pos.Zero, 0.0001f))
-                Entity.Location.SetPositionEx(ServerPosition, snap: false);
+                Entity.Location.SetPositionEx(ServerPosition, raiseOnTeleport: false);
             else
-                Entity.Location.SetLocationEx(new PosHead(ServerPosition, (-SlapOrKnockbackVelocity).ToHeading()), snap: false);
+                Entity.Location.SetLocationEx(new PosHead(ServerPosition, (-SlapOrKnockbackVelocity).ToHeading()), raiseOnTeleport: false);
         }
     }    
 
@@ -245,11 +242,11 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
             else
             {
                 // set the final character direction (but only if we were not knocked back)
-                if ((Movement & MovementTypesEn.Knockback) == MovementTypesEn.NONE)
+                if ((Movement & MovementTypesEn.Knocked) == 0)
                     RClientNavAgent.SetArrivalHeading(this, (-SlapOrKnockbackVelocity).ToHeading());
 
                 SlapOrKnockbackVelocity = Pos.Zero;
-                Movement &= ~(MovementTypesEn.Knockback | MovementTypesEn.Slap);
+                Movement &= ~(MovementTypesEn.Knocked | MovementTypesEn.Slapped);
             }
         }
     }
@@ -300,7 +297,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
             {
                 RClientNavAgent.SetArrivalHeading(serverNavAgent, location.Heading);
                 var loc = serverNavAgent.Entity.Location;
-                loc.SetLocationEx(new PosHead(loc.Position, location.Heading), snap: false);
+                loc.SetLocationEx(new PosHead(loc.Position, location.Heading), raiseOnTeleport: false);
             }
             if (onTargetReached != null)
                 onTargetReached(s);
@@ -322,7 +319,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
         saveFormation = null;
 
         agent.Move(pos, costField, onTargetReached);
-        Movement |= MovementTypesEn.Move;
+        Movement |= MovementTypesEn.Normal;
     }
 
     public void Move(Pos pos, ICostField costField, float stoppingDistance, Action<bool> onTargetReached, NavAgent.IFormationSpec formation)
@@ -338,7 +335,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
         saveFormation = formation;
 
         agent.Move(pos, costField, stoppingDistance, onTargetReached, formation);
-        Movement |= MovementTypesEn.Move;
+        Movement |= MovementTypesEn.Normal;
     }
 
     public void MoveDirectLine(Pos pos, float stoppingDistance, Action<bool> onTargetReached)
@@ -353,7 +350,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
         saveOnTargetReached = onTargetReached;
 
         agent.MoveDirectLine(pos, stoppingDistance, onTargetReached);
-        Movement |= MovementTypesEn.Move;
+        Movement |= MovementTypesEn.Normal;
     }
 
     /// <summary>
@@ -398,7 +395,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
     {
         // Adds to any remaining slap or knockback velocity rather than replacing it.
         SlapOrKnockbackVelocity += MathEx.Rotate(Pos.Forward, direction) * 3 /*meter*/;
-        Movement |= MovementTypesEn.Slap;
+        Movement |= MovementTypesEn.Slapped;
     }
 
     /// <summary>
@@ -419,7 +416,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
 
         // lower mass is better than high mass
         if (body != null)
-            velocity = velocity * 60 / (60 + (body.Mass - 60).Max(0) / 5);
+            velocity = velocity * 60 / (60 + System.Math.Max(body.Mass - 60, 0) / 5);
 
         Heading knockDir;
         if (from == Pos.Zero)
@@ -436,11 +433,11 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
         if (velocity < 0)
         {
             velocity = -velocity;
-            knockDir = knockDir.inverse;
+            knockDir = knockDir + 180f;
         }
 
         SlapOrKnockbackVelocity += MathEx.Rotate(Pos.Forward, knockDir) * velocity;
-        Movement |= MovementTypesEn.Knockback;
+        Movement |= MovementTypesEn.Knocked;
 
         Entity.Combat.Stunned.Increment(this);
         // The stun ends time + TimeToGetUpAfterKnockback seconds from now, whether or not the body
@@ -450,7 +447,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
 
     public void SetExternalControlled(bool state)
     {
-        Movement = state ? Movement | MovementTypesEn.ExternalControlled : Movement & ~MovementTypesEn.ExternalControlled;
+        Movement = state ? Movement | MovementTypesEn.External : Movement & ~MovementTypesEn.External;
     }
 
     /// <summary>

@@ -857,13 +857,13 @@ namespace Seltalia.Server {
 		}
 
 		// Given a target, call the server to actually execute the skill on the server
-		public void Execute (Entity target, Pos place, bool messageOnError)
+		public void Execute (Entity target, Pos place, bool messageOnError = false)
 		{
 			SkillData data = target == null ? SkillData.FromPosition (place) : SkillData.FromTarget (target);
 			ExecuteWithData (data, messageOnError, false);
 		}
 		
-		public void ExecuteWithData (SkillData data, bool messageOnError, bool queue = false)
+		public void ExecuteWithData (SkillData data, bool messageOnError = false, bool queue = false)
 		{
 			if (Entity.Has<SkillToggleable> () && Running) {
 
@@ -904,7 +904,7 @@ namespace Seltalia.Server {
 			StartSkill (SkillData.FromMyself (), false);
 		}
 		
-		public void StartSkill (SkillData data, bool messageOnError, bool queue = false)
+		public void StartSkill (SkillData data, bool messageOnError = false, bool queue = false)
 		{
 			LocaContext couldPerformError = CouldPerform (data);
 			if (couldPerformError.Valid) {

@@ -9,7 +9,7 @@ namespace Seltalia.Server
     /// own Skill when the unit's template derives from a skill template.
     /// </summary>
     [AutoAddComponent(typeof(RSkillMasterClient))]
-    public class SkillMaster : IDisposable
+    public class SkillMaster : IDisposable, IComponent, IComponentCreationCallback, IComponentPriorized
     {
         [Shared.Hidden]
         [Persist]

@@ -33,7 +33,7 @@ namespace Seltalia.Server
 			if (scriptManager == null) {
 				return EvilEnumerable.Empty<Entity> ();
 			}
-			var readVariable = scriptManager.GetValue<List<Entity>>(listVariable) ?? EvilEnumerable.Empty<Entity> ();
+			var readVariable = (IEnumerable<Entity>)scriptManager.GetValue<List<Entity>>(listVariable) ?? EvilEnumerable.Empty<Entity> ();
 			return readVariable;
 		}
 

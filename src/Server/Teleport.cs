@@ -44,7 +44,7 @@ namespace Seltalia.Server
 			if (mine == OwnerEn.Invalid || mine == OwnerEn.NeutralPlayer16 || mine == owner)
 				return true;
 			AllianceEn alliance = PlayerStats.GetAlliance(mine);
-			return alliance != AllianceEn.Unknown0 && alliance == PlayerStats.GetAlliance(owner);
+			return alliance != AllianceEn.None && alliance == PlayerStats.GetAlliance(owner);
 		}
 
 		public void DoTeleport(Entity unit)

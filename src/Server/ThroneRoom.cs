@@ -151,7 +151,7 @@ namespace Seltalia.Server {
         /// </summary>
         /// <param name="isNewCreated">Flag stating that this is a new room.</param>
         public void OnEndCreate(bool isNewCreated) {
-            var playerStats = ManagerComponent<PlayerStats>.GetInstance<Seltalia.Shared.OwnerEn>(Entity.Owner, true);
+            var playerStats = ManagerComponent<PlayerStats>.GetInstance(Entity.Owner, true);
             if (isNewCreated) {
                 if (!ServerUtils.CurrentSceneInfo.IsCampaign()) {
                     var gameSettings = ServerUtils.CurrentGameSettings;
@@ -202,12 +202,12 @@ namespace Seltalia.Server {
 
                 var dungeonHeartTemplate = Entity.Template.Child("DungeonHeart");
                 if (dungeonHeartTemplate != null) {
-                    dungeonHeart = Entity.BeginCreateChild(dungeonHeartTemplate).Cmp<DungeonHeart>();
+                    dungeonHeart = Entity.BeginCreateChild(dungeonHeartTemplate, false).Cmp<DungeonHeart>();
                     dungeonHeart.Entity.Location.location = dungeonHeartLocation;
                     World.EndCreate(dungeonHeart.Entity);
                 }
                 // TheLord is placed on the praise center, where creatures gather.
-                TheLord = Entity.BeginCreateChild(Entity.Template.Child("TheLord")).Location;
+                TheLord = Entity.BeginCreateChild(Entity.Template.Child("TheLord"), false).Location;
                 TheLord.location = praiseCenter;
                 World.EndCreate(TheLord.Entity);
 
@@ -232,7 +232,7 @@ namespace Seltalia.Server {
             var tr = World.CmpList<ThroneRoom>(owner).FirstOrDefault();
             if (tr == null)
                 return false;
-            return tr.dismissHole.Contains(position);
+            return tr.dismissHole.Contains(position, 0);
         }
 
         #region upgrading walls
@@ -252,14 +252,14 @@ namespace Seltalia.Server {
         /// Check ThrowneRoom properties against increased evilness Value.
         /// </summary>
         void OnEvilnessGained() {
-            var blackList = ManagerComponent<Seltalia.Server.RingMenuManager>.GetInstance<Seltalia.Shared.OwnerEn>(Entity.Owner, true);
+            var blackList = ManagerComponent<Seltalia.Server.RingMenuManager>.GetInstance(Entity.Owner, true);
             // Only the next tier is checked; this sends a notification and never upgrades by
             // itself. A blacklisted tier stops the check without a notification.
             if (tier < 2) {
                 if (Entity.GetManager<EvilnessManager>().Evilness >= evilnessTier2) {
                     if (blackList != null && blackList.IsTierUpgradeBlacklisted(2))
                         return;
-                    var nm = ManagerComponent<NotificationManager>.GetInstance<Seltalia.Shared.OwnerEn>(Entity.Owner, false);
+                    var nm = ManagerComponent<NotificationManager>.GetInstance(Entity.Owner, false);
                     if (nm != null)
                         nm.Notify(NotificationType.NewDungeonlevel2Available, null);
                 }
@@ -267,7 +267,7 @@ namespace Seltalia.Server {
                 if (Entity.GetManager<EvilnessManager>().Evilness >= evilnessTier3) {
                     if (blackList != null && blackList.IsTierUpgradeBlacklisted(3))
                         return;
-                    var nm = ManagerComponent<NotificationManager>.GetInstance<Seltalia.Shared.OwnerEn>(Entity.Owner, false);
+                    var nm = ManagerComponent<NotificationManager>.GetInstance(Entity.Owner, false);
                     if (nm != null)
                         nm.Notify(NotificationType.NewDungeonlevel3Available, null);
                 }
@@ -288,11 +288,11 @@ namespace Seltalia.Server {
             Buff.Create(Entity, template);
             Tier = targetTier;
 
-            var stats = ManagerComponent<PlayerStats>.GetInstance<Seltalia.Shared.OwnerEn>(Entity.Owner, true);
+            var stats = ManagerComponent<PlayerStats>.GetInstance(Entity.Owner, true);
             stats.UpgradeToTier(Tier);
             UpgradeAllWalls();
 
-            var nm = ManagerComponent<NotificationManager>.GetInstance<Seltalia.Shared.OwnerEn>(Entity.Owner, false);
+            var nm = ManagerComponent<NotificationManager>.GetInstance(Entity.Owner, false);
             if (nm != null) {
                 if (Tier == 2) {
                     nm.DeleteSingletonNotification(NotificationType.NewDungeonlevel2Available);
@@ -461,7 +461,7 @@ namespace Seltalia.Server {
                 return LocaContext.Null;
             }
 
-            RSoundManager.PlaySound(Entity.Owner, Entity, "unit_recruit");
+            RSoundManager.PlaySound(Entity.Owner, Entity, "unit_recruit", false);
 
             // A queued spawn gives no entity yet, so the gold cost pops up at the dismiss hole.
             if (newE != null) {

@@ -100,6 +100,11 @@ namespace Seltalia.Server
 			return lookup.Contains(tile);
 		}
 
+		public bool Contains(int x, int z)
+		{
+			return Contains(new Tile(x, z));
+		}
+
 		public void AddTile(Tile tile)
 		{
 			if (Contains(tile))

@@ -346,7 +346,7 @@ public class BringCurrencyBackToRoomJob: JobSingleTile, IJobWithCurrencyManager 
 
 	float IJobWithCurrencyManager.Amount {
 		get {
-			if (Stage == Job.Progress.Open || Stage == Job.Progress.Preparing || ResponsibleWorker == null)
+			if (Stage == Job.Progress.Unstarted || Stage == Job.Progress.Preparing || ResponsibleWorker == null)
 				return Manager.Get(Place);
 			var component = ResponsibleWorker.Cmp<BringCurrencyBackToRoom>();
 			// This is the edge case where the amount hasn't been set yet.

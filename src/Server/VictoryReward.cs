@@ -52,7 +52,7 @@ namespace Seltalia.Server
             if (ServerUtils.CurrentGameMode == GameMode.TeamDeathmatch || ServerUtils.CurrentGameMode == GameMode.TeamDomination)
             {
                 PlayerStats sender = ManagerComponent<PlayerStats>.GetInstance(to, false);
-                if (sender != null && sender.Alliance != Alliance.Neutral)
+                if (sender != null && sender.Alliance != AllianceEn.None)
                 {
                     foreach (var stat in World.CmpList<PlayerStats>())
                     {

@@ -179,7 +179,7 @@ namespace Seltalia.Server
             bool hadReadyToFetchCurrency = HasReadyToFetchCurrency;
             readyToFetchCurrency += produced;
             if (hadReadyToFetchCurrency != HasReadyToFetchCurrency)
-                Dirty_Workstation.HasReadyToFetchCurrency((IComponent) this, value: !hadReadyToFetchCurrency);
+                Dirty_Workstation.HasReadyToFetchCurrency((IComponent) this, newValue: !hadReadyToFetchCurrency);
             ProducedCurrency -= produced;
         }
 
@@ -192,7 +192,7 @@ namespace Seltalia.Server
             bool hadReadyToFetchCurrency = HasReadyToFetchCurrency;
             readyToFetchCurrency -= taken;
             if (hadReadyToFetchCurrency != HasReadyToFetchCurrency)
-                Dirty_Workstation.HasReadyToFetchCurrency((IComponent) this, value: !hadReadyToFetchCurrency);
+                Dirty_Workstation.HasReadyToFetchCurrency((IComponent) this, newValue: !hadReadyToFetchCurrency);
 
             // Once the pile is empty the production skill is stopped, so it runs only while
             // currency waits to be fetched.
@@ -370,7 +370,7 @@ namespace Seltalia.Server
                 }
             }
 
-            Dirty_Workstation.WorkingUnits((IComponent) this, value:workingUnits);
+            Dirty_Workstation.WorkingUnits((IComponent) this, newValue: workingUnits);
 
         }
 
@@ -393,8 +393,8 @@ namespace Seltalia.Server
                     playAnimationIds.Remove(config.AnimationId);
                     workspaceWorkingFlags &= ~(1 << workplaceIndex);
                 }
-                Dirty_Workstation.WorkspaceWorkingFlags((IComponent) this, value: workspaceWorkingFlags);
-                Dirty_Workstation.PlayAnimationIds((IComponent) this, value:playAnimationIds);
+                Dirty_Workstation.WorkspaceWorkingFlags((IComponent) this, newValue: workspaceWorkingFlags);
+                Dirty_Workstation.PlayAnimationIds((IComponent) this, newValue: playAnimationIds);
 
                 if (config.WorkingSkillTemplate != null)
                 {

@@ -214,7 +214,7 @@ namespace Seltalia.Server
         public IEnumerable<IComponent> CmpList(Type type, OwnerEn owner)
         {
             List<IComponent>[] lists = CmpListInternal(type);
-            return lists[(Int32)owner] ?? EvilEnumerable.Empty<IComponent>();
+            return (IEnumerable<IComponent>)lists[(Int32)owner] ?? EvilEnumerable.Empty<IComponent>();
         }
 
         public Entity Get(Int32 objectId, Boolean includeInactive)

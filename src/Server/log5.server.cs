@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Seltalia.Shared;
 
 namespace Seltalia.Server

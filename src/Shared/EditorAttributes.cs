@@ -132,6 +132,7 @@ namespace Seltalia.Shared
     {
         public Type Type;
         public bool MonoBehaviours;
+        public bool HideLabel;
 
         public AllowInplaceAttribute()
         {
@@ -272,6 +273,8 @@ namespace Seltalia.Shared
     [AttributeUsage(AttributeTargets.All)] public class SpriteAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.All)] public class NoCompletePropertyInheritAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.All)] public class AdvancedAllowNoFilterAttribute : Attribute { }
+    /// <summary>The string (or strings) name unit types (UnitType component); the editor offers the known ones.</summary>
+    [AttributeUsage(AttributeTargets.All)] public class UnitTypeAttribute : Attribute { }
 }
 
 namespace Seltalia.Shared.Patching

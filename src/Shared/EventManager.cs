@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using Object = UnityEngine.Object;
+using Debug = LoggingBase<object>;
 
 namespace Seltalia.Shared {
 	public class EventAttribute : Attribute {

@@ -1,5 +1,4 @@
 using System;
-using Seltalia.Client.Networking;
 using Seltalia.Shared;
 using SageInternal;
 using UnityEngine;

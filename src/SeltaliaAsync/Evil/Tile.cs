@@ -157,11 +157,6 @@ namespace SeltaliaAsync.Evil
 			return new Tile(a.X - b.X, a.Z - b.Z);
 		}
 
-		public static Tile operator *(Tile a, int f)
-		{
-			return new Tile(a.X * f, a.Z * f);
-		}
-
 		public static bool operator ==(Tile a, Tile b)
 		{
 			return a.X == b.X && a.Z == b.Z;
@@ -198,7 +193,7 @@ namespace SeltaliaAsync.Evil
 		}
 	}
 
-	public class TileComparer : IEqualityComparer<Tile>, IComparer<Tile>
+	public class TileComparer : IEqualityComparer<Tile>
 	{
 		public static readonly TileComparer Default = new TileComparer();
 
@@ -211,11 +206,6 @@ namespace SeltaliaAsync.Evil
 		{
 			return t.compressed;
 		}
-
-		public int Compare(Tile a, Tile b)
-		{
-			return a.Z != b.Z ? a.Z.CompareTo(b.Z) : a.X.CompareTo(b.X);
-		}
 	}
 
 	/// <summary>
@@ -227,11 +217,6 @@ namespace SeltaliaAsync.Evil
 		int length;
 
 		public int Length
-		{
-			get { return length; }
-		}
-
-		public int Count
 		{
 			get { return length; }
 		}
@@ -277,15 +262,6 @@ namespace SeltaliaAsync.Evil
 		internal void AddIfValid(Tile t, AsyncTileFieldData field)
 		{
 			if (t.IsValid(field)) Add(t);
-		}
-
-		public bool Contains(Tile t)
-		{
-			for (int i = 0; i < length; i++)
-			{
-				if (this[i] == t) return true;
-			}
-			return false;
 		}
 
 		public IEnumerator<Tile> GetEnumerator()

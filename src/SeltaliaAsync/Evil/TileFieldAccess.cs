@@ -116,11 +116,6 @@ namespace SeltaliaAsync.Evil
 			_data.UpgradeWall(floorTile, wallTile, tier);
 		}
 
-		public void SetTier(SubTile subTile, WallTier tier)
-		{
-			_data.SetTier(subTile, tier);
-		}
-
 		public void SetAdjacentRoom(Tile floorTile, Tile wallTile, RoomType room)
 		{
 			_data.SetAdjacentRoom(floorTile, wallTile, room);

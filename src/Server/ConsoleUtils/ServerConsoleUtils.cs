@@ -50,12 +50,12 @@ namespace Seltalia.Server.ConsoleUtils
 				if (allMatches.Count == 1)
 					tmpl = allMatches[0];
 				else if (allMatches.Count > 1) {
-					RD2Console.MessageFromServer(allMatches.Select(p => p.Name).Print());
+					RD2Console.MessageFromServer(allMatches.Select(p => p.Name).Print(), 1);
 					return null;
 				} else if (containsMatches.Count == 1) {
 					tmpl = containsMatches[0];
 				} else if (containsMatches.Count > 1) {
-					RD2Console.MessageFromServer(containsMatches.Select(p => p.Name).Print());
+					RD2Console.MessageFromServer(containsMatches.Select(p => p.Name).Print(), 1);
 					return null;
 				}
 			}

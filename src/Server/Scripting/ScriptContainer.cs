@@ -225,7 +225,7 @@ namespace Seltalia.Server.Scripting
         private void Init()
         {
             ScriptDebugger.ContainerInit(this);
-            this.Assert(this.Enabled);
+            Logging.Assert(this.Enabled);
 
             // Each Init builds a fresh variable container, so local variable values do not carry
             // over a disable and enable.
@@ -243,7 +243,7 @@ namespace Seltalia.Server.Scripting
         private void DeInit()
         {
             ScriptDebugger.ContainerDeInit(this);
-            this.Assert(!this.Enabled);
+            Logging.Assert(!this.Enabled);
             if (this.triggers != null)
             {
                 foreach (var trigger in this.triggers)
@@ -276,7 +276,7 @@ namespace Seltalia.Server.Scripting
             }
 
             // enabledVal is a constant true, so this asserts the state already checked above.
-            this.Assert(this.Enabled == enabledVal);
+            Logging.Assert(this.Enabled == enabledVal);
 
             // Trigger variables are set before conditions, which may read them.
             this.variableContainer.SetTriggerVariables(triggerVariables);

@@ -102,13 +102,13 @@ namespace Seltalia.Server.Scripting
                 // A,A,B with marker A inserts at position 2.
                 if (lastSameQuestMarkerScript >= 0 && lastSameQuestMarkerScript + 1 < queue.Count)
                 {
-                    this.ScriptInfo(activity, "Insert script to waiting queue at pos: {0} (waiting for activity: {1} of script: {2})", lastSameQuestMarkerScript + 1, queue[lastSameQuestMarkerScript], queue[lastSameQuestMarkerScript].Parent);
+                    Logging.ScriptInfo(activity, "Insert script to waiting queue at pos: {0} (waiting for activity: {1} of script: {2})", lastSameQuestMarkerScript + 1, queue[lastSameQuestMarkerScript], queue[lastSameQuestMarkerScript].Parent);
                     queue.Insert(lastSameQuestMarkerScript + 1, activity);
                 }
                 else
                 {
                     // Queue is non-empty here, so the last element can be read for logging.
-                    this.ScriptInfo(activity, "Adding script to waiting queue at the end: {0} (waiting for activity: {1} of script: {2})", queue.Count, queue[queue.Count - 1], queue[queue.Count - 1].Parent);
+                    Logging.ScriptInfo(activity, "Adding script to waiting queue at the end: {0} (waiting for activity: {1} of script: {2})", queue.Count, queue[queue.Count - 1], queue[queue.Count - 1].Parent);
                     queue.Add(activity);
                 }
             }
@@ -121,7 +121,7 @@ namespace Seltalia.Server.Scripting
 
             if (activity.Parent.Priority == ScriptContainer.ScriptPriority.None)
             {
-                this.Fail(activity, "You may not call ScriptManager.AddPriorityScript for an None-priority script...");
+                Logging.Fail(activity, "You may not call ScriptManager.AddPriorityScript for an None-priority script...");
                 return;
             }
 
@@ -181,7 +181,7 @@ namespace Seltalia.Server.Scripting
                 return;
             }
 
-            this.ScriptInfo(queue[0], "ScriptManager.OnScriptFinished: {0}", queue[0]);
+            Logging.ScriptInfo(queue[0], "ScriptManager.OnScriptFinished: {0}", queue[0]);
 
             // The callback must be unregistered before removal so a finished activity does not
             // call it again.
@@ -196,7 +196,7 @@ namespace Seltalia.Server.Scripting
 
             if (queue.Count > 0)
             {
-                this.ScriptInfo(queue[0], "ScriptManager, start next waiting script: {0} (script: {1})", queue[0], queue[0].Parent);
+                Logging.ScriptInfo(queue[0], "ScriptManager, start next waiting script: {0} (script: {1})", queue[0], queue[0].Parent);
                 this.Assert(queue[0].WaitForScriptManager, "activity in queue but WaitForScriptManager is not set: {0} (script: {1})", queue[0], queue[0].Parent);
                 // The flag is cleared and the callback registered before ContinueActions, so a run
                 // that finishes at once still reaches OnScriptFinished.
@@ -229,7 +229,7 @@ namespace Seltalia.Server.Scripting
         {
             if (name == null)
             {
-                this.Fail(this, "Missing name for variable of type {0}", typeof(T));
+                Logging.Fail(this, "Missing name for variable of type {0}", typeof(T));
                 return default(T);
             }
 

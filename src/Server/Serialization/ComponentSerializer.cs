@@ -37,7 +37,7 @@ namespace Seltalia.Server.Serialization
       Factory<Entity>.Instance.Deserialize(ref entity, inStream, context);
       inoutValue = entity == null ? default(T) : entity.Cmp<T>();
       if (entity != null && inoutValue == null)
-        NetworkWarn(entity, "Cannot find ServerComponent {0} in Entity: {1} (talk to tobias if we want to allow that)", typeof(T).Name, entity);
+        Logging.NetworkWarn(entity, "Cannot find ServerComponent {0} in Entity: {1} (talk to tobias if we want to allow that)", typeof(T).Name, entity);
     }
 
     public override Block SerializeBlock(T obj, T original, bool useOriginal, SerializationContext context)
@@ -127,7 +127,7 @@ namespace Seltalia.Server.Serialization
         foreach (var m2 in pm)
         {
           if (propName == m2.Name && m.DeclaringType.FullName != m2.DeclaringType.FullName)
-            Warn("{0} declared in class {1} and in one of it's baseclasses. Both fields will get updates simultanously.", propName, m.DeclaringType.FullName);
+            Logging.Warn("{0} declared in class {1} and in one of it's baseclasses. Both fields will get updates simultanously.", propName, m.DeclaringType.FullName);
         }
         pm.Add(m);
       }
@@ -145,9 +145,9 @@ namespace Seltalia.Server.Serialization
       Block rootBlock = Block.Empty.NeverSimple();
       foreach (var member in persistenceMembers)
       {
-        object defaultValue = original != null ? original.GetDefaultValue(member.GetPropertyName()) : member.GetBaseMemberType().GetDefault();
+        object defaultValue = original != null ? original.GetDefaultValue(member.GetPropertyName()) : member.GetMemberType().GetDefaultValue();
         object chk = member.GetValue(obj);
-        rootBlock = rootBlock.Add(member.GetPropertyName(), member.GetBaseMemberType().Instance().SerializeBlock(chk, defaultValue, true, context));
+        rootBlock = rootBlock.Add(member.GetPropertyName(), Factory.Instance(member.GetMemberType()).SerializeBlock(chk, defaultValue, true, context));
       }
       if (rootBlock.IsEmpty && original != null && !fetchDefaultIfNoOriginal)
         return Block.Invalid;
@@ -176,9 +176,9 @@ namespace Seltalia.Server.Serialization
       }
       foreach (var member in persistenceMembers)
       {
-        object defaultValue = original != null ? original.GetDefaultValue(member.GetPropertyName()) : member.GetBaseMemberType().GetDefault();
+        object defaultValue = original != null ? original.GetDefaultValue(member.GetPropertyName()) : member.GetMemberType().GetDefaultValue();
         object chk = member.GetValue(obj);
-        member.GetBaseMemberType().Instance().SerializeBlockToStream(sw, member.GetPropertyName(), chk, defaultValue, true, context, 2);
+        Factory.Instance(member.GetMemberType()).SerializeBlockToStream(sw, member.GetPropertyName(), chk, defaultValue, true, context, 2);
       }
       if (sw != null)
       {
@@ -204,7 +204,7 @@ namespace Seltalia.Server.Serialization
         if (!blockValue.IsValid)
           continue;
         object value = member.GetValue(component);
-        object newValue = member.GetBaseMemberType().Instance().DeserializeBlock(blockValue, value, context);
+        object newValue = Factory.Instance(member.GetMemberType()).DeserializeBlock(blockValue, value, context);
         member.SetValue(boxedObject, newValue);
       }
       component = (T)boxedObject;

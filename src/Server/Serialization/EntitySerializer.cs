@@ -21,7 +21,7 @@ namespace Seltalia.Server.Serialization
 
     public override void SerializeComplete(Entity obj, BinaryWriter outStream, SerializationContext context)
     {
-      Assert(obj == null || obj.Lifetime < Entity.LifetimeEn.Destroyed, "Trying to serialize an invalid entity {0} to the client.", obj);
+      Logging.Assert(obj == null || obj.Lifetime < Entity.LifetimeEn.Destroyed, "Trying to serialize an invalid entity {0} to the client.", obj);
       Factory<int>.Instance.SerializeComplete(obj == null ? 0 : obj.Id, outStream, context);
     }
 

@@ -18,7 +18,7 @@ namespace Seltalia.Server.Serialization
 
     public override void SerializeComplete(EntityTemplate obj, BinaryWriter outStream, SerializationContext context)
     {
-      Assert(obj == null || !obj.IsDynamic, "Cannot serialize dynamic entity template (ever).");
+      Logging.Assert(obj == null || !obj.IsDynamic, "Cannot serialize dynamic entity template (ever).");
       Factory<string>.Instance.SerializeComplete(obj == null ? null : obj.Name, outStream, context);
     }
 
@@ -31,13 +31,13 @@ namespace Seltalia.Server.Serialization
 
     public override Block SerializeBlock(EntityTemplate obj)
     {
-      Assert(obj == null || !obj.IsDynamic, "Cannot serialize dynamic entity template (yet).");
+      Logging.Assert(obj == null || !obj.IsDynamic, "Cannot serialize dynamic entity template (yet).");
       return obj.Name;
     }
     
     public override void SerializeBlockToStream(StreamWriter sw, string name, int refId, EntityTemplate obj, int indentation)
     {
-      Assert(obj == null || !obj.IsDynamic, "Cannot serialize dynamic entity template (yet).");
+      Logging.Assert(obj == null || !obj.IsDynamic, "Cannot serialize dynamic entity template (yet).");
       Block.WriteSimple(sw, name, refId, obj.Name, indentation);
     }
 

@@ -147,6 +147,13 @@ namespace UnityEngine
 			set { transform.rotation = value; }
 		}
 
+		public Vector3 centerOfMass { get; set; }
+
+		public Vector3 worldCenterOfMass
+		{
+			get { return transform.TransformPoint(centerOfMass); }
+		}
+
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
 		{
 		}

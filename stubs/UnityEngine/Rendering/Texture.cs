@@ -128,6 +128,15 @@ namespace UnityEngine
 			Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
 		}
 
+		// Only the full-size level is kept; the smaller mip levels follow from it.
+		public void SetPixels(Color[] colors, int miplevel)
+		{
+			if (miplevel == 0)
+			{
+				SetPixels(colors);
+			}
+		}
+
 		public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
 		{
 			for (int j = 0; j < blockHeight; j++)
@@ -142,6 +151,21 @@ namespace UnityEngine
 		public Color[] GetPixels()
 		{
 			return (Color[])pixels.Clone();
+		}
+
+		// A smaller mip level is sampled from the full-size pixels.
+		public Color[] GetPixels(int miplevel)
+		{
+			int w = Math.Max(1, width >> miplevel), h = Math.Max(1, height >> miplevel);
+			var result = new Color[w * h];
+			for (int y = 0; y < h; y++)
+			{
+				for (int x = 0; x < w; x++)
+				{
+					result[y * w + x] = GetPixel(x << miplevel, y << miplevel);
+				}
+			}
+			return result;
 		}
 
 		public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -362,18 +386,31 @@ namespace UnityEngine
 		public TextureFormat format { get; private set; }
 	}
 
+	// A movie shows nothing: it counts as playing from Play until its duration has passed (at once for a
+	// movie of no duration), or until Stop.
 	public sealed class MovieTexture : Texture
 	{
-		public bool isPlaying { get; private set; }
+		bool playing;
+		float startedAt;
+
+		public AudioClip audioClip { get; internal set; }
+
+		public float duration { get; internal set; }
+
+		public bool isPlaying
+		{
+			get { return playing && Time.unscaledTime - startedAt < duration; }
+		}
 
 		public void Play()
 		{
-			isPlaying = true;
+			playing = true;
+			startedAt = Time.unscaledTime;
 		}
 
 		public void Stop()
 		{
-			isPlaying = false;
+			playing = false;
 		}
 	}
 
@@ -381,7 +418,7 @@ namespace UnityEngine
 	{
 		static RenderTexture activeTexture;
 
-		public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite)
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format = RenderTextureFormat.ARGB32, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default)
 		{
 			this.width = width;
 			this.height = height;

@@ -24,7 +24,6 @@ namespace SeltaliaAsync.Evil.MeshBaking
 	public class BucketInput
 	{
 		public AsyncMeshAndMaterialValueType[][] meshList = new AsyncMeshAndMaterialValueType[0][];
-		public Matrix4x4[] transforms = new Matrix4x4[0];
 		public bool collapseVertices = true;
 	}
 

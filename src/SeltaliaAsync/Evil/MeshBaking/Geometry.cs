@@ -153,6 +153,13 @@ public struct rfCircle
 	}
 }
 
+[Serializable]
+public struct rfPlane
+{
+	public float3 normal;
+	public float distance;
+}
+
 /// <summary>
 /// A transform matrix in the bakers' form.
 /// </summary>
@@ -193,6 +200,16 @@ public static class UnityToRf
 	public static float4 Convert(Vector4 v)
 	{
 		return new float4(v.x, v.y, v.z, v.w);
+	}
+
+	public static rfPlane[] Convert(Plane[] planes)
+	{
+		var result = new rfPlane[planes.Length];
+		for (int i = 0; i < planes.Length; i++)
+		{
+			result[i] = new rfPlane { normal = Convert(planes[i].normal), distance = planes[i].distance };
+		}
+		return result;
 	}
 }
 

@@ -11,7 +11,7 @@ using UnityEngine;
 public class FrustumCullCamera
 {
 	public readonly float FarClip;
-	public Plane[] Frustum;
+	public rfPlane[] Frustum;
 	public float3 Position;
 
 	public FrustumCullCamera(float farClip)
@@ -52,7 +52,6 @@ namespace SeltaliaAsync.Evil
 	public class DetailDensityMap
 	{
 		public float4 ToUvTransform;
-		public byte[] density;
 	}
 
 	public class DetailLayerAsync

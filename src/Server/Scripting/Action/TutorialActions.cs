@@ -171,7 +171,7 @@ namespace Seltalia.Server.Scripting.Action
             var tileMgr = World.Cmp<TileMarkerManager>();
             // The assert only reports the missing manager; the null check below is still needed so
             // execution stops instead of throwing.
-            LoggingBase<IComponent>.Assert(parent, tileMgr != null, "Could not find TileMarkerManager, is your map up to date?");
+            LoggingBase<Seltalia.Server.IComponent>.Assert(parent, tileMgr != null, "Could not find TileMarkerManager, is your map up to date?");
             if (tileMgr == null)
             {
                 return;

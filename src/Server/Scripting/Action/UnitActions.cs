@@ -139,7 +139,7 @@ namespace Seltalia.Server.Scripting.Action
             // null-checked before Kill.
             if (!unitRef.IsValid())
             {
-                LoggingBase<IComponent>.Warn(parent, "Trying to kill an invalid entity");
+                LoggingBase<Seltalia.Server.IComponent>.Warn(parent, "Trying to kill an invalid entity");
                 return;
             }
 
@@ -231,7 +231,7 @@ namespace Seltalia.Server.Scripting.Action
             // instead of throwing in BeginCreate.
             if (this.template == null)
             {
-                LoggingBase<IComponent>.Error(parent, "SpawnTemplate: temlate is not set");
+                LoggingBase<Seltalia.Server.IComponent>.Error(parent, "SpawnTemplate: temlate is not set");
                 return;
             }
 
@@ -240,14 +240,14 @@ namespace Seltalia.Server.Scripting.Action
             // complete once created.
             newEntity.Owner = this.owner;
             var targetLocationComponent = newEntity.Location;
-            LoggingBase<IComponent>.Assert(parent, targetLocationComponent != null, "SpawnTemplate: temlate has no Location component");
-            LoggingBase<IComponent>.Assert(parent, this.location != null, "SpawnTemplate: location is null");
+            LoggingBase<Seltalia.Server.IComponent>.Assert(parent, targetLocationComponent != null, "SpawnTemplate: temlate has no Location component");
+            LoggingBase<Seltalia.Server.IComponent>.Assert(parent, this.location != null, "SpawnTemplate: location is null");
             // If either location is missing, the entity is still created at the template's default
             // location after the asserts.
             if (targetLocationComponent != null && this.location != null)
             {
                 var sourceLocationComponent = this.location.GetCmp<Location>(parent);
-                LoggingBase<IComponent>.Assert(parent, sourceLocationComponent != null, "SpawnTemplate: Entity in variable location is null or has no Location component: {0}", this.location);
+                LoggingBase<Seltalia.Server.IComponent>.Assert(parent, sourceLocationComponent != null, "SpawnTemplate: Entity in variable location is null or has no Location component: {0}", this.location);
                 if (sourceLocationComponent != null)
                 {
                     // Only the location value is copied; heading is left as the template sets it,
@@ -318,7 +318,7 @@ namespace Seltalia.Server.Scripting.Action
         {
             if (this.template == null)
             {
-                LoggingBase<IComponent>.Error(parent, "SpawnUnit temlate is not set");
+                LoggingBase<Seltalia.Server.IComponent>.Error(parent, "SpawnUnit temlate is not set");
                 return;
             }
 
@@ -436,20 +436,20 @@ namespace Seltalia.Server.Scripting.Action
         {
             if (this.targetUnit == null)
             {
-                LoggingBase<IComponent>.Fail(parent, "targetUnit not set.");
+                LoggingBase<Seltalia.Server.IComponent>.Fail(parent, "targetUnit not set.");
                 return;
             }
 
             var unit = this.targetUnit.GetValue(parent);
             if (!unit.IsValid())
             {
-                LoggingBase<IComponent>.Fail(parent, "TargetUnit '{0}' not valid!", unit);
+                LoggingBase<Seltalia.Server.IComponent>.Fail(parent, "TargetUnit '{0}' not valid!", unit);
                 return;
             }
 
             if (unit.Brain == null)
             {
-                LoggingBase<IComponent>.Fail(parent, "TargetUnit '{0}' has no brain, can't use SetUnitTargetPosition!", unit);
+                LoggingBase<Seltalia.Server.IComponent>.Fail(parent, "TargetUnit '{0}' has no brain, can't use SetUnitTargetPosition!", unit);
                 return;
             }
 
@@ -485,26 +485,26 @@ namespace Seltalia.Server.Scripting.Action
         {
             if (this.targetUnit == null)
             {
-                LoggingBase<IComponent>.Fail(parent, "targetUnit not set.");
+                LoggingBase<Seltalia.Server.IComponent>.Fail(parent, "targetUnit not set.");
                 return;
             }
 
             var unit = this.targetUnit.GetValue(parent);
             if (!unit.IsValid())
             {
-                LoggingBase<IComponent>.Fail(parent, "TargetUnit '{0}' not valid!", unit);
+                LoggingBase<Seltalia.Server.IComponent>.Fail(parent, "TargetUnit '{0}' not valid!", unit);
                 return;
             }
 
             var entity = this.entityToGuard.GetValue(parent);
             if (!entity.IsValid())
             {
-                LoggingBase<IComponent>.Fail(parent, "EntityToGuard '{0}' not valid!", entity);
+                LoggingBase<Seltalia.Server.IComponent>.Fail(parent, "EntityToGuard '{0}' not valid!", entity);
                 return;
             }
 
             // Only asserts; a unit without Combat counts as not alive below, so no guard is added.
-            LoggingBase<IComponent>.Assert(parent, unit.Combat != null, "TargetUnit '{0}' has no combat!", unit);
+            LoggingBase<Seltalia.Server.IComponent>.Assert(parent, unit.Combat != null, "TargetUnit '{0}' has no combat!", unit);
             if (Combat.IsAlive(unit))
             {
                 // CmpOrAdd attaches a Guarded component to the protected entity if it does not yet
@@ -595,7 +595,7 @@ namespace Seltalia.Server.Scripting.Action
             var entityRef = this.entity.GetValue(parent);
             if (!entityRef.IsValid() || entityRef.ServerAnimation == null)
             {
-                LoggingBase<IComponent>.Warn("Entity {0} can not execute SetLookAtPosition as it does not have a ServerAnimation component", entityRef);
+                LoggingBase<Seltalia.Server.IComponent>.Warn("Entity {0} can not execute SetLookAtPosition as it does not have a ServerAnimation component", entityRef);
                 return;
             }
 

@@ -20,7 +20,7 @@ namespace Seltalia.Server.Scripting.Condition
             if (this.unit == null)
             {
                 // The error is reported against the owning container of the variable context.
-                this.Error(variableContainer.Parent, "Unit variable not set");
+                Logging.Error(variableContainer.Parent, "Unit variable not set");
                 return false;
             }
 

@@ -19,7 +19,7 @@ namespace Seltalia.Server.Scripting.Condition
         {
             if (this.unit == null)
             {
-                this.Error(variableContainer.Parent, "Unit variable not set");
+                Logging.Error(variableContainer.Parent, "Unit variable not set");
                 return false;
             }
 

@@ -27,7 +27,7 @@ namespace Seltalia.Server.Scripting.Trigger
 			}
 			else
 			{
-				LoggingBase.Fail(this.Parent.LoggingContext, "No unit provided");
+				Logging.Fail(this.Parent.LoggingContext, "No unit provided");
 			}
 		}
 
