@@ -46,5 +46,26 @@ public static class DebugUtils
 			return;
 		LoggingBase<int>.Assert(condition, message);
 	}
+
+	[DebuggerHidden]
+	[Conditional("DEBUG")]
+	public static void Warn(string message, params object[] args)
+	{
+		LoggingBase<int>.Warn(message, args);
+	}
+
+	[DebuggerHidden]
+	[Conditional("DEBUG")]
+	public static void Warn(UnityEngine.Object context, string message, params object[] args)
+	{
+		LoggingBase<UnityEngine.Object>.Warn(context, message, args);
+	}
+
+	[DebuggerHidden]
+	[Conditional("DEBUG")]
+	public static void Error(UnityEngine.Object context, string message, params object[] args)
+	{
+		LoggingBase<UnityEngine.Object>.Error(context, message, args);
+	}
 	#endregion
 }

@@ -230,7 +230,7 @@ public class EvilColorGradingSettings : ScriptableObject
             // Red to yellow is cmRY
             if (hsb2[0] <= 1.0/6)
             {
-                firstColor = red;
+                firstColor = this.red;
                 secondColor = yellow;
                 r2a = 1 - hsb2[0] * 6;
                 r2b = 1 - r2a;
@@ -239,14 +239,14 @@ public class EvilColorGradingSettings : ScriptableObject
             else if (hsb2[0] <= 2.0/6)
             {
                 firstColor = yellow;
-                secondColor = green;
+                secondColor = this.green;
                 r2a = 2 - hsb2[0] * 6;
                 r2b = 1 - r2a;
             }
             // Green to Cyan is cmGC
             else if (hsb2[0] <= 3.0/6)
             {
-                firstColor = green;
+                firstColor = this.green;
                 secondColor = cyan;
                 r2a = 3 - hsb2[0] * 6;
                 r2b = 1 - r2a;
@@ -255,14 +255,14 @@ public class EvilColorGradingSettings : ScriptableObject
             else if (hsb2[0] <= 4.0/6)
             {
                 firstColor = cyan;
-                secondColor = blue;
+                secondColor = this.blue;
                 r2a = 4 - hsb2[0] * 6;
                 r2b = 1 - r2a;
             }
             // Blue to Magenta is cmBM
             else if (hsb2[0] <= 5.0/6)
             {
-                firstColor = blue;
+                firstColor = this.blue;
                 secondColor = magenta;
                 r2a = 5 - hsb2[0] * 6;
                 r2b = 1 - r2a;
@@ -271,7 +271,7 @@ public class EvilColorGradingSettings : ScriptableObject
             else if (hsb2[0] <= 6.0/6)
             {
                 firstColor = magenta;
-                secondColor = red;
+                secondColor = this.red;
                 r2a = 6 - hsb2[0] * 6;
                 r2b = 1 - r2a;
             }

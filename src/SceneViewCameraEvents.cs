@@ -83,8 +83,10 @@ public class SceneViewCameraEvents : MonoBehaviour
         SceneView.onSceneGUIDelegate -= SELTALIA_OnSceneGUI;
     }
 
-    void SELTALIA_OnPreSceneGUI(SceneView sv)
+    // Takes object, the hook's type outside the editor; the editor's SceneView delegate accepts it too.
+    void SELTALIA_OnPreSceneGUI(object sceneViewObject)
     {
+        SceneView sv = sceneViewObject as SceneView;
         if (sv != sceneView)
         {
             return;

@@ -417,7 +417,7 @@ public class TemplateManager {
         if (t != null)
         {
             // remove child templates first
-            foreach (var c in t.NonInheritedChilds)
+            foreach (Template c in t.NonInheritedChilds)
             {
                 _EditorRemoveTemplate(c);
             }

@@ -270,7 +270,7 @@ public static class Utils
       return string.Format( "{0:00}:{1:00}", (int) seconds / 60, (int) seconds % 60 );
     }
 
-    public static bool ArrayEquals<T>(T[] array1, T[] array2)
+    public static bool ArrayEquals<T>(this T[] array1, T[] array2)
     {
         if (array1 == null)
         {
@@ -302,7 +302,7 @@ public static class Utils
     /// Arithmetic wraps on overflow in the default unchecked context. A null element contributes a
     /// factor of 0.
     /// </summary>
-    public static int ArrayHashCode<T>(T[] array)
+    public static int ArrayHashCode<T>(this T[] array)
     {
         if (array == null)
         {

@@ -75,7 +75,7 @@ namespace Seltalia.Client {
       }
       set {
         deferredTerrain = value;
-        var component = GodsCamera.instance.GetComponent<global::DeferredTerrain>();
+        var component = GodsCamera.instance.GetComponent<global::Seltalia.Client.DeferredTerrain>();
         if (component != null) {
           component.enabled = value;
         }
@@ -88,7 +88,7 @@ namespace Seltalia.Client {
       }
       set {
         foggyBloomObjects = value;
-        var component = GodsCamera.instance.GetComponent<global::FoggyBloomObjects>();
+        var component = GodsCamera.instance.GetComponent<global::Seltalia.Client.FoggyBloomObjects>();
         if (component != null) {
           component.enabled = value;
         }
@@ -189,8 +189,8 @@ namespace Seltalia.Client {
     public static IEnumerable<string> AllFieldsAndProperties {
       get {
         const BindingFlags Flags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase;
-        foreach (var field in typeof(BenchmarkSettings).GetFields(Flags)) {
-          yield return field.Name;
+        foreach (var @field in typeof(BenchmarkSettings).GetFields(Flags)) {
+          yield return @field.Name;
         }
         foreach (var property in typeof(BenchmarkSettings).GetProperties(Flags)) {
           yield return property.Name;

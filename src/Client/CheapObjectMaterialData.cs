@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Seltalia.Common;
 using UnityEngine;
 
-#if UNITY_EDITOR
 using UnityEditor;
-#endif
 
 namespace Seltalia.Client
 {

@@ -4,9 +4,7 @@ using System.Linq;
 using Seltalia.Common;
 using UnityEngine;
 
-#if UNITY_EDITOR
 using UnityEditor;
-#endif
 
 namespace Seltalia.Client
 {

@@ -32,6 +32,7 @@ namespace Seltalia.Client
         special = 4,
         carried = 5,
         onStrike = 6,
+        Default = idle,
     }
 
     public enum AttackTrailGroupEn
@@ -70,6 +71,9 @@ namespace Seltalia.Client
         ItemAdded = 0,
         ItemRemoved = 1,
         Finished = 2,
+        Added = ItemAdded,
+        Removed = ItemRemoved,
+        Reset = Finished,
     }
 
     public enum CullingGroupType
@@ -88,6 +92,7 @@ namespace Seltalia.Client
         RoomPaint = 5,
         GUI = 6,
         EvilHandIsNear = 7,
+        idle = Idle,
     }
 
     [SageInternal.SageEnum]
@@ -144,6 +149,7 @@ namespace Seltalia.Client
         Nothing = 0,
         Handled = 1,
         Completed = 2,
+        Blocked = Handled,
     }
 
     public enum LoopAllowEn

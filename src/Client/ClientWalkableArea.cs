@@ -195,9 +195,7 @@ namespace Seltalia.Client {
 				mesh.vertices = vertices;
 				try
 				{
-					// The triangle buffer is passed by ref and reused across areas, so it starts
-					// null only for the first.
-					area[i].Triangulate(ref triangles);
+					area[i].Triangulate(out triangles);
 					mesh.triangles = triangles;
 					MeshFilter filter = areaObject.AddComponent<MeshFilter>();
 					filter.sharedMesh = mesh;

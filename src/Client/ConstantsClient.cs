@@ -31,6 +31,7 @@ namespace Seltalia.Client
 			SimulatedPhysics = 21,
 			FoggyBloomObject = 22,
 			DungeonWall = 23,
+			FogOfWar = 24,
 		}
 
 		/// <summary>The assets of one faction.</summary>

@@ -36,7 +36,9 @@ namespace Seltalia.Client {
 
 		private CullingSphereRef GetFreeReference() {
 			if (referencePool.Count > 0) {
-				return referencePool.RemoveAtUnsorted(referencePool.Count - 1);
+				var reference = referencePool[referencePool.Count - 1];
+				referencePool.RemoveAtUnsorted(referencePool.Count - 1);
+				return reference;
 			}
 			return new CullingSphereRef();
 		}

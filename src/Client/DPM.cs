@@ -9,6 +9,7 @@ using SeltaliaAsync.Evil;
 using Seltalia.Shared;
 using SeltaliaAsync.Evil.AsyncDPM;
 using SeltaliaAsync.Evil.MeshBaking;
+using Debug = UnityEngine.Debug;
 
 // This is a simple client side debug server that has extremely useful methods for drawing lines, text and points in the world.
 // Quite convenient. All methods of this class should be in the form AddXXX and they behave in the same way.

@@ -48,7 +48,7 @@ namespace Seltalia.Client {
 		public static void Place(GameObject go, Template template, bool putIntoServerIfNothingMatches)
 		{
 			if (EvilSettings.SetOwnerIntelligent) return;
-			if (template.Has<CombatTest>()) return;
+			if (template.Has<Seltalia.Server.CombatTest>()) return;
 			// when starting a drag and drop from the project window, the prefab will be created in the DnD-Manager before it is placed into the scene
 			// postphone the action until dropping is done
 			if (IsInDraggedAndDrop(go))

@@ -99,6 +99,9 @@ namespace Seltalia.Client
             else
             {
                 target.OnDepDisabled();
+                var behaviour = target as EvilBehaviour;
+                if (behaviour != null)
+                    behaviour.WasDepEnabled = false;
             }
         }
 
@@ -180,6 +183,9 @@ namespace Seltalia.Client
 
         void InitTarget(IDepInitialized target)
         {
+            var behaviour = target as EvilBehaviour;
+            if (behaviour != null)
+                behaviour.WasDepEnabled = true;
             target.OnDepEnabled();
         }
 

@@ -182,7 +182,7 @@ namespace Seltalia.Client {
 				return;
 
 			// Local hover marks are cleared first so only the current tile shows one.
-			TileMarkerManagerClient.UnmarkTiles(MarkerLayer.Hover, removeNonLocal: false, removeLocal: true);
+			TileMarkerManagerClient.UnmarkTiles(MarkerLayer.Hover);
 
 			if (!ModeBlocked(tileUnderMouse, tf))
 			{

@@ -1,5 +1,6 @@
 using SeltaliaAsync.Evil;
 using UnityEngine;
+using Seltalia.Shared;
 
 namespace Seltalia.Client
 {

@@ -189,7 +189,7 @@ namespace Seltalia.Client
 		{
 			if (Application.isPlaying)
 			{
-				Debug("Unloading map {0}; isApplicationQuit: {1}", UtilsClient.CurrentSceneInfo.SceneName, isApplicationQuit);
+				LoggingBase<UnityEngine.Object>.Debug("Unloading map {0}; isApplicationQuit: {1}", UtilsClient.CurrentSceneInfo.SceneName, isApplicationQuit);
 
 				// Runtime objects and entity references are destroyed only while this object is
 				// still active in the hierarchy.
@@ -332,8 +332,8 @@ namespace Seltalia.Client
 					humanCount += 1;
 				}
 
-				if (humanCount <= 0) DebugWarn("No HumanPlayer-Owned PlayerStats-Templates in this map");
-				DebugAssert(humanCount <= 2, "More than 2 player-owned PlayerStats-Templates in this map");
+				if (humanCount <= 0) Warn("No HumanPlayer-Owned PlayerStats-Templates in this map");
+				Assert(humanCount <= 2, "More than 2 player-owned PlayerStats-Templates in this map");
 
 
 				SceneInfo currentScene = new SceneInfo(Application.loadedLevelName, humanCount, forceFaction);
@@ -550,7 +550,7 @@ namespace Seltalia.Client
 			AsyncWorker.SetDebugSync(state);
 			SetAsyncProfilingWithUnity(AsyncWorker.DEBUG_SYNC);
 
-			Debug("SwitchSyncMode: requested {0}, got {1}", state, AsyncWorker.DEBUG_SYNC);
+			LoggingBase<UnityEngine.Object>.Debug("SwitchSyncMode: requested {0}, got {1}", state, AsyncWorker.DEBUG_SYNC);
 		}
 
 		private void SetAsyncProfilingWithUnity(bool state)
@@ -564,7 +564,7 @@ namespace Seltalia.Client
 				return;
 
 			asyncProfilingWithUnityRegistered = state;
-			Debug("SetAsyncProfilingWithUnity: {0}", state);
+			LoggingBase<UnityEngine.Object>.Debug("SetAsyncProfilingWithUnity: {0}", state);
 
 			if (state)
 			{

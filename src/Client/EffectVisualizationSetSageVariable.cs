@@ -41,7 +41,7 @@ namespace Seltalia.Client
                     {
                         // The pooled list is handed back on dispose, so the lookup allocates no
                         // new list each time.
-                        using (var pooledControllers = Shared.ListPool<SageController>.Get())
+                        using (var pooledControllers = Shared.ListPool<SageController>.GetDisposable())
                         {
                             var controllers = pooledControllers.Value;
                             rootTransform.GetComponentsInChildren<SageController>(controllers);

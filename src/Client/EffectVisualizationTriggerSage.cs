@@ -37,7 +37,7 @@ namespace Seltalia.Client
                         // search for a sage controller with the given name in the children of the target
                         if (!string.IsNullOrEmpty(this.sageControllerName))
                         {
-                            using (var pooledControllers = Shared.ListPool<SageController>.Get())
+                            using (var pooledControllers = Shared.ListPool<SageController>.GetDisposable())
                             {
                                 var controllers = pooledControllers.Value;
                                 rootTransform.GetComponentsInChildren<SageController>(controllers);

@@ -130,7 +130,7 @@ namespace Seltalia.Client
                 stateVar.Value = state;
                 return;
             }
-            base.Warn(this, "No 'state' variable in PlayMaker script");
+            Warn(this, "No 'state' variable in PlayMaker script");
         }
     }
 }

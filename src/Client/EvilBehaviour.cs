@@ -65,6 +65,27 @@ namespace Seltalia.Client
 
 		public bool WasEnabled { get { return evilBehaviourWasEnabled; } }
 
+		/// <summary>
+		/// True between DepInitializer's OnDepEnabled and OnDepDisabled of an IDepInitialized behaviour.
+		/// </summary>
+		public bool WasDepEnabled { get; internal set; }
+
+		// The log calls of the behaviours, with the behaviour or another object as context.
+		protected static void Assert(bool condition) { LoggingBase<UnityEngine.Object>.Assert(condition); }
+		protected static void Assert(bool condition, string message, params object[] args) { LoggingBase<UnityEngine.Object>.Assert(condition, message, args); }
+		protected static void Assert(UnityEngine.Object context, bool condition, string message, params object[] args) { LoggingBase<UnityEngine.Object>.Assert(context, condition, message, args); }
+		protected static void Fail(string message, params object[] args) { LoggingBase<UnityEngine.Object>.Fail(message, args); }
+		protected static void Fail(UnityEngine.Object context, string message, params object[] args) { LoggingBase<UnityEngine.Object>.Fail(context, message, args); }
+		protected static void Error(string message, params object[] args) { LoggingBase<UnityEngine.Object>.Error(message, args); }
+		protected static void Error(UnityEngine.Object context, string message, params object[] args) { LoggingBase<UnityEngine.Object>.Error(context, message, args); }
+		protected static void Error(Exception exception) { LoggingBase<UnityEngine.Object>.Error(exception); }
+		protected static void Error(UnityEngine.Object context, Exception exception) { LoggingBase<UnityEngine.Object>.Error(context, exception); }
+		protected static void Warn(string message, params object[] args) { LoggingBase<UnityEngine.Object>.Warn(message, args); }
+		protected static void Warn(UnityEngine.Object context, string message, params object[] args) { LoggingBase<UnityEngine.Object>.Warn(context, message, args); }
+		protected static void Info(string message, params object[] args) { LoggingBase<UnityEngine.Object>.Info(message, args); }
+		protected static void Info(UnityEngine.Object context, string message, params object[] args) { LoggingBase<UnityEngine.Object>.Info(context, message, args); }
+		protected static void NetworkError(object context, string message, params object[] args) { LoggingBase<UnityEngine.Object>.NetworkError(context, message, args); }
+
 		protected void Start()
 		{
 			// In the editor, Start can run before play mode really begins; leaving early keeps

@@ -1117,6 +1117,27 @@ namespace Seltalia.Client
 			CarriedObjectsChanged();
 		}
 
+		/// Atomic drop of the given objects, the counterpart of PickupObjectAtomic: each is shown,
+		/// let go by the simulator, which hands it its drop velocity, and taken off the hand.
+		private void OnDropStop(List<GameObject> gos, Vector3 dropPosition, bool fireUnit)
+		{
+			for (int i = 0; i < gos.Count; i++)
+			{
+				var go = gos[i];
+				if (this.visualizedCarry != go)
+				{
+					PushPickup();
+					PopPickup(go);
+				}
+				simulatorInstance.DropObject(go, fireUnit);
+				this.visualizedCarry = null;
+				carriedObjects.RemoveAll(c => c.gameObject == go);
+			}
+
+			PopPickup();
+			CarriedObjectsChanged();
+		}
+
 		public void RemoveCarriedImmediately(GameObject go)
 		{
 			// The visualised object is detached before removal, so the simulator never holds a

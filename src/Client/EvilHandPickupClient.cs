@@ -213,7 +213,7 @@ namespace Seltalia.Client
 			Transform rdAttachBone = info.GetAttachBone(true);
 			
 
-			Pos targetPos = EvilHand.GetClientDropPosition(rdRoot.position.ToPos());
+			Pos targetPos = EvilHand.GetClientDropPosition(rdRoot.position.ToPos(), fireUnit);
 			
 			// And ignore collisions with the terrain it flies over
 			InsideTerrain terrain = EvilTerrain.GetClosestTerrain(transform.position) as InsideTerrain;

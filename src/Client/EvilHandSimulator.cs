@@ -51,6 +51,16 @@ namespace Seltalia.Client
 				
 				return info;
 			}
+
+			public Transform GetRootBone(bool fromRagDoll)
+			{
+				return EvilHandSimulator.GetRootBone(this, fromRagDoll);
+			}
+
+			public Transform GetAttachBone(bool fromRagDoll)
+			{
+				return EvilHandSimulator.GetAttachBone(this, fromRagDoll);
+			}
 		}
 		
 		public struct AttachedRepresentation

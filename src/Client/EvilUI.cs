@@ -503,10 +503,10 @@ namespace Seltalia.Client
                 return InputResult.Completed;
             }
 
-            InputResult InputResult = InputResult.Nothing;
-            InputResult = FullScreenMenuHandleKeydown(key, InputResult);
+            InputResult inputResult = InputResult.Nothing;
+            inputResult = FullScreenMenuHandleKeydown(key, inputResult);
 
-            return InputResult;
+            return inputResult;
         }
 
         InputResult FullScreenMenuHandleKeydown(KeyCode key, InputResult result)

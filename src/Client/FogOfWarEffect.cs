@@ -99,14 +99,14 @@ namespace Seltalia.Client
             fow = GameObject.FindObjectsOfType<FogOfWar>();
             cam = GetComponent<GodsCamera>();
 
-            Camera cam = GetComponent<Camera>();
+            Camera camera = GetComponent<Camera>();
 
             // This effect will render its own uncovered areas 
-            cam.cullingMask &= ~(int)ConstantsClient.Layers.FogOfWarUncover.Mask();
+            camera.cullingMask &= ~(int)ConstantsClient.Layers.FogOfWarUncover.Mask();
 
             // This effect should clear the entire screen
-            cam.clearFlags = CameraClearFlags.Color;
-            cam.backgroundColor = Color.black;
+            camera.clearFlags = CameraClearFlags.Color;
+            camera.backgroundColor = Color.black;
         }
 
         /// <summary>

@@ -222,7 +222,7 @@ namespace Seltalia.Client
             if (floorRemoved) return;
             floorRemoved = true;
             var myTile = global::Vector3AsyncExtensions.ToTile(transform.position);
-            var field = global::TileExtensionsClient.GetTileField(myTile);
+            var field = TileExtensionsClient.GetTileField(myTile);
             if (field == null) return;
 
             // Each tile has four sub-tiles, and all of them are set.
@@ -240,7 +240,7 @@ namespace Seltalia.Client
             if (!floorRemoved) return;
             floorRemoved = false;
             var myTile = global::Vector3AsyncExtensions.ToTile(transform.position);
-            var field = global::TileExtensionsClient.GetTileField(myTile);
+            var field = TileExtensionsClient.GetTileField(myTile);
             if (field == null) return;
 
             for (int i = 0; i < 4; i++)

@@ -154,8 +154,8 @@ namespace Seltalia.Client
 			return Camera.ViewportPointToRay(viewportPoint);
 		}
 
-		/// <summary>Renders the camera's view into a texture of the given size.</summary>
-		public Texture2D MakeScreenShot(int width, int height)
+		/// <summary>Renders the camera's view at the given size, as PNG data.</summary>
+		public byte[] MakeScreenShot(int width, int height)
 		{
 			var rt = new RenderTexture(width, height, 24);
 			var previous = Camera.targetTexture;
@@ -169,7 +169,9 @@ namespace Seltalia.Client
 			RenderTexture.active = active;
 			Camera.targetTexture = previous;
 			Destroy(rt);
-			return shot;
+			var png = shot.EncodeToPNG();
+			Destroy(shot);
+			return png;
 		}
 
 		void UpdateTransform()

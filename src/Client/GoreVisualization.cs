@@ -46,7 +46,7 @@ namespace Seltalia.Client
 
 	    void TintBloodParticle(GameObject instance, Color color)
 	    {
-	        using (var pooledPSystem = Shared.ListPool<ParticleSystem>.Get())
+	        using (var pooledPSystem = Shared.ListPool<ParticleSystem>.GetDisposable())
 	        {
 	            var psystems = pooledPSystem.Value;
 				instance.GetComponentsInChildren(psystems);

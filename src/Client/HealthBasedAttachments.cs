@@ -26,8 +26,8 @@ namespace Seltalia.Client
 			// Without a combat component the stats are read from NOMClient.
 			if (null == combat)
 			{
-				health = NOMClient.Instance.GetValue<float> (a.target, (uint)SystemStat.Health);
-				maxHealth = NOMClient.Instance.GetValue<float> (a.target, (uint)SystemStat.MaxHealth);
+				health = NOMClient.Instance.GetValue<float> (a.target, (ushort)SystemStat.Health);
+				maxHealth = NOMClient.Instance.GetValue<float> (a.target, (ushort)SystemStat.MaxHealth);
 			}
 			else
 			{

@@ -173,7 +173,7 @@ namespace Seltalia.Client
 
                 var childObject = new GameObject("Level " + i);
                 childObject.transform.parent = meshContainer.transform;
-                childObject.layer = (int) LayerIndex.FogOfWar;
+                childObject.layer = (int) ConstantsClient.Layers.FogOfWar;
 
                 var meshRenderer = childObject.AddComponent<MeshRenderer>();
                 meshRenderer.castShadows = false;
@@ -213,7 +213,7 @@ namespace Seltalia.Client
             // Any container from an earlier call is destroyed first, so repeated calls do not
             // stack copies.
             meshContainer = GameObjectUtil.CreateTemp(DEBUG_GEOMETRY + " " + GetInstanceID());
-            meshContainer.layer = (int) LayerIndex.IgnoreRaycast;
+            meshContainer.layer = (int) ConstantsClient.Layers.IgnoreRaycast;
 
             for (int i = 0; i < polygons.Count; i++)
             {

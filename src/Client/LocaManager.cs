@@ -272,6 +272,12 @@ namespace Seltalia.Internal.Client
 			return new GameObjectLocaProvider(go).GetLoca(param);
 		}
 
+		/// <summary>All keys the current language translates.</summary>
+		public static IEnumerable<string> _Editor_AllIds()
+		{
+			return Lines.Keys;
+		}
+
 		public static int? GetVoice(Loca.Entry entry)
 		{
 			Line line;

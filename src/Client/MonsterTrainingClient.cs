@@ -29,7 +29,7 @@ namespace Seltalia.Client
         public override RingMenuItemClient[] GetRingMenu()
         {
             // Hands the synced templates to the base class before it builds the menu.
-            _ringMenu = ringMenu;
+            menu = ringMenu;
             return base.GetRingMenu();
         }
 

@@ -6,6 +6,7 @@ using Seltalia.Internal.Client;
 using System.IO;
 using Seltalia.Shared;
 using static Seltalia.Shared.NetworkShared;
+using Debug = LoggingBase<UnityEngine.Object>;
 
 namespace Seltalia.Client
 {

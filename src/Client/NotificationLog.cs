@@ -123,7 +123,7 @@ namespace Seltalia.Client
 
 		private bool DependencyCheck()
 		{
-			return OwnerClient.Myself != OwnerClient_Id.UNDEFINED &&
+			return OwnerClient.Myself != OwnerEn.Invalid &&
 				NotificationManagerClient.HasInstance(OwnerClient.Myself);
 		}
 

@@ -726,7 +726,7 @@ namespace Seltalia.Client
     }
 
     /// <param name="alphaMaps">Or null if not defined</param>
-    public void BindMetaTexture(Material material, bool useTrue_toRemove_setOffset, AlphaMapData alphaMaps)
+    public void BindMetaTexture(Material material, bool useTrue_toRemove_setOffset = false, AlphaMapData alphaMaps = null)
     {
       if (!material.HasProperty(MaterialProperties.metaTexture.nameId))
         return;
@@ -844,7 +844,9 @@ namespace Seltalia.Client
       [Description("Paint evil terrain layer")]
       Evil,
       [Description("Preview evilification. No painting possible.")]
-      Preview
+      Preview,
+      None,
+      Default = None,
     }
 
     EvilBehaviourUpdater IEvilUpdateBase._Debug_Updater { get; set; }

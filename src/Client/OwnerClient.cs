@@ -156,8 +156,8 @@ namespace Seltalia.Client
 			// Missing player stats count as enemies.
 			if (p1 == null || p2 == null)
 				return true;
-			// Owners are allied only when they share an alliance other than Alliance.No.
-			if (p1.Alliance != Alliance.No && p1.Alliance == p2.Alliance)
+			// Owners are allied only when they share an alliance other than AllianceEn.None.
+			if (p1.Alliance != AllianceEn.None && p1.Alliance == p2.Alliance)
 				return false;
 			return true;
 		}

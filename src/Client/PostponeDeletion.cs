@@ -10,7 +10,7 @@ namespace Seltalia.Client
 		bool deleteRequest;
 		List<Func<GameObject, PostponeResult>> reasons = new List<Func<GameObject, PostponeResult>>();
 
-		public enum PostponeResult { Postpone, Done }	
+		public enum PostponeResult { Postpone, Done, POSTPONE = Postpone, CAN_BE_DELETED = Done }	
 
 		void IEvilUpdate.EvilUpdate()
 		{

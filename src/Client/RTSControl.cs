@@ -87,12 +87,33 @@ namespace Seltalia.Client
 				OnSelectionChanged();
 		}
 
-		/// <summary>Selects the unit under the mouse; toggle adds it to or takes it from the selection.</summary>
-		public void SelectUnitUnderMouse(bool toggle)
+		/// <summary>
+		/// Selects the unit under the mouse; toggle adds it to or takes it from the selection.
+		/// False when there is no unit there.
+		/// </summary>
+		public bool SelectUnitUnderMouse(bool toggle)
 		{
 			var go = Picking.instance == null ? null : Picking.instance.selectableUnderMouse;
 			var selectable = go == null ? null : go.GetComponent<Selectable>();
 			Select(selectable, toggle, toggle);
+			return selectable != null;
+		}
+
+		static Func<Vector3, bool> OnScreenIn(Rect screenRect)
+		{
+			return position => GodsCamera.mainCamera != null && screenRect.Contains(GodsCamera.mainCamera.WorldToScreenPoint(position));
+		}
+
+		/// <summary>Selects the unit selectables shown inside the screen rectangle.</summary>
+		public void SelectGroup(Rect screenRect, bool add)
+		{
+			SelectGroup(OnScreenIn(screenRect), add);
+		}
+
+		/// <summary>Highlights (only) the unit selectables shown inside the screen rectangle.</summary>
+		public void HighlightGroup(Rect screenRect)
+		{
+			HighlightGroup(OnScreenIn(screenRect), false);
 		}
 
 		/// <summary>Selects all unit selectables whose position is in the group; with add, in addition to the selection.</summary>

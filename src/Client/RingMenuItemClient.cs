@@ -16,7 +16,7 @@ namespace Seltalia.Client
 		[SynchFrom(13834)] public ActionButtonCategory Category;
 		[SynchFrom(0x79c4)] public ActionButtonOverlay Overlay;
 		[SynchFrom(63051)] public MenuItemAvailable menuItemAvailable = MenuItemAvailable.RingMenu | MenuItemAvailable.ActionPanel;
-		[SynchFrom(4149, false)] public Template[] Dependencies = new Template[0];
+		[SynchFrom(4149, false)] protected Template[] dependencies = new Template[0];
 
 		[SynchFrom(3547, false)] public string icon;
 		[SynchFrom(32054, false)] public Loca.EntryP<Loca.ResearchLevel> Title;
@@ -29,6 +29,8 @@ namespace Seltalia.Client
 		public event Action StateChanged;
 
 		protected RingMenuManagerClient ringMenuManager;
+		/// <summary>The provider the entry registered with last; UnregisterStateChanged lets it go.</summary>
+		protected RingMenuProviderClient currentProvider;
 		Template template;
 
 		/// <summary>The template of the server entity behind this entry.</summary>
@@ -99,7 +101,14 @@ namespace Seltalia.Client
 
 		public virtual void OnClick(RingMenuProviderClient provider)
 		{
+			HandleCommonClickStuff(provider);
 			RRingMenuItem.OnClick(this, provider);
+		}
+
+		/// <summary>What every click on an entry does: the click sound.</summary>
+		protected void HandleCommonClickStuff(RingMenuProviderClient provider)
+		{
+			SoundManager.PlaySound(null, "ui_click");
 		}
 
 		public virtual void OnRightClick(RingMenuProviderClient provider)
@@ -108,10 +117,12 @@ namespace Seltalia.Client
 
 		public virtual void RegisterStateChanged(RingMenuProviderClient provider)
 		{
+			currentProvider = provider;
 		}
 
 		public virtual void UnregisterStateChanged(RingMenuProviderClient provider)
 		{
+			currentProvider = null;
 		}
 
 		/// <summary>1 when the entry can be used again.</summary>
@@ -152,7 +163,7 @@ namespace Seltalia.Client
 		/// <summary>All researches this entry depends on are done.</summary>
 		protected virtual bool AreDependenciesFulfilled()
 		{
-			foreach (var dependency in Dependencies)
+			foreach (var dependency in dependencies)
 			{
 				var research = ringMenuManager == null ? null : ringMenuManager.GetResearch(dependency);
 				if (research != null && !research.IsResearched)
@@ -164,7 +175,7 @@ namespace Seltalia.Client
 		/// <summary>A research this entry depends on is running.</summary>
 		public virtual bool AreDependenciesInResearch()
 		{
-			foreach (var dependency in Dependencies)
+			foreach (var dependency in dependencies)
 			{
 				var research = ringMenuManager == null ? null : ringMenuManager.GetResearch(dependency);
 				if (research != null && research.InResearch)

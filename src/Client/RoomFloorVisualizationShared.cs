@@ -29,7 +29,8 @@ namespace Seltalia.Client
         {
             Random = 0,
             Grid,
-            FloorLightQuickfix
+            FloorLightQuickfix,
+            FloorRubish,
         }
 
         [Serializable]

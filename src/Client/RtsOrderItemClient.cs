@@ -44,13 +44,13 @@ namespace Seltalia.Client
 					}
 				case OrderType.Stop:
 					{
-						RRtsControlledActivity.SetOrder(provider, OrderType.Stop);
+						RRtsControlledActivity.SetOrder(provider, OrderType.Stop, Pos.Zero, null, false);
 						SoundManager.PlaySound(null, "ui_unit_order");
 						break;
 					}
 				case OrderType.Hold:
 					{
-						RRtsControlledActivity.SetOrder(provider, OrderType.Hold);
+						RRtsControlledActivity.SetOrder(provider, OrderType.Hold, Pos.Zero, null, false);
 						SoundManager.PlaySound(null, "ui_unit_order");
 						break;
 					}

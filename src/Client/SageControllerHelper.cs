@@ -405,7 +405,7 @@ namespace Seltalia.Client {
 		/// Target priority: forced object, script target, animation partner if look-at is set, then
 		/// the camera while striking.
 		/// </summary>
-		public void HandleLookAt(Transform forceThisObject) {
+		public void HandleLookAt(Transform forceThisObject = null) {
 			if(this.isSlapped)
 				return;
 			Transform lookAtTrans = forceThisObject;

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-#if UNITY_EDITOR
 using UnityEditor;
-#endif
 
 namespace Seltalia.Client
 {

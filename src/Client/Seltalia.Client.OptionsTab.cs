@@ -3,9 +3,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
+using Seltalia.Internal.Client;
 #if UNITY_EDITOR
 using UnityEditor;
-using Seltalia.Internal.Client;
 #endif
 
 namespace Seltalia.Client

@@ -318,7 +318,7 @@ namespace Seltalia.Client
             LocaManager.Translation canBeCast = CanBeCast(master, data);
             if (!canBeCast.Valid)
             {
-                RSkill.ExecuteAll(this, data, UnityEngine.Input.GetKey(KeyCode.Menu));
+                RSkill.ExecuteAll(new UnityEngine.Component[] { this }, data, UnityEngine.Input.GetKey(KeyCode.Menu));
             }
             else
             {
@@ -334,7 +334,7 @@ namespace Seltalia.Client
         /// Starts the execution of this skill. Whether it will cast it instantly or slot it into
         /// SkillSlotUI depends on the skill drag matrix.
         /// </summary>
-        public void StartExecute(GameObject master, CursorEn? customCursor)
+        public void StartExecute(GameObject master, CursorEn? customCursor = null)
         {
             SkillCastMode mode = EvilInputManager.instance.Get<SkillCastMode>();
             if (mode.isActive)

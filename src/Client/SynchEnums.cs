@@ -31,4 +31,13 @@ namespace Seltalia.Client
 		/// <summary>The Transform of the entity's client object.</summary>
 		Transform,
 	}
+
+	/// <summary>Synch ids of unit values read straight from NOMClient.</summary>
+	public enum SystemStat : ushort
+	{
+		/// <summary>Combat.Health</summary>
+		Health = 51862,
+		/// <summary>Combat.maxHealth</summary>
+		MaxHealth = 36454,
+	}
 }

@@ -1455,7 +1455,7 @@ namespace Seltalia.Client
 			return false;
 		}
 
-		[MenuItem("Dungeons/Debug/Check Renamed Templates")]
+		[UnityEditor.MenuItem("Dungeons/Debug/Check Renamed Templates")]
 		public static void CheckRenamedTemplates()
 		{
 			foreach (Template t in Resources.FindObjectsOfTypeAll<Template>())

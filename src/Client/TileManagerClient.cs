@@ -9,7 +9,6 @@ using SeltaliaAsync.Evil; using MeshBaking = SeltaliaAsync.Evil.MeshBaking;
 using UnityEditor;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
-using Pos = global::Pos;
 using Mathf = UnityEngine.Mathf;
 using Math = System.Math;
 

@@ -24,7 +24,7 @@ namespace Seltalia.Client
 		public event Action<UnitClient> EnergyChanged;
 		public event Action<UnitClient> MaxEnergyChanged;
 		public event Action<UnitClient> MaxSpeedChanged;
-		public event Action<UnitClient> OnNameSuffixChanged;
+		public event Action OnNameSuffixChanged;
 		public event Action<UnitClient, ActivityInfo, ActivityInfo> ActivityChanged;
 		public event Action<EvilTerrain> OnUnitRegionChanged;
 
@@ -43,7 +43,7 @@ namespace Seltalia.Client
 		EntityReference entityRef;
 
 		[SynchFrom(0xe153, false)] public bool IsAlive { get; private set; }
-		[SynchFrom(19362, false)] public Loca.EntryV Name;
+		[SynchFrom(19362, false)] Loca.EntryV name;
 		[SynchFrom(42873, false)] public HeroicPerkClient HeroicPerk { get; private set; }
 		[SynchFrom(32054, false)] public Loca.EntryP<Loca.ResearchLevel> TypeName;
 		[SynchFrom(49242, false)] public Loca.Entry Description;
@@ -93,7 +93,12 @@ namespace Seltalia.Client
 		[SynchFrom(28051, false)]
 		Loca.Entry NameSuffix
 		{
-			set { nameSuffix = value; Raise(OnNameSuffixChanged); }
+			set
+			{
+				nameSuffix = value;
+				if (OnNameSuffixChanged != null)
+					OnNameSuffixChanged();
+			}
 		}
 
 		[SynchFrom(40085, false)]
@@ -125,7 +130,10 @@ namespace Seltalia.Client
 			}
 		}
 
-		public bool HasName { get { return !string.IsNullOrEmpty(Name.id); } }
+		public bool HasName { get { return !string.IsNullOrEmpty(name.id); } }
+
+		/// <summary>The unit's own name, without suffix.</summary>
+		public string Name { get { return LocaManager.Get(name); } }
 
 		/// <summary>The unit's name with its suffix; a unit without a name shows its type.</summary>
 		public string FullName
@@ -134,8 +142,7 @@ namespace Seltalia.Client
 			{
 				if (!HasName)
 					return LocaManager.Get(TypeName, gameObject);
-				var name = LocaManager.Get(Name);
-				return string.IsNullOrEmpty(nameSuffix.id) ? name : name + " " + LocaManager.Get(nameSuffix);
+				return string.IsNullOrEmpty(nameSuffix.id) ? Name : Name + " " + LocaManager.Get(nameSuffix);
 			}
 		}
 

@@ -68,6 +68,11 @@ namespace Seltalia.Client
             Register(toAdd, 1);
         }
 
+        public static void Register(IUpdateAlwaysEditor toAdd, UpdateAlwaysPriority priority)
+        {
+            Register(toAdd, (uint)priority);
+        }
+
         public static void Register(IUpdateAlwaysEditor toAdd, uint priority)
         {
             // Grows the outer list so that index priority exists, e.g. priority 3 leads to four
@@ -223,5 +228,12 @@ namespace Seltalia.Client
         }
 
         private static bool wasCompiling = false;
+    }
+
+    /// <summary>Order of the UpdateAlwaysCaller callbacks: lower runs first; Register without a priority uses Default.</summary>
+    public enum UpdateAlwaysPriority : uint
+    {
+        Early = 0,
+        Default = 1,
     }
 }

@@ -41,7 +41,7 @@ namespace Seltalia.Evil
       {
         // Registered only on first creation; loaded grids are rebuilt from the tile field but keep
         // walkability current only through this event.
-        EventUpdateManager.Instance.TileDiggedStatusChanged.Register(OnTileDigFill);
+        TileManager.TileDiggedStatusChanged.Register(OnTileDigFill);
       }
     }
 

@@ -61,7 +61,7 @@ namespace Seltalia.Evil
           Type serializerType;
           if (innerType.IsValueType)
           {
-            serializerType = typeof (UnknownSerializerValueType<>);
+            serializerType = typeof (Serializers.UnknownSerializerValueType<>);
           }
           else
           {

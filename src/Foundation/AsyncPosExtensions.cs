@@ -17,7 +17,7 @@ public static class AsyncPosExtensions
         return new Vector3(self.X, 0f, self.Z);
     }
 
-    public static Vector3 ToVector3(this Pos self, float y)
+    public static Vector3 ToVector3(this Pos self, float y = 0f)
     {
         return new Vector3(self.X, y, self.Z);
     }

@@ -36,6 +36,30 @@ public static class CollectionExtensions
         list.RemoveAt(last);
     }
 
+    /// <summary>AddUnique for structs (no boxing when T is IEquatable); true when added.</summary>
+    public static bool AddUniqueStruct<T>(this List<T> list, T item) where T : struct
+    {
+        if (list.ContainsStruct(item))
+            return false;
+        list.Add(item);
+        return true;
+    }
+
+    /// <summary>Removes the first element equal to item; true when one was removed.</summary>
+    public static bool RemoveStruct<T>(this List<T> list, T item) where T : struct
+    {
+        var comparer = EqualityComparer<T>.Default;
+        for (int i = 0; i < list.Count; i++)
+        {
+            if (comparer.Equals(list[i], item))
+            {
+                list.RemoveAt(i);
+                return true;
+            }
+        }
+        return false;
+    }
+
     /// <summary>Index of the last element equal to item, or -1.</summary>
     public static int WorkingLastIndexOf<T>(this IList<T> list, T item)
     {

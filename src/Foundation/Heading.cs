@@ -102,10 +102,39 @@ public struct PosHead : IEquatable<PosHead>
 
     public static readonly PosHead Zero = new PosHead(Pos.Zero, Heading.Identity);
 
+    /// <summary>At the position, looking along Heading.Identity.</summary>
+    public PosHead(Pos position) : this(position, Heading.Identity)
+    {
+    }
+
     public PosHead(Pos position, Heading heading)
     {
         Position = position;
         Heading = heading;
+    }
+
+    /// <summary>A point given in this frame (Z forward) in world coordinates.</summary>
+    public static Pos operator *(PosHead frame, Pos local)
+    {
+        return frame.Position + local.Rotate(frame.Heading);
+    }
+
+    /// <summary>A position and heading given in this frame in world coordinates.</summary>
+    public static PosHead operator *(PosHead frame, PosHead local)
+    {
+        return new PosHead(frame * local.Position, new Heading(frame.Heading.Angle + local.Heading.Angle));
+    }
+
+    /// <summary>How far b has to move and turn to reach a.</summary>
+    public static PosHeadDelta operator -(PosHead a, PosHead b)
+    {
+        return new PosHeadDelta { displacement = a.Position - b.Position, rotation = a.Heading.Angle - b.Heading.Angle };
+    }
+
+    /// <summary>A world point in this frame (Z forward); the inverse of frame * local.</summary>
+    public Pos ToLocal(Pos world)
+    {
+        return (world - Position).Rotate(new Heading(-Heading.Angle));
     }
 
     public static bool operator ==(PosHead a, PosHead b) { return a.Position == b.Position && a.Heading == b.Heading; }
@@ -136,4 +165,13 @@ public struct PosHead : IEquatable<PosHead>
         int last = s.LastIndexOf(' ');
         return new PosHead(Pos.Parse(s.Substring(0, last)), Heading.Parse(s.Substring(last + 1)));
     }
+}
+
+/// <summary>
+/// The difference of two PosHeads: displacement and rotation in degrees.
+/// </summary>
+public struct PosHeadDelta
+{
+    public Pos displacement;
+    public float rotation;
 }

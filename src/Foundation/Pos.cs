@@ -20,12 +20,12 @@ public struct Pos : IEquatable<Pos>
         Z = z;
     }
 
-    public float Magnitude
+    public float Length
     {
         get { return (float)Math.Sqrt(X * X + Z * Z); }
     }
 
-    public float SqrMagnitude
+    public float LengthSq
     {
         get { return X * X + Z * Z; }
     }
@@ -33,21 +33,108 @@ public struct Pos : IEquatable<Pos>
     /// <summary>Unit vector in the same direction; Zero stays Zero.</summary>
     public Pos Normalized
     {
+        get { return NormalizedOrZero; }
+    }
+
+    public Pos NormalizedOrZero
+    {
         get
         {
-            float m = Magnitude;
-            return m > 1e-5f ? new Pos(X / m, Z / m) : Zero;
+            float l = Length;
+            return l > 1e-6f ? new Pos(X / l, Z / l) : Zero;
         }
+    }
+
+    /// <summary>Makes this a unit vector (Zero stays Zero) and returns the former length.</summary>
+    public float Normalize()
+    {
+        float l = Length;
+        this = l > 1e-6f ? new Pos(X / l, Z / l) : Zero;
+        return l;
+    }
+
+    /// <summary>Same direction with the given length; the vector must not be Zero.</summary>
+    public Pos WithLength(float length)
+    {
+        return this * (length / Length);
+    }
+
+    /// <summary>Same direction with the given length, or Zero for a zero vector.</summary>
+    public Pos GetWithLengthOrZero(float length)
+    {
+        return NormalizedOrZero * length;
+    }
+
+    /// <summary>Shortened to maxLength when longer.</summary>
+    public Pos GetClamped(float maxLength)
+    {
+        float l = Length;
+        return l > maxLength ? this * (maxLength / l) : this;
+    }
+
+    public Pos CmpMultiply(Pos other)
+    {
+        return new Pos(X * other.X, Z * other.Z);
+    }
+
+    public Pos CmpDivide(Pos other)
+    {
+        return new Pos(X / other.X, Z / other.Z);
+    }
+
+    /// <summary>Rotated clockwise seen from above, as a Heading of that many degrees.</summary>
+    public Pos RotateDeg(float degrees)
+    {
+        return this.Rotate(new Heading(degrees));
+    }
+
+    public Pos RotateRad(float radians)
+    {
+        return RotateDeg(radians * 180f / (float)Math.PI);
+    }
+
+    /// <summary>Moves towards target by at most maxDistance.</summary>
+    public Pos MoveTowards(Pos target, float maxDistance)
+    {
+        Pos delta = target - this;
+        float l = delta.Length;
+        return l <= maxDistance || l == 0f ? target : this + delta * (maxDistance / l);
+    }
+
+    public float Distance(Pos other)
+    {
+        return (this - other).Length;
+    }
+
+    public float DistanceSq(Pos other)
+    {
+        return (this - other).LengthSq;
+    }
+
+    public bool InRange(Pos other, float range)
+    {
+        return (this - other).LengthSq <= range * range;
+    }
+
+    public bool InRangeSq(Pos other, float rangeSq)
+    {
+        return (this - other).LengthSq <= rangeSq;
+    }
+
+    /// <summary>Both coordinates differ by at most epsilon.</summary>
+    public bool AlmostEquals(Pos other, float epsilon)
+    {
+        return Math.Abs(X - other.X) <= epsilon && Math.Abs(Z - other.Z) <= epsilon;
     }
 
     public static float Distance(Pos a, Pos b)
     {
-        return (a - b).Magnitude;
+        return (a - b).Length;
     }
 
     public static float DistanceSq(Pos a, Pos b)
     {
-        return (a - b).SqrMagnitude;
+        return (a - b).LengthSq;
     }
 
     public static float Dot(Pos a, Pos b)

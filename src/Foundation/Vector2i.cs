@@ -20,6 +20,11 @@ public struct Vector2i : IEquatable<Vector2i>
         get { return X * X + Z * Z; }
     }
 
+    public float magnitude
+    {
+        get { return (float)Math.Sqrt(X * X + Z * Z); }
+    }
+
     public static Vector2i operator +(Vector2i a, Vector2i b) { return new Vector2i(a.X + b.X, a.Z + b.Z); }
     public static Vector2i operator -(Vector2i a, Vector2i b) { return new Vector2i(a.X - b.X, a.Z - b.Z); }
     public static Vector2i operator -(Vector2i a) { return new Vector2i(-a.X, -a.Z); }

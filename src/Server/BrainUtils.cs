@@ -197,7 +197,7 @@ namespace Seltalia.Server
 			return walkable.MinItem(a => a.DistanceSq(from));
 		}
 
-		public static Pos FindNearestWalkableInLargeArea(Pos from)
+		public static Pos FindNearestWalkableInLargeArea(this Pos from)
 		{
 			Region region = Region.GetRegion(from);
 			if (region == null)

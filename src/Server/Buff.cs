@@ -412,7 +412,7 @@ namespace Seltalia.Server
                         Type type = d.Property.GetMemberType();
                         // For list properties the element type decides how the value text is
                         // parsed.
-                        Type elemType = type.GetListType();
+                        Type elemType = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
                         if (elemType != null)
                             type = elemType;
                         if (type == typeof(Damage))
@@ -550,7 +550,7 @@ namespace Seltalia.Server
                     if (this.Property == null)
                         return BuffPartCategoriesEn.None;
 
-                    var attr = ((ICustomAttributeProvider)this.Property).GetCustomAttribute<BuffableAttribute>();
+                    var attr = this.Property.GetCustomAttribute<BuffableAttribute>();
 
                     if (attr != null)
                         return attr.Category;

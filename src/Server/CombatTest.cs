@@ -253,12 +253,12 @@ namespace Seltalia.Server
             StringBuilder sb = new StringBuilder();
             sb.Append(r.Name);
             sb.Append(',').Append(r.Success ? "Success" : "Fail");
-            sb.Append(',').Append(r.Seconds.ToString(1));
-            sb.Append(',').Append(r.HP.Round());
+            sb.Append(',').Append(r.Seconds.ToString("0.0"));
+            sb.Append(',').Append(MathEx.Round(r.HP));
             foreach (Pair<string, float> pair in r.Survivor)
             {
                 sb.Append(',').Append(pair.First);
-                sb.Append(',').Append(pair.Second.Round());
+                sb.Append(',').Append(MathEx.Round(pair.Second));
             }
             return sb.ToString();
         }

@@ -93,7 +93,7 @@ namespace Seltalia.Server
             if (dismiss && Entity.Pickup.CanBeDismissed) {
                 CommonBrainData commonBrainData = Entity.Cmp<CommonBrainData>();
                 if (commonBrainData != null && commonBrainData.IsStriking)
-                    RGlobalPlatformManager.SetAchievement(Entity.Owner, SteamAchievement.DismissStrikingUnit);
+                    RGlobalPlatformManager.SetAchievement(Entity.Owner, SteamAchievement.ACH_fireanangrymonster);
                 // Destruction is deferred to the next frame, so UnitDismissed is raised while the
                 // entity still exists.
                 AI.Updater.AddNextFrame(Suicide);

@@ -80,6 +80,18 @@ namespace Seltalia.Server
             }
         }
 
+        /// <summary>
+        /// The share of the running resurrection already done, 0 to 1, as the clients show it; 0
+        /// starts the whole duration again.
+        /// </summary>
+        public float ResurrectionProgress
+        {
+            set
+            {
+                TimeResurrectionFinishes = AI.Time + (1f - value) * TotalResurrectionDuration;
+            }
+        }
+
         public void OnEndCreate(bool isNewCreated)
         {
             if (isNewCreated)

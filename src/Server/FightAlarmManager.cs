@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Seltalia.Shared;
 using static Seltalia.Shared.Updater;
 using Loca = Seltalia.Shared.Loca;
 using SeltaliaAsync.Evil;
@@ -22,7 +23,7 @@ namespace Seltalia.Server
 
       if (isNewCreated && home != null && tileField != null)
       {
-        Entity.Owner.Updater.AddPeriodicEvent(CheckFights, Constants.Instance.FightAlarmInterval);
+        AI.Updater.AddPeriodicEvent(CheckFights, Constants.Instance.FightAlarmInterval);
       }
     }
 

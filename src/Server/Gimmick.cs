@@ -213,7 +213,7 @@ namespace Seltalia.Server {
                 GimmickBuildRotationSnapping rotationSnapping = template_gimmick.GetDefaultValue<GimmickBuildRotationSnapping>("RotationSnapping");
                 if(rotationSnapping == GimmickBuildRotationSnapping.None) {
                     location.Heading = Heading.Identity;
-                } else if(rotationSnapping == GimmickBuildRotationSnapping.Four) {
+                } else if(rotationSnapping == GimmickBuildRotationSnapping.NinetyDegree) {
                     // Rounds to the nearest multiple of 90, so 44 gives 0 and 46 gives 90. 315 and
                     // above rounds to 360 rather than wrapping to 0.
                     location.Heading = new Heading((int) ((location.Heading.Angle + 45) / 90) * 90);

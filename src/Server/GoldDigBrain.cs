@@ -56,7 +56,7 @@ namespace Seltalia.Server
         private void CreateLoot()
         {
             float amo = currentlyHoldingGold;
-            RGlobalPlatformManager.AddStat(Entity.Owner, SteamStat.GoldMined, amo);
+            RGlobalPlatformManager.AddStat(Entity.Owner, SteamStat.STAT_goldcollector, amo);
             currentlyHoldingGold = 0;
             var loot = Entity.GetManager<TreasureManager>().CreateLoot(amo, Entity.Location.Position);
 

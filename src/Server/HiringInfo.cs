@@ -94,7 +94,7 @@ namespace Seltalia.Server
         private void OnOwnerChanged(Entity entity, OwnerEn oldOwner)
         {
             // Points move from the old owner's manager to the new one, keeping both totals right.
-            ImpersonateManager imOld = oldOwner.GetInstance<ImpersonateManager>(false);
+            ImpersonateManager imOld = ManagerComponentHelper.GetInstance<ImpersonateManager>(oldOwner, false);
             if (imOld != null) imOld.FocusPoints -= focusPoints;
 
             ImpersonateManager im = Entity.GetManager<ImpersonateManager>(false);

@@ -118,7 +118,7 @@ namespace Seltalia.Server
             lastDlgIdx = idlDialIdx;
             RDialogs.Play3D(Entity, idleDialogs[idlDialIdx]);
             // The dialog length is added so the next line starts only after this one finishes.
-            timedEvent.Interval += idleDialogs[idlDialIdx].GetDialogLength();
+            timedEvent.Interval += DialogsShared.GetDialogLength(idleDialogs[idlDialIdx]);
         }
     }
 }

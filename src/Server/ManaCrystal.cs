@@ -52,7 +52,7 @@ namespace Seltalia.Server {
             OwnerEn owner = Entity.Region.Entity.Owner;
             if(owner.IsHuman()) {
                 // The stat is recorded for human region owners even when nothing was extracted.
-                RGlobalPlatformManager.AddStat(owner, SteamStat.allTime_manaUsed, amount);
+                RGlobalPlatformManager.AddStat(owner, SteamStat.STAT_manacollector, amount);
             }
             return amount;
         }

@@ -34,7 +34,7 @@ namespace Seltalia.Server
             
             return entity.Cmp<T>();
         }
-        public static IComponent GetInstance(OwnerEn owner, Type type, bool assertOnMissing)
+        public static IComponent GetInstance(OwnerEn owner, Type type, bool assertOnMissing = true)
         {
             LoggingBase<IComponent>.Assert(!assertOnMissing || owner != OwnerEn.Invalid, "Try to get a {0} manager component from invalid owner.", type.Name);
 

@@ -1,3 +1,4 @@
+using Seltalia.Shared;
 #pragma warning disable
 #pragma warning disable 0618
 namespace Seltalia.Server {

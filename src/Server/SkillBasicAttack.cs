@@ -182,7 +182,7 @@ namespace Seltalia.Server
 
         public override string ToString()
         {
-            return string.Format("{0:0.#}s{1} {2}", cooldown, IsRanged ? EffectiveRange.ToString("0.#") : string.Empty, Damage);
+            return string.Format("{0:0.#}s{1} {2}", cooldown, IsRanged ? EffectiveRange.ToString("0.0") : string.Empty, Damage);
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Seltalia.Server
 			var source = ManagerComponentHelper.GetInstance(e.Owner, sourceCurrencyManager) as CurrencyManagerBase;
 			if (source == null) return;
 
-			var bounds = e.GetBounds();
+			var bounds = GimmickDimensionRequirement.GetBounds(e);
 			var tileField = e.Location.Tile.GetTileField();
 			if (tileField != null) {
 				foreach (var tile in bounds.GetAllTouchedTiles(tileField.internalData)) {

@@ -21,9 +21,9 @@ namespace Seltalia.Server
 						Fail ("No buff found to be used as damage provider");
 						return new Damage();
 					}
-					var cmpData = buffTemplate .GetDefaultValue<Buff.PartData[]>(ComponentUtils.PropertyDefaultValueMarker + nameof(Buff.PartsData));
+					var cmpData = buffTemplate .GetDefaultValue<Buff.PartData[]>("PartsData");
 					foreach (Buff.PartData data in cmpData) {
-						if (data.Component == typeof(Combat) && data.Property != null && data.Property.GetPropertyName() == nameof(Combat.DamageOverTime))
+						if (data.Component == typeof(Combat) && data.Property != null && data.Property.GetPropertyName() == "DamageOverTime")
 							return Damage.Parse(data.value) * Attack.GetDamageFactor(Skill.Master);
 					}
 				}

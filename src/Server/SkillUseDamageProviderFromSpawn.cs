@@ -21,7 +21,7 @@ namespace Seltalia.Server
 					return new Damage();
 				}
 
-				return skillDamage.GetDefaultValue<Damage> (nameof(Attack.Damage)) * Attack.GetDamageFactor(Skill.Master);
+				return skillDamage.GetDefaultValue<Damage> ("Damage") * Attack.GetDamageFactor(Skill.Master);
 			}
 		}
 	}

@@ -305,7 +305,7 @@ namespace Seltalia.Server {
                 } else if (Tier == 3) {
                     nm.DeleteSingletonNotification(NotificationType.NewDungeonlevel3Available);
 
-                    RGlobalPlatformManager.SetAchievement(Entity.Owner, SteamAchievement.Dungeon_level_3);
+                    RGlobalPlatformManager.SetAchievement(Entity.Owner, SteamAchievement.ACH_dungeonlevel3);
                 }
             }
 

@@ -30,5 +30,6 @@ namespace Seltalia.Shared {
 	 	Barrel				= 20,
 		Sign_Resting		= 21,
 		Sign_Gold_Resting	= 22,
+	 	None = Nothing,
 	}
 }

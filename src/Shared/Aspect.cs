@@ -33,6 +33,6 @@ namespace Seltalia.Shared{
 
         [Hidden]
         IgnoreArmorPercent = 0x800,
-      
+        None = 0,
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Seltalia.Evil;
+using Debug = LoggingBase<object>;
 
 namespace Seltalia.Shared {
 	/// <summary>

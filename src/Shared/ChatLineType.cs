@@ -16,6 +16,10 @@ namespace Seltalia.Shared{
 		Private		= 16,
 		Global		= 32,
 		GlobalPrivate	= 64,
-		Quickgame = 128
+		Quickgame = 128,
+		// Names used by callers; aliases of the values above.
+		Ingame = All,
+		IngamePrivate = Private,
+		IngameTeam = Team,
 	}
 }

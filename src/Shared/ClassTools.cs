@@ -333,7 +333,7 @@ public static class ClassTools
         return instance;
     }
 
-    public static Type GetListType(Type type)
+    public static Type GetListType(this Type type)
     {
         if (type == null)
             return null;

@@ -11,6 +11,8 @@ namespace Seltalia.Shared {
         Spell,
         Skill,
         NoCursor, 
-        Move
+        Move,
+        Cast = Skill,
+        Uncast = Skill,
     }
 }

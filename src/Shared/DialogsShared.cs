@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 
 using Seltalia.Client;
+using Seltalia.Internal.Client;
 
 namespace Seltalia.Shared
 {

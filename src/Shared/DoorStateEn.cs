@@ -8,5 +8,6 @@ namespace Seltalia.Shared{
 	{
 		 Unlocked		= 0,
 		 Locked			= 1,
+		 Open = Unlocked,
 	}
 }

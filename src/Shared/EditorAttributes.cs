@@ -271,7 +271,7 @@ namespace Seltalia.Shared
     [AttributeUsage(AttributeTargets.All)] public class ShowInInspectorAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.All)] public class HideInSceneAttribute : Attribute { }
     [AttributeUsage(AttributeTargets.All)] public class SpriteAttribute : Attribute { }
-    [AttributeUsage(AttributeTargets.All)] public class NoCompletePropertyInheritAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.All)] public class NoCompletePropertyInherit : Attribute { }
     [AttributeUsage(AttributeTargets.All)] public class AdvancedAllowNoFilterAttribute : Attribute { }
     /// <summary>The string (or strings) name unit types (UnitType component); the editor offers the known ones.</summary>
     [AttributeUsage(AttributeTargets.All)] public class UnitTypeAttribute : Attribute { }

@@ -36,6 +36,12 @@ namespace Seltalia.Shared
             get { return Max - Min; }
         }
 
+        public void SetMinMax(Pos min, Pos max)
+        {
+            Min = min;
+            Max = max;
+        }
+
         public bool Contains(Pos p)
         {
             return p.X >= Min.X && p.X <= Max.X && p.Z >= Min.Z && p.Z <= Max.Z;

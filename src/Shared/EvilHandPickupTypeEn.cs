@@ -12,6 +12,7 @@ public enum EvilHandPickupTypeEn : byte
     Toolbox,
     Beer,
     Loot,
-    Orb
+    Orb,
+    Default = Monster,
 }
 }

@@ -85,8 +85,11 @@ namespace Seltalia.Shared
                     if (synchType != null)
                     {
                         FieldInfo field = synchType.GetField(ClassTools.GetPropertyName(info), BindingFlags.Public | BindingFlags.Static);
+#if UNITY_EDITOR
+                        // NOMServer has this method in editor builds only.
                         if (field != null)
                             Seltalia.Server.NOMServer.Instance._EditorSetDirtyGeneric(e.Id, (ushort)field.GetValue(null), value, ClassTools.GetMemberType(info));
+#endif
                     }
                 }
             }

@@ -29,6 +29,7 @@ namespace Seltalia.Shared
             Simple,
             List,
             Combined,
+            Primitive = Simple,
         }
         public struct GenericProperty
         {
@@ -314,11 +315,11 @@ namespace Seltalia.Shared
             {
                 object oldValue = DoGetValue();
                 object newValue = Activator.CreateInstance(value);
-                foreach (FieldInfo field in oldValue.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy))
+                foreach (FieldInfo @field in oldValue.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy))
                 {
-                    FieldInfo newField = value.GetField(field.Name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
-                    if (newField != null && newField.FieldType == field.FieldType)
-                        newField.SetValue(newValue, field.GetValue(oldValue));
+                    FieldInfo newField = value.GetField(@field.Name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
+                    if (newField != null && newField.FieldType == @field.FieldType)
+                        newField.SetValue(newValue, @field.GetValue(oldValue));
                 }
                 DoSetValue(newValue);
             }

@@ -6,6 +6,10 @@ namespace Seltalia.Shared {
     {
         NinetyDegree,
         TwoSides,
-        None
+        None,
+        // Names used by callers; aliases of the values above.
+        FourSides = NinetyDegree,
+        Four = NinetyDegree,
+        Full = None,
     }
 }

@@ -114,7 +114,7 @@ namespace Seltalia.Shared {
             entry.StackString = sb.ToString();
         }
 
-        protected void AddLogInternal(bool doStackTrace, LogLevelEn logLevel, LogModuleEn module, object context, string message, object[] args) {
+        protected void AddLogInternal(bool doStackTrace, LogLevelEn logLevel, LogModuleEn module, object context, string message, object[] args = null) {
             // The slot is computed before waiting for space; when the buffer is full, the entry
             // the reader still has to write sits in that slot.
             long slot = Interlocked.Read(ref this.nextWrite) % RingBufferSize;

@@ -13,5 +13,11 @@ namespace Seltalia.Shared
         Knocked = 4, //knockback (stun)
         Slapped = 8, //Hits from Goblin Sergeant. Better: like a normal movement, but with different animation
         External = 16, // projectile flying
+        ground = Normal,
+        knockback = Knocked,
+        Floating = External,
+        Runs = 32,
+        Swims = 64,
+        Stopped = 128,
     }
 }

@@ -24,6 +24,8 @@ namespace Seltalia.Shared
         SectorLost,
         SectorAttacked,
         EnemyDungeonlevel,
-        RichGoldExhausted
+        RichGoldExhausted,
+        NoTreasureNearby,
+        ResearchStageFinished = ReasearchFinished,
     }
 }

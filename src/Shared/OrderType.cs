@@ -10,6 +10,8 @@ namespace Seltalia.Shared{
         Follow,
         Attack,
         Interact,
-        Hold
+        Hold,
+        AttackObject = Attack,
+        AttackLocation = MoveAttack,
     }
 }

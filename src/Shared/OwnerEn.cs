@@ -29,5 +29,22 @@ namespace Seltalia.Shared
 		 
 		 [Description("Neutral NPC's and stuff. Never participate in any fight. (similar to 'Combat.ignored')")]
 		 NeutralPlayer16	= 16,
+		 // Names used by callers; aliases of the values above (saved values stay as they are).
+		 None = Invalid,
+		 Default = Invalid,
+		 Everyone = Invalid,
+		 NoOne = Invalid,
+		 Nobody = Invalid,
+		 Unused = Invalid,
+		 UnPossessed0 = Invalid,
+		 Server = Invalid,
+		 Player1 = SinglePlayer,
+		 Client = SinglePlayer,
+		 Player10 = AIPlayer10,
+		 AI1 = AIPlayer5,
+		 Computer1 = AIPlayer5,
+		 NeutralMonster = AIAngryMonster15,
+		 AI16 = NeutralPlayer16,
+		 Neutral = NeutralPlayer16,
 	}
 }

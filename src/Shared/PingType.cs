@@ -6,6 +6,8 @@ namespace Seltalia.Shared{
     {
         Quest,
         RoomDiscovered,
-        EnemyTileDig
+        EnemyTileDig,
+        Danger,
+        TreasureHunt,
     }
 }

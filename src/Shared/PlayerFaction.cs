@@ -10,5 +10,11 @@ namespace Seltalia.Shared {
         Any,
         Random,
         Undead,
+        // Names used by callers; aliases of the values above.
+        None = Any,
+        NeutralAI = Any,
+        FactionGood = Hero,
+        Evil = Horde,
+        Horde7 = Undead,
     }
 }

@@ -24,7 +24,7 @@ namespace Seltalia
         }
 
         /// <summary>Number of outline points.</summary>
-        public int Count
+        public int BorderCount
         {
             get { return points.Count / 2; }
         }

@@ -4,6 +4,8 @@ namespace Seltalia.Shared {
     /// </summary>
     public enum PropertyAccessType {
         Simple,
-        ListElement
+        ListElement,
+        ChildOrProperty = Simple,
+        ListChild = ListElement,
     }
 }

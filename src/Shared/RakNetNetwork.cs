@@ -1,9 +1,9 @@
+using RakNet;
+
 namespace Seltalia.Shared
 {
     using System;
     using System.Collections.Generic;
-
-    using RakNet;
 
     using UnityEngine;
 

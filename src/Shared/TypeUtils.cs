@@ -146,9 +146,25 @@ namespace Seltalia.Shared
             return attributes.Length > 0 ? (T)attributes[0] : null;
         }
 
-        public static IEnumerable<T> GetCustomAttributes<T>(ICustomAttributeProvider provider) where T : Attribute
+        public static T[] GetCustomAttributes<T>(ICustomAttributeProvider provider) where T : Attribute
         {
-            return provider.GetCustomAttributes(typeof(T), false).Cast<T>();
+            return provider.GetCustomAttributes(typeof(T), false).Cast<T>().ToArray();
+        }
+
+        public static Attribute GetCustomAttribute(ICustomAttributeProvider provider, Type attributeType)
+        {
+            var attributes = provider.GetCustomAttributes(attributeType, false);
+            return attributes.Length > 0 ? (Attribute)attributes[0] : null;
+        }
+
+        public static Attribute[] GetCustomAttributes(ICustomAttributeProvider provider)
+        {
+            return provider.GetCustomAttributes(false).Cast<Attribute>().ToArray();
+        }
+
+        public static Attribute[] GetCustomAttributes(ICustomAttributeProvider provider, Type attributeType)
+        {
+            return provider.GetCustomAttributes(attributeType, false).Cast<Attribute>().ToArray();
         }
 
         /// <summary>All game types that derive from or implement baseType (baseType excluded).</summary>

@@ -78,7 +78,7 @@ namespace Seltalia.Evil.Serializers
 
             // The inner serializer is chosen from the member's declared type, not from the runtime
             // type of its value.
-            this.serializer = new Serializers.UnknownSerializer(this.forward.GetMemberType());
+            this.serializer = new UnknownSerializer(this.forward.GetMemberType());
 
             this.instanceCreator = ClassTools.GetCreateFunction<T>();
         }

@@ -3,6 +3,7 @@ namespace Seltalia.Evil.Serializers
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using Seltalia.Shared;
 
     /// <summary>
     /// Gives the factory a non-generic entry point to pick the HashSet serializer by type.

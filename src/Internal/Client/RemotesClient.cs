@@ -80,7 +80,7 @@ namespace Seltalia.Internal.Client
 						string rpcName = type.Name + "." + method.Name;
 						ushort rpcID = rpcTarget.SpecialRpcID != SpecialRPC.NeverUseThis ? (ushort)rpcTarget.SpecialRpcID
 							: (ushort)((uint)SpecialRPC.FirstGameServerToClientRPC + NameHash(rpcName) % 4096);
-						rpcTargetInfos.Add(rpcID, new RPCTargetInfoClient(rpcID, rpcName, type.Name, method.Name));
+						rpcTargetInfos.Add(rpcID, new RPCTargetInfoClient(rpcID, rpcName, type.FullName, method.Name));
 					}
 					foreach (SynchFromAttribute synchFrom in member.GetCustomAttributes(typeof(SynchFromAttribute), false))
 					{

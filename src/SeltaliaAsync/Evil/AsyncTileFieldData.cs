@@ -8,8 +8,8 @@ namespace SeltaliaAsync.Evil
 	/// BYTES_PER_TILE flag bytes per tile stored row by row (Z major). The flag array is the one
 	/// the server synchs and the templates save, so it is kept by reference.
 	/// Per tile:
-	///   byte 0: wall type (bits 0-3), discovered (bit 4), marked (bit 5)
-	///   byte 1: tile set index (bits 0-3), height (bits 4-6)
+	///   byte 0: wall type (bits 0-3), discovered (bit 4)
+	///   byte 1: tile set index (bits 0-3)
 	///   byte 2: wall tier of the four quarters, two bits each (0 = Raw .. 3 = Tier3)
 	///   byte 3: room bordering the tile
 	///   byte 4: holes of the four quarters, one bit each
@@ -21,16 +21,14 @@ namespace SeltaliaAsync.Evil
 		// Value ids for GetValue/SetValue.
 		public const int WALLTYPE = 0;
 		public const int DISCOVERED = 1;
-		public const int MARKED = 2;
-		public const int TILESETINDEX = 3;
-		public const int HEIGHT = 4;
-		public const int WALLTIERS = 5;
-		public const int ROOM = 6;
-		public const int HOLES = 7;
+		public const int TILESETINDEX = 2;
+		public const int WALLTIERS = 3;
+		public const int ROOM = 4;
+		public const int HOLES = 5;
 
-		static readonly int[] valueByte = { 0, 0, 0, 1, 1, 2, 3, 4 };
-		static readonly int[] valueShift = { 0, 4, 5, 0, 4, 0, 0, 0 };
-		static readonly int[] valueMask = { 0xf, 0x1, 0x1, 0xf, 0x7, 0xff, 0xff, 0xf };
+		static readonly int[] valueByte = { 0, 0, 1, 2, 3, 4 };
+		static readonly int[] valueShift = { 0, 4, 0, 0, 0, 0 };
+		static readonly int[] valueMask = { 0xf, 0x1, 0xf, 0xff, 0xff, 0xf };
 
 		public class TileEventArgs : EventArgs
 		{
@@ -155,26 +153,6 @@ namespace SeltaliaAsync.Evil
 		public bool IsDigged(Tile tile)
 		{
 			return GetWallType(tile) == WallType.Walkable;
-		}
-
-		public bool IsGranite(Tile tile)
-		{
-			return GetWallType(tile) == WallType.Granit;
-		}
-
-		public bool IsGoldWallType(Tile tile)
-		{
-			switch (GetWallType(tile))
-			{
-				case WallType.Gold:
-				case WallType.GoldWall:
-				case WallType.RichGold:
-				case WallType.RichGoldA:
-				case WallType.RichGoldB:
-				case WallType.EvilGranite:
-					return true;
-			}
-			return false;
 		}
 
 		/// <summary>
@@ -319,10 +297,6 @@ namespace SeltaliaAsync.Evil
 		/// </summary>
 		public void ReplaceData(byte[] newFlags)
 		{
-			if (newFlags == null || newFlags.Length != flags.Length)
-			{
-				throw new ArgumentException("tile field flags do not match the field size");
-			}
 			flags = newFlags;
 			Raise(onSizeChanged);
 		}

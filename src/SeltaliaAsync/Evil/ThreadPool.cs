@@ -23,6 +23,32 @@ namespace SeltaliaAsync.Evil
 	}
 
 	/// <summary>
+	/// Profiler hooks for work done off the main thread: called with the job's name when it starts
+	/// and when it stops.
+	/// </summary>
+	public static class ProfilerAsync
+	{
+		public static event Action<string> AsyncStartAction;
+		public static event Action<string> AsyncStopAction;
+
+		internal static void Run(WaitCallback job, object state)
+		{
+			string name = job.Method.Name;
+			var start = AsyncStartAction;
+			if (start != null) start(name);
+			try
+			{
+				job(state);
+			}
+			finally
+			{
+				var stop = AsyncStopAction;
+				if (stop != null) stop(name);
+			}
+		}
+	}
+
+	/// <summary>
 	/// Runs jobs on worker threads, or at once while AsyncWorker is in debug sync mode.
 	/// </summary>
 	public class ThreadPool
@@ -33,10 +59,10 @@ namespace SeltaliaAsync.Evil
 		{
 			if (AsyncWorker.DEBUG_SYNC)
 			{
-				job(null);
+				ProfilerAsync.Run(job, null);
 				return;
 			}
-			System.Threading.ThreadPool.QueueUserWorkItem(job);
+			System.Threading.ThreadPool.QueueUserWorkItem(state => ProfilerAsync.Run(job, state));
 		}
 	}
 }

@@ -36,11 +36,6 @@ namespace SeltaliaAsync.Evil
 			return _data.IsInTileField(tile);
 		}
 
-		public int GetValue(Tile tile, int value)
-		{
-			return _data.GetValue(tile, value);
-		}
-
 		public virtual bool IsDigged(Tile tile)
 		{
 			return _data.IsInTileField(tile) && _data.IsDigged(tile);

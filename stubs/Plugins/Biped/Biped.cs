@@ -83,6 +83,8 @@ namespace Biped
 		public int walkableSurfaces;
 		public IAnimationInterface animationInterface;
 		public bool ApplyRagdollPosition = true;
+		/// <summary>Set by the game once it reported a broken ragdoll of this character.</summary>
+		public bool hack_ErrorWasShown;
 		public List<BodyPart> bodyParts = new List<BodyPart>();
 		public HierarchyType SkinningSource { get; private set; }
 		public float RagdollForce { get; private set; }

@@ -43,7 +43,7 @@ namespace DarkTonic.MasterAudio
 			get { return false; }
 		}
 
-		public void Stop(bool stopEndDetection)
+		public void Stop(bool stopEndDetection = false)
 		{
 		}
 

@@ -60,6 +60,11 @@ public class SageController : MonoBehaviour
 			graph.GetState(stateName).Exited = callback;
 	}
 
+	/// <summary>The next state change happens without blending; the stand-in never blends.</summary>
+	public void IgnoreTransitionTimesForOneFrame()
+	{
+	}
+
 	public void ForceState(string graphName, string stateName, float blendTime = 0f)
 	{
 		var graph = LibraryRuntime == null ? null : LibraryRuntime.FindStateGraph(graphName);

@@ -159,11 +159,19 @@ namespace TeamUtility.IO
 		public static InputAdapter Instance { get; private set; }
 
 		/// <summary>
-		/// The device used last; without input it stays keyboard and mouse.
+		/// The device used last; no input ever comes, so it changes only when set. A change is reported to the listeners.
 		/// </summary>
 		public static InputDevice inputDevice
 		{
 			get { return device; }
+			set
+			{
+				if (device == value)
+					return;
+				device = value;
+				if (Instance != null && Instance.InputDeviceChanged != null)
+					Instance.InputDeviceChanged(value);
+			}
 		}
 
 		void Awake()

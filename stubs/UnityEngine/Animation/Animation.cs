@@ -305,6 +305,13 @@ namespace UnityEngine
 		public void SetTrigger(string name) => bools[StringToHash(name)] = true;
 		public void SetTrigger(int id) => bools[id] = true;
 
+		// Moves the parameter toward the value, reaching it after about dampTime seconds.
+		public void SetFloat(int id, float value, float dampTime, float deltaTime)
+		{
+			float current = GetFloat(id);
+			floats[id] = dampTime > 0f ? current + (value - current) * Mathf.Min(1f, deltaTime / dampTime) : value;
+		}
+
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
 			Play(StringToHash(stateName), layer, normalizedTime);

@@ -6,6 +6,13 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
+	public enum RuntimePlatform
+	{
+		OSXPlayer = 1,
+		WindowsPlayer = 2,
+		LinuxPlayer = 13
+	}
+
 	public sealed class Application
 	{
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
@@ -46,6 +53,20 @@ namespace UnityEngine
 		}
 
 		public static bool isPlaying { get { return true; } }
+		public static string unityVersion { get { return "5.3.0f1"; } }
+
+		public static RuntimePlatform platform
+		{
+			get
+			{
+				switch (Environment.OSVersion.Platform)
+				{
+					case PlatformID.Unix: return RuntimePlatform.LinuxPlayer;
+					case PlatformID.MacOSX: return RuntimePlatform.OSXPlayer;
+					default: return RuntimePlatform.WindowsPlayer;
+				}
+			}
+		}
 
 		static string Folder(string name)
 		{

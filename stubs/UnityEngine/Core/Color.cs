@@ -72,16 +72,55 @@ namespace UnityEngine
 			return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 		}
 
-		public static Color operator +(Color a, Color b) { return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a); }
-		public static Color operator -(Color a, Color b) { return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a); }
-		public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
-		public static Color operator *(Color a, float b) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-		public static Color operator *(float b, Color a) { return new Color(a.r * b, a.g * b, a.b * b, a.a * b); }
-		public static Color operator /(Color a, float b) { return new Color(a.r / b, a.g / b, a.b / b, a.a / b); }
-		public static bool operator ==(Color lhs, Color rhs) { return (Vector4)lhs == (Vector4)rhs; }
-		public static bool operator !=(Color lhs, Color rhs) { return !(lhs == rhs); }
-		public static implicit operator Vector4(Color c) { return new Vector4(c.r, c.g, c.b, c.a); }
-		public static implicit operator Color(Vector4 v) { return new Color(v.x, v.y, v.z, v.w); }
+		public static Color operator +(Color a, Color b)
+		{
+			return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
+		}
+
+		public static Color operator -(Color a, Color b)
+		{
+			return new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
+		}
+
+		public static Color operator *(Color a, Color b)
+		{
+			return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
+		}
+
+		public static Color operator *(Color a, float b)
+		{
+			return new Color(a.r * b, a.g * b, a.b * b, a.a * b);
+		}
+
+		public static Color operator *(float b, Color a)
+		{
+			return new Color(a.r * b, a.g * b, a.b * b, a.a * b);
+		}
+
+		public static Color operator /(Color a, float b)
+		{
+			return new Color(a.r / b, a.g / b, a.b / b, a.a / b);
+		}
+
+		public static bool operator ==(Color lhs, Color rhs)
+		{
+			return (Vector4)lhs == (Vector4)rhs;
+		}
+
+		public static bool operator !=(Color lhs, Color rhs)
+		{
+			return !(lhs == rhs);
+		}
+
+		public static implicit operator Vector4(Color c)
+		{
+			return new Vector4(c.r, c.g, c.b, c.a);
+		}
+
+		public static implicit operator Color(Vector4 v)
+		{
+			return new Color(v.x, v.y, v.z, v.w);
+		}
 
 		public override bool Equals(object other)
 		{
@@ -91,9 +130,20 @@ namespace UnityEngine
 			return r.Equals(c.r) && g.Equals(c.g) && b.Equals(c.b) && a.Equals(c.a);
 		}
 
-		public override int GetHashCode() { return ((Vector4)this).GetHashCode(); }
-		public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
-		public string ToString(string format) { return string.Format("RGBA({0}, {1}, {2}, {3})", r.ToString(format), g.ToString(format), b.ToString(format), a.ToString(format)); }
+		public override int GetHashCode()
+		{
+			return ((Vector4)this).GetHashCode();
+		}
+
+		public override string ToString()
+		{
+			return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+		}
+
+		public string ToString(string format)
+		{
+			return string.Format("RGBA({0}, {1}, {2}, {3})", r.ToString(format), g.ToString(format), b.ToString(format), a.ToString(format));
+		}
 	}
 
 	[Serializable]
@@ -128,6 +178,9 @@ namespace UnityEngine
 			return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
 		}
 
-		public override string ToString() { return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a); }
+		public override string ToString()
+		{
+			return string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a);
+		}
 	}
 }

@@ -15,6 +15,8 @@ namespace UnityEngine
 
 	public sealed class Debug
 	{
+		public static bool isDebugBuild { get { return false; } }
+
 		static void Write(LogType type, string message, string stackTrace)
 		{
 			if (type == LogType.Log)

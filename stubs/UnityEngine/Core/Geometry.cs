@@ -158,11 +158,25 @@ namespace UnityEngine
 			return lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;
 		}
 
-		public static bool operator !=(Rect lhs, Rect rhs) { return !(lhs == rhs); }
+		public static bool operator !=(Rect lhs, Rect rhs)
+		{
+			return !(lhs == rhs);
+		}
 
-		public override bool Equals(object other) { return other is Rect && this == (Rect)other; }
-		public override int GetHashCode() { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }
-		public override string ToString() { return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }
+		public override bool Equals(object other)
+		{
+			return other is Rect && this == (Rect)other;
+		}
+
+		public override int GetHashCode()
+		{
+			return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
+		}
+
+		public override string ToString()
+		{
+			return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
+		}
 	}
 
 	[Serializable]
@@ -222,12 +236,30 @@ namespace UnityEngine
 			return Vector3.Max(min, Vector3.Min(max, point));
 		}
 
-		public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
-		public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
+		public static bool operator ==(Bounds lhs, Bounds rhs)
+		{
+			return lhs.center == rhs.center && lhs.extents == rhs.extents;
+		}
 
-		public override bool Equals(object other) { return other is Bounds && this == (Bounds)other; }
-		public override int GetHashCode() { return center.GetHashCode() ^ (extents.GetHashCode() << 2); }
-		public override string ToString() { return string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents); }
+		public static bool operator !=(Bounds lhs, Bounds rhs)
+		{
+			return !(lhs == rhs);
+		}
+
+		public override bool Equals(object other)
+		{
+			return other is Bounds && this == (Bounds)other;
+		}
+
+		public override int GetHashCode()
+		{
+			return center.GetHashCode() ^ (extents.GetHashCode() << 2);
+		}
+
+		public override string ToString()
+		{
+			return string.Format("Center: {0}, Extents: {1}", m_Center, m_Extents);
+		}
 	}
 
 	public struct Ray
@@ -249,7 +281,10 @@ namespace UnityEngine
 			return m_Origin + m_Direction * distance;
 		}
 
-		public override string ToString() { return string.Format("Origin: {0}, Dir: {1}", m_Origin, m_Direction); }
+		public override string ToString()
+		{
+			return string.Format("Origin: {0}, Dir: {1}", m_Origin, m_Direction);
+		}
 	}
 
 	public struct Plane
@@ -291,6 +326,9 @@ namespace UnityEngine
 			return enter > 0f;
 		}
 
-		public override string ToString() { return string.Format("(normal:{0}, distance:{1})", m_Normal, m_Distance); }
+		public override string ToString()
+		{
+			return string.Format("(normal:{0}, distance:{1})", m_Normal, m_Distance);
+		}
 	}
 }

@@ -5,11 +5,34 @@ namespace UnityEngine
 	{
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
 
-		public static bool GetKey(KeyCode key) { return false; }
-		public static bool GetKeyDown(KeyCode key) { return false; }
-		public static bool GetKeyUp(KeyCode key) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
+		public static bool GetKey(KeyCode key)
+		{
+			return false;
+		}
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return false;
+		}
+
+		public static bool GetKeyUp(KeyCode key)
+		{
+			return false;
+		}
+
+		public static bool GetMouseButton(int button)
+		{
+			return false;
+		}
+
+		public static bool GetMouseButtonDown(int button)
+		{
+			return false;
+		}
+
+		public static bool GetMouseButtonUp(int button)
+		{
+			return false;
+		}
 	}
 }

@@ -12,19 +12,70 @@ namespace UnityEngine
 		public const float Rad2Deg = 1f / Deg2Rad;
 		public static readonly float Epsilon = float.Epsilon;
 
-		public static float Sin(float f) { return (float)Math.Sin(f); }
-		public static float Cos(float f) { return (float)Math.Cos(f); }
-		public static float Tan(float f) { return (float)Math.Tan(f); }
-		public static float Asin(float f) { return (float)Math.Asin(f); }
-		public static float Acos(float f) { return (float)Math.Acos(f); }
-		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
-		public static float Abs(float f) { return Math.Abs(f); }
-		public static int Abs(int value) { return Math.Abs(value); }
-		public static float Min(float a, float b) { return a < b ? a : b; }
-		public static int Min(int a, int b) { return a < b ? a : b; }
-		public static float Max(float a, float b) { return a > b ? a : b; }
-		public static int Max(int a, int b) { return a > b ? a : b; }
+		public static float Sin(float f)
+		{
+			return (float)Math.Sin(f);
+		}
+
+		public static float Cos(float f)
+		{
+			return (float)Math.Cos(f);
+		}
+
+		public static float Tan(float f)
+		{
+			return (float)Math.Tan(f);
+		}
+
+		public static float Asin(float f)
+		{
+			return (float)Math.Asin(f);
+		}
+
+		public static float Acos(float f)
+		{
+			return (float)Math.Acos(f);
+		}
+
+		public static float Atan2(float y, float x)
+		{
+			return (float)Math.Atan2(y, x);
+		}
+
+		public static float Sqrt(float f)
+		{
+			return (float)Math.Sqrt(f);
+		}
+
+		public static float Abs(float f)
+		{
+			return Math.Abs(f);
+		}
+
+		public static int Abs(int value)
+		{
+			return Math.Abs(value);
+		}
+
+		public static float Min(float a, float b)
+		{
+			return a < b ? a : b;
+		}
+
+		public static int Min(int a, int b)
+		{
+			return a < b ? a : b;
+		}
+
+		public static float Max(float a, float b)
+		{
+			return a > b ? a : b;
+		}
+
+		public static int Max(int a, int b)
+		{
+			return a > b ? a : b;
+		}
 
 		public static float Min(params float[] values)
 		{
@@ -70,16 +121,55 @@ namespace UnityEngine
 			return m;
 		}
 
-		public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-		public static float Exp(float power) { return (float)Math.Exp(power); }
-		public static float Log(float f, float p) { return (float)Math.Log(f, p); }
-		public static float Log(float f) { return (float)Math.Log(f); }
-		public static float Floor(float f) { return (float)Math.Floor(f); }
-		public static float Round(float f) { return (float)Math.Round(f); }
-		public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-		public static int RoundToInt(float f) { return (int)Math.Round(f); }
-		public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
+		public static float Pow(float f, float p)
+		{
+			return (float)Math.Pow(f, p);
+		}
+
+		public static float Exp(float power)
+		{
+			return (float)Math.Exp(power);
+		}
+
+		public static float Log(float f, float p)
+		{
+			return (float)Math.Log(f, p);
+		}
+
+		public static float Log(float f)
+		{
+			return (float)Math.Log(f);
+		}
+
+		public static float Floor(float f)
+		{
+			return (float)Math.Floor(f);
+		}
+
+		public static float Round(float f)
+		{
+			return (float)Math.Round(f);
+		}
+
+		public static int CeilToInt(float f)
+		{
+			return (int)Math.Ceiling(f);
+		}
+
+		public static int FloorToInt(float f)
+		{
+			return (int)Math.Floor(f);
+		}
+
+		public static int RoundToInt(float f)
+		{
+			return (int)Math.Round(f);
+		}
+
+		public static float Sign(float f)
+		{
+			return f >= 0f ? 1f : -1f;
+		}
 
 		public static float Clamp(float value, float min, float max)
 		{
@@ -108,7 +198,10 @@ namespace UnityEngine
 			return value;
 		}
 
-		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
+		public static float Lerp(float a, float b, float t)
+		{
+			return a + (b - a) * Clamp01(t);
+		}
 
 		public static float MoveTowards(float current, float target, float maxDelta)
 		{
@@ -140,6 +233,9 @@ namespace UnityEngine
 			return 0f;
 		}
 
-		public static float GammaToLinearSpace(float value) { return Pow(value, 2.2f); }
+		public static float GammaToLinearSpace(float value)
+		{
+			return Pow(value, 2.2f);
+		}
 	}
 }

@@ -119,9 +119,15 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 Inverse(Matrix4x4 m) { return m.inverse; }
+		public static Matrix4x4 Inverse(Matrix4x4 m)
+		{
+			return m.inverse;
+		}
 
-		public Vector4 GetColumn(int i) { return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]); }
+		public Vector4 GetColumn(int i)
+		{
+			return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
+		}
 
 		public void SetColumn(int i, Vector4 v)
 		{
@@ -165,7 +171,10 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) { return !(lhs == rhs); }
+		public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs)
+		{
+			return !(lhs == rhs);
+		}
 
 		public Vector3 MultiplyPoint3x4(Vector3 v)
 		{

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: QualitySettings and SystemInfo keep what is set on them.
+// Stand-in for the Unity engine: QualitySettings keeps what is set on it.
 namespace UnityEngine
 {
 	public enum AnisotropicFiltering
@@ -27,10 +27,5 @@ namespace UnityEngine
 		{
 			SetQualityLevel(index);
 		}
-	}
-
-	public sealed class SystemInfo
-	{
-		public static string graphicsDeviceVersion { get { return "Null Device"; } }
 	}
 }

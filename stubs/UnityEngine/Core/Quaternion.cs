@@ -86,10 +86,20 @@ namespace UnityEngine
 			return result;
 		}
 
-		public static bool operator ==(Quaternion lhs, Quaternion rhs) { return Dot(lhs, rhs) > 0.999999f; }
-		public static bool operator !=(Quaternion lhs, Quaternion rhs) { return !(lhs == rhs); }
+		public static bool operator ==(Quaternion lhs, Quaternion rhs)
+		{
+			return Dot(lhs, rhs) > 0.999999f;
+		}
 
-		public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
+		public static bool operator !=(Quaternion lhs, Quaternion rhs)
+		{
+			return !(lhs == rhs);
+		}
+
+		public static float Dot(Quaternion a, Quaternion b)
+		{
+			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+		}
 
 		public static float Angle(Quaternion a, Quaternion b)
 		{
@@ -123,7 +133,10 @@ namespace UnityEngine
 			return AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 		}
 
-		public static Quaternion Euler(Vector3 euler) { return Euler(euler.x, euler.y, euler.z); }
+		public static Quaternion Euler(Vector3 euler)
+		{
+			return Euler(euler.x, euler.y, euler.z);
+		}
 
 		[Obsolete("Use Quaternion.Euler instead. This function was deprecated because it uses radians instead of degrees")]
 		public static Quaternion EulerAngles(float x, float y, float z)
@@ -190,7 +203,11 @@ namespace UnityEngine
 			return new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
 		}
 
-		public void Normalize() { this = Normalize(this); }
+		public void Normalize()
+		{
+			this = Normalize(this);
+		}
+
 		public Quaternion normalized { get { return Normalize(this); } }
 
 		static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
@@ -217,7 +234,10 @@ namespace UnityEngine
 			return Normalize(new Quaternion(a.x * k0 + b.x * k1, a.y * k0 + b.y * k1, a.z * k0 + b.z * k1, a.w * k0 + b.w * k1));
 		}
 
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
+		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+		{
+			return SlerpUnclamped(a, b, Mathf.Clamp01(t));
+		}
 
 		static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
 		{
@@ -226,7 +246,10 @@ namespace UnityEngine
 			return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
 		}
 
-		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
+		public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
+		{
+			return LerpUnclamped(a, b, Mathf.Clamp01(t));
+		}
 
 		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
 		{
@@ -253,7 +276,10 @@ namespace UnityEngine
 			return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
 		}
 
-		public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
+		public static Quaternion LookRotation(Vector3 forward)
+		{
+			return LookRotation(forward, Vector3.up);
+		}
 
 		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
 		{
@@ -307,8 +333,19 @@ namespace UnityEngine
 			return x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
 		}
 
-		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
-		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
-		public string ToString(string format) { return string.Format("({0}, {1}, {2}, {3})", x.ToString(format), y.ToString(format), z.ToString(format), w.ToString(format)); }
+		public override int GetHashCode()
+		{
+			return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
+		}
+
+		public override string ToString()
+		{
+			return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
+		}
+
+		public string ToString(string format)
+		{
+			return string.Format("({0}, {1}, {2}, {3})", x.ToString(format), y.ToString(format), z.ToString(format), w.ToString(format));
+		}
 	}
 }

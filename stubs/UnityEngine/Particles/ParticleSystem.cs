@@ -1,12 +1,18 @@
 // Stand-in for the Unity engine (ParticleSystem, ParticleSystemRenderer): a particle system keeps its
-// settings and play state and emits no particles.
+// settings and emits no particles. It counts as playing from Play until Stop or Pause, a system that does not
+// loop only until its duration has passed.
 namespace UnityEngine
 {
 	public sealed class ParticleSystem : Component
 	{
-		public bool isPlaying { get; private set; }
-
+		bool playing;
 		bool isPaused;
+		float startedAt;
+
+		public bool isPlaying
+		{
+			get { return playing && (loop || Time.time - startedAt < duration); }
+		}
 
 		public bool loop { get; set; } = true;
 
@@ -35,7 +41,11 @@ namespace UnityEngine
 		{
 			ForEach(withChildren, ps =>
 			{
-				ps.isPlaying = true;
+				if (!ps.isPaused)
+				{
+					ps.startedAt = Time.time;
+				}
+				ps.playing = true;
 				ps.isPaused = false;
 			});
 		}
@@ -51,7 +61,7 @@ namespace UnityEngine
 			{
 				if (ps.isPlaying)
 				{
-					ps.isPlaying = false;
+					ps.playing = false;
 					ps.isPaused = true;
 				}
 			});
@@ -66,7 +76,7 @@ namespace UnityEngine
 		{
 			ForEach(withChildren, ps =>
 			{
-				ps.isPlaying = false;
+				ps.playing = false;
 				ps.isPaused = false;
 			});
 		}

@@ -62,20 +62,12 @@ namespace UnityEngine
 			return globalKeywords.Contains(keyword);
 		}
 
-		public static void SetGlobalMatrix(string name, Matrix4x4 value)
-		{
-			globals[name] = value;
-		}
-
-		public static void SetGlobalTexture(string name, Texture value)
-		{
-			globals[name] = value;
-		}
-
-		public static void SetGlobalVector(string name, Vector4 value)
-		{
-			globals[name] = value;
-		}
+		public static void SetGlobalMatrix(string name, Matrix4x4 value) => globals[name] = value;
+		public static void SetGlobalMatrix(int id, Matrix4x4 value) => SetGlobalMatrix(IDToName(id), value);
+		public static void SetGlobalTexture(string name, Texture value) => globals[name] = value;
+		public static void SetGlobalTexture(int id, Texture value) => SetGlobalTexture(IDToName(id), value);
+		public static void SetGlobalVector(string name, Vector4 value) => globals[name] = value;
+		public static void SetGlobalVector(int id, Vector4 value) => SetGlobalVector(IDToName(id), value);
 	}
 
 	/// <summary>Named shader values, shared by Material and MaterialPropertyBlock.</summary>

@@ -33,6 +33,57 @@ public class FrustumCullCamera
 	}
 }
 
+/// <summary>
+/// Density maps of one kind of terrain detail.
+/// </summary>
+public class DetailDensityMap
+{
+	public float4 ToUvTransform;
+}
+
+public class DetailLayerAsync
+{
+	public DetailDensityMap densityMap = new DetailDensityMap();
+	public DetailDensityMap sharedDensityMap = new DetailDensityMap();
+}
+
+/// <summary>
+/// Terrain details (grass and the like) of an outside terrain, with the evilification map that
+/// switches them to their evil look.
+/// </summary>
+public class DetailData : ScriptableObject
+{
+	[SerializeField]
+	SeltaliaAsync.Evil.Tile size;
+
+	[NonSerialized]
+	byte[] evilification;
+
+	public int EvilificationWidth { get; private set; }
+	public int EvilificationHeight { get; private set; }
+
+	public void Init(Terrain terrain)
+	{
+	}
+
+	public void OnRegionResize(SeltaliaAsync.Evil.Tile newSize)
+	{
+		size = newSize;
+	}
+
+	public void BindEvilification(int width, int height, byte[] data)
+	{
+		EvilificationWidth = width;
+		EvilificationHeight = height;
+		evilification = data;
+	}
+
+	public DetailLayerAsync[] BuildAsyncData()
+	{
+		return new DetailLayerAsync[0];
+	}
+}
+
 namespace SeltaliaAsync.Evil
 {
 	/// <summary>
@@ -44,57 +95,6 @@ namespace SeltaliaAsync.Evil
 		public MeshBaking.AsyncMeshAndMaterial graniteBorderSide;
 		public MeshBaking.AsyncMeshAndMaterial graniteBorderTerm;
 		public MeshBaking.AsyncMeshAndMaterial graniteBorderTermShort;
-	}
-
-	/// <summary>
-	/// Density maps of one kind of terrain detail.
-	/// </summary>
-	public class DetailDensityMap
-	{
-		public float4 ToUvTransform;
-	}
-
-	public class DetailLayerAsync
-	{
-		public DetailDensityMap densityMap = new DetailDensityMap();
-		public DetailDensityMap sharedDensityMap = new DetailDensityMap();
-	}
-
-	/// <summary>
-	/// Terrain details (grass and the like) of an outside terrain, with the evilification map that
-	/// switches them to their evil look.
-	/// </summary>
-	public class DetailData : ScriptableObject
-	{
-		[SerializeField]
-		Tile size;
-
-		[NonSerialized]
-		byte[] evilification;
-
-		public int EvilificationWidth { get; private set; }
-		public int EvilificationHeight { get; private set; }
-
-		public void Init(Terrain terrain)
-		{
-		}
-
-		public void OnRegionResize(Tile newSize)
-		{
-			size = newSize;
-		}
-
-		public void BindEvilification(int width, int height, byte[] data)
-		{
-			EvilificationWidth = width;
-			EvilificationHeight = height;
-			evilification = data;
-		}
-
-		public DetailLayerAsync[] BuildAsyncData()
-		{
-			return new DetailLayerAsync[0];
-		}
 	}
 
 	public class TerrainDetailBaker
