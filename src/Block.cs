@@ -85,6 +85,14 @@ public struct Block : IEquatable<Block> {
         _invalid = true
     };
 
+    /// <summary>
+    /// The block Factory&lt;T&gt; writes for obj on its own.
+    /// </summary>
+    public static Block SerializeBlock<T>(T obj)
+    {
+        return Factory<T>.Instance.SerializeBlock(obj);
+    }
+
     public static Block Simple(string simpleValue)
     {
         return new Block()

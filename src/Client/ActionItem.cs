@@ -67,5 +67,15 @@ namespace Seltalia.Client
 			if (OnUpdate != null)
 				OnUpdate();
 		}
+
+		/// <summary>Ends the item: runs OnDestroy once and drops the state listeners.</summary>
+		public void Destroy()
+		{
+			var onDestroy = OnDestroy;
+			OnDestroy = null;
+			OnStateChanged = null;
+			if (onDestroy != null)
+				onDestroy();
+		}
 	}
 }

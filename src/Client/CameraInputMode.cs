@@ -296,7 +296,7 @@ namespace Seltalia.Client {
 						dir,
 						"evil_" + System.DateTime.Now.ToString ("yyyyMMdd_HHmmssff") + ".png"
 						);
-				Application.CaptureScreenshot (path, supersize);
+				File.WriteAllBytes (path, godsCamera.MakeScreenShot (Screen.width * supersize, Screen.height * supersize));
 				Event.current.Use ();
 			}
 

@@ -318,7 +318,6 @@ namespace Seltalia.Client
             ToRfPropertyModifications (ref target, goPrefab, mods);
         }
 
-        #if UNITY_EDITOR
         void ToRfPropertyModifications(ref PrefabInstanceData target, GameObject goPrefab, PropertyModification[] mods)
         {
             Array.Resize(ref target.goPath, mods.Length);
@@ -384,6 +383,5 @@ namespace Seltalia.Client
 
             return result;
         }
-        #endif
     }
 }

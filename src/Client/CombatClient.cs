@@ -13,8 +13,35 @@ namespace Seltalia.Client
 		public event Action OnApproximatelyTotalDamageChanged;
 
 		[SynchFrom(0xe153, false)] public bool Alive { get; private set; }
-		[SynchFrom(51862, false)] public float Health { get; private set; }
-		[SynchFrom(36454, false)] public float MaxHealth { get; private set; }
+		float health;
+		float maxHealth;
+
+		/// <summary>Raised when the health or the maximum health changed.</summary>
+		public event Action OnHealthChanged;
+
+		[SynchFrom(51862, false)]
+		public float Health
+		{
+			get { return health; }
+			private set
+			{
+				health = value;
+				if (OnHealthChanged != null)
+					OnHealthChanged();
+			}
+		}
+
+		[SynchFrom(36454, false)]
+		public float MaxHealth
+		{
+			get { return maxHealth; }
+			private set
+			{
+				maxHealth = value;
+				if (OnHealthChanged != null)
+					OnHealthChanged();
+			}
+		}
 		[SynchFrom(36640, false)] public Aspect Vulnerabilities { get; private set; }
 
 		[SynchFrom(43461, false)]

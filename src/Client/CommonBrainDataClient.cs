@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 namespace Seltalia.Client
@@ -6,8 +7,32 @@ namespace Seltalia.Client
 	/// Client side of a unit's needs and experience (the server's CommonBrainData with its faction
 	/// variants, the PerkLevelUp components and HiringInfo): the values the details panel shows.
 	/// </summary>
-	public class CommonBrainDataClient : EvilBehaviour
+	public class CommonBrainDataClient : EvilBehaviour, ISynchDataUpdate
 	{
+		/// <summary>Raised after a synch from the server changed any of the values.</summary>
+		public event Action OnValueChanged;
+		/// <summary>Raised after a synch changed the combat or production level.</summary>
+		public event Action OnLevelChanged;
+
+		int lastCombatLevel = -1;
+		int lastProductionLevel = -1;
+
+		/// <summary>The unit has a combat level (fighting units); workers without one have level 0.</summary>
+		public bool HasCombatLevel { get { return CombatLevel > 0; } }
+		/// <summary>The unit has a production level (working units).</summary>
+		public bool HasProductionLevel { get { return ProductionLevel > 0; } }
+
+		void ISynchDataUpdate.OnAfterPropertySynch()
+		{
+			bool levelChanged = CombatLevel != lastCombatLevel || ProductionLevel != lastProductionLevel;
+			lastCombatLevel = CombatLevel;
+			lastProductionLevel = ProductionLevel;
+			if (OnValueChanged != null)
+				OnValueChanged();
+			if (levelChanged && OnLevelChanged != null)
+				OnLevelChanged();
+		}
+
 		[SynchFrom(21166, false)] public float Anger { get; private set; }
 		[SynchFrom(20201, false)] public float Boredom { get; private set; }
 		/// <summary>The pay the unit is owed.</summary>

@@ -155,6 +155,12 @@ namespace Seltalia.Client
 
 	public static class ConstantsExtensions
 	{
+		/// <summary>True for the layers the picking of selectables hits.</summary>
+		public static bool IsSelectable(this ConstantsClient.Layers layer)
+		{
+			return layer == ConstantsClient.Layers.Selectable || layer == ConstantsClient.Layers.SelectableBig || layer == ConstantsClient.Layers.ClickSelection;
+		}
+
 		/// <summary>The layer mask that holds only this layer.</summary>
 		public static int Mask(this ConstantsClient.Layers layer)
 		{

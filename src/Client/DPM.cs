@@ -191,7 +191,7 @@ namespace Seltalia.Client
 		}
 
 		[Conditional("DEBUG")]
-		public static void AddTriangles(AsyncMesh mesh, Matrix4x4 transform, Color color, Color outlineColor, float timeout)
+		public static void AddTriangles(AsyncMesh mesh, Matrix4x4 transform, Color color, Color outlineColor, float timeout = 0f)
 		{
 			for (int j = 0; j < mesh.SubMeshCount; j++)
 			{

@@ -64,6 +64,11 @@ namespace Seltalia.Client
                 };
             }
 
+            public static Placement AttachedLS(Transform parent, Vector3 positionLS)
+            {
+                return AttachedLS(parent, positionLS, Quaternion.identity);
+            }
+
             public static Placement AttachedLS(Transform parent)
             {
                 return AttachedLS(parent, Vector3.zero, Quaternion.identity);

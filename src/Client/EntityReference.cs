@@ -72,6 +72,13 @@ namespace Seltalia.Client
             this.entityTemplate = Template.Find(entityTemplateName);
         }
         
+        /// <summary>
+        /// The server's own object for this entity, when server and client share their game
+        /// objects. The server keeps a world of its own here, so there is none: every entity
+        /// reference initialises its synched components itself.
+        /// </summary>
+        public object Server { get { return null; } }
+
         public void Initialize()
         {
             foreach (var comp in GetComponents<MonoBehaviour>())

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
+using System.Reflection;
 using Seltalia.Client;
 using Seltalia.Shared;
 
@@ -85,6 +86,7 @@ namespace Seltalia.Client
 		protected static void Info(string message, params object[] args) { LoggingBase<UnityEngine.Object>.Info(message, args); }
 		protected static void Info(UnityEngine.Object context, string message, params object[] args) { LoggingBase<UnityEngine.Object>.Info(context, message, args); }
 		protected static void NetworkError(object context, string message, params object[] args) { LoggingBase<UnityEngine.Object>.NetworkError(context, message, args); }
+		protected static void SoundInfo(string message, params object[] args) { LoggingBase<UnityEngine.Object>.Info(false, LogModuleEn.Sound, null, message, args); }
 
 		protected void Start()
 		{

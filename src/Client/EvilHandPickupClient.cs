@@ -54,6 +54,28 @@ namespace Seltalia.Client
 		private bool alive = true;
 		public bool reactToEvilHandIsNear = true;
 
+		/// <summary>How long the hand goes down and comes up again to take this object.</summary>
+		public struct PickupTimes
+		{
+			public float downTime;
+			public float upTime;
+		}
+
+		/// <summary>Time the hand needs to reach down to the object: a ragdoll (living unit) takes longer.</summary>
+		public float pickupDownTime = 0.125f;
+		public float pickupUpTime = 0.125f;
+		/// <summary>Extra time to go down when the hand already carries something.</summary>
+		public float pickupDownTimeCarrying = 0.1f;
+
+		public PickupTimes GetPickupTimes(bool handCarriesSomething)
+		{
+			return new PickupTimes
+			{
+				downTime = pickupDownTime + (handCarriesSomething ? pickupDownTimeCarrying : 0f),
+				upTime = pickupUpTime,
+			};
+		}
+
 		public bool IsPickedUp
 		{
 			get { return isPickedUp; }
@@ -213,7 +235,7 @@ namespace Seltalia.Client
 			Transform rdAttachBone = info.GetAttachBone(true);
 			
 
-			Pos targetPos = EvilHand.GetClientDropPosition(rdRoot.position.ToPos(), fireUnit);
+			Pos targetPos = EvilHand.GetClientDropPosition(rdRoot.position.ToPos(), true);
 			
 			// And ignore collisions with the terrain it flies over
 			InsideTerrain terrain = EvilTerrain.GetClosestTerrain(transform.position) as InsideTerrain;

@@ -42,7 +42,7 @@ namespace Seltalia.Client
 				{
 					if(!info.biped.SatisfiesMinimumDefinition)
 						info.biped = null;
-					else if (GetAttachBone(info, false) == null)
+					else if (EvilHandSimulator.GetAttachBone(info, false) == null)
 					{
 						DebugUtils.Warn(go, "No attach bone found for {0}", TransformUtilsShared.GetPath(null, go.transform));
 						info.biped = null;

@@ -304,7 +304,7 @@ namespace Seltalia.Client {
 
 				fowCamera.targetTexture = pong;
 
-				Utils.Swap(ref ping, ref pong);
+				var swap = ping; ping = pong; pong = swap;
 			}
 			finally
 			{

@@ -43,9 +43,71 @@ namespace Seltalia.Client
 		/// <summary>The camera that renders the world at the moment: the main camera, or a camera of a cinematic.</summary>
 		public static Camera CurrentRenderCamera { get { return Camera.current != null ? Camera.current : mainCamera; } }
 
+		/// <summary>
+		/// The cursor in viewport coordinates: the mouse, or with a joystick the virtual cursor
+		/// MoveCursor moves.
+		/// </summary>
 		public static Vector3 MousePositionViewport
 		{
-			get { return new Vector3(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height, 0f); }
+			get
+			{
+				if (instance != null && instance.useVirtualCursor)
+					return instance.virtualCursor;
+				return new Vector3(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height, 0f);
+			}
+		}
+
+		/// <summary>The camera is moved by hand (debug): the input moves and turns it freely, nothing else positions it.</summary>
+		public bool FreeCam;
+
+		/// <summary>Height of the camera above the ground it looks at.</summary>
+		public float Height
+		{
+			get { return transform.position.y - lookAtPosition.ToVector3Ground().y; }
+		}
+
+		/// <summary>How fast ZoomCamera changes ZoomPercentage per unit of input.</summary>
+		public float zoomSpeed = 0.1f;
+
+		bool useVirtualCursor;
+		Vector3 virtualCursor = new Vector3(0.5f, 0.5f, 0f);
+
+		/// <summary>Moves the looked-at point by the screen-aligned offset in metres (x to the right, y up the screen).</summary>
+		public void MoveCamera(Vector2 delta)
+		{
+			var yaw = Quaternion.Euler(0f, GetRotatedYaw(), 0f);
+			MoveCameraWorldSpace(yaw * new Vector3(delta.x, 0f, delta.y));
+		}
+
+		/// <summary>Moves the looked-at point by the world offset (height ignored).</summary>
+		public void MoveCameraWorldSpace(Vector3 delta)
+		{
+			glideUntil = 0f;
+			followTarget = null;
+			delta.y = 0f;
+			LookAtPosition = (lookAtPosition.ToVector3Ground() + delta).ToPos();
+		}
+
+		/// <summary>Moves the virtual (joystick) cursor; the amount is in the same units as MoveCamera, 100 crossing the screen.</summary>
+		public void MoveCursor(Vector2 delta)
+		{
+			useVirtualCursor = true;
+			virtualCursor.x = Mathf.Clamp01(virtualCursor.x + delta.x / 100f);
+			virtualCursor.y = Mathf.Clamp01(virtualCursor.y + delta.y / 100f);
+		}
+
+		/// <summary>Zooms out for positive amounts and in for negative ones.</summary>
+		public void ZoomCamera(float amount)
+		{
+			ZoomPercentage = Mathf.Clamp01(ZoomPercentage + amount * zoomSpeed);
+			UpdateTransform();
+		}
+
+		/// <summary>Makes the camera render into the texture, or to the screen for null.</summary>
+		public void SetRenderTexture(RenderTexture texture)
+		{
+			if (Camera != null)
+				Camera.targetTexture = texture;
 		}
 
 		public event Action<CameraStatus, OwnerEn> OnModeChanged;
@@ -176,6 +238,8 @@ namespace Seltalia.Client
 
 		void UpdateTransform()
 		{
+			if (FreeCam)
+				return;
 			var settings = CurrentSettings;
 			var distance = Mathf.Lerp(settings.MinDistance, settings.MaxDistance, ZoomPercentage);
 			var rotation = Quaternion.Euler(settings.Pitch, GetRotatedYaw(), 0f);

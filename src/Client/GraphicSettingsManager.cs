@@ -257,7 +257,7 @@ namespace Seltalia.Client
 				// Point-filtered textures are left unchanged.
 				if (t.filterMode != FilterMode.Point)
 				{
-					t.filterMode = Config.GraphicQualityFiltering != Config.TextureFiltering.Off ? FilterMode.Trilinear : FilterMode.Bilinear;
+					t.filterMode = Config.GraphicQualityFiltering != Config.Filtering.Bilinear ? FilterMode.Trilinear : FilterMode.Bilinear;
 					t.anisoLevel = (int) Config.GraphicQualityFiltering;
 					float textureLodBonus = (float) (2 - (int) Config.GraphicQualityTextures);
 					if (t.width < 256 || t.height < 256) textureLodBonus = 0;

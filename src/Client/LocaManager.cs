@@ -47,6 +47,7 @@ namespace Seltalia.Internal.Client
 			public static Translation Null { get { return new Translation(); } }
 
 			public bool Valid { get { return !string.IsNullOrEmpty(id); } }
+			public bool IsNull { get { return !Valid; } }
 
 			string ITranslation.Id { get { return id; } }
 			ILocaProviderGeneric ITranslation.Provider { get { return provider; } }

@@ -331,7 +331,7 @@ namespace Seltalia.Client
                 }
                 catch (Exception ex)
                 {
-                    Utils.ModifyMessage(ex, null, "Exception calling callbacks for Synch: [{0}] {1} (Entity: [{2}] {3})", pair.Second.SynchID, pair.Second.Name, pair.First.EntityId, pair.First.ClientGameObject);
+                    Utils.ModifyMessage(ex, null, string.Format("Exception calling callbacks for Synch: [{0}] {1} (Entity: [{2}] {3})", pair.Second.SynchID, pair.Second.Name, pair.First.EntityId, pair.First.ClientGameObject));
                     Debug.Error(ex);
                 }
             }

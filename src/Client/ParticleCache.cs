@@ -12,6 +12,9 @@ namespace Seltalia.Client
 		GameObject prefab;
 		readonly List<GameObject> instances = new List<GameObject>();
 
+		/// <summary>The effect the cache makes copies of.</summary>
+		public GameObject Prefab { get { return prefab; } }
+
 		public void SetPrefab(GameObject prefab)
 		{
 			this.prefab = prefab;

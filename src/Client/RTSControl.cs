@@ -23,6 +23,7 @@ namespace Seltalia.Client
 
 		public readonly List<Selectable> Selection = new List<Selectable>();
 		readonly List<Selectable> highlighted = new List<Selectable>();
+		readonly Dictionary<int, List<Selectable>> groups = new Dictionary<int, List<Selectable>>();
 		Selectable subSelection;
 
 		public event Action OnSelectionChanged;
@@ -152,10 +153,61 @@ namespace Seltalia.Client
 			}
 		}
 
-		/// <summary>Forgets the selectable in the highlighted group and as sub-selection, e.g. when it goes away.</summary>
+		/// <summary>Highlights (only) the unit selectable under the mouse.</summary>
+		public void HighlightUnitUnderMouse()
+		{
+			var go = Picking.instance == null ? null : Picking.instance.selectableUnderMouse;
+			var under = go == null ? null : go.GetComponent<Selectable>();
+			HighlightGroup(position => false, false);
+			if (under != null && under.IsUnitSelectable)
+			{
+				under.Highlighted = true;
+				highlighted.Add(under);
+			}
+		}
+
+		/// <summary>Stores the selection as the numbered group; with onlyAdd the group keeps its members too.</summary>
+		public void StoreGroup(int slot, bool onlyAdd)
+		{
+			StoreGroup(slot, Selection, onlyAdd);
+		}
+
+		public void StoreGroup(int slot, List<Selectable> members, bool onlyAdd)
+		{
+			List<Selectable> group;
+			if (!groups.TryGetValue(slot, out group) || !onlyAdd)
+				groups[slot] = group = new List<Selectable>();
+			foreach (var member in members)
+				if (member != null && !group.Contains(member))
+					group.Add(member);
+		}
+
+		/// <summary>Selects the numbered group; moveCamera also looks at its first member.</summary>
+		public void LoadGroup(int slot, bool moveCamera)
+		{
+			List<Selectable> group;
+			if (!groups.TryGetValue(slot, out group))
+				return;
+			group.RemoveAll(s => s == null);
+			ClearSelection();
+			foreach (var member in group)
+			{
+				member.Selected = true;
+				Selection.Add(member);
+			}
+			if (Selection.Count > 0)
+				SetSubSelection(Selection[0].gameObject);
+			SelectionChanged();
+			if (moveCamera && group.Count > 0 && GodsCamera.instance != null)
+				GodsCamera.instance.MoveCameraTo(group[0].transform.position);
+		}
+
+		/// <summary>Forgets the selectable in the groups and as sub-selection, e.g. when it goes away.</summary>
 		public void RemoveFromGroups(Selectable selectable)
 		{
 			highlighted.Remove(selectable);
+			foreach (var group in groups.Values)
+				group.Remove(selectable);
 			if (subSelection == selectable)
 			{
 				subSelection = null;
@@ -188,10 +240,33 @@ namespace Seltalia.Client
 			SetSubSelection(Selection[(index + 1) % Selection.Count].gameObject);
 		}
 
-		/// <summary>Orders the selected own units to the ground under the mouse.</summary>
+		/// <summary>
+		/// The order a click on the object gives the selected units: Attack for an enemy,
+		/// Interact for something they can work with, Move otherwise.
+		/// </summary>
+		public OrderType OrderIfClickedOn(GameObject target)
+		{
+			if (target == null)
+				return OrderType.Move;
+			if (OwnerClient.AreEnemies(OwnerClient.Get(target), OwnerClient.Myself))
+				return OrderType.Attack;
+			if (NOMClient.Instance != null && NOMClient.Instance.HasComponent(UtilsClient.GetServerEntityId(target), InteractableComponentId))
+				return OrderType.Interact;
+			return OrderType.Move;
+		}
+
+		/// <summary>Synch id of the server's Interactable component.</summary>
+		const ushort InteractableComponentId = 43241;
+
+		/// <summary>Orders the selected own units to what is under the mouse: an enemy or interactable object, else the ground.</summary>
 		public void GiveOrder(bool attack, bool replace, bool track)
 		{
-			if (Picking.instance != null)
+			if (Picking.instance == null)
+				return;
+			var target = Picking.instance.SelectableUnderMousePrecise;
+			if (OrderIfClickedOn(target) != OrderType.Move)
+				GiveOrder(target.transform.position, attack, replace, track, target.transform);
+			else
 				GiveOrder(Picking.instance.positionWalkHeightUnderMouse, attack, replace, track);
 		}
 
@@ -214,7 +289,9 @@ namespace Seltalia.Client
 			var targetPos = position.ToPos();
 			if (target != null)
 			{
-				var type = OwnerClient.AreEnemies(target.gameObject, units[0].gameObject) ? OrderType.Attack : OrderType.Follow;
+				var type = OrderIfClickedOn(target.gameObject);
+				if (type == OrderType.Move)
+					type = OrderType.Follow;
 				for (int i = 0; i < units.Count; i++)
 					RRtsControlledActivity.SetOrder(units[i], type, targetPos, target.gameObject, !replace);
 				return;

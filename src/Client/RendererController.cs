@@ -23,6 +23,35 @@ namespace Seltalia.Client
 			}
 		}
 
+		bool fogOfWarHidden;
+		bool cloakHidden;
+
+		/// <summary>Hidden because the fog of war covers the object (FogOfWarHide).</summary>
+		public bool FogOfWarHidden
+		{
+			get { return fogOfWarHidden; }
+			set
+			{
+				if (fogOfWarHidden == value)
+					return;
+				fogOfWarHidden = value;
+				Init();
+			}
+		}
+
+		/// <summary>Hidden by a dungeon cloak (DungeonCloakHide).</summary>
+		public bool CloakHidden
+		{
+			get { return cloakHidden; }
+			set
+			{
+				if (cloakHidden == value)
+					return;
+				cloakHidden = value;
+				Init();
+			}
+		}
+
 		protected override void EvilAwake()
 		{
 			base.EvilAwake();
@@ -31,7 +60,7 @@ namespace Seltalia.Client
 
 		protected virtual bool EvaluateVisibility()
 		{
-			return !evilHandHidden;
+			return !evilHandHidden && !fogOfWarHidden && !cloakHidden;
 		}
 
 		/// <summary>Evaluates the visibility and applies it to all renderers below.</summary>

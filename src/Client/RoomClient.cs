@@ -230,6 +230,13 @@ namespace Seltalia.Client
                     OnSelectedWorkstationChanged();
             }
         }
+        /// <summary>Selects the workstation here at once and asks the server to select it (it syncs back).</summary>
+        public void SetSelectedWorkstation(WorkstationClient station)
+        {
+            SelectedWorkstation = station;
+            RRoomCollection.SetSelectedWorkstation(this, station);
+        }
+
         public event Action<WorkstationClient[], WorkstationClient[]> OnWorkstationsChanged;
 
         WorkstationClient[] workstations = new WorkstationClient[] { };

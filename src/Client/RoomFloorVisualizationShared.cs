@@ -146,6 +146,23 @@ namespace Seltalia.Client
             InitRubishData();
         }
 
+        /// <summary>
+        /// A floor tile look picked at random from the baked floors (null when there are none).
+        /// isFirstMesh is true for the first floor of the list, the plain one that may be turned
+        /// in steps of 90 degrees (when rotateFloors is on); floors cast no shadows.
+        /// </summary>
+        public MeshAndUnityRefs GetRandomFloor(out MeshInstanceData.Options options, out bool isFirstMesh)
+        {
+            Init();
+            options = MeshInstanceData.Options.None;
+            isFirstMesh = false;
+            if (floorsAsync == null || floorsAsync.Length == 0)
+                return defaultFloor;
+            int index = RandomUtil.Next(0, floorsAsync.Length);
+            isFirstMesh = index == 0 && rotateFloors;
+            return floorsAsync[index];
+        }
+
         private void InitMaterials()
         {
             if (dirtData.borderTerminated == null || dirtData.borderSide == null)

@@ -463,7 +463,7 @@ namespace Seltalia.Client
                 return true;
             }
 
-            Research research = mr.GetResearch(needsResearch);
+            ResearchItemClient research = mr.GetResearch(needsResearch);
 
             return research.IsResearched;
         }

@@ -245,6 +245,15 @@ namespace Seltalia.Client
 			BucketBaker.Instance.RequestBucket(request);
 		}
 
+		/// <summary>Hands the baker the meshes of all instances in the bucket.</summary>
+		void GetBucketMeshData(TileBucketInfo bucketInfo, MeshBaking.BucketInput input)
+		{
+			var meshList = new List<MeshBaking.AsyncMeshAndMaterialValueType[]>();
+			foreach(var instance in GetBucketInstances(bucketInfo))
+				meshList.Add(instance.visualData.geometries);
+			input.meshList = meshList.ToArray();
+		}
+
 		IEnumerable<MeshInstance> GetBucketInstances(TileBucketInfo bucketInfo)
 		{
 			foreach(var instance in meshes.Values)

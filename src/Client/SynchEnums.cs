@@ -40,4 +40,11 @@ namespace Seltalia.Client
 		/// <summary>Combat.maxHealth</summary>
 		MaxHealth = 36454,
 	}
+
+	/// <summary>Synch ids of server component types, as HasServerComponent takes them.</summary>
+	public static class ComponentId
+	{
+		/// <summary>The server's Unit component.</summary>
+		public const ushort UnitComponent = 22133;
+	}
 }

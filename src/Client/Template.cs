@@ -1,8 +1,6 @@
 namespace Seltalia.Client
 {
-	#if UNITY_EDITOR
 	using UnityEditor;
-	#endif
 
 	using System;
 	using System.Linq;
@@ -886,7 +884,7 @@ namespace Seltalia.Client
 				if (tca.Id == componentName)
 					return tca;
 
-			foreach (TemplateComponentAccess cmp in componentsCache?.Cache ?? EvilEnumerable.Empty<IComponentAccess>())
+			foreach (TemplateComponentAccess cmp in (IEnumerable<IComponentAccess>)componentsCache?.Cache ?? EvilEnumerable.Empty<IComponentAccess>())
 			{
 				if (cmp.Id == componentName)
 				{
@@ -1455,7 +1453,7 @@ namespace Seltalia.Client
 			return false;
 		}
 
-		[UnityEditor.MenuItem("Dungeons/Debug/Check Renamed Templates")]
+		[MenuItem("Dungeons/Debug/Check Renamed Templates")]
 		public static void CheckRenamedTemplates()
 		{
 			foreach (Template t in Resources.FindObjectsOfTypeAll<Template>())
@@ -2019,7 +2017,7 @@ namespace Seltalia.Client
 				var source = member;
 				var result = source == null ? EvilEnumerable.Empty<Attribute>() : source.GetCustomAttributes<Attribute>();
 				if (Type == null)
-					return result;
+					return result.ToArray();
 				return result.Concat(Type.GetCustomAttributes()).ToArray();
 			}
 

@@ -33,7 +33,7 @@ namespace Seltalia.Client
 		{
 		}
 
-		public TemplateComponentAccess(IEntityAccess entity, string id, bool isInherited)
+		public TemplateComponentAccess(IEntityAccess entity, string id, bool isInherited = false)
 		{
 			_id = id;
 			this.entity = entity;

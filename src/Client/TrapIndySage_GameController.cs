@@ -24,9 +24,9 @@ namespace Seltalia.Client
 		{
 			base.DoAwake ();
 			rockAnchor = transform.FindChildRecursive ( rockAnchorName );
-			Assert ( rockAnchor != null, "Could not find rockAnchor bone '{0}'", rockAnchorName );
+			LoggingBase<Object>.Assert ( rockAnchor != null, "Could not find rockAnchor bone '{0}'", rockAnchorName );
 			springTransform = transform.FindChildRecursive ( rotationSpringName );
-			Assert ( springTransform != null, "Could not find rotationSpring bone '{0}'", rotationSpringName);
+			LoggingBase<Object>.Assert ( springTransform != null, "Could not find rotationSpring bone '{0}'", rotationSpringName);
 
 			reload_Exit += OnReloadExit;
 

@@ -42,7 +42,29 @@ namespace Seltalia.Client
 		string iconName;
 		EntityReference entityRef;
 
-		[SynchFrom(0xe153, false)] public bool IsAlive { get; private set; }
+		/// <summary>Raised when the server reports the unit dead.</summary>
+		public event Action<UnitClient> OnDied;
+
+		/// <summary>The small portrait for lists and slots; the normal icon when none is set.</summary>
+		public Sprite iconSmall
+		{
+			get { return iconSmallSprite != null ? iconSmallSprite : icon; }
+			set { iconSmallSprite = value; }
+		}
+		[SerializeField] Sprite iconSmallSprite;
+
+		bool isAlive;
+		[SynchFrom(0xe153, false)] public bool IsAlive
+		{
+			get { return isAlive; }
+			private set
+			{
+				bool died = isAlive && !value;
+				isAlive = value;
+				if (died && OnDied != null)
+					OnDied(this);
+			}
+		}
 		[SynchFrom(19362, false)] Loca.EntryV name;
 		[SynchFrom(42873, false)] public HeroicPerkClient HeroicPerk { get; private set; }
 		[SynchFrom(32054, false)] public Loca.EntryP<Loca.ResearchLevel> TypeName;
@@ -199,11 +221,11 @@ namespace Seltalia.Client
 					yield return Units[i];
 		}
 
-		/// <summary>Sends the order to each of the units that takes orders.</summary>
-		public static void TrySendOrder(List<UnitClient> units, OrderType type, Pos place, GameObject target, bool queue)
+		/// <summary>Sends the order to each of the own units that takes orders.</summary>
+		public static void TrySendOrder(List<GameObject> units, OrderType type, Pos place, GameObject target, bool queue)
 		{
 			for (int i = 0; i < units.Count; i++)
-				if (units[i] != null && units[i].Owner == OwnerClient.Myself)
+				if (units[i] != null && units[i].GetComponent<UnitClient>() != null && OwnerClient.Get(units[i]) == OwnerClient.Myself)
 					RRtsControlledActivity.SetOrder(units[i], type, place, target, queue);
 		}
 	}

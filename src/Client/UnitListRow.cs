@@ -248,7 +248,7 @@ namespace Seltalia.Client
 
 			ActivityTypeEn activityType = unit.ActivityInfo.ActivityType;
 			if (activityType == ActivityTypeEn.EvilHandCarried ||
-				activityType == ActivityTypeEn.Training_Upgrade && PlayerStatsClient.Instance != null && PlayerStatsClient.Instance.CurrentFaction != OwnerEn.Player1)
+				activityType == ActivityTypeEn.Training_Upgrade && PlayerStatsClient.Instance != null && PlayerStatsClient.Instance.CurrentFaction != PlayerFaction.Horde)
 			{
 				return false;
 			}

@@ -83,6 +83,22 @@ public static class CollectionExtensions
         return false;
     }
 
+    /// <summary>The first element; the sequence must not be empty.</summary>
+    public static T EvilFirst<T>(this IEnumerable<T> items)
+    {
+        foreach (T x in items)
+            return x;
+        throw new InvalidOperationException("EvilFirst on an empty sequence");
+    }
+
+    public static float EvilSum<T>(this IEnumerable<T> items, Func<T, float> selector)
+    {
+        float sum = 0f;
+        foreach (T x in items)
+            sum += selector(x);
+        return sum;
+    }
+
     /// <summary>Contains for structs (no boxing when T is IEquatable).</summary>
     public static bool ContainsStruct<T>(this IList<T> list, T item) where T : struct
     {

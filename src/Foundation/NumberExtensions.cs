@@ -28,6 +28,45 @@ public static class NumberExtensions
         return Math.Abs(f);
     }
 
+    public static float Sqrt(this float f)
+    {
+        return (float)Math.Sqrt(f);
+    }
+
+    public static void Fill<T>(this T[] array, T value)
+    {
+        for (int i = 0; i < array.Length; i++)
+            array[i] = value;
+    }
+
+    /// <summary>Every component within epsilon.</summary>
+    public static bool NearlyEqual(this Vector3 a, Vector3 b, float epsilon = 1e-4f)
+    {
+        return Math.Abs(a.x - b.x) <= epsilon && Math.Abs(a.y - b.y) <= epsilon && Math.Abs(a.z - b.z) <= epsilon;
+    }
+
+    /// <summary>Every component within epsilon (q and -q are not taken as equal).</summary>
+    public static bool NearlyEqual(this Quaternion a, Quaternion b, float epsilon = 1e-4f)
+    {
+        return Math.Abs(a.x - b.x) <= epsilon && Math.Abs(a.y - b.y) <= epsilon && Math.Abs(a.z - b.z) <= epsilon && Math.Abs(a.w - b.w) <= epsilon;
+    }
+
+    public static Vector3 CmpSign(this Vector3 v)
+    {
+        return new Vector3(Math.Sign(v.x), Math.Sign(v.y), Math.Sign(v.z));
+    }
+
+    public static Vector3 CmpPow(this Vector3 v, float exponent)
+    {
+        return new Vector3((float)Math.Pow(v.x, exponent), (float)Math.Pow(v.y, exponent), (float)Math.Pow(v.z, exponent));
+    }
+
+    /// <summary>Distance on the ground plane (x and z).</summary>
+    public static float Distance2D(this Vector3 a, Vector3 b)
+    {
+        return (float)Math.Sqrt(a.Distance2DSq(b));
+    }
+
     public static bool AnyNaN(this Vector3 v)
     {
         return float.IsNaN(v.x) || float.IsNaN(v.y) || float.IsNaN(v.z);

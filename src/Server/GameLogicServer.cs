@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Shared;
-using Seltalia.Client;
 using Seltalia.Internal;
 using Seltalia.Internal.Server;
 using Seltalia.Server.Scripting.Action;

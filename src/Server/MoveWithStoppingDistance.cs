@@ -1,7 +1,6 @@
 using SeltaliaAsync.Evil;
 using Seltalia.Shared;
 using System.Collections.Generic;
-using Seltalia.Client;
 
 
 namespace Seltalia.Server

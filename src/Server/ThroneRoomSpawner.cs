@@ -4,7 +4,6 @@ using UnityEngine;
 using Seltalia.Shared;
 using SeltaliaAsync;
 using Seltalia.Internal;
-using Seltalia.Internal.Client;
 using Seltalia.Internal.Server;
 
 namespace Seltalia.Server {

@@ -50,6 +50,10 @@ public enum SteamStat : byte
 {
     STAT_goldcollector,
     STAT_manacollector,
-    STAT_minutesplayed
+    STAT_minutesplayed,
+
+    // The client's names for the collector stats.
+    STAT_goldinbank = STAT_goldcollector,
+    STAT_manainbank = STAT_manacollector
 }
 }

@@ -116,7 +116,17 @@ namespace Seltalia.Shared
                         return kv.Value[0];
                 }
             }
-            return Type.GetType(name, false, ignoreCase);
+            var type = Type.GetType(name, false, ignoreCase);
+            if (type != null)
+                return type;
+            // full names of types outside the game's assemblies (UnityEngine.Animator, ...)
+            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                type = assembly.GetType(name, false, ignoreCase);
+                if (type != null)
+                    return type;
+            }
+            return null;
         }
 
         /// <summary>The name Get reads back.</summary>
@@ -131,7 +141,7 @@ namespace Seltalia.Shared
         }
 
         /// <summary>For a remote stub (RemoteStubFor) the class it stands for, else the type itself.</summary>
-        public static Type GetNonRemote(Type type)
+        public static Type GetNonRemote(this Type type)
         {
             var stub = GetCustomAttribute<RemoteStubForAttribute>(type);
             if (stub == null)

@@ -20,6 +20,7 @@ namespace Seltalia.Internal.Client
 	public static class RemotesClient
 	{
 		private static bool IsInitialized;
+		private static readonly object initLock = new object();
 		private static Dictionary<ushort, Internal.Shared.RPCTargetInfo> rpcTargetInfos = new Dictionary<ushort, Internal.Shared.RPCTargetInfo>();
 		private static Dictionary<ushort, SynchInfoClient> synchInfos = new Dictionary<ushort, SynchInfoClient>();
 		private static Dictionary<Type, List<SynchFromInfo>> synchFromMap = new Dictionary<Type, List<SynchFromInfo>>();
@@ -60,58 +61,62 @@ namespace Seltalia.Internal.Client
 		/// </summary>
 		public static void InitClient()
 		{
-			if (IsInitialized)
-				return;
-			IsInitialized = true;
-
-			// The type each synch id arrives as: from the client members bound to it, otherwise
-			// from the server member registered under it.
-			var synchTypes = new Dictionary<ushort, KeyValuePair<string, Type>>();
-			foreach (Type type in AllTypes())
+			// Callers on other threads wait here until the tables are complete.
+			lock (initLock)
 			{
-				if (!IsClientClass(type))
-					continue;
-				foreach (MemberInfo member in type.GetMembers(DeclaredMembers))
+				if (IsInitialized)
+					return;
+				IsInitialized = true;
+
+				// The type each synch id arrives as: from the client members bound to it, otherwise
+				// from the server member registered under it.
+				var synchTypes = new Dictionary<ushort, KeyValuePair<string, Type>>();
+				foreach (Type type in AllTypes())
 				{
-					var method = member as MethodInfo;
-					var rpcTarget = method == null ? null : (RPCTargetAttribute)Attribute.GetCustomAttribute(method, typeof(RPCTargetAttribute), false);
-					if (rpcTarget != null)
+					if (!IsClientClass(type))
+						continue;
+					foreach (MemberInfo member in type.GetMembers(DeclaredMembers))
 					{
-						string rpcName = type.Name + "." + method.Name;
-						ushort rpcID = rpcTarget.SpecialRpcID != SpecialRPC.NeverUseThis ? (ushort)rpcTarget.SpecialRpcID
-							: (ushort)((uint)SpecialRPC.FirstGameServerToClientRPC + NameHash(rpcName) % 4096);
-						rpcTargetInfos.Add(rpcID, new RPCTargetInfoClient(rpcID, rpcName, type.FullName, method.Name));
-					}
-					foreach (SynchFromAttribute synchFrom in member.GetCustomAttributes(typeof(SynchFromAttribute), false))
-					{
-						Type valueType = GetClientValueType(member);
-						if (valueType != null && !synchTypes.ContainsKey(synchFrom.SynchID))
-							synchTypes.Add(synchFrom.SynchID, new KeyValuePair<string, Type>(type.Name + "." + member.Name, valueType));
+						var method = member as MethodInfo;
+						var rpcTarget = method == null ? null : (RPCTargetAttribute)Attribute.GetCustomAttribute(method, typeof(RPCTargetAttribute), false);
+						if (rpcTarget != null)
+						{
+							string rpcName = type.Name + "." + method.Name;
+							ushort rpcID = rpcTarget.SpecialRpcID != SpecialRPC.NeverUseThis ? (ushort)rpcTarget.SpecialRpcID
+								: (ushort)((uint)SpecialRPC.FirstGameServerToClientRPC + NameHash(rpcName) % 4096);
+							rpcTargetInfos.Add(rpcID, new RPCTargetInfoClient(rpcID, rpcName, type.FullName, method.Name));
+						}
+						foreach (SynchFromAttribute synchFrom in member.GetCustomAttributes(typeof(SynchFromAttribute), false))
+						{
+							Type valueType = GetClientValueType(member);
+							if (valueType != null && !synchTypes.ContainsKey(synchFrom.SynchID))
+								synchTypes.Add(synchFrom.SynchID, new KeyValuePair<string, Type>(type.Name + "." + member.Name, valueType));
+						}
 					}
 				}
-			}
 
-			var serverToClient = new Dictionary<Type, Type>();
-			var serverOnly = new List<SynchInfoServer>();
-			foreach (SynchInfoServer info in RemotesServer.GetAllSynchInfos())
-			{
-				KeyValuePair<string, Type> client;
-				if (!synchTypes.TryGetValue(info.SynchID, out client))
-					serverOnly.Add(info);
-				else if (ElementType(info.ServerType) != ElementType(client.Value))
-					serverToClient[ElementType(info.ServerType)] = ElementType(client.Value);
-			}
-			foreach (SynchInfoServer info in serverOnly)
-			{
-				if (!synchTypes.ContainsKey(info.SynchID))
-					synchTypes.Add(info.SynchID, new KeyValuePair<string, Type>(info.ProfilerName, ToClientType(info.ServerType, serverToClient)));
-			}
+				var serverToClient = new Dictionary<Type, Type>();
+				var serverOnly = new List<SynchInfoServer>();
+				foreach (SynchInfoServer info in RemotesServer.GetAllSynchInfos())
+				{
+					KeyValuePair<string, Type> client;
+					if (!synchTypes.TryGetValue(info.SynchID, out client))
+						serverOnly.Add(info);
+					else if (ElementType(info.ServerType) != ElementType(client.Value))
+						serverToClient[ElementType(info.ServerType)] = ElementType(client.Value);
+				}
+				foreach (SynchInfoServer info in serverOnly)
+				{
+					if (!synchTypes.ContainsKey(info.SynchID))
+						synchTypes.Add(info.SynchID, new KeyValuePair<string, Type>(info.ProfilerName, ToClientType(info.ServerType, serverToClient)));
+				}
 
-			foreach (var kv in synchTypes)
-			{
-				var synchInfo = SynchInfoClient.CreateSynchInfoClient(kv.Key, kv.Value.Key, kv.Value.Value);
-				if (synchInfo != null)
-					synchInfos.Add(kv.Key, synchInfo);
+				foreach (var kv in synchTypes)
+				{
+					var synchInfo = SynchInfoClient.CreateSynchInfoClient(kv.Key, kv.Value.Key, kv.Value.Value);
+					if (synchInfo != null)
+						synchInfos.Add(kv.Key, synchInfo);
+				}
 			}
 		}
 

@@ -268,9 +268,6 @@ namespace Seltalia.Server.ConsoleUtils
 						sb.AppendLine(jm.Entity.Owner.ToString());
 					var jobs = jm.Field<List<Job>[]>("jobs");
 					for (int i=0; i<jobs.Length; ++i) {
-						// The bucket at index StanceCount - 1 is not listed.
-						if (i == (int)Stance.StanceCount - 1)
-							continue;
 						foreach (var job in jobs[i]) {
 							sb.Append( "  " + job);
 							if (job.RejectedWorker != null && job.RejectedWorker.Count > 0)
@@ -294,16 +291,14 @@ namespace Seltalia.Server.ConsoleUtils
         /// <returns>comma-separated list</returns>
         public static string Diggers<T>() where T : CurrencyManagerBase
         {
-            MapType mapType = NetworkServer.Instance.CurrentScene.MapType;
-
             // For every diggable tile of each manager's area, lists neighbours for which
             // IsCloakDigged is true, with the side they lie on.
             var managers =  from r in World.CmpList<T>()
                             from tile in r.Entity.Cmp<TileArea>().Tiles
-                            where !tile.CanNeverBeDigging(mapType.GetTileField())
+                            where !tile.CanNeverBeDigging(tile.GetTileField())
                             from nb in tile.FourNeighbours()
                             where nb.IsCloakDigged()
-                            select nb.GetName() + ' ' + r.Entity.GetTowardsType(nb);
+                            select nb.GetName() + ' ' + (nb - tile);
             
             return managers.Print(s => s, ", ");
         }

@@ -32,6 +32,30 @@ namespace Biped
 	public class BodyPart : MonoBehaviour
 	{
 		public AnimationMode AnimationMode;
+
+		/// <summary>The bone is driven by its physics body rather than by the animation.</summary>
+		public bool IsRagdoll { get { return AnimationMode == AnimationMode.Ragdoll; } }
+
+		/// <summary>Hands the bone (and the bones below it) to the physics.</summary>
+		public void EnableRagdoll()
+		{
+			SetModeRecursive(transform, AnimationMode.Ragdoll);
+		}
+
+		/// <summary>Gives the bone (and the bones below it) back to the animation.</summary>
+		public void DisableRagdoll()
+		{
+			SetModeRecursive(transform, AnimationMode.Animated);
+		}
+
+		static void SetModeRecursive(Transform t, AnimationMode mode)
+		{
+			var part = t.GetComponent<BodyPart>();
+			if (part != null)
+				part.AnimationMode = mode;
+			for (int i = 0; i < t.childCount; i++)
+				SetModeRecursive(t.GetChild(i), mode);
+		}
 	}
 
 	/// <summary>A bone that follows a bone of another hierarchy.</summary>

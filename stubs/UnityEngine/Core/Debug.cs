@@ -151,6 +151,5 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest)
 		{
 		}
-
 	}
 }

@@ -933,12 +933,21 @@ namespace UnityEngine.StandIn
 			s_Coroutines.Remove(co);
 		}
 
-		static bool Ready(Coroutine co, bool endOfFrame)
+		enum Phase
+		{
+			Fixed,
+			Update,
+			EndOfFrame
+		}
+
+		static bool Ready(Coroutine co, Phase phase)
 		{
 			object w = co.m_Waiting;
 			if (w is WaitForEndOfFrame)
-				return endOfFrame;
-			if (endOfFrame)
+				return phase == Phase.EndOfFrame;
+			if (w is WaitForFixedUpdate)
+				return phase == Phase.Fixed;
+			if (phase != Phase.Update)
 				return false;
 			if (w is WaitForSeconds)
 				return Time.time >= co.m_WaitUntil;
@@ -947,7 +956,7 @@ namespace UnityEngine.StandIn
 			return true;
 		}
 
-		static void StepCoroutines(bool endOfFrame)
+		static void StepCoroutines(Phase phase)
 		{
 			foreach (Coroutine co in s_Coroutines.ToArray())
 			{
@@ -956,7 +965,7 @@ namespace UnityEngine.StandIn
 				MonoBehaviour owner = co.m_Owner;
 				if (owner.m_Destroyed || (owner.m_GameObject != null && !owner.m_GameObject.activeInHierarchy))
 					continue;
-				if (Ready(co, endOfFrame))
+				if (Ready(co, phase))
 					Step(co);
 			}
 		}
@@ -1023,8 +1032,8 @@ namespace UnityEngine.StandIn
 			return !mb.m_Destroyed && mb.m_Enabled && mb.m_GameObject.activeInHierarchy;
 		}
 
-		// Runs one frame: advances Time, calls Start, Update, invokes, coroutines and LateUpdate, destroys what is
-		// due at the end of the frame, then loads a pending level.
+		// Runs one frame: advances Time, calls Start, FixedUpdate for each fixed step due, Update, invokes,
+		// coroutines and LateUpdate, destroys what is due at the end of the frame, then loads a pending level.
 		public static void RunFrame()
 		{
 			float real = RealTime;
@@ -1032,6 +1041,9 @@ namespace UnityEngine.StandIn
 			s_LastRealTime = real;
 			Time.Advance(unscaled);
 
+			if (Time.frameCount == 1)
+				foreach (MonoBehaviour mb in LiveBehaviours())
+					Message(mb, "OnApplicationFocus", true);
 			foreach (MonoBehaviour mb in LiveBehaviours())
 			{
 				if (!mb.m_Started && Runs(mb))
@@ -1043,15 +1055,23 @@ namespace UnityEngine.StandIn
 						StartCoroutine(mb, (IEnumerator)result, "Start");
 				}
 			}
+			while (Time.NextFixedStep())
+			{
+				foreach (MonoBehaviour mb in LiveBehaviours())
+					if (mb.m_Started && Runs(mb))
+						Message(mb, "FixedUpdate");
+				StepCoroutines(Phase.Fixed);
+			}
+			Time.EndFixedSteps();
 			foreach (MonoBehaviour mb in LiveBehaviours())
 				if (mb.m_Started && Runs(mb))
 					Message(mb, "Update");
 			RunInvokes();
-			StepCoroutines(false);
+			StepCoroutines(Phase.Update);
 			foreach (MonoBehaviour mb in LiveBehaviours())
 				if (mb.m_Started && Runs(mb))
 					Message(mb, "LateUpdate");
-			StepCoroutines(true);
+			StepCoroutines(Phase.EndOfFrame);
 
 			List<KeyValuePair<Object, float>> due = s_PendingDestroys.FindAll(d => d.Value <= Time.time);
 			s_PendingDestroys.RemoveAll(d => d.Value <= Time.time);

@@ -262,6 +262,5 @@ namespace UnityEngine
 		{
 			return Engine.FindGameObject(name);
 		}
-
 	}
 }

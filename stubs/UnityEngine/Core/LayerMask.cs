@@ -45,6 +45,5 @@ namespace UnityEngine
 					return i;
 			return -1;
 		}
-
 	}
 }

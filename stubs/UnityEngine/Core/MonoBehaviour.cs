@@ -76,6 +76,5 @@ namespace UnityEngine
 		{
 			return Engine.IsInvoking(this, methodName);
 		}
-
 	}
 }

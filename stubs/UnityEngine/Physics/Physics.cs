@@ -147,11 +147,10 @@ namespace UnityEngine
 			set { transform.rotation = value; }
 		}
 
-		public Vector3 centerOfMass { get; set; }
-
+		// Bodies have no mass distribution here: the centre of mass is the body's position.
 		public Vector3 worldCenterOfMass
 		{
-			get { return transform.TransformPoint(centerOfMass); }
+			get { return transform.position; }
 		}
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)

@@ -57,10 +57,11 @@ namespace SeltaliaAsync.Evil.MeshBaking
 	{
 		readonly ThreadPool pool;
 		bool running;
+		uint frame;
 		readonly List<BucketRequest> finished = new List<BucketRequest>();
 
 		public event Action<AsyncBucketInfo, BakingResult> onBucketFinished;
-		public event Action onFrameFinished;
+		public event Action<uint> onFrameFinished;
 
 		public AsyncBucketBaker(ThreadPool pool)
 		{
@@ -90,6 +91,7 @@ namespace SeltaliaAsync.Evil.MeshBaking
 
 		public void TriggerRun(IRequester requester, uint frame)
 		{
+			this.frame = frame;
 		}
 
 		public void SetCameraRay(Ray ray)
@@ -111,7 +113,7 @@ namespace SeltaliaAsync.Evil.MeshBaking
 			{
 				if (onBucketFinished != null) onBucketFinished(request.bucket, new BakingResult());
 			}
-			if (onFrameFinished != null) onFrameFinished();
+			if (onFrameFinished != null) onFrameFinished(frame);
 		}
 	}
 

@@ -419,6 +419,55 @@ namespace SeltaliaAsync.Evil
 			triangles.Add(triangle);
 		}
 
+		public bool CollidesWith(Triangle<V2DEmpty> other)
+		{
+			foreach (var t in triangles)
+			{
+				if (Overlap(t.v0.pos, t.v1.pos, t.v2.pos, other.v0.pos, other.v1.pos, other.v2.pos)) return true;
+			}
+			return false;
+		}
+
+		public bool CollidesWith(TriangleMesh2D<V2DEmpty> other)
+		{
+			foreach (var t in other.triangles)
+			{
+				if (CollidesWith(t)) return true;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Separating axis test of two triangles; touching counts as no overlap.
+		/// </summary>
+		static bool Overlap(Pos a0, Pos a1, Pos a2, Pos b0, Pos b1, Pos b2)
+		{
+			var a = new[] { a0, a1, a2 };
+			var b = new[] { b0, b1, b2 };
+			for (int side = 0; side < 2; side++)
+			{
+				var t = side == 0 ? a : b;
+				for (int i = 0; i < 3; i++)
+				{
+					var p = t[i];
+					var q = t[(i + 1) % 3];
+					float nx = q.Z - p.Z, nz = p.X - q.X;
+					float minA = float.MaxValue, maxA = float.MinValue, minB = float.MaxValue, maxB = float.MinValue;
+					for (int k = 0; k < 3; k++)
+					{
+						float da = a[k].X * nx + a[k].Z * nz;
+						float db = b[k].X * nx + b[k].Z * nz;
+						minA = Math.Min(minA, da);
+						maxA = Math.Max(maxA, da);
+						minB = Math.Min(minB, db);
+						maxB = Math.Max(maxB, db);
+					}
+					if (maxA <= minB || maxB <= minA) return false;
+				}
+			}
+			return true;
+		}
+
 		/// <summary>
 		/// Finds the triangle holding point; barycentric gets the weights of its corners.
 		/// </summary>

@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Seltalia.Client;
+using Seltalia.Internal.Client;
+using Seltalia.Shared;
+using UnityEngine;
+using Xunit;
+
+namespace Seltalia.Tests
+{
+	/// <summary>
+	/// One test a job of the client that runs without a screen: translations from a language
+	/// file, the hotkey file, and the sector border test.
+	/// </summary>
+	public class ClientTests : IDisposable
+	{
+		private readonly List<string> files = new List<string>();
+
+		private string WriteFile(string path, params string[] lines)
+		{
+			var dir = Path.GetDirectoryName(path);
+			if (!string.IsNullOrEmpty(dir))
+				Directory.CreateDirectory(dir);
+			File.WriteAllLines(path, lines);
+			files.Add(path);
+			return path;
+		}
+
+		public void Dispose()
+		{
+			foreach (var f in files)
+				File.Delete(f);
+		}
+
+		[Fact]
+		public void LocaManagerFormatsEntryFromLanguageFile()
+		{
+			WriteFile(Path.Combine(LocaManager.Folder, "tt.txt"),
+				"# test language",
+				"floating_gold\t+{Amount} gold",
+				"ui_menu_ok\tOkay\\nthen\t3\tintro, tutorial");
+			LocaManager.SetLanguage("tt");
+
+			Assert.Equal("+5 gold", LocaManager.GetDirect(Loca.floating_gold, "Amount", "5"));
+			Assert.Equal("Okay\nthen", LocaManager.Get(Loca.ui_menu_ok));
+			Assert.Equal(3, LocaManager.GetVoice(Loca.ui_menu_ok));
+			Assert.True(LocaManager.HasTag(Loca.ui_menu_ok.id, "tutorial"));
+			Assert.False(LocaManager.HasTag(Loca.ui_menu_ok.id, "outro"));
+			// A key the file does not translate shows the key; a parameter nobody gives keeps its placeholder.
+			Assert.Equal("floating_mana", LocaManager.Get(Loca.floating_mana));
+			Assert.Equal("+{Amount} gold", LocaManager.GetDirect(Loca.floating_gold, "Other", "5"));
+		}
+
+		[Fact]
+		public void HotkeyManagerReadsKeyFile()
+		{
+			var path = WriteFile("client-tests-keys.txt",
+				"Pause=Space",
+				"Group=1=Alpha1",
+				"no separator",
+				"QuickSave=NotAKey");
+			var mapping = new Dictionary<string, KeyCode> { { "QuickSave", KeyCode.F5 } };
+
+			HotkeyManager.LoadKeyMapping(path, mapping);
+
+			Assert.Equal(KeyCode.Space, mapping["Pause"]);
+			Assert.Equal(KeyCode.Alpha1, mapping["Group=1"]);
+			// A key that does not parse leaves the earlier binding.
+			Assert.Equal(KeyCode.F5, mapping["QuickSave"]);
+			Assert.Equal(3, mapping.Count);
+		}
+
+		/// <summary>The server's synch message for one value: the synch id, then the value.</summary>
+		private static byte[] SynchMessage(ushort synchId, float value)
+		{
+			var stream = new MemoryStream();
+			var writer = new BinaryWriter(stream);
+			Factory<ushort>.Instance.SerializeComplete(synchId, writer);
+			Factory<float>.Instance.SerializeComplete(value, writer);
+			writer.Flush();
+			return stream.ToArray();
+		}
+
+		[Fact]
+		public void SynchedValueFromServerReachesClientComponent()
+		{
+			const int entityId = 4711;
+			const ushort healthId = 51862; // CombatClient.Health, the server's Combat health
+			RemotesClient.InitClient();
+			var nom = NOMClient.Instance ?? new NOMClient();
+			try
+			{
+				var go = new GameObject("synched unit");
+				go.AddComponent<EntityReference>();
+				var combat = go.AddComponent<CombatClient>();
+				int changes = 0;
+				combat.OnHealthChanged += () => changes++;
+				nom.SetClientGameObject(entityId, go);
+
+				// The entity's values arrive with it; the component registering then takes them.
+				nom.ReceiveSynchDataMessage(entityId, SynchMessage(healthId, 42.5f));
+				nom.RegisterSynchFrom(entityId, combat, new List<Pair<SynchInfoClient, object>>());
+				Assert.Equal(42.5f, combat.Health);
+				Assert.True(nom.HasSynchItem(entityId, healthId));
+
+				// A later change on the server reaches the registered component.
+				changes = 0;
+				nom.ReceiveSynchDataMessage(entityId, SynchMessage(healthId, 30f));
+				nom.CallSynchItemCallbacks();
+				nom.UpdatePendingSynchFroms();
+				nom.CallOnAfterPropertySynch();
+				Assert.Equal(30f, combat.Health);
+				Assert.Equal(1, changes);
+			}
+			finally
+			{
+				nom.Dispose();
+			}
+		}
+
+		[Fact]
+		public void SageForceStateCallsExitedThenEnteredDelegates()
+		{
+			var asset = ScriptableObject.CreateInstance<SageLibraryAsset>();
+			asset.name = "Unit";
+			asset.Config.variables.Add(new SageInternal.SageVariableConfig { name = "speed", type = SageInternal.SageVariableType.Float });
+			asset.Config.stateGraphs.Add(new SageInternal.SageStateGraphConfig { name = "Body", states = new[] { "idle", "walk" } });
+			var controller = new GameObject("sage").AddComponent<SageController>();
+			controller.libraryAsset = asset;
+			controller.DoAwake();
+
+			var calls = new List<string>();
+			controller.SetStateEnteredDelegate("Body", "idle", () => calls.Add("enter idle"));
+			controller.SetStateExitedDelegate("Body", "idle", () => calls.Add("exit idle"));
+			controller.SetStateEnteredDelegate("Body", "walk", () => calls.Add("enter walk"));
+			((SageInternal.SageFloatVariable)controller.LibraryRuntime.FindVariable("speed")).Value = 2f;
+
+			controller.ForceState("Body", "idle");
+			controller.ForceState("Body", "walk");
+
+			Assert.Equal(new[] { "enter idle", "exit idle", "enter walk" }, calls);
+			Assert.Equal("walk", controller.LibraryRuntime.FindStateGraph("Body").CurrentStateName);
+			Assert.Equal(2f, ((SageInternal.SageFloatVariable)controller.LibraryRuntime.FindVariable("speed")).Value);
+		}
+
+		[Fact]
+		public void ClientSectorTellsInsideFromOutside()
+		{
+			var border = new Polygon(new List<Pos> { new Pos(0, 0), new Pos(10, 0), new Pos(10, 10), new Pos(0, 10) });
+			var sector = new ClientSector(border);
+
+			Assert.True(sector.SLOW_IsPointInside(new Pos(5, 5)));
+			Assert.False(sector.SLOW_IsPointInside(new Pos(15, 5)));
+			Assert.False(sector.SLOW_IsPointInside(new Pos(5, -1)));
+			Assert.Equal(new Pos(5, 5), sector.center);
+			Assert.Equal(100f, sector.area);
+			Assert.True(sector.SLOW_IsPointInsideBorder(new Pos(1, 9)));
+			Assert.Equal(4, System.Linq.Enumerable.Count(sector.Edges));
+		}
+	}
+}
