@@ -296,7 +296,7 @@ namespace Seltalia.Client {
 						dir,
 						"evil_" + System.DateTime.Now.ToString ("yyyyMMdd_HHmmssff") + ".png"
 						);
-				File.WriteAllBytes (path, godsCamera.MakeScreenShot (Screen.width * supersize, Screen.height * supersize));
+				Application.CaptureScreenshot (path, supersize);
 				Event.current.Use ();
 			}
 

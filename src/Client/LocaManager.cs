@@ -21,6 +21,12 @@ namespace Seltalia.Internal.Client
 	public static class LocaManager
 	{
 		public const string Folder = "Loca";
+
+		/// <summary>The folder of the language files: Loca next to the program.</summary>
+		public static string FolderPath
+		{
+			get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Folder); }
+		}
 		const string DefaultLanguage = "en";
 
 		struct Line
@@ -121,9 +127,9 @@ namespace Seltalia.Internal.Client
 		{
 			get
 			{
-				if (!Directory.Exists(Folder))
+				if (!Directory.Exists(FolderPath))
 					return new string[0];
-				return Directory.GetFiles(Folder, "*.txt").Select(f => Path.GetFileNameWithoutExtension(f)).OrderBy(l => l, StringComparer.Ordinal).ToArray();
+				return Directory.GetFiles(FolderPath, "*.txt").Select(f => Path.GetFileNameWithoutExtension(f)).OrderBy(l => l, StringComparer.Ordinal).ToArray();
 			}
 		}
 
@@ -158,7 +164,7 @@ namespace Seltalia.Internal.Client
 			if (language == null)
 				language = DefaultLanguage;
 			var read = new Dictionary<string, Line>();
-			var path = Path.Combine(Folder, language + ".txt");
+			var path = Path.Combine(FolderPath, language + ".txt");
 			if (File.Exists(path))
 			{
 				foreach (var raw in File.ReadAllLines(path, Encoding.UTF8))

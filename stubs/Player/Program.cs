@@ -16,9 +16,9 @@ static class Program
 	{
 		// AppGlobalsEditor makes AppGlobals exist before FirstScene uses it.
 		{ BootScene, new[] { "Seltalia.Client.AppGlobalsEditor", "FirstScene" } },
-		{ MainMenuScene, new[] { "Seltalia.Client.MainMenu" } },
+		{ MainMenuScene, new[] { "Seltalia.Client.EvilCursor", "Seltalia.Client.MainMenu" } },
 	};
-	static readonly string[] MapScene = { "Seltalia.Client.Globals", "Seltalia.Client.GodsCamera", "Seltalia.Client.DungeonInitializer" };
+	static readonly string[] MapScene = { "Seltalia.Client.EvilCursor", "Seltalia.Client.Globals", "Seltalia.Client.GodsCamera", "Seltalia.Client.DungeonInitializer" };
 
 	static int Main(string[] args)
 	{

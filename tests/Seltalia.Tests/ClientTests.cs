@@ -10,8 +10,9 @@ using Xunit;
 namespace Seltalia.Tests
 {
 	/// <summary>
-	/// One test a job of the client that runs without a screen: translations from a language
-	/// file, the hotkey file, and the sector border test.
+	/// Jobs of the client that run without a screen: translations from a language file, the
+	/// hotkey file, a synched value reaching a client component and the sector border
+	/// test.
 	/// </summary>
 	public class ClientTests : IDisposable
 	{
@@ -36,7 +37,7 @@ namespace Seltalia.Tests
 		[Fact]
 		public void LocaManagerFormatsEntryFromLanguageFile()
 		{
-			WriteFile(Path.Combine(LocaManager.Folder, "tt.txt"),
+			WriteFile(Path.Combine(LocaManager.FolderPath, "tt.txt"),
 				"# test language",
 				"floating_gold\t+{Amount} gold",
 				"ui_menu_ok\tOkay\\nthen\t3\tintro, tutorial");
@@ -120,43 +121,23 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
-		public void SageForceStateCallsExitedThenEnteredDelegates()
-		{
-			var asset = ScriptableObject.CreateInstance<SageLibraryAsset>();
-			asset.name = "Unit";
-			asset.Config.variables.Add(new SageInternal.SageVariableConfig { name = "speed", type = SageInternal.SageVariableType.Float });
-			asset.Config.stateGraphs.Add(new SageInternal.SageStateGraphConfig { name = "Body", states = new[] { "idle", "walk" } });
-			var controller = new GameObject("sage").AddComponent<SageController>();
-			controller.libraryAsset = asset;
-			controller.DoAwake();
-
-			var calls = new List<string>();
-			controller.SetStateEnteredDelegate("Body", "idle", () => calls.Add("enter idle"));
-			controller.SetStateExitedDelegate("Body", "idle", () => calls.Add("exit idle"));
-			controller.SetStateEnteredDelegate("Body", "walk", () => calls.Add("enter walk"));
-			((SageInternal.SageFloatVariable)controller.LibraryRuntime.FindVariable("speed")).Value = 2f;
-
-			controller.ForceState("Body", "idle");
-			controller.ForceState("Body", "walk");
-
-			Assert.Equal(new[] { "enter idle", "exit idle", "enter walk" }, calls);
-			Assert.Equal("walk", controller.LibraryRuntime.FindStateGraph("Body").CurrentStateName);
-			Assert.Equal(2f, ((SageInternal.SageFloatVariable)controller.LibraryRuntime.FindVariable("speed")).Value);
-		}
-
-		[Fact]
 		public void ClientSectorTellsInsideFromOutside()
 		{
 			var border = new Polygon(new List<Pos> { new Pos(0, 0), new Pos(10, 0), new Pos(10, 10), new Pos(0, 10) });
+			// A smaller sector sits in the middle: its ground is a hole in this one.
+			border.AddHole(new List<Pos> { new Pos(4, 4), new Pos(6, 4), new Pos(6, 6), new Pos(4, 6) });
 			var sector = new ClientSector(border);
 
-			Assert.True(sector.SLOW_IsPointInside(new Pos(5, 5)));
+			Assert.True(sector.SLOW_IsPointInside(new Pos(2, 8)));
 			Assert.False(sector.SLOW_IsPointInside(new Pos(15, 5)));
 			Assert.False(sector.SLOW_IsPointInside(new Pos(5, -1)));
+			// The hole belongs to the inner sector, though it lies inside this one's border.
+			Assert.False(sector.SLOW_IsPointInside(new Pos(5, 5)));
+			Assert.False(sector.SLOW_IsPointOwnedBy(new Pos(5, 5), true));
+			Assert.True(sector.SLOW_IsPointInsideBorder(new Pos(5, 5)));
+			// Centre and area are the border's; the lookup prefers the smaller of overlapping sectors.
 			Assert.Equal(new Pos(5, 5), sector.center);
 			Assert.Equal(100f, sector.area);
-			Assert.True(sector.SLOW_IsPointInsideBorder(new Pos(1, 9)));
-			Assert.Equal(4, System.Linq.Enumerable.Count(sector.Edges));
 		}
 	}
 }

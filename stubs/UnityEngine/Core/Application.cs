@@ -83,7 +83,7 @@ namespace UnityEngine
 		{
 		}
 
-		public static void CaptureScreenshot(string filename)
+		public static void CaptureScreenshot(string filename, int superSize)
 		{
 		}
 	}

@@ -11,7 +11,6 @@ namespace UnityEngine
 		internal Transform m_Transform;
 		internal bool m_ActiveSelf = true;
 		internal bool m_DontDestroyOnLoad;
-		string m_Tag = "Untagged";
 
 		public GameObject() : this("New Game Object")
 		{
@@ -34,11 +33,7 @@ namespace UnityEngine
 		public Transform transform { get { return m_Transform; } }
 		public int layer { get; set; }
 
-		public string tag
-		{
-			get { return m_Tag; }
-			set { m_Tag = value; }
-		}
+		public string tag { get; set; } = "Untagged";
 
 		public bool activeSelf { get { return m_ActiveSelf; } }
 
@@ -53,13 +48,6 @@ namespace UnityEngine
 			}
 		}
 
-		[Obsolete("GameObject.active is obsolete. Use GameObject.SetActive(), GameObject.activeSelf or GameObject.activeInHierarchy.")]
-		public bool active
-		{
-			get { return activeInHierarchy; }
-			set { SetActive(value); }
-		}
-
 		public void SetActive(bool value)
 		{
 			Engine.SetActive(this, value);
@@ -67,7 +55,7 @@ namespace UnityEngine
 
 		public bool CompareTag(string tag)
 		{
-			return m_Tag == tag;
+			return this.tag == tag;
 		}
 
 		public Component AddComponent(Type componentType)

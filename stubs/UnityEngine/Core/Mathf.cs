@@ -131,16 +131,6 @@ namespace UnityEngine
 			return (float)Math.Exp(power);
 		}
 
-		public static float Log(float f, float p)
-		{
-			return (float)Math.Log(f, p);
-		}
-
-		public static float Log(float f)
-		{
-			return (float)Math.Log(f);
-		}
-
 		public static float Floor(float f)
 		{
 			return (float)Math.Floor(f);
@@ -154,11 +144,6 @@ namespace UnityEngine
 		public static int CeilToInt(float f)
 		{
 			return (int)Math.Ceiling(f);
-		}
-
-		public static int FloorToInt(float f)
-		{
-			return (int)Math.Floor(f);
 		}
 
 		public static int RoundToInt(float f)
@@ -224,13 +209,6 @@ namespace UnityEngine
 		{
 			t = Repeat(t, length * 2f);
 			return length - Abs(t - length);
-		}
-
-		public static float InverseLerp(float a, float b, float value)
-		{
-			if (a != b)
-				return Clamp01((value - a) / (b - a));
-			return 0f;
 		}
 
 		public static float GammaToLinearSpace(float value)

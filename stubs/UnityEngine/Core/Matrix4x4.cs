@@ -119,11 +119,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 Inverse(Matrix4x4 m)
-		{
-			return m.inverse;
-		}
-
 		public Vector4 GetColumn(int i)
 		{
 			return new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
@@ -190,21 +185,6 @@ namespace UnityEngine
 				m00 * v.x + m01 * v.y + m02 * v.z,
 				m10 * v.x + m11 * v.y + m12 * v.z,
 				m20 * v.x + m21 * v.y + m22 * v.z);
-		}
-
-		public static Matrix4x4 Scale(Vector3 v)
-		{
-			Matrix4x4 m = new Matrix4x4();
-			m.m00 = v.x;
-			m.m11 = v.y;
-			m.m22 = v.z;
-			m.m33 = 1f;
-			return m;
-		}
-
-		public static Matrix4x4 Rotate(Quaternion q)
-		{
-			return TRS(Vector3.zero, q, Vector3.one);
 		}
 
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)

@@ -22,10 +22,5 @@ namespace UnityEngine
 		{
 			s_Level = Mathf.Clamp(index, 0, s_Names.Length - 1);
 		}
-
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
-		{
-			SetQualityLevel(index);
-		}
 	}
 }

@@ -1,11 +1,8 @@
-// Stand-in for the Unity engine: UnityEngine.SceneManagement; scenes load through StandIn.Engine like Application.LoadLevel.
+// Stand-in for the Unity engine: the code names UnityEngine.SceneManagement in using directives but none of its
+// types; this marker keeps the namespace in being.
 namespace UnityEngine.SceneManagement
 {
-	public class SceneManager
+	internal static class NamespaceMarker
 	{
-		public static void LoadScene(string sceneName)
-		{
-			StandIn.Engine.RequestLevel(sceneName);
-		}
 	}
 }

@@ -35,11 +35,6 @@ namespace UnityEngine
 			Screen.height = height;
 			fullScreen = fullscreen;
 		}
-
-		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-		{
-			SetResolution(width, height, fullscreen);
-		}
 	}
 
 	public enum CursorLockMode

@@ -58,12 +58,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Set(float newX, float newY)
-		{
-			x = newX;
-			y = newY;
-		}
-
 		public void Normalize()
 		{
 			float m = magnitude;
@@ -84,29 +78,9 @@ namespace UnityEngine
 			return new Vector2(a.x * b.x, a.y * b.y);
 		}
 
-		public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-		}
-
-		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
-		{
-			Vector2 a = target - current;
-			float m = a.magnitude;
-			if (m <= maxDistanceDelta || m == 0f)
-				return target;
-			return current + a / m * maxDistanceDelta;
-		}
-
 		public static float Dot(Vector2 lhs, Vector2 rhs)
 		{
 			return lhs.x * rhs.x + lhs.y * rhs.y;
-		}
-
-		public static float Angle(Vector2 from, Vector2 to)
-		{
-			return Mathf.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
 		}
 
 		public static float Distance(Vector2 a, Vector2 b)
@@ -137,11 +111,6 @@ namespace UnityEngine
 		public static Vector2 operator -(Vector2 a, Vector2 b)
 		{
 			return new Vector2(a.x - b.x, a.y - b.y);
-		}
-
-		public static Vector2 operator -(Vector2 a)
-		{
-			return new Vector2(-a.x, -a.y);
 		}
 
 		public static Vector2 operator *(Vector2 a, float d)
@@ -272,13 +241,6 @@ namespace UnityEngine
 		public float sqrMagnitude { get { return x * x + y * y + z * z; } }
 		public Vector3 normalized { get { return Normalize(this); } }
 
-		public void Set(float newX, float newY, float newZ)
-		{
-			x = newX;
-			y = newY;
-			z = newZ;
-		}
-
 		public void Normalize()
 		{
 			this = Normalize(this);
@@ -333,17 +295,6 @@ namespace UnityEngine
 			if (m <= maxDistanceDelta || m < float.Epsilon)
 				return target;
 			return current + a / m * maxDistanceDelta;
-		}
-
-		public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
-		{
-			float mc = current.magnitude, mt = target.magnitude;
-			if (mc < kEpsilon || mt < kEpsilon)
-				return MoveTowards(current, target, maxMagnitudeDelta);
-			float angle = Angle(current, target) * Mathf.Deg2Rad;
-			float t = angle > 0f ? Mathf.Min(1f, maxRadiansDelta / angle) : 1f;
-			Vector3 dir = Slerp(current / mc, target / mt, t).normalized;
-			return dir * Mathf.MoveTowards(mc, mt, maxMagnitudeDelta);
 		}
 
 		public static Vector3 Cross(Vector3 lhs, Vector3 rhs)
@@ -523,14 +474,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Set(float newX, float newY, float newZ, float newW)
-		{
-			x = newX;
-			y = newY;
-			z = newZ;
-			w = newW;
-		}
-
 		public void Normalize()
 		{
 			this = normalized;
@@ -541,32 +484,6 @@ namespace UnityEngine
 			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 		}
 
-		public static Vector4 Lerp(Vector4 a, Vector4 b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return a + (b - a) * t;
-		}
-
-		public static Vector4 Scale(Vector4 a, Vector4 b)
-		{
-			return new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
-		}
-
-		public static float Distance(Vector4 a, Vector4 b)
-		{
-			return (a - b).magnitude;
-		}
-
-		public static Vector4 Min(Vector4 a, Vector4 b)
-		{
-			return new Vector4(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z), Mathf.Min(a.w, b.w));
-		}
-
-		public static Vector4 Max(Vector4 a, Vector4 b)
-		{
-			return new Vector4(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z), Mathf.Max(a.w, b.w));
-		}
-
 		public static Vector4 operator +(Vector4 a, Vector4 b)
 		{
 			return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
@@ -575,11 +492,6 @@ namespace UnityEngine
 		public static Vector4 operator -(Vector4 a, Vector4 b)
 		{
 			return new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-		}
-
-		public static Vector4 operator -(Vector4 a)
-		{
-			return new Vector4(-a.x, -a.y, -a.z, -a.w);
 		}
 
 		public static Vector4 operator *(Vector4 a, float d)
