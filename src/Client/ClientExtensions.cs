@@ -447,12 +447,6 @@ public static class ClientExtensions
 		list.AddRange(items);
 	}
 
-	public static void Append<T>(this List<T> list, ROList<T> items)
-	{
-		for (int i = 0; i < items.Count; i++)
-			list.Add(items[i]);
-	}
-
 	public static bool AppendUnique<T>(this List<T> list, T item)
 	{
 		if (list.Contains(item))

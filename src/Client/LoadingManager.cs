@@ -122,31 +122,31 @@ namespace Seltalia.Internal.Client
 
 		#region RPCs the server calls (RLoadingManager)
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.LoadingOldMultiplayerLoad)]
 		static void OldMultiplayerLoadLevelDirect(string sceneName)
 		{
 			LoadMap(sceneName);
 		}
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.LoadingOnServerBootingStarted)]
 		static void OnServerBootingStarted(string sceneName, Seltalia.Shared.ServerState state)
 		{
 			serverState = ServerState.BootingStarted;
 			LoadMap(sceneName);
 		}
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.SystemStillBooting)]
 		static void OnServerBootingProgress(Seltalia.Shared.ServerState state)
 		{
 		}
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.LoadingOnServerBootingFinished)]
 		static void OnServerBootingFinished(Seltalia.Shared.ServerState state)
 		{
 			serverState = ServerState.BootingFinished;
 		}
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.LoadingOnServerBootingError)]
 		static void OnServerBootingError(Seltalia.Shared.ServerState state)
 		{
 			serverState = ServerState.BootingError;
@@ -154,7 +154,7 @@ namespace Seltalia.Internal.Client
 			UtilsClient.BackToMainMenu();
 		}
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.SystemOnGameServerStarted)]
 		static void OnGameServerStarted(Seltalia.Shared.ServerState state)
 		{
 			serverState = ServerState.GameHasStarted;
@@ -162,7 +162,7 @@ namespace Seltalia.Internal.Client
 			Time.timeScale = 1f;
 		}
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.SystemOnServerShutdownStarted)]
 		static void OnServerShutdownStarted(Seltalia.Shared.ServerState state)
 		{
 			serverState = ServerState.ShutdownStarted;
@@ -170,7 +170,7 @@ namespace Seltalia.Internal.Client
 				NetworkClient.Instance.OnServerShutdownStarted();
 		}
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.SystemOnServerShutdownFinished)]
 		static void OnServerShutdownFinished(Seltalia.Shared.ServerState state)
 		{
 			serverState = ServerState.ShutdownFinished;
@@ -178,20 +178,20 @@ namespace Seltalia.Internal.Client
 				NetworkClient.Instance.OnServerShutdownFinished();
 		}
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.SystemOnPlayerDisconnected)]
 		static void OnPlayerDisconnected(OwnerEn owner, string playerName)
 		{
 			ChatManager.AddSystemMessage(LocaManager.GetDirect(Loca.ui_menu_client_disconnected, Loca.Player.PlayerName, playerName), false);
 		}
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.SystemOnServerIsFull)]
 		static void OnServerIsFull()
 		{
 			ShowMessage(Loca.ui_menu_multiplayer_server_is_full);
 			UtilsClient.CleanupNetwork();
 		}
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.SystemOnServerAlreadyStarted)]
 		static void OnServerAlreadyStarted()
 		{
 			ShowMessage(Loca.ui_menu_multiplayer_server_already_started);

@@ -49,7 +49,7 @@ namespace Seltalia.Client
 			ShowProfiler = true;
 		}
 
-		[RPCTarget]
+		[RPCTarget(SpecialRPC.ProfilerAddCounterItem)]
 		public static void AddCounterItem(int sampleNr, ProfilerType type, List<DebugCounter.CounterSendInfoItem> items)
 		{
 			if (Instance != null)

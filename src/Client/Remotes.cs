@@ -86,7 +86,7 @@ namespace Seltalia.Client
         private static void FireUnit(int entityID, UnityEngine.Component unit)
         {
             MyLogger.RpcInfo(entityID, "Send ServerEvilHand.FireUnit({0})", unit);
-            var bw = Seltalia.Internal.Client.NetworkClient.Instance.SerializeRpcHeader(10723);
+            var bw = Seltalia.Internal.Client.NetworkClient.Instance.SerializeRpcHeader(8514);
             Factory<int>.Instance.SerializeComplete(entityID, bw);
             Factory<UnityEngine.Component>.Instance.SerializeComplete(unit, bw);
             Seltalia.Internal.Client.NetworkClient.Instance.SendToServer(bw);

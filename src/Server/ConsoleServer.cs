@@ -50,7 +50,7 @@ using SeltaliaAsync.Evil;
 			var compilerContext = new CompilerContext(settings, reportPrinter);
 			Evaluator = new Evaluator(compilerContext);
 			
-			foreach (Assembly asm in assemblies)
+			foreach (Assembly asm in System.Linq.Enumerable.Distinct(assemblies))
 			{
 				Evaluator.ReferenceAssembly(asm);
 			}

@@ -69,7 +69,10 @@ namespace Seltalia.Shared
         public static void Start(ProfilerType type, string key)
         {
             var counter = Get(type) as TimeCounter;
-            if (counter != null)
+            if (counter == null)
+                return;
+            // server and client threads may time the same type
+            lock (counter)
                 counter.Start(key);
         }
 
@@ -81,7 +84,9 @@ namespace Seltalia.Shared
         public static void Stop(ProfilerType type, string key)
         {
             var counter = Get(type) as TimeCounter;
-            if (counter != null)
+            if (counter == null)
+                return;
+            lock (counter)
                 counter.Stop(key);
         }
 
@@ -91,7 +96,9 @@ namespace Seltalia.Shared
             var counter = Get(type);
             if (counter == null)
                 return;
-            var info = counter.Update((int)(clock.ElapsedMilliseconds / 1000));
+            DebugCounter.CounterSendInfo info;
+            lock (counter)
+                info = counter.Update((int)(clock.ElapsedMilliseconds / 1000));
             if (info != null && counter.SendStats)
             {
                 lock (counters)

@@ -18,7 +18,9 @@ static class Program
 		{ BootScene, new[] { "Seltalia.Client.AppGlobalsEditor", "FirstScene" } },
 		{ MainMenuScene, new[] { "Seltalia.Client.EvilCursor", "Seltalia.Client.MainMenu" } },
 	};
-	static readonly string[] MapScene = { "Seltalia.Client.EvilCursor", "Seltalia.Client.Globals", "Seltalia.Client.GodsCamera", "Seltalia.Client.DungeonInitializer" };
+	// The camera comes first: the global features that Globals creates aim at it.
+	static readonly string[] MapScene = { "Seltalia.Client.EvilCursor", "Seltalia.Client.GodsCamera", "Seltalia.Client.Globals",
+		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.DungeonInitializer" };
 
 	static int Main(string[] args)
 	{
@@ -38,7 +40,7 @@ static class Program
 		Debug.Log("Player: scene " + scene);
 		foreach (string name in classes)
 		{
-			Type type = Type.GetType(name + ", Assembly-CSharp", true);
+			Type type = Type.GetType(name.Contains(",") ? name : name + ", Assembly-CSharp", true);
 			new GameObject(type.Name, type);
 		}
 	}

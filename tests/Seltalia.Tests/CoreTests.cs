@@ -107,6 +107,28 @@ namespace Seltalia.Tests
 			Assert.Equal("tuesday", saves[1].FileName);
 		}
 
+		[Fact]
+		public void SegmentsIntersectOnlyWithinBothSegments()
+		{
+			var diagonal = new Seltalia.Evil.Line { point0 = new UnityEngine.Vector2(0, 0), point1 = new UnityEngine.Vector2(4, 4) };
+			var vertical = new Seltalia.Evil.Line { point0 = new UnityEngine.Vector2(1, -1), point1 = new UnityEngine.Vector2(1, 5) };
+			var farVertical = new Seltalia.Evil.Line { point0 = new UnityEngine.Vector2(6, 0), point1 = new UnityEngine.Vector2(6, 9) };
+			var parallel = new Seltalia.Evil.Line { point0 = new UnityEngine.Vector2(0, 1), point1 = new UnityEngine.Vector2(4, 5) };
+
+			UnityEngine.Vector2 at;
+			Assert.True(diagonal.GetIntersection(vertical, out at));
+			Assert.Equal(1f, at.y, 3);
+			Assert.False(diagonal.IntersectsWith(farVertical));
+			Assert.False(diagonal.IntersectsWith(parallel));
+		}
+
+		[Fact]
+		public void PlayerNamesLoseControlCharactersAndStayShort()
+		{
+			Assert.Equal("Evil One", Player.NameSanityCheck("  Evil\t One\u200b "));
+			Assert.Equal(Player.PLAYER_NAME_MAX_LENGTH, Player.NameSanityCheck(new string('x', 30)).Length);
+		}
+
 		private class GameTimer : ITimer
 		{
 			private readonly Updater updater = new Updater();

@@ -16,15 +16,15 @@ namespace SeltaliaAsync.Evil
 	/// </summary>
 	public class AsyncTileFieldData
 	{
-		public const int BYTES_PER_TILE = 5;
+		const int BYTES_PER_TILE = 5;
 
 		// Value ids for GetValue/SetValue.
 		public const int WALLTYPE = 0;
-		public const int DISCOVERED = 1;
-		public const int TILESETINDEX = 2;
-		public const int WALLTIERS = 3;
-		public const int ROOM = 4;
-		public const int HOLES = 5;
+		const int DISCOVERED = 1;
+		const int TILESETINDEX = 2;
+		const int WALLTIERS = 3;
+		const int ROOM = 4;
+		const int HOLES = 5;
 
 		static readonly int[] valueByte = { 0, 0, 1, 2, 3, 4 };
 		static readonly int[] valueShift = { 0, 4, 0, 0, 0, 0 };
@@ -135,7 +135,7 @@ namespace SeltaliaAsync.Evil
 		/// <summary>
 		/// Returns true when the stored value changed.
 		/// </summary>
-		public bool SetValue(Tile tile, int value, int newValue)
+		bool SetValue(Tile tile, int value, int newValue)
 		{
 			int i = Offset(tile) + valueByte[value];
 			int shifted = valueMask[value] << valueShift[value];

@@ -560,9 +560,8 @@ namespace RakNet
 			if (c == null)
 				return;
 			c.closing = true;
-			if (sendDisconnectionNotification && WriteFrame(c, FrameBye, null))
-				c.client.Client.Shutdown(SocketShutdown.Send);
-			else
+			// After the notification the other side closes, which ends this side's reading.
+			if (!sendDisconnectionNotification || !WriteFrame(c, FrameBye, null))
 				c.Close();
 		}
 

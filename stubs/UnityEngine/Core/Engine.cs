@@ -42,8 +42,6 @@ namespace UnityEngine.StandIn
 
 		internal static float RealTime { get { return (float)s_Clock.Elapsed.TotalSeconds; } }
 
-		internal static IEnumerable<GameObject> GameObjects { get { return s_GameObjects.ToArray(); } }
-
 		internal static void Register(GameObject go)
 		{
 			s_GameObjects.Add(go);

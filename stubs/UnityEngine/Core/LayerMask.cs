@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: LayerMask and the layer names (the engine's built-in ones; others can be set).
+// Stand-in for the Unity engine: LayerMask and the layer names (the engine's built-in ones).
 using System;
 
 namespace UnityEngine

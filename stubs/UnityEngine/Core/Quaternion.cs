@@ -93,12 +93,6 @@ namespace UnityEngine
 			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 		}
 
-		public static float Angle(Quaternion a, Quaternion b)
-		{
-			float f = Mathf.Min(Mathf.Abs(Dot(a, b)), 1f);
-			return Mathf.Acos(f) * 2f * Mathf.Rad2Deg;
-		}
-
 		public static Quaternion AngleAxis(float angle, Vector3 axis)
 		{
 			axis = axis.normalized;

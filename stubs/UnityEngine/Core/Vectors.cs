@@ -78,11 +78,6 @@ namespace UnityEngine
 			return new Vector2(a.x * b.x, a.y * b.y);
 		}
 
-		public static float Dot(Vector2 lhs, Vector2 rhs)
-		{
-			return lhs.x * rhs.x + lhs.y * rhs.y;
-		}
-
 		public static float Distance(Vector2 a, Vector2 b)
 		{
 			return (a - b).magnitude;
@@ -474,19 +469,9 @@ namespace UnityEngine
 			}
 		}
 
-		public void Normalize()
-		{
-			this = normalized;
-		}
-
 		public static float Dot(Vector4 a, Vector4 b)
 		{
 			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-		}
-
-		public static Vector4 operator +(Vector4 a, Vector4 b)
-		{
-			return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
 		}
 
 		public static Vector4 operator -(Vector4 a, Vector4 b)

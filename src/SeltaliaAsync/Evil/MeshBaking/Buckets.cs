@@ -223,7 +223,6 @@ namespace SeltaliaAsync.Evil
 			Walls,
 		}
 
-		public readonly ContentTypes ContentType;
 		public readonly DataTypes DataType;
 		public readonly int BucketSize;
 		readonly Tile position;
@@ -232,7 +231,6 @@ namespace SeltaliaAsync.Evil
 
 		public AsyncTileBucketSystem(ContentTypes type, DataTypes dataType, int bucketSize, Tile position, Tile size)
 		{
-			ContentType = type;
 			DataType = dataType;
 			BucketSize = bucketSize;
 			this.position = position;
