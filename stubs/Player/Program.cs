@@ -24,12 +24,17 @@ static class Program
 
 	static int Main(string[] args)
 	{
-		Engine.SceneLoading = CreateRootObjects;
-		// The player loads its first scene as any other: at the end of the first frame.
-		Application.LoadLevel(BootScene);
+		Boot();
 		while (!Engine.QuitRequested)
 			Engine.RunFrame();
 		return 0;
+	}
+
+	internal static void Boot()
+	{
+		Engine.SceneLoading = CreateRootObjects;
+		// The player loads its first scene as any other: at the end of the first frame.
+		Application.LoadLevel(BootScene);
 	}
 
 	static void CreateRootObjects(string scene)
