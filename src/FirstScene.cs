@@ -202,7 +202,7 @@ public class FirstScene : MonoBehaviour
 			NetworkClient.Instance._EditorSetScene(sceneInfo);
 			RNetworkServer.SetScene(sceneInfo, GameMode.SinglePlayer);
 			NetworkClient.Instance.LocalPlayer.IsHostingPlayer = true;
-			LoadingManager.StartGame(sceneInfo);
+			Application.LoadLevel(sceneInfo.SceneName);
 		}
 	}
 

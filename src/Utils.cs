@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using Biped.Shared;
 using ICSharpCode.SharpZipLib.GZip;
 using Seltalia.Shared;
 using TypeUtils = Seltalia.Shared.TypeUtils;

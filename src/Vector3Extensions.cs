@@ -1,5 +1,4 @@
 using Seltalia.Shared;
-using Seltalia.SharedTypes;
 using UnityEngine;
 
 public static class Vector3Extensions

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Biped;
-using Seltalia.Common;
 using UnityEngine;
 
 namespace Seltalia.Client

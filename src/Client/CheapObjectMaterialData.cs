@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Seltalia.Common;
 using UnityEngine;
 
 using UnityEditor;

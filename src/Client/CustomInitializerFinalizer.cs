@@ -1,4 +1,3 @@
-using SeltaliaAsync.Common;
 using SeltaliaAsync.Evil;
 using UnityEngine;
 using Seltalia.Client;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Seltalia.Common;
 using Seltalia.Shared;
 
 namespace Seltalia.Client

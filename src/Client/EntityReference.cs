@@ -8,7 +8,6 @@ using UnityEngine;
 
 using Seltalia.Shared;
 using Seltalia.Server;
-using Seltalia.Shared.Types;
 
 namespace Seltalia.Client
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using Seltalia.Common;
 using Seltalia.Shared;
 
 namespace Seltalia.Client

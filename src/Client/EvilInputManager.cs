@@ -4,7 +4,6 @@ using System.Linq;
 
 using UnityEngine;
 
-using Seltalia.Common;
 using Seltalia.Shared;
 
 using TeamUtility.IO;

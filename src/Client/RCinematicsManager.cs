@@ -4,7 +4,6 @@ using Seltalia.Internal;
 using Seltalia.Internal.Client;
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;
-using SeltaliaAsync.Environment.Sky;
 using UnityEngine;
 
 namespace Seltalia.Client

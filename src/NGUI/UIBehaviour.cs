@@ -1,5 +1,4 @@
 using UnityEngine;
-using Seltalia.Common;
 using Seltalia.Client;
 
 namespace NGUI

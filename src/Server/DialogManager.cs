@@ -1,6 +1,5 @@
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;
-using SeltaliaAsync.Evil.Fun;
 using static Seltalia.Shared.Loca;
 using System.Collections.Generic;
 

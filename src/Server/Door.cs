@@ -1,6 +1,5 @@
 using System;
 using Seltalia.Shared;
-using SeltaliaAsync.Evil.Fun;
 using SeltaliaAsync.Evil;
 
 namespace Seltalia.Server

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using SeltaliaAsync.Core;
 using SeltaliaAsync.Evil;
 using Seltalia.Shared;
 

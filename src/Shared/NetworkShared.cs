@@ -1,4 +1,3 @@
-using Biped.Animation;
 using Evil;
 using System;
 using System.IO;

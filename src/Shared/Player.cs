@@ -1,6 +1,5 @@
 using System;
 using RakNet;
-using Biped.Animation;
 
 namespace Seltalia.Shared
 {

@@ -2,9 +2,7 @@ using System;
 using System.IO;
 using Seltalia.Internal.Shared;
 using Seltalia.Shared;
-using Seltalia.Shared.NET;
 using SeltaliaAsync.Evil;
-using SeltaliaCommon.Core;
 
 namespace Seltalia.Evil.Serializers
 {

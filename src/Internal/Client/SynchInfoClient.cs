@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Collections;
 using Seltalia.Client;
 using Seltalia.Shared;
-using SeltaliaAsync.DynamicAssets;
 using UnityEngine;
 
 namespace Seltalia.Internal.Client

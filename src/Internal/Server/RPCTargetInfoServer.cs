@@ -5,7 +5,6 @@ using Seltalia.Internal;
 using Seltalia.Internal.Server;
 using Seltalia.Shared;
 using Seltalia.Internal.Shared;
-using Seltalia.Shared.Types;
 using SeltaliaAsync.Evil;
 
 namespace Seltalia.Internal.Server

@@ -1092,7 +1092,7 @@ namespace UnityEngine.StandIn
 			s_PendingLevel = null;
 			foreach (GameObject go in s_GameObjects.ToArray())
 			{
-				if (go.m_Destroyed || go.m_Transform.m_Parent != null || go.m_DontDestroyOnLoad || (go.hideFlags & HideFlags.DontSave) == HideFlags.DontSave)
+				if (go.m_Destroyed || go.m_Transform.m_Parent != null || go.m_DontDestroyOnLoad || (go.hideFlags & HideFlags.DontSaveInEditor) != 0)
 					continue;
 				DestroyNow(go);
 			}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Code.Common;
 using Assets.Code.uGUI;
 
 namespace Assets.Code.uGUI

@@ -4,8 +4,7 @@ using System.Globalization;
 namespace Seltalia.Shared
 {
     /// <summary>
-    /// Added by the server helper (the owner may merge it into GenericAccessExtensions): lookups on
-    /// a template's property tree, as used by the server components' inspector callbacks.
+    /// Lookups on a template's property tree, as used by the server components' inspector callbacks.
     /// </summary>
     public static class ChildAccessExtensions
     {
