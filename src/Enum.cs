@@ -66,11 +66,11 @@ public static class Enum<T>
             }
 
             value = value.Trim().ToLowerInvariant();
-            foreach (T val in Enum<T>.GetValues())
+            foreach (string name in Enum.GetNames(typeof(T)))
             {
-                if (val.ToString().ToLowerInvariant() == value)
+                if (name.ToLowerInvariant() == value)
                 {
-                    t = val;
+                    t = (T)Enum.Parse(typeof(T), name);
                     return true;
                 }
             }

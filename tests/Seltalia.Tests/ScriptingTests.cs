@@ -5,6 +5,7 @@ using Seltalia.Internal.Server;
 using Seltalia.Server;
 using Seltalia.Server.Scripting;
 using Seltalia.Server.Scripting.Action;
+using Seltalia.Server.Scripting.Condition;
 using Seltalia.Server.Scripting.Trigger;
 using Seltalia.Shared;
 using Xunit;
@@ -39,6 +40,45 @@ namespace Seltalia.Tests
 			return block.Remove("__Value").Add("__Value", inner);
 		}
 
+		private static KeyValuePair<string, Block> Field(string name, Block value)
+		{
+			return new KeyValuePair<string, Block>(name, value);
+		}
+
+		private static Block Items(params Block[] items)
+		{
+			Block list = Block.Empty;
+			foreach (Block item in items)
+				list = list.Add("Item", item);
+			return list;
+		}
+
+		private static Block SetCounter(int value)
+		{
+			return Element<ScriptAction>(new SetIntValue(),
+				Field("Source", Serialized(new IntVariable(null, value))),
+				Field("Destination", Serialized(new IntVariable("Counter", 0))));
+		}
+
+		private static Block CounterEquals(int value)
+		{
+			return Element<ScriptCondition>(new CompareInt(),
+				Field("A", Serialized(new IntVariable("Counter", 0))),
+				Field("Op", Serialized(CompareOperator.equal)),
+				Field("B", Serialized(new IntVariable(null, value))));
+		}
+
+		private static int Counter
+		{
+			get { return World.Cmp<ScriptManager>().GetValue<int>("Counter"); }
+		}
+
+		private static void Tick(int frames)
+		{
+			for (int i = 0; i < frames; i++)
+				World.Cmp<ServerMainLoop>().Tick(GameLogicServer.ServerFrameDt);
+		}
+
 		public ScriptingTests()
 		{
 			workDir = Path.Combine(Path.GetTempPath(), "scripting-tests-" + Guid.NewGuid().ToString("N"));
@@ -48,19 +88,26 @@ namespace Seltalia.Tests
 			server = new NetworkServer(false, false, true);
 			server.ServerState = ServerState.BootingStarted;
 			logic = new GameLogicServer();
+		}
+
+		/// <summary>
+		/// Boots a world whose script fires every second (once only when playOnlyOnce), checks the
+		/// conditions and runs the actions.
+		/// </summary>
+		private void Boot(bool playOnlyOnce, Block[] conditions, params Block[] actions)
+		{
 			Block world = Block.Empty.Named("World")
 				.Add("WorldImpl", Block.Empty).Add("ServerMainLoop", Block.Empty).Add("ServerUpdater", Block.Empty)
 				.Add("EventManagerServer", Block.Empty).Add("Constants", Block.Empty)
 				.Add("ScriptManager", Block.Empty.Add("GlobalVariables", Serialized<IScriptVariable[]>(new IScriptVariable[] { new IntVariable("Counter", 0) })));
-			Block trigger = Element<ScriptTrigger>(new PeriodicTrigger(),
-				new KeyValuePair<string, Block>("Duration", Serialized(new FloatVariable(null, 1f))));
-			Block action = Element<ScriptAction>(new SetIntValue(),
-				new KeyValuePair<string, Block>("Source", Serialized(new IntVariable(null, 7))),
-				new KeyValuePair<string, Block>("Destination", Serialized(new IntVariable("Counter", 0))));
-			Block script = Block.Empty.Named("Script")
-				.Add("ScriptContainer", Block.Empty
-					.Add("Triggers", Block.Empty.Add("Item", trigger))
-					.Add("Actions", Block.Empty.Add("Item", action)));
+			Block trigger = Element<ScriptTrigger>(new PeriodicTrigger(), Field("Duration", Serialized(new FloatVariable(null, 1f))));
+			Block container = Block.Empty
+				.Add("PlayOnlyOnce", Serialized(playOnlyOnce))
+				.Add("Triggers", Items(trigger))
+				.Add("Actions", Items(actions));
+			if (conditions != null)
+				container = container.Add("Conditions", Items(conditions));
+			Block script = Block.Empty.Named("Script").Add("ScriptContainer", container);
 			logic.BootServer(new BootServerParameter {
 				worldTemplateName = "World",
 				serverTemplateNames = new List<Pair<int, string>> { Pair.Create(1, "World"), Pair.Create(2, "Script") },
@@ -83,13 +130,56 @@ namespace Seltalia.Tests
 		[Fact]
 		public void PeriodicTriggerRunsAScriptThatSetsAGlobalVariable()
 		{
-			ScriptManager scripts = World.Cmp<ScriptManager>();
-			Assert.Equal(0, scripts.GetValue<int>("Counter"));
+			Boot(false, null, SetCounter(7));
+			Assert.Equal(0, Counter);
 
-			for (int i = 0; i < 40; i++)
-				World.Cmp<ServerMainLoop>().Tick(GameLogicServer.ServerFrameDt);
+			Tick(40);
 
-			Assert.Equal(7, scripts.GetValue<int>("Counter"));
+			Assert.Equal(7, Counter);
+		}
+
+		[Fact]
+		public void AFailingConditionKeepsTheActionsFromRunning()
+		{
+			Boot(false, new[] { CounterEquals(5) }, SetCounter(7));
+
+			Tick(60);
+
+			Assert.Equal(0, Counter);
+		}
+
+		[Fact]
+		public void WaitDelaysTheNextActionByItsTime()
+		{
+			Block wait = Element<ScriptAction>(new Wait(), Field("Duration", Serialized(new FloatVariable(null, 2f))));
+			Boot(true, null, SetCounter(1), wait, SetCounter(2));
+
+			int frames = 0;
+			while (Counter == 0 && frames++ < 60)
+				Tick(1);
+			Assert.Equal(1, Counter);
+
+			// 2 s are 40 frames: still waiting after 30, done after 50.
+			Tick(30);
+			Assert.Equal(1, Counter);
+			Tick(20);
+			Assert.Equal(2, Counter);
+		}
+
+		[Theory]
+		[InlineData(0, 7)]
+		[InlineData(1, 3)]
+		public void IfThenElseRunsThenWhenItsConditionsHoldElseOtherwise(int compared, int expected)
+		{
+			Block ifThenElse = Element<ScriptAction>(new IfThenElse(),
+				Field("Conditions", Items(CounterEquals(compared))),
+				Field("ThenActions", Items(SetCounter(7))),
+				Field("ElseActions", Items(SetCounter(3))));
+			Boot(true, null, ifThenElse);
+
+			Tick(40);
+
+			Assert.Equal(expected, Counter);
 		}
 	}
 }

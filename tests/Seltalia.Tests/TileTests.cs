@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using Seltalia.Evil;
+using Seltalia.Internal.Server;
 using Seltalia.Server;
 using Seltalia.Shared;
 using SeltaliaAsync.Evil;
@@ -135,6 +139,74 @@ namespace Seltalia.Tests
 			}
 
 			Assert.Equal(new[] { "0,0", "1,0|0,1", "1,1", "2,1|1,2", "2,2" }, seen);
+		}
+	}
+	/// <summary>
+	/// A region's NavGrid in a small server world booted from template blocks as
+	/// GameLogicServer.BootServer does (see ServerTests).
+	/// </summary>
+	public class NavGridTests : IDisposable
+	{
+		private readonly string workDir;
+		private readonly string oldDir = Environment.CurrentDirectory;
+		private readonly NetworkServer server;
+		private readonly GameLogicServer logic;
+
+		public NavGridTests()
+		{
+			workDir = Path.Combine(Path.GetTempPath(), "navgrid-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(workDir, "Assets\\Resources"));
+			Environment.CurrentDirectory = workDir;
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", workDir);
+			server = new NetworkServer(false, false, true);
+			server.ServerState = ServerState.BootingStarted;
+			logic = new GameLogicServer();
+			Block world = Block.Empty.Named("World")
+				.Add("WorldImpl", Block.Empty).Add("ServerMainLoop", Block.Empty).Add("ServerUpdater", Block.Empty)
+				.Add("EventManagerServer", Block.Empty).Add("Constants", Block.Empty)
+				.Add("FlowFieldManager", Block.Empty).Add("DoorManager", Block.Empty);
+			Block region = Block.Empty.Named("Dungeon")
+				.Add("Owner", "SinglePlayer")
+				.Add("Region", Block.Empty
+					.Add("Position", Factory<Tile>.Instance.SerializeBlock(new Tile(0, 0), default(Tile), false, null))
+					.Add("Size", Factory<Tile>.Instance.SerializeBlock(new Tile(8, 8), default(Tile), false, null)))
+				.Add("TileManager", Block.Empty).Add("NavGrid", Block.Empty).Add("PhxWorld", Block.Empty);
+			logic.BootServer(new BootServerParameter {
+				worldTemplateName = "World",
+				serverTemplateNames = new List<Pair<int, string>> { Pair.Create(1, "World"), Pair.Create(2, "Dungeon") },
+				allTemplateBlocks = new List<Block> { world, region },
+				allAnimationAssignments = new List<ServerAnimationAssignment>(),
+				loadedLevelName = "test",
+				audioLanguage = "en",
+			});
+		}
+
+		public void Dispose()
+		{
+			logic.ShutdownServer();
+			logic.Dispose();
+			server.Dispose();
+			Environment.CurrentDirectory = oldDir;
+			Directory.Delete(workDir, true);
+		}
+
+		[Fact]
+		public void ShortestPathLeadsAroundAWallAndNotIntoAnEnclosedTile()
+		{
+			// Rows z = 3..1 of x = 1..5 are dug but for a wall at x = 3 up to z = 2; (6, 6) is
+			// dug alone in the rock.
+			Region region = Region.GetRegion(new Tile(1, 1));
+			string[] rows = { ".....", "..#..", "..#.." };
+			for (int r = 0; r < rows.Length; r++)
+				for (int x = 0; x < rows[r].Length; x++)
+					if (rows[r][x] == '.')
+						region.TileManager.DestroyTileAndCreateLoot(null, new Tile(1 + x, 3 - r));
+			region.TileManager.DestroyTileAndCreateLoot(null, new Tile(6, 6));
+			ICostField costField = region.Entity.Cmp<ICostField>();
+
+			// Four diagonal steps over the wall's end, 3 world units per tile.
+			Assert.Equal(4 * Math.Sqrt(2) * 3, ServerUtils.DistancePath(costField, new Tile(1, 1), new Tile(5, 1)), 3);
+			Assert.Equal(float.MaxValue, ServerUtils.DistancePath(costField, new Tile(1, 1), new Tile(6, 6)));
 		}
 	}
 }
