@@ -18,10 +18,7 @@ namespace Seltalia.Tests
 	/// </summary>
 	public class ScriptingTests : IDisposable
 	{
-		private readonly string workDir;
-		private readonly string oldDir = Environment.CurrentDirectory;
-		private readonly NetworkServer server;
-		private readonly GameLogicServer logic;
+		private readonly TestServer test = new TestServer();
 
 		private static Block Serialized<T>(T value)
 		{
@@ -76,19 +73,9 @@ namespace Seltalia.Tests
 		private static void Tick(int frames)
 		{
 			for (int i = 0; i < frames; i++)
-				World.Cmp<ServerMainLoop>().Tick(GameLogicServer.ServerFrameDt);
+				TestServer.Tick();
 		}
 
-		public ScriptingTests()
-		{
-			workDir = Path.Combine(Path.GetTempPath(), "scripting-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(workDir, "Assets\\Resources"));
-			Environment.CurrentDirectory = workDir;
-
-			server = new NetworkServer(false, false, true);
-			server.ServerState = ServerState.BootingStarted;
-			logic = new GameLogicServer();
-		}
 
 		/// <summary>
 		/// Boots a world whose script fires every second (once only when playOnlyOnce), checks the
@@ -96,9 +83,7 @@ namespace Seltalia.Tests
 		/// </summary>
 		private void Boot(bool playOnlyOnce, Block[] conditions, params Block[] actions)
 		{
-			Block world = Block.Empty.Named("World")
-				.Add("WorldImpl", Block.Empty).Add("ServerMainLoop", Block.Empty).Add("ServerUpdater", Block.Empty)
-				.Add("EventManagerServer", Block.Empty).Add("Constants", Block.Empty)
+			Block world = TestServer.WorldTemplate()
 				.Add("ScriptManager", Block.Empty.Add("GlobalVariables", Serialized<IScriptVariable[]>(new IScriptVariable[] { new IntVariable("Counter", 0) })));
 			Block trigger = Element<ScriptTrigger>(new PeriodicTrigger(), Field("Duration", Serialized(new FloatVariable(null, 1f))));
 			Block container = Block.Empty
@@ -108,23 +93,12 @@ namespace Seltalia.Tests
 			if (conditions != null)
 				container = container.Add("Conditions", Items(conditions));
 			Block script = Block.Empty.Named("Script").Add("ScriptContainer", container);
-			logic.BootServer(new BootServerParameter {
-				worldTemplateName = "World",
-				serverTemplateNames = new List<Pair<int, string>> { Pair.Create(1, "World"), Pair.Create(2, "Script") },
-				allTemplateBlocks = new List<Block> { world, script },
-				allAnimationAssignments = new List<ServerAnimationAssignment>(),
-				loadedLevelName = "test",
-				audioLanguage = "en",
-			});
+			test.Boot(new[] { world, script });
 		}
 
 		public void Dispose()
 		{
-			logic.ShutdownServer();
-			logic.Dispose();
-			server.Dispose();
-			Environment.CurrentDirectory = oldDir;
-			Directory.Delete(workDir, true);
+			test.Dispose();
 		}
 
 		[Fact]

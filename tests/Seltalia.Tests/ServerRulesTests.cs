@@ -16,29 +16,10 @@ namespace Seltalia.Tests
 	/// </summary>
 	public class ServerRulesTests : IDisposable
 	{
-		private readonly string workDir;
-		private readonly string oldDir = Environment.CurrentDirectory;
-		private readonly NetworkServer server;
-		private readonly GameLogicServer logic;
+		private readonly TestServer test = new TestServer();
 
 		public ServerRulesTests()
 		{
-			workDir = Path.Combine(Path.GetTempPath(), "server-rules-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(workDir, "Assets\\Resources"));
-			Environment.CurrentDirectory = workDir;
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", workDir);
-			server = new NetworkServer(false, false, true);
-			server.ServerState = ServerState.BootingStarted;
-			logic = new GameLogicServer();
-			Block world = Block.Empty.Named("World")
-				.Add("WorldImpl", Block.Empty).Add("ServerMainLoop", Block.Empty).Add("ServerUpdater", Block.Empty)
-				.Add("EventManagerServer", Block.Empty).Add("Constants", Block.Empty).Add("PlayerEntityManager", Block.Empty);
-			Block region = Block.Empty.Named("Dungeon")
-				.Add("Owner", "SinglePlayer")
-				.Add("Region", Block.Empty
-					.Add("Position", Factory<Tile>.Instance.SerializeBlock(new Tile(0, 0), default(Tile), false, null))
-					.Add("Size", Factory<Tile>.Instance.SerializeBlock(new Tile(8, 8), default(Tile), false, null)))
-				.Add("TileManager", Block.Empty).Add("PhxWorld", Block.Empty);
 			Block player = Block.Empty.Named("Player")
 				.Add("Owner", "SinglePlayer")
 				.Add("PlayerStats", Block.Empty)
@@ -56,28 +37,18 @@ namespace Seltalia.Tests
 				.Add("Buff", Block.Empty
 					.Add("Duration", "1")
 					.Add("PartsData", Factory<Buff.PartData[]>.Instance.SerializeBlock(new[] { part }, null, false, null)));
-			logic.BootServer(new BootServerParameter {
-				worldTemplateName = "World",
-				serverTemplateNames = new List<Pair<int, string>> { Pair.Create(1, "World"), Pair.Create(2, "Dungeon"), Pair.Create(3, "Player") },
-				allTemplateBlocks = new List<Block> { world, region, buff, player, pile },
-				allAnimationAssignments = new List<ServerAnimationAssignment>(),
-				loadedLevelName = "test",
-				audioLanguage = "en",
-			});
+			test.Boot(new[] { TestServer.WorldTemplate().Add("PlayerEntityManager", Block.Empty), TestServer.DungeonTemplate(), player },
+				new[] { buff, pile });
 		}
 
 		public void Dispose()
 		{
-			logic.ShutdownServer();
-			logic.Dispose();
-			server.Dispose();
-			Environment.CurrentDirectory = oldDir;
-			Directory.Delete(workDir, true);
+			test.Dispose();
 		}
 
 		private static void Tick()
 		{
-			World.Cmp<ServerMainLoop>().Tick(GameLogicServer.ServerFrameDt);
+			TestServer.Tick();
 		}
 
 		[Fact]

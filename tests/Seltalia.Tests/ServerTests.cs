@@ -16,64 +16,26 @@ namespace Seltalia.Tests
 	/// </summary>
 	public class ServerTests : IDisposable
 	{
-		private readonly string workDir;
-		private readonly string oldDir = Environment.CurrentDirectory;
-		private NetworkServer server;
-		private GameLogicServer logic;
+		private readonly TestServer test = new TestServer();
 
 		public ServerTests()
 		{
-			// The server reads its scene list from Assets\Resources of the working directory; saves
-			// go to the game's data folder, pointed at the same fresh folder.
-			workDir = Path.Combine(Path.GetTempPath(), "server-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(workDir, "Assets\\Resources"));
-			Environment.CurrentDirectory = workDir;
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", workDir);
 			Boot(null);
 		}
 
 		private void Boot(string savegame)
 		{
-			server = new NetworkServer(false, false, true);
-			server.ServerState = ServerState.BootingStarted;
-			logic = new GameLogicServer();
-			Block world = Block.Empty.Named("World")
-				.Add("WorldImpl", Block.Empty).Add("ServerMainLoop", Block.Empty).Add("ServerUpdater", Block.Empty)
-				.Add("EventManagerServer", Block.Empty).Add("Constants", Block.Empty);
-			Block region = Block.Empty.Named("Dungeon")
-				.Add("Owner", "SinglePlayer")
-				.Add("Region", Block.Empty
-					.Add("Position", Factory<Tile>.Instance.SerializeBlock(new Tile(0, 0), default(Tile), false, null))
-					.Add("Size", Factory<Tile>.Instance.SerializeBlock(new Tile(8, 8), default(Tile), false, null)))
-				.Add("TileManager", Block.Empty).Add("PhxWorld", Block.Empty);
-			logic.BootServer(new BootServerParameter {
-				worldTemplateName = "World",
-				serverTemplateNames = new List<Pair<int, string>> { Pair.Create(1, "World"), Pair.Create(2, "Dungeon") },
-				allTemplateBlocks = new List<Block> { world, region },
-				allAnimationAssignments = new List<ServerAnimationAssignment>(),
-				loadedLevelName = "test",
-				savefilename = savegame,
-				audioLanguage = "en",
-			});
-		}
-
-		private void Shutdown()
-		{
-			logic.ShutdownServer();
-			logic.Dispose();
-			server.Dispose();
+			test.Boot(new[] { TestServer.WorldTemplate(), TestServer.DungeonTemplate() }, null, savegame);
 		}
 
 		public void Dispose()
 		{
-			Shutdown();
-			Environment.CurrentDirectory = oldDir;
-			Directory.Delete(workDir, true);
+			test.Dispose();
 		}
 
 		private static void Tick()
 		{
-			World.Cmp<ServerMainLoop>().Tick(GameLogicServer.ServerFrameDt);
+			TestServer.Tick();
 		}
 
 		private static Entity Create(Pos position, params Type[] components)
@@ -128,13 +90,13 @@ namespace Seltalia.Tests
 			Region.GetRegion(new Tile(3, 3)).TileManager.DestroyTileAndCreateLoot(null, new Tile(3, 3));
 			int[] ids = World.All.Select(e => e.Id).OrderBy(id => id).ToArray();
 
-			logic.DoSaveGame("servertest", new SavedClientData());
-			logic.PerformSave();
+			test.Logic.DoSaveGame("servertest", new SavedClientData());
+			test.Logic.PerformSave();
 			string save = Path.GetFileNameWithoutExtension(Directory.GetFiles(Utils.GetSavegamePath(), "servertest*").Single());
-			Shutdown();
+			test.Shutdown();
 			Boot(save);
 
-			Assert.Equal(ServerState.WaitForClients, server.ServerState);
+			Assert.Equal(ServerState.WaitForClients, test.Server.ServerState);
 			Assert.Equal(ids, World.All.Select(e => e.Id).OrderBy(id => id).ToArray());
 			Assert.Equal(new Pos(7, 6), World.Get(unit.Id).Location.Position);
 			Assert.True(new Tile(3, 3).IsDigged());

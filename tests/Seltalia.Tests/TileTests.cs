@@ -147,47 +147,18 @@ namespace Seltalia.Tests
 	/// </summary>
 	public class NavGridTests : IDisposable
 	{
-		private readonly string workDir;
-		private readonly string oldDir = Environment.CurrentDirectory;
-		private readonly NetworkServer server;
-		private readonly GameLogicServer logic;
+		private readonly TestServer test = new TestServer();
 
 		public NavGridTests()
 		{
-			workDir = Path.Combine(Path.GetTempPath(), "navgrid-tests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(workDir, "Assets\\Resources"));
-			Environment.CurrentDirectory = workDir;
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", workDir);
-			server = new NetworkServer(false, false, true);
-			server.ServerState = ServerState.BootingStarted;
-			logic = new GameLogicServer();
-			Block world = Block.Empty.Named("World")
-				.Add("WorldImpl", Block.Empty).Add("ServerMainLoop", Block.Empty).Add("ServerUpdater", Block.Empty)
-				.Add("EventManagerServer", Block.Empty).Add("Constants", Block.Empty)
-				.Add("FlowFieldManager", Block.Empty).Add("DoorManager", Block.Empty);
-			Block region = Block.Empty.Named("Dungeon")
-				.Add("Owner", "SinglePlayer")
-				.Add("Region", Block.Empty
-					.Add("Position", Factory<Tile>.Instance.SerializeBlock(new Tile(0, 0), default(Tile), false, null))
-					.Add("Size", Factory<Tile>.Instance.SerializeBlock(new Tile(8, 8), default(Tile), false, null)))
-				.Add("TileManager", Block.Empty).Add("NavGrid", Block.Empty).Add("PhxWorld", Block.Empty);
-			logic.BootServer(new BootServerParameter {
-				worldTemplateName = "World",
-				serverTemplateNames = new List<Pair<int, string>> { Pair.Create(1, "World"), Pair.Create(2, "Dungeon") },
-				allTemplateBlocks = new List<Block> { world, region },
-				allAnimationAssignments = new List<ServerAnimationAssignment>(),
-				loadedLevelName = "test",
-				audioLanguage = "en",
-			});
+			test.Boot(new[] {
+				TestServer.WorldTemplate().Add("FlowFieldManager", Block.Empty).Add("DoorManager", Block.Empty),
+				TestServer.DungeonTemplate().Add("NavGrid", Block.Empty) });
 		}
 
 		public void Dispose()
 		{
-			logic.ShutdownServer();
-			logic.Dispose();
-			server.Dispose();
-			Environment.CurrentDirectory = oldDir;
-			Directory.Delete(workDir, true);
+			test.Dispose();
 		}
 
 		[Fact]
