@@ -140,4 +140,51 @@ namespace Seltalia.Tests
 			Assert.Equal(100f, sector.area);
 		}
 	}
+
+	/// <summary>
+	/// The client's session start, in a fresh working folder: the own server reads its scene list
+	/// from Assets\Resources there.
+	/// </summary>
+	public class ClientSessionTests
+	{
+		[Fact]
+		public void StartSingleplayerConnectsAndLobbyListsLocalPlayer()
+		{
+			var workDir = Path.Combine(Path.GetTempPath(), "seltalia-client-" + Guid.NewGuid().ToString("N"));
+			var oldDir = Environment.CurrentDirectory;
+			Directory.CreateDirectory(Path.Combine(workDir, "Assets\\Resources"));
+			var oldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+			Environment.CurrentDirectory = workDir;
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", workDir);
+			// As FirstScene does first: the settings (the game server's port among them) are read.
+			Config.ReloadConfig();
+			var loader = new GameObject("LoadingManager");
+			try
+			{
+				Assert.True(UtilsClient.StartSingleplayer());
+				var client = NetworkClient.Instance;
+				Assert.True(client.WaitForConnection(10));
+
+				// LoadingManager updates the own server and the client each frame; the server then
+				// sends the lobby's slots, which the lobby lists.
+				loader.AddComponent<LoadingManager>();
+				for (int i = 0; i < 5000 && client.GetPlayerSlot(client.LocalPlayerUniqueID).UniqueID == 0; i++)
+				{
+					UnityEngine.StandIn.Engine.RunFrame();
+					System.Threading.Thread.Sleep(1);
+				}
+				Assert.NotEqual(0UL, client.LocalPlayerUniqueID);
+				Assert.Contains(client.PlayerSlots, p => p.UniqueID == client.LocalPlayerUniqueID);
+			}
+			finally
+			{
+				UtilsClient.CleanupNetwork();
+				UtilsClient.StopServer();
+				UnityEngine.Object.DestroyImmediate(loader);
+				Environment.CurrentDirectory = oldDir;
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfigHome);
+				Directory.Delete(workDir, true);
+			}
+		}
+	}
 }

@@ -83,9 +83,34 @@ namespace Seltalia.Tests
 		/// </summary>
 		private void Boot(bool playOnlyOnce, Block[] conditions, params Block[] actions)
 		{
-			Block world = TestServer.WorldTemplate()
-				.Add("ScriptManager", Block.Empty.Add("GlobalVariables", Serialized<IScriptVariable[]>(new IScriptVariable[] { new IntVariable("Counter", 0) })));
-			Block trigger = Element<ScriptTrigger>(new PeriodicTrigger(), Field("Duration", Serialized(new FloatVariable(null, 1f))));
+			Boot(EverySecond(), playOnlyOnce, conditions, actions);
+		}
+
+		private static Block EverySecond()
+		{
+			return Element<ScriptTrigger>(new PeriodicTrigger(), Field("Duration", Serialized(new FloatVariable(null, 1f))));
+		}
+
+		/// <summary>
+		/// A unit-died trigger watching the global list "Watched"; the list is a field of its base class.
+		/// </summary>
+		private static Block WatchedUnitDied()
+		{
+			Block block = Serialized<ScriptTrigger>(new UnitDiedTrigger());
+			Block inner = block.FindChild("__Value");
+			Block units = Block.Empty.Add("Units", Serialized(new EntityListVariable("Watched", null)));
+			return block.Remove("__Value").Add("__Value", inner.Remove("Base").Add("Base", units));
+		}
+
+		/// <summary>
+		/// Boots a world with the globals Counter and Watched (an empty entity list), the script with the
+		/// given trigger, and the other templates after it.
+		/// </summary>
+		private void Boot(Block trigger, bool playOnlyOnce, Block[] conditions, Block[] actions, params Block[] others)
+		{
+			Block world = TestServer.WorldTemplate().Add("PlayerEntityManager", Block.Empty)
+				.Add("ScriptManager", Block.Empty.Add("GlobalVariables", Serialized<IScriptVariable[]>(new IScriptVariable[] {
+					new IntVariable("Counter", 0), new EntityListVariable("Watched", new List<Entity>()) })));
 			Block container = Block.Empty
 				.Add("PlayOnlyOnce", Serialized(playOnlyOnce))
 				.Add("Triggers", Items(trigger))
@@ -93,7 +118,22 @@ namespace Seltalia.Tests
 			if (conditions != null)
 				container = container.Add("Conditions", Items(conditions));
 			Block script = Block.Empty.Named("Script").Add("ScriptContainer", container);
-			test.Boot(new[] { world, script });
+			var templates = new List<Block> { world, script };
+			templates.AddRange(others);
+			test.Boot(templates.ToArray());
+		}
+
+		/// <summary>
+		/// A unit with a Combat, added to the global list "Watched" as a script would add it.
+		/// </summary>
+		private static Combat WatchedUnit()
+		{
+			Entity unit = World.BeginCreate(typeof(Combat), typeof(Location));
+			World.EndCreate(unit);
+			// A unit gets valid, and so can send events, only at the next frame.
+			TestServer.Tick();
+			new EntityListVariable("Watched", null).AddEntity(World.Cmp<ScriptContainer>().VariableContainer, unit);
+			return unit.Cmp<Combat>();
 		}
 
 		public void Dispose()
@@ -154,6 +194,53 @@ namespace Seltalia.Tests
 			Tick(40);
 
 			Assert.Equal(expected, Counter);
+		}
+
+		[Fact]
+		public void GameOverWinsTheGameForItsOwner()
+		{
+			Block gameOver = Element<ScriptAction>(new GameOver(),
+				Field("Player", Serialized(OwnerEn.SinglePlayer)),
+				Field("Ending", Serialized(GameOver.Ending.Wins)));
+			Block player = Block.Empty.Named("Player")
+				.Add("Owner", "SinglePlayer").Add("PlayerStats", Block.Empty).Add("GameOverManager", Block.Empty);
+			Boot(EverySecond(), true, null, new[] { gameOver }, TestServer.DungeonTemplate(), player);
+			GameOverManager manager = GameOverManager.GetInstance(OwnerEn.SinglePlayer);
+			Assert.False(manager.HasWon);
+
+			Tick(40);
+
+			Assert.True(manager.HasWon);
+			Assert.False(manager.HasLost);
+		}
+
+		[Theory]
+		[InlineData(1, 2)]
+		[InlineData(0, 1)]
+		public void WaitForTriggerGoesOnOnlyWhenItsConditionsHold(int compared, int expected)
+		{
+			Block waitForTrigger = Element<ScriptAction>(new WaitForTrigger(),
+				Field("Triggers", Items(EverySecond())),
+				Field("Conditions", Items(CounterEquals(compared))));
+			Boot(true, null, SetCounter(1), waitForTrigger, SetCounter(2));
+
+			Tick(100);
+
+			Assert.Equal(expected, Counter);
+		}
+
+		[Fact]
+		public void UnitDiedTriggerFiresWhenAWatchedUnitIsKilled()
+		{
+			Boot(WatchedUnitDied(), false, null, new[] { SetCounter(7) });
+			Combat unit = WatchedUnit();
+			Tick(40);
+			Assert.Equal(0, Counter);
+
+			unit.Kill();
+			Tick(40);
+
+			Assert.Equal(7, Counter);
 		}
 	}
 }
