@@ -39,7 +39,7 @@ namespace Seltalia.Client
 		[SynchFrom(45758, false)] public float Salary { get; private set; }
 		[SynchFrom(21394, false)] public float Worship { get; private set; }
 		[SynchFrom(62691, false)] float thirst;
-		[SynchFrom(26424, false)] float beerBarrels;
+		[SynchFrom(26424, false)] int beerBarrels;
 		[SynchFrom(58680, false)] float resting;
 		[SynchFrom(25659, false)] float restingPoints;
 

@@ -366,6 +366,8 @@ namespace Seltalia.Client
 
 				RNetworkServer.StartGameWithBootParam(p, LocaManager.AudioLanguage);
 			}
+			else if (NetworkClient.Instance.LocalPlayer.IsHostingPlayer)
+				RNetworkServer.StartGame(UtilsClient.CurrentSceneInfo, LocaManager.AudioLanguage);
 			// disable game objects for player entities without PlayerStatsClient
 			// they will be handled once we receive the player id
 			DisableMapObjects();

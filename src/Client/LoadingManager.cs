@@ -43,14 +43,10 @@ namespace Seltalia.Internal.Client
 		}
 
 		/// <summary>
-		/// Loads the map of the scene. A hosting client whose server boots from exported map files
-		/// tells it now; otherwise DungeonInitializer sends the map's templates once it is loaded.
+		/// Loads the map of the scene; once it is loaded, DungeonInitializer tells the own server to boot it.
 		/// </summary>
 		public static void StartGame(SceneInfo scene)
 		{
-			var client = NetworkClient.Instance;
-			if (client.LocalPlayer.IsHostingPlayer && Config.UseExportedMaps)
-				RNetworkServer.StartGame(scene, LocaManager.AudioLanguage);
 			LoadMap(scene.SceneName);
 		}
 
@@ -132,7 +128,9 @@ namespace Seltalia.Internal.Client
 		static void OnServerBootingStarted(string sceneName, Seltalia.Shared.ServerState state)
 		{
 			serverState = ServerState.BootingStarted;
-			LoadMap(sceneName);
+			// The host has loaded the map already; a joining client loads it now.
+			if (Application.loadedLevelName != sceneName)
+				LoadMap(sceneName);
 		}
 
 		[RPCTarget(SpecialRPC.SystemStillBooting)]

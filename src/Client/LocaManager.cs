@@ -312,7 +312,7 @@ namespace Seltalia.Internal.Client
 		/// <summary>A value given in percent, e.g. 42.4 gives "42%".</summary>
 		public static string FormatPercent(float percent)
 		{
-			return string.Format(Pattern(Loca._format_percent, "{0}%"), Mathf.RoundToInt(percent));
+			return Mathf.RoundToInt(percent) + Pattern(Loca._format_percent, "%");
 		}
 
 		/// <summary>A factor shown in percent, e.g. 1.25 gives "125%".</summary>

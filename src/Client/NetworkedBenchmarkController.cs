@@ -9,13 +9,14 @@ namespace Seltalia.Client
 	/// Sends the benchmark's messages, samples and screenshots as BenchmarkPackets over TCP to the
 	/// benchmark backend (BenchmarkSettings.backendServer and backendPort). It connects on the first
 	/// send, announcing the protocol version and the machine; when the backend cannot be reached
-	/// the messages only go to the log.
+	/// the messages only go to the log. It gives the Benchmarker its start command on the first frame.
 	/// </summary>
 	internal class NetworkedBenchmarkController : IBenchmarkController
 	{
 		TcpClient client;
 		BenchmarkPacket.PacketWriter writer;
 		bool failed;
+		bool started;
 
 		BenchmarkSettings Settings { get { return Benchmarker.Instance.Settings; } }
 
@@ -106,9 +107,14 @@ namespace Seltalia.Client
 			Send(new BenchmarkPacket.ProfilerData(log, logData));
 		}
 
-		/// <summary>Notices a backend that went away, so the next send reports it once.</summary>
+		/// <summary>Starts the run once (no command comes from the backend); notices a backend that went away, so the next send reports it once.</summary>
 		public void Update()
 		{
+			if (!started)
+			{
+				started = true;
+				Benchmarker.Instance.ProcessCommand(Benchmarker.Command.start);
+			}
 			if (writer != null && !writer.CheckConnection())
 			{
 				LoggingBase<UnityEngine.Object>.Warn("Benchmark backend closed the connection");

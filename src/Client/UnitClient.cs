@@ -105,7 +105,7 @@ namespace Seltalia.Client
 			private set { maxEnergy = value; Raise(MaxEnergyChanged); }
 		}
 
-		[SynchFrom(0xe9a, false)]
+		[SynchFrom(5648, false)]
 		public float MaxSpeed
 		{
 			get { return maxSpeed; }

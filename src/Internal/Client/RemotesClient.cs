@@ -95,20 +95,11 @@ namespace Seltalia.Internal.Client
 					}
 				}
 
-				var serverToClient = new Dictionary<Type, Type>();
-				var serverOnly = new List<SynchInfoServer>();
+				// An id no client member binds is read as the server writes it.
 				foreach (SynchInfoServer info in RemotesServer.GetAllSynchInfos())
 				{
-					KeyValuePair<string, Type> client;
-					if (!synchTypes.TryGetValue(info.SynchID, out client))
-						serverOnly.Add(info);
-					else if (ElementType(info.ServerType) != ElementType(client.Value))
-						serverToClient[ElementType(info.ServerType)] = ElementType(client.Value);
-				}
-				foreach (SynchInfoServer info in serverOnly)
-				{
 					if (!synchTypes.ContainsKey(info.SynchID))
-						synchTypes.Add(info.SynchID, new KeyValuePair<string, Type>(info.ProfilerName, ToClientType(info.ServerType, serverToClient)));
+						synchTypes.Add(info.SynchID, new KeyValuePair<string, Type>(info.ProfilerName, ToClientType(info.ServerType)));
 				}
 
 				foreach (var kv in synchTypes)
@@ -159,18 +150,14 @@ namespace Seltalia.Internal.Client
 		}
 
 		/// <summary>
-		/// Entities and components arrive as GameObjects; other server types as the client type
-		/// that other ids show for them, else as themselves.
+		/// Entities and components arrive as GameObjects; other server types as themselves.
 		/// </summary>
-		private static Type ToClientType(Type serverType, Dictionary<Type, Type> serverToClient)
+		private static Type ToClientType(Type serverType)
 		{
 			Type element = ElementType(serverType);
-			Type clientElement;
-			if (typeof(Entity).IsAssignableFrom(element) || typeof(IComponent).IsAssignableFrom(element))
-				clientElement = typeof(GameObject);
-			else if (!serverToClient.TryGetValue(element, out clientElement))
+			if (!typeof(Entity).IsAssignableFrom(element) && !typeof(IComponent).IsAssignableFrom(element))
 				return serverType;
-			return element == serverType ? clientElement : typeof(List<>).MakeGenericType(clientElement);
+			return element == serverType ? typeof(GameObject) : typeof(List<GameObject>);
 		}
 
 		/// <summary>

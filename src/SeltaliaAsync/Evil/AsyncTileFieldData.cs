@@ -104,12 +104,11 @@ namespace SeltaliaAsync.Evil
 		}
 
 		/// <summary>
-		/// Distance in tiles from a point (in tiles from the field start) to the nearest field
-		/// edge.
+		/// Distance in tiles from a point (in world tile coordinates) to the nearest field edge.
 		/// </summary>
 		public float GetBorderDistance(float x, float z)
 		{
-			return Math.Min(Math.Min(x, z), Math.Min(width - x, height - z));
+			return Math.Min(Math.Min(x - minX, z - minY), Math.Min(minX + width - x, minY + height - z));
 		}
 
 		public byte[] GetFlagsReference()

@@ -100,7 +100,9 @@ namespace UnityEngine
 
 		public static void LogException(Exception exception)
 		{
-			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
+			// The cause of a wrapping exception comes first in the trace, as the engine's console shows it.
+			string cause = exception.InnerException != null ? exception.InnerException + "\nRethrow as " + exception.GetType().Name + "\n" : "";
+			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, cause + (exception.StackTrace ?? ""));
 		}
 
 		public static void LogException(Exception exception, Object context)

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Seltalia.Client;
+using Seltalia.Internal.Server;
+using Seltalia.Server;
+using Seltalia.Shared;
+using SeltaliaAsync.Evil;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Seltalia.Tests
+{
+	/// <summary>
+	/// The program's start: the player (stubs/Player) runs the boot scene from a copy of the shipped data folder with
+	/// FirstScene's arguments, in-process, for a bounded number of frames.
+	/// </summary>
+	public class StartTests : IDisposable
+	{
+		readonly string oldDir = Environment.CurrentDirectory;
+		readonly string runDir = Path.Combine(Path.GetTempPath(), "seltalia-start-" + Guid.NewGuid().ToString("N"));
+
+		public StartTests()
+		{
+			string data = DataDir();
+			foreach (string file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+			{
+				string target = Path.Combine(runDir, file.Substring(data.Length + 1));
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target);
+			}
+			Environment.CurrentDirectory = runDir;
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", runDir);
+		}
+
+		static string DataDir([CallerFilePath] string here = null)
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "..", "..", "data"));
+		}
+
+		public void Dispose()
+		{
+			Engine.SceneLoading = null;
+			UtilsClient.CleanupNetwork();
+			UtilsClient.StopServer();
+			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+				UnityEngine.Object.DestroyImmediate(go);
+			Environment.CurrentDirectory = oldDir;
+			Directory.Delete(runDir, true);
+		}
+
+		[Fact]
+		public void SaveLoadStartBootsTheShippedMapAndTheClientMirrorsIt()
+		{
+			(Type.GetType("Program") ?? Type.GetType("Program, Player", true)).GetMethod("Boot", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+			Engine.RunFrame();
+			// FirstScene reads the command line; the test hands it the arguments in its place.
+			typeof(FirstScene).GetField("args", BindingFlags.NonPublic | BindingFlags.Instance)
+				.SetValue(UnityEngine.Object.FindObjectOfType<FirstScene>(), new List<string> { "Player.exe", "-saveload", "-scene", "tiny" });
+
+			for (int frame = 0; frame < 100 && !(NetworkServer.Instance != null && NetworkServer.Instance.ServerState == ServerState.WaitForClients); frame++)
+				Engine.RunFrame();
+			for (int frame = 0; frame < 10; frame++)
+				Engine.RunFrame();
+
+			Assert.Equal("tiny", Application.loadedLevelName);
+			Assert.Equal(ServerState.WaitForClients, NetworkServer.Instance.ServerState);
+			// The shipped map: the player's throne room on dug tiles, a worker, two monsters and an enemy.
+			Assert.Equal(9, ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Entity.Area.Count);
+			Assert.True(TileExtensionsServer.IsDigged(new Tile(3, 3)));
+			Assert.Equal(2, World.CmpList<FightActivity>(OwnerEn.SinglePlayer).Count());
+			Assert.True(World.CmpList<Combat>(OwnerEn.AIPlayer5).Single().Alive);
+			Entity worker = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity;
+			Assert.True(NOMClient.Instance.HasNetworkObject(worker.Id));
+		}
+	}
+}
