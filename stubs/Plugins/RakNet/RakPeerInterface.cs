@@ -152,7 +152,6 @@ namespace RakNet
 			try
 			{
 				listener = new TcpListener(IPAddress.Loopback, socketDescriptors.port);
-				listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 				listener.Start();
 				ushort port = (ushort)((IPEndPoint)listener.LocalEndpoint).Port;
 				try
