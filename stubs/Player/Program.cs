@@ -18,9 +18,6 @@ static class Program
 		{ BootScene, new[] { "Seltalia.Client.AppGlobalsEditor", "FirstScene" } },
 		{ MainMenuScene, new[] { "Seltalia.Client.EvilCursor", "Seltalia.Client.MainMenu" } },
 	};
-	// The camera comes first: the global features that Globals creates aim at it.
-	static readonly string[] MapScene = { "Seltalia.Client.EvilCursor", "Seltalia.Client.GodsCamera", "Seltalia.Client.Globals",
-		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.DungeonInitializer" };
 
 	static int Main(string[] args)
 	{
@@ -40,13 +37,19 @@ static class Program
 	static void CreateRootObjects(string scene)
 	{
 		string[] classes;
-		if (!Scenes.TryGetValue(scene, out classes))
-			classes = MapScene;
 		Debug.Log("Player: scene " + scene);
-		foreach (string name in classes)
+		if (!Scenes.TryGetValue(scene, out classes))
 		{
-			Type type = Type.GetType(name.Contains(",") ? name : name + ", Assembly-CSharp", true);
-			new GameObject(type.Name, type);
+			MapScene.Create(scene);
+			return;
 		}
+		foreach (string name in classes)
+			CreateRootObject(name);
+	}
+
+	internal static void CreateRootObject(string name)
+	{
+		Type type = Type.GetType(name.Contains(",") ? name : name + ", Assembly-CSharp", true);
+		new GameObject(type.Name, type);
 	}
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Seltalia.Client;
+using Seltalia.Internal.Client;
 using Seltalia.Internal.Server;
 using Seltalia.Server;
 using Seltalia.Shared;
@@ -62,13 +63,11 @@ namespace Seltalia.Tests
 			typeof(FirstScene).GetField("args", BindingFlags.NonPublic | BindingFlags.Instance)
 				.SetValue(UnityEngine.Object.FindObjectOfType<FirstScene>(), new List<string> { "Player.exe", "-saveload", "-scene", "tiny" });
 
-			for (int frame = 0; frame < 100 && !(NetworkServer.Instance != null && NetworkServer.Instance.ServerState == ServerState.WaitForClients); frame++)
-				Engine.RunFrame();
-			for (int frame = 0; frame < 10; frame++)
+			for (int frame = 0; frame < 200 && !LoadingManager.HasGameServerStarted; frame++)
 				Engine.RunFrame();
 
 			Assert.Equal("tiny", Application.loadedLevelName);
-			Assert.Equal(ServerState.WaitForClients, NetworkServer.Instance.ServerState);
+			Assert.Equal(ServerState.GameHasStarted, NetworkServer.Instance.ServerState);
 			// The shipped map: the player's throne room on dug tiles, a worker, two monsters and an enemy.
 			Assert.Equal(9, ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Entity.Area.Count);
 			Assert.True(TileExtensionsServer.IsDigged(new Tile(3, 3)));

@@ -1,0 +1,66 @@
+// Part of the stand-in for the engine's player: a map scene's objects. The engine builds them from the scene file,
+// which is not written; the player builds them in code from the map export the server boots from
+// (mapexports/<scene>.map): the scene's root objects, and for each exported entity that carries a PrefabReference its
+// scene Template (in DungeonInitializer.AllSceneTemplates) with its client object and the game's client classes.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Seltalia.Client;
+using Seltalia.Shared;
+using UnityEngine;
+
+static class MapScene
+{
+	// The camera comes first: the global features that Globals creates aim at it.
+	static readonly string[] RootObjects = { "Seltalia.Client.EvilCursor", "Seltalia.Client.GodsCamera", "Seltalia.Client.Globals",
+		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.EvilInputManager" };
+
+	// The client classes of a scene object, by the server component of its entity (or of the entity's include).
+	static readonly Dictionary<string, Type[]> ClientClasses = new Dictionary<string, Type[]>
+	{
+		{ "PlayerStats", new[] { typeof(PlayerStatsClient), typeof(DigManagerClient), typeof(ImpersonateManagerClient), typeof(TutorialManagerClient),
+			typeof(MissionGoalManagerClient), typeof(NotificationManagerClient), typeof(GameOverManagerUI), typeof(IdleManagerClient) } },
+		{ "Region", new[] { typeof(InsideTerrain), typeof(TileManagerClient), typeof(TileVisualization) } },
+	};
+
+	internal static void Create(string scene)
+	{
+		foreach (string name in RootObjects)
+			Program.CreateRootObject(name);
+
+		GameObject initializerObject = new GameObject(typeof(DungeonInitializer).Name);
+		initializerObject.SetActive(false);
+		DungeonInitializer initializer = initializerObject.AddComponent<DungeonInitializer>();
+
+		BootServerParameter map = new BootServerParameter { loadedLevelName = scene, allAnimationAssignments = new List<ServerAnimationAssignment>() };
+		map.InitMissing();
+		Dictionary<string, Block> blocks = new Dictionary<string, Block>();
+		foreach (Block block in map.allTemplateBlocks)
+			blocks[block.Name] = block;
+		foreach (Pair<int, string> entity in map.serverTemplateNames)
+		{
+			Block block;
+			if (!blocks.TryGetValue(entity.Second, out block) || !block.FindChild("PrefabReference").IsValid)
+				continue;
+			GameObject clientObject = new GameObject(entity.Second.Substring(0, entity.Second.LastIndexOf('-')));
+			clientObject.SetActive(false);
+			foreach (Type type in ClientClassesOf(block, blocks))
+				clientObject.AddComponent(type);
+			Template template = ScriptableObject.CreateInstance<Template>();
+			template.name = clientObject.name;
+			template._sceneEntityId = entity.First;
+			template.owner = (OwnerEn)Enum.Parse(typeof(OwnerEn), block.FindChild("Owner").Value);
+			template._EditorSetClientPrefab(clientObject);
+			initializer.AllSceneTemplates.Add(template);
+		}
+		initializerObject.SetActive(true);
+	}
+
+	static IEnumerable<Type> ClientClassesOf(Block block, Dictionary<string, Block> blocks)
+	{
+		Block include;
+		if (block.FindChild("Include").IsValid && blocks.TryGetValue(block.FindChild("Include").Value, out include))
+			block = include;
+		return ClientClasses.Where(c => block.FindChild(c.Key).IsValid).SelectMany(c => c.Value);
+	}
+}
