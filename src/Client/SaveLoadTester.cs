@@ -50,6 +50,7 @@ namespace Seltalia.Internal.Client
 			else if (Time.time >= saveAt)
 			{
 				saving = true;
+				UnityEngine.Debug.Log("SaveLoadTester: saving '" + SaveName + "'");
 				client.DoSaveGame(SaveName);
 			}
 		}
@@ -63,13 +64,14 @@ namespace Seltalia.Internal.Client
 
 		void Load()
 		{
-			var save = SceneInfo.GetSortedSaves(true, false).FirstOrDefault(s => Path.GetFileNameWithoutExtension(s.FileName) == SaveName);
+			var save = SceneInfo.GetSortedSaves(true, false).FirstOrDefault(s => s.SaveName == SaveName);
 			if (save.SceneName == null)
 			{
 				LoggingBase<Object>.Error("SaveLoadTester: the save '{0}' was not found", SaveName);
 				return;
 			}
 			subscribed = null;
+			UnityEngine.Debug.Log("SaveLoadTester: loading " + Path.GetFileName(save.FileName));
 			UtilsClient.InGameLoadGame(save, NetworkClient.Instance.LocalPlayer.Faction);
 		}
 	}

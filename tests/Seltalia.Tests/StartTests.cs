@@ -46,6 +46,7 @@ namespace Seltalia.Tests
 		public void Dispose()
 		{
 			Engine.SceneLoading = null;
+			Engine.FixedFrameTime = 0f;
 			UtilsClient.CleanupNetwork();
 			UtilsClient.StopServer();
 			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
@@ -54,20 +55,30 @@ namespace Seltalia.Tests
 			Directory.Delete(runDir, true);
 		}
 
-		[Fact]
-		public void SaveLoadStartBootsTheShippedMapAndTheClientMirrorsIt()
+		static void Start(params string[] args)
 		{
 			(Type.GetType("Program") ?? Type.GetType("Program, Player", true)).GetMethod("Boot", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 			Engine.RunFrame();
 			// FirstScene reads the command line; the test hands it the arguments in its place.
 			typeof(FirstScene).GetField("args", BindingFlags.NonPublic | BindingFlags.Instance)
-				.SetValue(UnityEngine.Object.FindObjectOfType<FirstScene>(), new List<string> { "Player.exe", "-saveload", "-scene", "tiny" });
+				.SetValue(UnityEngine.Object.FindObjectOfType<FirstScene>(), new List<string> { "Player.exe" }.Concat(args).ToList());
+		}
 
+		static List<string> Entities()
+		{
+			WorldImpl world = (WorldImpl)World.Instance;
+			return world.All.Concat(world.AllInactive).Select(e => e.Id + " " + e.Template.Name).OrderBy(e => e).ToList();
+		}
+
+		[Fact]
+		public void SaveLoadStartSavesTheShippedMapAndLoadsItBack()
+		{
+			Engine.FixedFrameTime = 0.1f;
+			Start("-saveload", "-scene", "tiny", "-delayMin", "1", "-delayMax", "2");
 			for (int frame = 0; frame < 200 && !LoadingManager.HasGameServerStarted; frame++)
 				Engine.RunFrame();
 
 			Assert.Equal("tiny", Application.loadedLevelName);
-			Assert.Equal(ServerState.GameHasStarted, NetworkServer.Instance.ServerState);
 			// The shipped map: the player's throne room on dug tiles, a worker, two monsters and an enemy.
 			Assert.Equal(9, ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Entity.Area.Count);
 			Assert.True(TileExtensionsServer.IsDigged(new Tile(3, 3)));
@@ -75,6 +86,19 @@ namespace Seltalia.Tests
 			Assert.True(World.CmpList<Combat>(OwnerEn.AIPlayer5).Single().Alive);
 			Entity worker = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity;
 			Assert.True(NOMClient.Instance.HasNetworkObject(worker.Id));
+
+			// The SaveLoadTester saves after one to two seconds of game time and loads that save.
+			List<string> saved = null;
+			NetworkClient.Instance.OnSavingGameFinished += success => saved = Entities();
+			IWorld bootedWorld = World.Instance;
+			for (int frame = 0; frame < 400 && (World.Instance == bootedWorld || !LoadingManager.HasGameServerStarted); frame++)
+				Engine.RunFrame();
+
+			Assert.NotNull(saved);
+			Assert.Contains(SceneInfo.GetSortedSaves(true, false), s => s.SaveName == "saveloadtester");
+			Assert.NotSame(bootedWorld, World.Instance);
+			Assert.True(NetworkServer.Instance.CurrentScene.IsSaveGame());
+			Assert.Equal(saved, Entities());
 		}
 	}
 }
