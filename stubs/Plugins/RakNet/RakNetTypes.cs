@@ -384,8 +384,10 @@ namespace RakNet
 	}
 
 	/// <summary>
-	/// NAT punchthrough needs a facilitator that brokers it, and no facilitator is ever reached (only
-	/// this machine is): OpenNAT never starts an attempt.
+	/// NAT punchthrough brokered by a facilitator, a connected system with a NatPunchthroughServer. Every system is on
+	/// this machine, so nothing needs punching: the facilitator answers at once with ID_NAT_PUNCHTHROUGH_SUCCEEDED, whose
+	/// address is the destination's listening address on loopback, or with ID_NAT_TARGET_NOT_CONNECTED when the
+	/// destination is not connected to it.
 	/// </summary>
 	public class NatPunchthroughClient : PluginInterface2
 	{
@@ -396,10 +398,20 @@ namespace RakNet
 			debugInterface = i;
 		}
 
+		/// <summary>
+		/// False when the plugin is not attached or the facilitator is not connected.
+		/// </summary>
 		public bool OpenNAT(RakNetGUID destination, SystemAddress facilitator)
 		{
-			return false;
+			return peer != null && peer.RequestNatPunchthrough(destination, facilitator);
 		}
+	}
+
+	/// <summary>
+	/// Attached to a peer, makes it the facilitator of the NatPunchthroughClients connected to it.
+	/// </summary>
+	public class NatPunchthroughServer : PluginInterface2
+	{
 	}
 
 	public class PacketFileLogger : PluginInterface2

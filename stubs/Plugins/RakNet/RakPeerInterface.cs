@@ -7,6 +7,7 @@ namespace RakNet
 	using System.Collections.Generic;
 	using System.Diagnostics;
 	using System.IO;
+	using System.Linq;
 	using System.Net;
 	using System.Net.Sockets;
 	using System.Runtime.InteropServices;
@@ -20,12 +21,14 @@ namespace RakNet
 	public class RakPeerInterface : IDisposable
 	{
 		// Frame kinds on a connection: [int32 length of kind + body][kind][body]
-		const byte FrameHello = 1;		// connecting side: its guid
+		const byte FrameHello = 1;		// connecting side: its guid and the port it listens on
 		const byte FrameAccept = 2;		// accepting side: its guid
 		const byte FrameRefuse = 3;		// accepting side: the message id the connecting side reports
 		const byte FrameReady = 4;		// connecting side, after the accept
 		const byte FrameData = 5;		// a message, id byte first
 		const byte FrameBye = 6;		// the sender closes the connection
+		const byte FrameNatRequest = 7;	// to a facilitator: the guid of the system to reach
+		const byte FrameNatAnswer = 8;	// from the facilitator: message id, the system's guid and listening port
 
 		const uint DefaultConnectionAttempts = 12;
 		const uint DefaultTimeBetweenConnectionAttemptsMS = 500;
@@ -39,6 +42,7 @@ namespace RakNet
 		readonly ConcurrentQueue<Packet> incoming = new ConcurrentQueue<Packet>();
 		readonly List<Connection> connections = new List<Connection>();
 		TcpListener listener;
+		ushort listenPort;
 		UdpClient udp;
 		volatile bool active;
 		ushort maxIncomingConnections;
@@ -96,6 +100,7 @@ namespace RakNet
 			public volatile bool closing;
 			public uint timeoutMS;
 			public int ping = -1;
+			public ushort listenPort;
 			public readonly object sendLock = new object();
 			public readonly Meter bytesSent = new Meter();
 			public readonly Meter bytesReceived = new Meter();
@@ -154,6 +159,7 @@ namespace RakNet
 				listener = new TcpListener(IPAddress.Loopback, socketDescriptors.port);
 				listener.Start();
 				ushort port = (ushort)((IPEndPoint)listener.LocalEndpoint).Port;
+				listenPort = port;
 				try
 				{
 					udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
@@ -357,6 +363,19 @@ namespace RakNet
 						conn.messagesReceived.Add(1);
 						incoming.Enqueue(new Packet(body, conn.address, conn.guid));
 					}
+					else if (kind == FrameNatRequest)
+					{
+						AnswerNatRequest(conn, new RakNetGUID(BitConverter.ToUInt64(body, 0)));
+					}
+					else if (kind == FrameNatAnswer)
+					{
+						// Succeeded: the target's address, data[1] = 1 as this side asked; otherwise the target's guid follows the id.
+						RakNetGUID target = new RakNetGUID(BitConverter.ToUInt64(body, 1));
+						if (body[0] == (byte)DefaultMessageIDTypes.ID_NAT_PUNCHTHROUGH_SUCCEEDED)
+							incoming.Enqueue(new Packet(new byte[] { body[0], 1 }, new SystemAddress(IPAddress.Loopback.ToString(), BitConverter.ToUInt16(body, 9)), target));
+						else
+							incoming.Enqueue(new Packet(new byte[] { body[0] }.Concat(BitConverter.GetBytes(target.g)).ToArray(), conn.address, target));
+					}
 				}
 			}
 			catch (Exception e) when (e is IOException || e is SocketException || e is ObjectDisposedException || e is InvalidOperationException)
@@ -376,7 +395,7 @@ namespace RakNet
 		byte HandshakeOutgoing(Connection conn)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
-			WriteFrame(conn, FrameHello, BitConverter.GetBytes(myGuid.g));
+			WriteFrame(conn, FrameHello, BitConverter.GetBytes(myGuid.g).Concat(BitConverter.GetBytes(listenPort)).ToArray());
 			byte kind;
 			byte[] body = ReadFrame(conn, out kind);
 			if (kind == FrameRefuse)
@@ -398,6 +417,7 @@ namespace RakNet
 			if (kind != FrameHello)
 				return 0;
 			RakNetGUID guid = new RakNetGUID(BitConverter.ToUInt64(body, 0));
+			conn.listenPort = BitConverter.ToUInt16(body, 8);
 			DefaultMessageIDTypes refusal = 0;
 			lock (connections)
 			{
@@ -478,6 +498,29 @@ namespace RakNet
 			}
 			conn.bytesSent.Add(frame.Length);
 			return true;
+		}
+
+		/// <summary>
+		/// Asks the facilitator, a connected system, to open the way to the target. False when the facilitator is not connected.
+		/// </summary>
+		internal bool RequestNatPunchthrough(RakNetGUID target, SystemAddress facilitator)
+		{
+			Connection c = Find(facilitator);
+			return c != null && WriteFrame(c, FrameNatRequest, BitConverter.GetBytes(target.g));
+		}
+
+		/// <summary>
+		/// As facilitator (with a NatPunchthroughServer attached): every system is on this machine, so the way to a target
+		/// connected here is open at once; the requester gets its listening port. Otherwise the target is not connected.
+		/// </summary>
+		void AnswerNatRequest(Connection requester, RakNetGUID target)
+		{
+			if (!plugins.Exists(p => p is NatPunchthroughServer))
+				return;
+			Connection c = Find(target);
+			byte id = (byte)(c != null ? DefaultMessageIDTypes.ID_NAT_PUNCHTHROUGH_SUCCEEDED : DefaultMessageIDTypes.ID_NAT_TARGET_NOT_CONNECTED);
+			byte[] answer = new byte[] { id }.Concat(BitConverter.GetBytes(target.g)).Concat(BitConverter.GetBytes(c != null ? c.listenPort : (ushort)0)).ToArray();
+			WriteFrame(requester, FrameNatAnswer, answer);
 		}
 
 		void Enqueue(byte messageId, SystemAddress address, RakNetGUID guid)
