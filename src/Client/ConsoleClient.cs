@@ -40,14 +40,22 @@ namespace Seltalia.Client
 			Mono.CSharp.CompilerContext ctx = (Mono.CSharp.CompilerContext)ctxConstructor.Invoke(new [] { settings, printer });
 			Evaluator = new Mono.CSharp.Evaluator(ctx);
 
-			Evaluator.ReferenceAssembly(typeof(Seltalia.Client.ConsoleClient).Assembly);
-			Evaluator.ReferenceAssembly(typeof(Pos).Assembly);
-			Evaluator.ReferenceAssembly(typeof(Biped.BodyPart).Assembly);
-			Evaluator.ReferenceAssembly(typeof(SageController).Assembly);
-			Evaluator.ReferenceAssembly(typeof(UnityEngine.Vector3).Assembly);
-			Evaluator.ReferenceAssembly(typeof(RakNet.BitStream).Assembly);
-			Evaluator.ReferenceAssembly(typeof(SeltaliaAsync.Evil.AsyncTileSet).Assembly);
-			Evaluator.ReferenceAssembly(typeof(SeltaliaAsync.Evil.Tile).Assembly);
+			Assembly[] assemblies = new[]
+			{
+				typeof(Seltalia.Client.ConsoleClient).Assembly,
+				typeof(Pos).Assembly,
+				typeof(Biped.BodyPart).Assembly,
+				typeof(SageController).Assembly,
+				typeof(UnityEngine.Vector3).Assembly,
+				typeof(RakNet.BitStream).Assembly,
+				typeof(SeltaliaAsync.Evil.AsyncTileSet).Assembly,
+				typeof(SeltaliaAsync.Evil.Tile).Assembly
+			};
+			// Several of these types live in one assembly; the evaluator must see each assembly once.
+			foreach (Assembly asm in System.Linq.Enumerable.Distinct(assemblies))
+			{
+				Evaluator.ReferenceAssembly(asm);
+			}
 
 			// These usings apply to every later evaluation, so console input can name these
 			// namespaces and aliases unqualified.

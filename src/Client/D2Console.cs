@@ -288,6 +288,7 @@ namespace Seltalia.Client
 		private void AddHistory()
 		{
 			m_inputHistory.Insert(0, m_input);
+			Directory.CreateDirectory(Utils.GetDungeons2Path());
 			File.AppendAllText(Utils.GetDungeons2Path() + "/console_history.txt", m_input + "\n");
 		}
 

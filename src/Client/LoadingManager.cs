@@ -186,14 +186,16 @@ namespace Seltalia.Internal.Client
 		static void OnServerIsFull()
 		{
 			ShowMessage(Loca.ui_menu_multiplayer_server_is_full);
-			UtilsClient.CleanupNetwork();
+			// Only the connection ends: the client's system messages queued behind this one still
+			// run on it.
+			NetworkClient.Instance.DisconnectFromGame();
 		}
 
 		[RPCTarget(SpecialRPC.SystemOnServerAlreadyStarted)]
 		static void OnServerAlreadyStarted()
 		{
 			ShowMessage(Loca.ui_menu_multiplayer_server_already_started);
-			UtilsClient.CleanupNetwork();
+			NetworkClient.Instance.DisconnectFromGame();
 		}
 
 		#endregion

@@ -45,5 +45,20 @@ namespace Seltalia.Server
         return;
       unit.TryDrop(this, place, true);
     }
+
+    /// <summary>
+    /// The client's hand has dropped the unit into the dismiss hole; every client is told. The
+    /// dismissal itself is EvilHandCarriedBrain's when the putdown finishes.
+    /// </summary>
+    [RPCTarget]
+    private void FireUnit(Shared.Player sendingPlayer, EvilHandPickup unit)
+    {
+      if (sendingPlayer.Owner != Entity.Owner)
+        return;
+
+      if (unit == null)
+        return;
+      REvilHand.FireUnit(unit);
+    }
   }
 }

@@ -644,6 +644,8 @@ namespace Seltalia.Shared
                 var userValues = LoadConfigFile(Utils.GetConfigFilePath());
                 var ignoredValues = LoadConfigFile(Utils.ResolveDataPath("config-priority.cfg", false));
 
+                // On a fresh profile the game's folder does not exist until something creates it.
+                Directory.CreateDirectory(Utils.GetDungeons2Path());
                 using (var sw = new StreamWriter(Utils.GetConfigFilePath(), false))
                 {
                     sw.WriteLine("\n# Dungeons 2 config file\n\n");

@@ -11,8 +11,8 @@ namespace Seltalia.Tests
 {
 	/// <summary>
 	/// Jobs of the client that run without a screen: translations from a language file, the
-	/// hotkey file, a synched value reaching a client component and the sector border
-	/// test.
+	/// hotkey file, a setting applied in the options, a synched value reaching a client component
+	/// and the sector border test.
 	/// </summary>
 	public class ClientTests : IDisposable
 	{
@@ -70,6 +70,35 @@ namespace Seltalia.Tests
 			// A key that does not parse leaves the earlier binding.
 			Assert.Equal(KeyCode.F5, mapping["QuickSave"]);
 			Assert.Equal(3, mapping.Count);
+		}
+
+		[Fact]
+		public void SettingAppliedOnAFreshProfileIsKept()
+		{
+			var profile = Path.Combine(Path.GetTempPath(), "seltalia-profile-" + Guid.NewGuid().ToString("N"));
+			var oldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", profile);
+			Config.ReloadConfig();
+			var go = new GameObject("sound options");
+			try
+			{
+				var tab = go.AddComponent<OptionsTabSound>();
+				tab.subtitlesToggle = go.AddComponent<UnityEngine.UI.Toggle>();
+				tab.subtitlesToggle.isOn = false;
+				tab.EvilUpdate();
+				// Apply writes the settings and reads them back.
+				tab.Apply();
+
+				Assert.False(Config.Subtitles);
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(go);
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfigHome);
+				Config.ReloadConfig();
+				if (Directory.Exists(profile))
+					Directory.Delete(profile, true);
+			}
 		}
 
 		/// <summary>The server's synch message for one value: the synch id, then the value.</summary>

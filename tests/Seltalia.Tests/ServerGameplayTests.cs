@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Seltalia.Server;
 using Seltalia.Shared;
@@ -54,6 +55,12 @@ Worker
 	Brain = {}
 	WorkerBrain = {}
 	HordeCommonBrainData = {}
+	EvilHandPickup = {}
+}
+Hand
+{
+	Location = {}
+	ServerEvilHand = {}
 }
 Lair
 {
@@ -152,12 +159,47 @@ Enemy
 			Assert.Equal(2, room.Entity.Area.Count);
 		}
 
-		/// <summary>A player whose commands reach the server as its RPCs do; it sends nothing back.</summary>
+		[Fact]
+		public void HandCommandAfterADismissDropIsHandled()
+		{
+			ServerEvilHand hand = Create("Hand", OwnerEn.SinglePlayer, new Pos(2, 2)).Cmp<ServerEvilHand>();
+			Entity worker = Create("Worker", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			var player = new Commander(OwnerEn.SinglePlayer);
+			test.Server.AllPlayers.Add(player);
+
+			// The client's RServerEvilHand.FireUnit after the drop into the dismiss hole, then the hand's next position.
+			BinaryWriter fireUnit = test.Server.SerializeRpcHeader(8514);
+			Factory<int>.Instance.SerializeComplete(hand.Entity.Id, fireUnit);
+			Factory<int>.Instance.SerializeComplete(worker.Id, fireUnit);
+			player.Send(fireUnit);
+			BinaryWriter setPosition = test.Server.SerializeRpcHeader(9795);
+			Factory<int>.Instance.SerializeComplete(hand.Entity.Id, setPosition);
+			Factory<Pos>.Instance.SerializeComplete(new Pos(5, 6), setPosition);
+			Factory<float>.Instance.SerializeComplete(1f, setPosition);
+			player.Send(setPosition);
+			test.Server.FetchAndDeserializeRPCs();
+			test.Server.Handle();
+
+			Assert.Equal(new Pos(5, 6), hand.Position);
+		}
+
+		/// <summary>A player whose commands reach the server as its RPCs do; the server's answers are dropped.</summary>
 		private sealed class Commander : Player
 		{
+			private readonly Queue<byte[]> commands = new Queue<byte[]>();
+
 			public Commander(OwnerEn owner) : base(null)
 			{
 				Owner = owner;
+			}
+
+			/// <summary>Queues the RPC written so far and empties the writer for the next one.</summary>
+			public void Send(BinaryWriter rpc)
+			{
+				rpc.Flush();
+				var stream = (MemoryStream)rpc.BaseStream;
+				commands.Enqueue(stream.ToArray());
+				stream.SetLength(0);
 			}
 
 			public override void serverSend(byte[] msg, RakNet.PacketPriority priority, RakNet.PacketReliability reliability, byte channel)
@@ -166,7 +208,7 @@ Enemy
 
 			public override byte[] serverRecv()
 			{
-				return null;
+				return commands.Count > 0 ? commands.Dequeue() : null;
 			}
 		}
 	}

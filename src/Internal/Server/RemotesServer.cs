@@ -201,6 +201,7 @@ namespace Seltalia.Internal.Server
             AddRPCTargetInfo(9795, "ServerEvilHand.SetPosition", "ServerEvilHand", "SetPosition");
             AddRPCTargetInfo(9391, "ServerEvilHand.TryPickup", "ServerEvilHand", "TryPickup");
             AddRPCTargetInfo(10722, "ServerEvilHand.TryDrop", "ServerEvilHand", "TryDrop");
+            AddRPCTargetInfo(8514, "ServerEvilHand.FireUnit", "ServerEvilHand", "FireUnit");
             AddRPCTargetInfo(9643, "Skill.QueryCouldPerform", "Skill", "QueryCouldPerform");
             AddRPCTargetInfo(11511, "Skill.Cancel", "Skill", "Cancel");
             AddRPCTargetInfo(10879, "Skill.ToggleAutoCast", "Skill", "ToggleAutoCast");
