@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Seltalia.Client;
 using Seltalia.Shared;
 using UnityEngine;
@@ -13,7 +14,7 @@ static class MapScene
 {
 	// The camera comes first: the global features that Globals creates aim at it.
 	static readonly string[] RootObjects = { "Seltalia.Client.EvilCursor", "Seltalia.Client.GodsCamera", "Seltalia.Client.Globals",
-		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.EvilInputManager" };
+		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.ConstantsClient", "Seltalia.Client.Picking", "Seltalia.Client.TileMarkerManagerClient", "Seltalia.Client.EvilInputManager" };
 
 	// The client classes of a scene object, by the server component of its entity (or of the entity's include).
 	static readonly Dictionary<string, Type[]> ClientClasses = new Dictionary<string, Type[]>
@@ -27,6 +28,7 @@ static class MapScene
 	{
 		foreach (string name in RootObjects)
 			Program.CreateRootObject(name);
+		CreateInputModes();
 
 		GameObject initializerObject = new GameObject(typeof(DungeonInitializer).Name);
 		initializerObject.SetActive(false);
@@ -54,6 +56,28 @@ static class MapScene
 			initializer.AllSceneTemplates.Add(template);
 		}
 		initializerObject.SetActive(true);
+	}
+
+	// The input manager's modes with what the scene gives them: the gamepad's selection marker (a blank circle) and
+	// the global hotkeys (none on this map).
+	static void CreateInputModes()
+	{
+		EvilInputManager input = UnityEngine.Object.FindObjectOfType<EvilInputManager>();
+		GameObject marker = new GameObject(typeof(RTSMarker).Name);
+		marker.SetActive(false);
+		marker.transform.parent = input.transform;
+		GameObject circle = new GameObject("SelectionCircle");
+		circle.transform.parent = marker.transform;
+		marker.AddComponent<Animator>();
+		SetField(marker.AddComponent<RTSMarker>(), "selectionCircle", circle);
+		marker.SetActive(true);
+		SetField(input.gameObject.AddComponent<RingMenuInputMode>(), "rtsMarker", marker.GetComponent<RTSMarker>());
+		input.gameObject.AddComponent<HotkeyInputMode>().globalHotkeys = new Template[0];
+	}
+
+	static void SetField(object target, string name, object value)
+	{
+		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 	}
 
 	static IEnumerable<Type> ClientClassesOf(Block block, Dictionary<string, Block> blocks)
