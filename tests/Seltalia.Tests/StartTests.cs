@@ -75,7 +75,7 @@ namespace Seltalia.Tests
 		{
 			Engine.FixedFrameTime = 0.1f;
 			Start("-saveload", "-scene", "tiny", "-delayMin", "1", "-delayMax", "2");
-			for (int frame = 0; frame < 200 && !LoadingManager.HasGameServerStarted; frame++)
+			for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "tiny" && LoadingManager.HasGameServerStarted); frame++)
 				Engine.RunFrame();
 
 			Assert.Equal("tiny", Application.loadedLevelName);
