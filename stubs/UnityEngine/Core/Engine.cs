@@ -1090,12 +1090,12 @@ namespace UnityEngine.StandIn
 		{
 			string name = s_PendingLevel;
 			s_PendingLevel = null;
-			foreach (GameObject go in s_GameObjects.ToArray())
-			{
-				if (go.m_Destroyed || go.m_Transform.m_Parent != null || go.m_DontDestroyOnLoad || (go.hideFlags & HideFlags.DontSaveInEditor) != 0)
-					continue;
+			List<GameObject> unloaded = s_GameObjects.FindAll(go => !go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad && (go.hideFlags & HideFlags.DontSaveInEditor) == 0);
+			// The scene's objects are all deactivated before the first is destroyed: while a scene unloads, none is active.
+			foreach (GameObject go in unloaded)
+				SetActive(go, false);
+			foreach (GameObject go in unloaded)
 				DestroyNow(go);
-			}
 			s_PendingDestroys.RemoveAll(d => d.Key.m_Destroyed);
 			Application.loadedLevelName = name;
 			Time.LevelLoaded();
