@@ -5,14 +5,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Seltalia.Client;
 using Seltalia.Shared;
+using SeltaliaAsync.Evil;
 using UnityEngine;
 
 static class MapScene
 {
 	// The camera comes first: the global features that Globals creates aim at it.
-	static readonly string[] RootObjects = { "Seltalia.Client.EvilCursor", "Seltalia.Client.GodsCamera", "Seltalia.Client.Globals",
+	static readonly string[] RootObjects = { "Seltalia.Client.ConstantsClient", "Seltalia.Client.EvilCursor", "Seltalia.Client.GodsCamera", "Seltalia.Client.Globals",
 		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.EvilInputManager" };
 
 	// The client classes of a scene object, by the server component of its entity (or of the entity's include).
@@ -20,7 +22,8 @@ static class MapScene
 	{
 		{ "PlayerStats", new[] { typeof(PlayerStatsClient), typeof(DigManagerClient), typeof(ImpersonateManagerClient), typeof(TutorialManagerClient),
 			typeof(MissionGoalManagerClient), typeof(NotificationManagerClient), typeof(GameOverManagerUI), typeof(IdleManagerClient) } },
-		{ "Region", new[] { typeof(InsideTerrain), typeof(TileManagerClient), typeof(TileVisualization) } },
+		{ "Region", new[] { typeof(Terrain), typeof(TerrainCollider), typeof(TerrainHeightmapExport), typeof(InsideTerrain), typeof(TileManagerClient),
+			typeof(TileVisualization) } },
 	};
 
 	internal static void Create(string scene)
@@ -31,6 +34,7 @@ static class MapScene
 		GameObject initializerObject = new GameObject(typeof(DungeonInitializer).Name);
 		initializerObject.SetActive(false);
 		DungeonInitializer initializer = initializerObject.AddComponent<DungeonInitializer>();
+		initializerObject.AddComponent<BucketBaker>();
 
 		BootServerParameter map = new BootServerParameter { loadedLevelName = scene, allAnimationAssignments = new List<ServerAnimationAssignment>() };
 		map.InitMissing();
@@ -46,6 +50,8 @@ static class MapScene
 			clientObject.SetActive(false);
 			foreach (Type type in ClientClassesOf(block, blocks))
 				clientObject.AddComponent(type);
+			if (block.FindChild("Region").IsValid)
+				PlaceRegion(clientObject, block.FindChild("Region"));
 			Template template = ScriptableObject.CreateInstance<Template>();
 			template.name = clientObject.name;
 			template._sceneEntityId = entity.First;
@@ -54,6 +60,18 @@ static class MapScene
 			initializer.AllSceneTemplates.Add(template);
 		}
 		initializerObject.SetActive(true);
+	}
+
+	// What the scene file sets on a region's object: the terrain covers the region's tiles, the tile manager knows their bounds.
+	static void PlaceRegion(GameObject region, Block bounds)
+	{
+		Tile position = new Tile(int.Parse(bounds.FindChild("Position").FindChild("X").Value), int.Parse(bounds.FindChild("Position").FindChild("Z").Value));
+		Tile size = new Tile(int.Parse(bounds.FindChild("Size").FindChild("X").Value), int.Parse(bounds.FindChild("Size").FindChild("Z").Value));
+		region.GetComponent<Terrain>().terrainData = new TerrainData();
+		region.GetComponent<InsideTerrain>().Resize(position, size);
+		TileManagerClient tiles = region.GetComponent<TileManagerClient>();
+		foreach (KeyValuePair<string, int> field in new Dictionary<string, int> { { "minX", position.X }, { "minY", position.Z }, { "maxX", size.X }, { "maxY", size.Z } })
+			typeof(TileManagerClient).GetField(field.Key, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(tiles, field.Value);
 	}
 
 	static IEnumerable<Type> ClientClassesOf(Block block, Dictionary<string, Block> blocks)

@@ -72,6 +72,16 @@ namespace UnityEditor
 		public static CallbackFunction update;
 		public static CallbackFunction hierarchyWindowChanged;
 
+		// The engine calls update at the end of every frame.
+		static EditorApplication()
+		{
+			UnityEngine.StandIn.Engine.EditorUpdate = () =>
+			{
+				if (update != null)
+					update();
+			};
+		}
+
 		// The program itself is the running game: it counts as playing unless told otherwise.
 		public static bool isPlaying
 		{

@@ -18,6 +18,9 @@ namespace UnityEngine.StandIn
 		public static bool QuitRequested;
 		// Seconds each frame lasts; 0 takes the real time passed since the last frame.
 		public static float FixedFrameTime;
+		// Called once at the end of every frame, as the editor calls its update while the game plays; the editor
+		// stand-in hands in EditorApplication.update.
+		public static Action EditorUpdate;
 		// Scene names by build index, for the index OnLevelWasLoaded is given.
 		public static readonly List<string> SceneNames = new List<string>();
 
@@ -1070,6 +1073,8 @@ namespace UnityEngine.StandIn
 				if (mb.m_Started && Runs(mb))
 					Message(mb, "LateUpdate");
 			StepCoroutines(Phase.EndOfFrame);
+			if (EditorUpdate != null)
+				EditorUpdate();
 
 			List<KeyValuePair<Object, float>> due = s_PendingDestroys.FindAll(d => d.Value <= Time.time);
 			s_PendingDestroys.RemoveAll(d => d.Value <= Time.time);

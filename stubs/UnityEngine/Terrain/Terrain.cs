@@ -204,6 +204,8 @@ namespace UnityEngine
 
 		public bool castShadows { get; set; } = true;
 
+		public bool drawTreesAndFoliage { get; set; } = true;
+
 		public Vector3 GetPosition()
 		{
 			return transform.position;

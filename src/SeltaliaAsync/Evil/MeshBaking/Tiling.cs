@@ -187,6 +187,7 @@ namespace SeltaliaAsync.Evil.Tiling
 			this.bucketSystems = bucketSystems;
 			this.lightConstraints = lightConstraints;
 			this.editor = editor;
+			AddDirty(field.all);
 		}
 
 		public void Sync_SetLightConstraints(Lighting.LightConstraints lightConstraints)
@@ -232,10 +233,12 @@ namespace SeltaliaAsync.Evil.Tiling
 		}
 
 		/// <summary>
-		/// Bakes the dirty tiles; here that is done at once.
+		/// Bakes the dirty tiles; here that is done at once. A run without dirty tiles requests nothing.
 		/// </summary>
 		public void TriggerRun(uint frame)
 		{
+			if (dirty.Count == 0)
+				return;
 			dirty.Clear();
 			LastRequestsDoneFrame = frame;
 		}
