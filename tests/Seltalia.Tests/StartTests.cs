@@ -46,22 +46,34 @@ namespace Seltalia.Tests
 		public void Dispose()
 		{
 			Engine.SceneLoading = null;
+			Engine.FixedFrameTime = 0f;
+			Engine.QuitRequested = false;
 			UtilsClient.CleanupNetwork();
 			UtilsClient.StopServer();
 			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
 				UnityEngine.Object.DestroyImmediate(go);
+			// The next start creates the app's single global object anew, as a new process does.
+			typeof(AppGlobals).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Environment.CurrentDirectory = oldDir;
 			Directory.Delete(runDir, true);
 		}
 
-		[Fact]
-		public void SaveLoadStartBootsTheShippedMapAndTheClientMirrorsIt()
+		static void Boot(params string[] args)
 		{
 			(Type.GetType("Program") ?? Type.GetType("Program, Player", true)).GetMethod("Boot", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 			Engine.RunFrame();
 			// FirstScene reads the command line; the test hands it the arguments in its place.
 			typeof(FirstScene).GetField("args", BindingFlags.NonPublic | BindingFlags.Instance)
-				.SetValue(UnityEngine.Object.FindObjectOfType<FirstScene>(), new List<string> { "Player.exe", "-saveload", "-scene", "tiny" });
+				.SetValue(UnityEngine.Object.FindObjectOfType<FirstScene>(), new List<string>(args));
+			// Until FirstScene has made the new client and loaded the map: the client state of a start before stands till then.
+			for (int frame = 0; frame < 10 && Application.loadedLevelName == "FirstScene"; frame++)
+				Engine.RunFrame();
+		}
+
+		[Fact]
+		public void SaveLoadStartBootsTheShippedMapAndTheClientMirrorsIt()
+		{
+			Boot("Player.exe", "-saveload", "-scene", "tiny");
 
 			for (int frame = 0; frame < 200 && !LoadingManager.HasGameServerStarted; frame++)
 				Engine.RunFrame();
@@ -75,6 +87,18 @@ namespace Seltalia.Tests
 			Assert.True(World.CmpList<Combat>(OwnerEn.AIPlayer5).Single().Alive);
 			Entity worker = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity;
 			Assert.True(NOMClient.Instance.HasNetworkObject(worker.Id));
+		}
+
+		[Fact]
+		public void BenchmarkRunsOverTheRegionsTerrainAndQuits()
+		{
+			Boot("Player.exe", "-benchmark", "-quit", "-scene", "tiny");
+			Engine.FixedFrameTime = 0.1f;
+
+			for (int frame = 0; frame < 3000 && !Engine.QuitRequested; frame++)
+				Engine.RunFrame();
+
+			Assert.True(Engine.QuitRequested);
 		}
 	}
 }
