@@ -47,10 +47,13 @@ namespace Seltalia.Tests
 		{
 			Engine.SceneLoading = null;
 			Engine.FixedFrameTime = 0f;
+			Engine.QuitRequested = false;
 			UtilsClient.CleanupNetwork();
 			UtilsClient.StopServer();
 			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
 				UnityEngine.Object.DestroyImmediate(go);
+			// The next start creates the app's single global object anew, as a new process does.
+			typeof(AppGlobals).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Environment.CurrentDirectory = oldDir;
 			Directory.Delete(runDir, true);
 		}
@@ -99,6 +102,18 @@ namespace Seltalia.Tests
 			Assert.NotSame(bootedWorld, World.Instance);
 			Assert.True(NetworkServer.Instance.CurrentScene.IsSaveGame());
 			Assert.Equal(saved, Entities());
+		}
+
+		[Fact]
+		public void BenchmarkRunsOverTheRegionsTerrainAndQuits()
+		{
+			Engine.FixedFrameTime = 0.1f;
+			Start("-benchmark", "-quit", "-scene", "tiny");
+
+			for (int frame = 0; frame < 3000 && !Engine.QuitRequested; frame++)
+				Engine.RunFrame();
+
+			Assert.True(Engine.QuitRequested);
 		}
 	}
 }
