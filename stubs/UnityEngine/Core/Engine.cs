@@ -1095,12 +1095,7 @@ namespace UnityEngine.StandIn
 		{
 			string name = s_PendingLevel;
 			s_PendingLevel = null;
-			List<GameObject> unloaded = s_GameObjects.FindAll(go => !go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad && (go.hideFlags & HideFlags.DontSaveInEditor) == 0);
-			// The scene's objects are all deactivated before the first is destroyed: while a scene unloads, none is active.
-			foreach (GameObject go in unloaded)
-				SetActive(go, false);
-			foreach (GameObject go in unloaded)
-				DestroyNow(go);
+			Unload(s_GameObjects.FindAll(go => !go.m_Destroyed && go.m_Transform.m_Parent == null && !go.m_DontDestroyOnLoad && (go.hideFlags & HideFlags.DontSaveInEditor) == 0));
 			s_PendingDestroys.RemoveAll(d => d.Key.m_Destroyed);
 			Application.loadedLevelName = name;
 			Time.LevelLoaded();
@@ -1120,9 +1115,16 @@ namespace UnityEngine.StandIn
 			s_QuitSent = true;
 			foreach (MonoBehaviour mb in LiveBehaviours())
 				Message(mb, "OnApplicationQuit");
-			foreach (GameObject go in s_GameObjects.ToArray())
-				if (!go.m_Destroyed && go.m_Transform.m_Parent == null)
-					DestroyNow(go);
+			Unload(s_GameObjects.FindAll(go => !go.m_Destroyed && go.m_Transform.m_Parent == null));
+		}
+
+		// The objects are all deactivated before the first is destroyed: while a scene unloads, none is active.
+		static void Unload(List<GameObject> roots)
+		{
+			foreach (GameObject go in roots)
+				SetActive(go, false);
+			foreach (GameObject go in roots)
+				DestroyNow(go);
 		}
 	}
 }
