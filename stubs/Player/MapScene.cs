@@ -15,7 +15,7 @@ static class MapScene
 {
 	// ConstantsClient first, as the others read it; the camera before Globals: the global features that Globals creates aim at it.
 	static readonly string[] RootObjects = { "Seltalia.Client.ConstantsClient", "Seltalia.Client.EvilCursor", "Seltalia.Client.GodsCamera", "Seltalia.Client.Globals",
-		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.Picking", "Seltalia.Client.TileMarkerManagerClient", "Seltalia.Client.EvilInputManager" };
+		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.Picking", "Seltalia.Client.TileMarkerManagerClient" };
 
 	// The client classes of a scene object, by the server component of its entity (or of the entity's include).
 	static readonly Dictionary<string, Type[]> ClientClasses = new Dictionary<string, Type[]>
@@ -75,11 +75,16 @@ static class MapScene
 			SetField(tiles, field.Key, field.Value);
 	}
 
-	// The input manager's modes with what the scene gives them: the gamepad's selection marker (a blank circle) and
-	// the global hotkeys (none on this map).
+	// The root object EvilInputManager with each mode the game gets from it (its list defaultModes), all there before
+	// the first of them wakes, and with what the scene gives them: the gamepad's selection marker (a blank circle), the
+	// global hotkeys (none on this map), the skill's place marker (a blank object) and the tile markers' textures (blank).
 	static void CreateInputModes()
 	{
-		EvilInputManager input = UnityEngine.Object.FindObjectOfType<EvilInputManager>();
+		GameObject inputObject = new GameObject(typeof(EvilInputManager).Name);
+		inputObject.SetActive(false);
+		EvilInputManager input = inputObject.AddComponent<EvilInputManager>();
+		foreach (Type type in (Type[])typeof(EvilInputManager).GetField("defaultModes", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+			inputObject.AddComponent(type);
 		GameObject marker = new GameObject(typeof(RTSMarker).Name);
 		marker.SetActive(false);
 		marker.transform.parent = input.transform;
@@ -88,8 +93,17 @@ static class MapScene
 		marker.AddComponent<Animator>();
 		SetField(marker.AddComponent<RTSMarker>(), "selectionCircle", circle);
 		marker.SetActive(true);
-		SetField(input.gameObject.AddComponent<RingMenuInputMode>(), "rtsMarker", marker.GetComponent<RTSMarker>());
-		input.gameObject.AddComponent<HotkeyInputMode>().globalHotkeys = new Template[0];
+		SetField(input.GetComponent<RingMenuInputMode>(), "rtsMarker", marker.GetComponent<RTSMarker>());
+		input.GetComponent<HotkeyInputMode>().globalHotkeys = new Template[0];
+		GameObject placeMarker = new GameObject("PlaceMarker");
+		placeMarker.SetActive(false);
+		placeMarker.transform.parent = input.transform;
+		SetField(input.GetComponent<SkillCastMode>(), "placeMarkerPrefab", placeMarker);
+		Texture blank = new Texture2D(1, 1);
+		foreach (InputMode mode in input.GetComponents<InputMode>())
+			foreach (FieldInfo field in mode.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Where(f => f.FieldType == typeof(Texture)))
+				field.SetValue(mode, blank);
+		inputObject.SetActive(true);
 	}
 
 	static void SetField(object target, string name, object value)
