@@ -1,7 +1,8 @@
 // Stand-in for the engine's player: the engine is the game's host and is not rebuilt. It creates the root
 // objects of the boot scene with the game's classes, runs the engine stand-in's frames until Application.Quit,
 // and creates the root objects of each scene the game loads. Scene files are not written: each scene is the
-// list of classes its jobs start from, found by name as the engine finds a scene's scripts.
+// list of classes its jobs start from, found by name as the engine finds a scene's scripts. The assets the game loads
+// by name are built by ResourceObjects.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -30,6 +31,7 @@ static class Program
 	internal static void Boot()
 	{
 		Engine.SceneLoading = CreateRootObjects;
+		Engine.ResourceLoading = ResourceObjects.Load;
 		// The player loads its first scene as any other: at the end of the first frame.
 		Application.LoadLevel(BootScene);
 	}

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the runtime behind the object model. It keeps the live objects, calls the
 // MonoBehaviour messages by reflection as the engine does, steps coroutines and invokes, and runs the frame loop.
-// A console player calls RunFrame; SceneLoading lets the program create a loaded scene's root objects.
+// A console player calls RunFrame; SceneLoading lets the program create a loaded scene's root objects, ResourceLoading
+// the assets Resources.Load finds by name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,6 +22,9 @@ namespace UnityEngine.StandIn
 		// Called once at the end of every frame, as the editor calls its update while the game plays; the editor
 		// stand-in hands in EditorApplication.update.
 		public static Action EditorUpdate;
+		// Called with the path when Resources.Load finds no file there: the program gives the asset it builds for that
+		// path (a placeholder of an asset that is not written), or null.
+		public static Func<string, Object> ResourceLoading;
 		// Scene names by build index, for the index OnLevelWasLoaded is given.
 		public static readonly List<string> SceneNames = new List<string>();
 

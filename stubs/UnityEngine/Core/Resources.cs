@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Resources finds assets by path under Data/Resources below the working folder.
-// Only text assets can be read from files there; for every other kind, and when there is no file, Load gives null.
+// Only text assets can be read from files there; for every other kind, and when there is no file, Load gives the asset
+// the program builds for the path (Engine.ResourceLoading) if it is of the kind asked for, else null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,9 +61,10 @@ namespace UnityEngine
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)))
-				return LoadText(path);
-			return null;
+			Object found = systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) ? LoadText(path) : null;
+			if (found == null && Engine.ResourceLoading != null)
+				found = Engine.ResourceLoading(path);
+			return systemTypeInstance.IsInstanceOfType(found) ? found : null;
 		}
 
 		public static T Load<T>(string path) where T : Object
