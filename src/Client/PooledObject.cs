@@ -40,7 +40,6 @@ namespace Seltalia.Client
 			template = poolablePrefab;
 			var templatePooled = poolablePrefab.GetComponent<PooledObject>();
 			rootPrefab = templatePooled != null ? templatePooled.rootPrefab : poolablePrefab;
-			state = PooledState.Claimed;
 		}
 
 		/// <summary>False when the instance cannot be used (it is claimed already or parts of it were destroyed).</summary>
