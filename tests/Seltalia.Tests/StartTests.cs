@@ -46,6 +46,7 @@ namespace Seltalia.Tests
 		public void Dispose()
 		{
 			Engine.SceneLoading = null;
+			Engine.ResourceLoading = null;
 			Engine.FixedFrameTime = 0f;
 			Engine.QuitRequested = false;
 			UtilsClient.CleanupNetwork();
@@ -73,13 +74,19 @@ namespace Seltalia.Tests
 			return world.All.Concat(world.AllInactive).Select(e => e.Id + " " + e.Template.Name).OrderBy(e => e).ToList();
 		}
 
-		[Fact]
-		public void SaveLoadStartSavesTheShippedMapAndLoadsItBack()
+		// The -saveload start of the shipped map, until its game has started (before the first save).
+		static void StartTiny()
 		{
 			Engine.FixedFrameTime = 0.1f;
 			Start("-saveload", "-scene", "tiny", "-delayMin", "1", "-delayMax", "2");
 			for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "tiny" && LoadingManager.HasGameServerStarted); frame++)
 				Engine.RunFrame();
+		}
+
+		[Fact]
+		public void SaveLoadStartSavesTheShippedMapAndLoadsItBack()
+		{
+			StartTiny();
 
 			Assert.Equal("tiny", Application.loadedLevelName);
 			// The shipped map: the player's throne room on dug tiles, a worker, two monsters and an enemy.
@@ -114,6 +121,40 @@ namespace Seltalia.Tests
 				Engine.RunFrame();
 
 			Assert.True(Engine.QuitRequested);
+		}
+
+		[Fact]
+		public void MapStartTurnsTheDungeonInputModeOnAndTheToolModesOff()
+		{
+			StartTiny();
+
+			EvilInputManager input = EvilInputManager.instance;
+			Assert.Equal(GodsCamera.CameraStatus.DungeonMine, GodsCamera.instance.cameraStatus);
+			Assert.True(input.Get<DungeonInputMode>().isActive);
+			Assert.False(input.Get<BuildRoomMode>().isActive);
+			Assert.False(input.Get<SkillCastMode>().isActive);
+			Assert.False(input.Get<MoveToMode>().isActive);
+			Assert.False(input.Get<BuildGimmickInputMode>().isActive);
+			Assert.False(input.Get<FillTileInputMode>().isActive);
+		}
+
+		[Fact]
+		public void DigInputMarksAWallTileOnTheServerAndDrawsItsMark()
+		{
+			StartTiny();
+			Tile wall = new Tile(6, 3);
+			DigTileInputMode dig = EvilInputManager.instance.Get<DigTileInputMode>();
+
+			// The drag that picks the area starts on the tile.
+			typeof(TileRangeSelectionInputMode).GetField("start", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dig, wall);
+			dig.OnAreaPicked(new List<Tile> { wall });
+			for (int frame = 0; frame < 50 && !TileMarkerManagerClient.MarkedTiles.Contains(wall); frame++)
+				Engine.RunFrame();
+
+			Assert.True(DigManager.GetInstance(OwnerEn.SinglePlayer).IsMarkedForDigging(wall));
+			Assert.True(ManagerBehaviour<DigManagerClient>.Instance.IsMarkedForDigging(wall));
+			// The client draws the mark through the TileMarker resource.
+			Assert.Contains(wall, TileMarkerManagerClient.MarkedTiles);
 		}
 	}
 }
