@@ -18,12 +18,18 @@ static class MapScene
 		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.Picking", "Seltalia.Client.TileMarkerManagerClient", "Seltalia.Client.EvilInputManager" };
 
 	// The client classes of a scene object, by the server component of its entity (or of the entity's include).
-	static readonly Dictionary<string, Type[]> ClientClasses = new Dictionary<string, Type[]>
+	internal static readonly Dictionary<string, Type[]> ClientClasses = new Dictionary<string, Type[]>
 	{
 		{ "PlayerStats", new[] { typeof(PlayerStatsClient), typeof(DigManagerClient), typeof(ImpersonateManagerClient), typeof(TutorialManagerClient),
 			typeof(MissionGoalManagerClient), typeof(NotificationManagerClient), typeof(GameOverManagerUI), typeof(IdleManagerClient) } },
 		{ "Region", new[] { typeof(Terrain), typeof(TerrainCollider), typeof(TerrainHeightmapExport), typeof(InsideTerrain), typeof(TileManagerClient),
 			typeof(TileVisualization) } },
+		{ "ServerEvilHand", new[] { typeof(EvilHand), typeof(EvilHandSage_GameController) } },
+		{ "Combat", new[] { typeof(CombatClient) } },
+		{ "Mover", new[] { typeof(ClientNavAgent) } },
+		{ "Brain", new[] { typeof(UnitClient) } },
+		{ "HordeCommonBrainData", new[] { typeof(CommonBrainDataClient) } },
+		{ "SkillMaster", new[] { typeof(SkillMasterClient) } },
 	};
 
 	internal static void Create(string scene)
@@ -42,6 +48,7 @@ static class MapScene
 		Dictionary<string, Block> blocks = new Dictionary<string, Block>();
 		foreach (Block block in map.allTemplateBlocks)
 			blocks[block.Name] = block;
+		Prefabs.Create(map.allTemplateBlocks, blocks);
 		foreach (Pair<int, string> entity in map.serverTemplateNames)
 		{
 			Block block;
@@ -97,7 +104,7 @@ static class MapScene
 		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 	}
 
-	static IEnumerable<Type> ClientClassesOf(Block block, Dictionary<string, Block> blocks)
+	internal static IEnumerable<Type> ClientClassesOf(Block block, Dictionary<string, Block> blocks)
 	{
 		Block include;
 		if (block.FindChild("Include").IsValid && blocks.TryGetValue(block.FindChild("Include").Value, out include))

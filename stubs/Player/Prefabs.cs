@@ -1,0 +1,50 @@
+// Part of the stand-in for the engine's player: the prefabs, the client objects of the non-scene (runtime) templates.
+// The engine loads them as assets, which are not written; the player builds, for each template of templates.block that
+// carries a PrefabReference, its client Template with a blank client object holding the game's client classes of the
+// template's server components (MapScene.ClientClasses), and the parts the code gets from the object. They are built
+// with each map scene, under an inactive holder so that, like assets, they take no part in the scene while a copy (the
+// client object the client creates for an entity) is active; the Templates of the map before are dropped.
+using System.Collections.Generic;
+using System.Linq;
+using Seltalia.Client;
+using Seltalia.Shared;
+using UnityEngine;
+
+static class Prefabs
+{
+	internal static void Create(IEnumerable<Block> templates, Dictionary<string, Block> blocks)
+	{
+		foreach (Template old in Resources.FindObjectsOfTypeAll<Template>().Where(t => !t.IsSceneTemplate))
+			UnityEngine.Object.DestroyImmediate(old);
+		GameObject assets = new GameObject(typeof(Prefabs).Name);
+		assets.SetActive(false);
+		foreach (Block block in templates)
+		{
+			if (block.FindChild("SceneEntityId").IsValid || !block.FindChild("PrefabReference").IsValid)
+				continue;
+			GameObject prefab = new GameObject(block.Name);
+			prefab.transform.parent = assets.transform;
+			foreach (System.Type type in MapScene.ClientClassesOf(block, blocks))
+				prefab.AddComponent(type);
+			if (prefab.GetComponent<EvilHand>() != null)
+				AddHandParts(prefab);
+			Template template = ScriptableObject.CreateInstance<Template>();
+			template.name = block.Name;
+			template._EditorSetClientPrefab(prefab);
+		}
+	}
+
+	// What EvilHand's start gets from its object: the physics simulator it copies, the hand's mesh and its two lights.
+	static void AddHandParts(GameObject hand)
+	{
+		GameObject simulator = new GameObject(typeof(EvilHandSimulator).Name);
+		simulator.transform.parent = hand.transform.parent;
+		simulator.AddComponent<EvilHandSimulator>();
+		hand.GetComponent<EvilHand>().PhysicsSimulator = simulator;
+		foreach (string part in new[] { "Mesh", "Light_Unit", "Light_Dungeon" })
+			new GameObject(part).transform.parent = hand.transform;
+		hand.transform.FindChild("Mesh").gameObject.AddComponent<SkinnedMeshRenderer>();
+		hand.transform.FindChild("Light_Unit").gameObject.AddComponent<Light>();
+		hand.transform.FindChild("Light_Dungeon").gameObject.AddComponent<Light>();
+	}
+}
