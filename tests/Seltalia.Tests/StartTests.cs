@@ -136,6 +136,8 @@ namespace Seltalia.Tests
 			Assert.False(input.Get<MoveToMode>().isActive);
 			Assert.False(input.Get<BuildGimmickInputMode>().isActive);
 			Assert.False(input.Get<FillTileInputMode>().isActive);
+			Assert.True(EvilHand.MyHand != null);
+			Assert.Equal(OwnerClient.Myself, OwnerClient.Get(EvilHand.MyHand));
 		}
 
 		[Fact]
