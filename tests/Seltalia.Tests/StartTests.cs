@@ -49,6 +49,9 @@ namespace Seltalia.Tests
 			Engine.ResourceLoading = null;
 			Engine.FixedFrameTime = 0f;
 			Engine.QuitRequested = false;
+			// The client is told its server shuts down, as at a game's end: the input modes drop their cached states.
+			if (NetworkClient.Instance != null)
+				NetworkClient.Instance.OnServerShutdownStarted();
 			UtilsClient.CleanupNetwork();
 			UtilsClient.StopServer();
 			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
