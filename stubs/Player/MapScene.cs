@@ -17,7 +17,7 @@ static class MapScene
 	static readonly string[] RootObjects = { "Seltalia.Client.ConstantsClient", "Seltalia.Client.EvilCursor", "Seltalia.Client.GodsCamera", "Seltalia.Client.Globals",
 		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.Picking", "Seltalia.Client.TileMarkerManagerClient", "Seltalia.Client.EvilInputManager" };
 
-	// The client classes of a scene object, by the server component of its entity (or of the entity's include).
+	// The client classes of a scene object or a prefab (Prefabs), by the server component of its template (or of its include).
 	internal static readonly Dictionary<string, Type[]> ClientClasses = new Dictionary<string, Type[]>
 	{
 		{ "PlayerStats", new[] { typeof(PlayerStatsClient), typeof(DigManagerClient), typeof(ImpersonateManagerClient), typeof(TutorialManagerClient),

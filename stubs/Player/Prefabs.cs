@@ -7,6 +7,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Seltalia.Client;
+using SageInternal;
 using Seltalia.Shared;
 using UnityEngine;
 
@@ -34,7 +35,8 @@ static class Prefabs
 		}
 	}
 
-	// What EvilHand's start gets from its object: the physics simulator it copies, the hand's mesh and its two lights.
+	// What EvilHand's start gets from its object: the physics simulator it copies, the hand's mesh (with a blank material)
+	// and its two lights; and its animation library, blank, with the variables EvilHandSage_BaseController looks up.
 	static void AddHandParts(GameObject hand)
 	{
 		GameObject simulator = new GameObject(typeof(EvilHandSimulator).Name);
@@ -43,8 +45,15 @@ static class Prefabs
 		hand.GetComponent<EvilHand>().PhysicsSimulator = simulator;
 		foreach (string part in new[] { "Mesh", "Light_Unit", "Light_Dungeon" })
 			new GameObject(part).transform.parent = hand.transform;
-		hand.transform.FindChild("Mesh").gameObject.AddComponent<SkinnedMeshRenderer>();
+		hand.transform.FindChild("Mesh").gameObject.AddComponent<SkinnedMeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
 		hand.transform.FindChild("Light_Unit").gameObject.AddComponent<Light>();
 		hand.transform.FindChild("Light_Dungeon").gameObject.AddComponent<Light>();
+		SageLibraryAsset library = ScriptableObject.CreateInstance<SageLibraryAsset>();
+		library.name = hand.name;
+		foreach (KeyValuePair<string, SageVariableType> variable in new Dictionary<string, SageVariableType> { { "clicking", SageVariableType.Float },
+			{ "picking_variation", SageVariableType.Float }, { "EvilHandState", SageVariableType.Enum }, { "slap_type", SageVariableType.Enum },
+			{ "idle_animation", SageVariableType.Trigger }, { "Slap", SageVariableType.Trigger }, { "stop_idle_animation", SageVariableType.Trigger } })
+			library.Config.variables.Add(new SageVariableConfig { name = variable.Key, type = variable.Value });
+		hand.GetComponent<EvilHandSage_GameController>().libraryAsset = library;
 	}
 }
