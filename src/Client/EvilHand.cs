@@ -788,6 +788,10 @@ namespace Seltalia.Client
 			if (this.inPickup) return false;
 			if (!CanPickup(pickable, needsToBeSelected)) return false;
 
+			// The server is asked for the object; AllowPickupObject checks its answer against askForPickupObject.
+			this.askForPickupObject = pickable.GetComponent<EvilHandPickupClient>();
+			this.askForPickupObject.OnTryPickup(this);
+			RServerEvilHand.TryPickup(this, this.askForPickupObject);
 			StartCoroutine(PickupObject(pickable));
 			return true;
 		}

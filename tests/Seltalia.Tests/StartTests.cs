@@ -115,5 +115,31 @@ namespace Seltalia.Tests
 
 			Assert.True(Engine.QuitRequested);
 		}
+
+		[Fact]
+		public void TheHandIsTheLocalPlayersAndPicksUpAUnitTheThroneRoomSpawns()
+		{
+			Engine.FixedFrameTime = 0.1f;
+			// The save/load start with no save within the test's frames.
+			Start("-saveload", "-scene", "tiny", "-delayMin", "100", "-delayMax", "100");
+			for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "tiny" && LoadingManager.HasGameServerStarted); frame++)
+				Engine.RunFrame();
+
+			ServerEvilHand hand = EvilHandManager.GetInstance(OwnerEn.SinglePlayer).EvilHand;
+			Assert.Same(NOMClient.Instance.GetClientGameObject(hand.Entity.Id), EvilHand.MyHand.gameObject);
+
+			// A worker the throne room spawns gets its client object; the hand picks it up as the unit list does.
+			Entity shipped = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity;
+			ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Spawn(0);
+			Entity unit = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single(w => w.Entity != shipped).Entity;
+			Engine.RunFrame();
+			GameObject unitObject = NOMClient.Instance.GetClientGameObject(unit.Id);
+			Assert.NotNull(unitObject);
+			Assert.True(EvilHand.MyHand.TryPickup(unitObject, false));
+			for (int frame = 0; frame < 20 && !unit.Cmp<EvilHandPickup>().Carried; frame++)
+				Engine.RunFrame();
+
+			Assert.True(unit.Cmp<EvilHandPickup>().Carried);
+		}
 	}
 }
