@@ -6,8 +6,8 @@
 // client object the client creates for an entity) is active; the Templates of the map before are dropped.
 using System.Collections.Generic;
 using System.Linq;
-using Seltalia.Client;
 using SageInternal;
+using Seltalia.Client;
 using Seltalia.Shared;
 using UnityEngine;
 
