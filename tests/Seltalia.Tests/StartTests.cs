@@ -105,6 +105,53 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
+		public void SinglePlayerFromTheMenuBootsTinyWithTheStartGoldAndPaysARoom()
+		{
+			Engine.FixedFrameTime = 0.1f;
+			Start();
+			for (int frame = 0; frame < 100 && Application.loadedLevelName != "MainMenu"; frame++)
+				Engine.RunFrame();
+
+			// Single player as the menu starts it: connect (OpenSingleplayerMenuButton), list the scenes (CampaignMenu),
+			// the mission with the faction its scene gives (MissionSelectButton), then MissionPreview.StartMission's calls.
+			EvilUI.ServerConnector connector = new EvilUI.ServerConnector();
+			connector.BeginConnect();
+			for (int frame = 0; frame < 100 && !connector.EndConnect(); frame++)
+				Engine.RunFrame();
+			RNetworkServer.ScanAvailableScenes();
+			for (int frame = 0; frame < 100 && NetworkClient.Instance.AvailableScenes.All(s => s.SceneName != "tiny"); frame++)
+				Engine.RunFrame();
+			SceneInfo scene = NetworkClient.Instance.AvailableScenes.First(s => s.SceneName == "tiny");
+			RNetworkServer.SetScene(scene, GameMode.SinglePlayer);
+			RNetworkServer.SetFaction(NetworkClient.Instance.LocalPlayerUniqueID, scene.ForceFaction, UtilsClient.GetAvailableFactions());
+			LoadingManager.StartGame(scene);
+			for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "tiny" && LoadingManager.HasGameServerStarted); frame++)
+				Engine.RunFrame();
+
+			Assert.Equal("tiny", Application.loadedLevelName);
+			PlayerStatsClient stats = ManagerBehaviour<PlayerStatsClient>.GetInstance(OwnerClient.Myself);
+			for (int frame = 0; frame < 10 && stats.Gold == 0; frame++)
+				Engine.RunFrame();
+			float startGold = TreasureManager.GetInstance(OwnerEn.SinglePlayer).StartingGold;
+			Assert.True(startGold > 0);
+			Assert.Equal(startGold, stats.Gold);
+
+			// A room as the game's input builds it: the build-room mode with the room chosen (BuildRoomItemClient.OnClick),
+			// then the picked area; the map's one dug tile away from the throne room.
+			BuildRoomMode buildRoom = EvilInputManager.instance.Get<BuildRoomMode>();
+			buildRoom.RoomType = ScriptableObject.CreateInstance<Template>();
+			buildRoom.RoomType.name = "Room";
+			buildRoom.isActive = true;
+			buildRoom.OnAreaPicked(new List<Tile> { new Tile(7, 7) });
+			for (int frame = 0; frame < 10 && stats.Gold == startGold; frame++)
+				Engine.RunFrame();
+
+			Room room = Room.Get(new Tile(7, 7));
+			Assert.True(room.GoldCostPerTile > 0);
+			Assert.Equal(startGold - room.GoldCostPerTile, stats.Gold);
+		}
+
+		[Fact]
 		public void BenchmarkRunsOverTheRegionsTerrainAndQuits()
 		{
 			Engine.FixedFrameTime = 0.1f;
