@@ -8,6 +8,7 @@ using Seltalia.Client;
 using Seltalia.Internal.Client;
 using Seltalia.Shared;
 using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Seltalia.Tests
@@ -40,6 +41,39 @@ namespace Seltalia.Tests
 		public ulong LocalPlayerUniqueID
 		{
 			get { return NetworkClient.Instance.LocalPlayerUniqueID; }
+		}
+
+		/// <summary>
+		/// Starts the player as the program does (main menu) and asks the master server for a quick match.
+		/// </summary>
+		public void StartQuickgame(PlayerFaction faction)
+		{
+			StartPlayerQuickgame(faction);
+		}
+
+		public static void StartPlayerQuickgame(PlayerFaction faction)
+		{
+			StartTests.Start();
+			// The main menu's first frame ends what network there was.
+			for (int frame = 0; frame < 100 && Application.loadedLevelName != "MainMenu"; frame++)
+				Engine.RunFrame();
+			Engine.RunFrame();
+			UtilsClient.StartQuickgame(faction);
+		}
+
+		/// <summary>
+		/// One frame of the started player; the loaded scene's name and the owner of the local player's object.
+		/// </summary>
+		public string RunFrame()
+		{
+			Engine.RunFrame();
+			return LocalGame();
+		}
+
+		public static string LocalGame()
+		{
+			PlayerStatsClient player = Application.loadedLevelName == "multi_201" && LoadingManager.HasGameServerStarted ? ManagerBehaviour<PlayerStatsClient>.Instance : null;
+			return Application.loadedLevelName + " " + (player != null && player.Owner == OwnerClient.Myself ? player.Owner : OwnerEn.Invalid);
 		}
 
 		public void Leave()
@@ -130,6 +164,44 @@ namespace Seltalia.Tests
 				Environment.CurrentDirectory = oldDir;
 				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", oldConfigHome);
 				Directory.Delete(workDir, true);
+			}
+		}
+
+		[Fact]
+		public void TwoQuickMatchPlayersLoadMulti201EachWithItsOwnPlayer()
+		{
+			using (new StartTests())
+			{
+				ushort masterPort = FreePort();
+				File.AppendAllLines("config-default.cfg", new[] { "Network.MasterServerPort = " + masterPort, "Network.GameServerPort = " + FreePort() });
+				AppDomain joinerDomain = null;
+				JoiningPlayer joiner = null;
+				try
+				{
+					using (var master = new MasterServer(masterPort))
+					{
+						Engine.FixedFrameTime = 0.1f;
+						JoiningPlayer.StartPlayerQuickgame(PlayerFaction.Horde);
+						Assert.True(Run(master, null, _ => NetworkClient.Instance.IsWaitingForQuickgamePlayers));
+
+						joinerDomain = AppDomain.CreateDomain("joiner", null, AppDomain.CurrentDomain.SetupInformation);
+						joiner = (JoiningPlayer)joinerDomain.CreateInstanceAndUnwrap(typeof(JoiningPlayer).Assembly.FullName, typeof(JoiningPlayer).FullName);
+						joiner.StartQuickgame(PlayerFaction.Demon);
+						// Both in the lobby of the quick match's map; all ready, the host starts the game and both load it.
+						string joinerGame = null;
+						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) != null && NetworkClient.Instance.CurrentScene.SceneName == "multi_201"
+							&& NetworkClient.Instance.PlayerSlots.Count(p => p.UniqueID != 0) == 2));
+						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) == "multi_201 " + OwnerEn.Player2 && JoiningPlayer.LocalGame() == "multi_201 " + OwnerEn.SinglePlayer),
+							joinerGame + ", " + JoiningPlayer.LocalGame());
+					}
+				}
+				finally
+				{
+					if (joiner != null)
+						joiner.Leave();
+					if (joinerDomain != null)
+						AppDomain.Unload(joinerDomain);
+				}
 			}
 		}
 	}

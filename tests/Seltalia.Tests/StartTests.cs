@@ -58,7 +58,7 @@ namespace Seltalia.Tests
 			Directory.Delete(runDir, true);
 		}
 
-		static void Start(params string[] args)
+		internal static void Start(params string[] args)
 		{
 			(Type.GetType("Program") ?? Type.GetType("Program, Player", true)).GetMethod("Boot", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 			Engine.RunFrame();
