@@ -62,7 +62,7 @@ namespace Seltalia.Tests
 		}
 
 		/// <summary>
-		/// One frame of the started player; the loaded scene's name and the owner of the local player's object.
+		/// One frame of the started player; its lobby's map, the loaded scene and the owner of the local player's object.
 		/// </summary>
 		public string RunFrame()
 		{
@@ -73,7 +73,7 @@ namespace Seltalia.Tests
 		public static string LocalGame()
 		{
 			PlayerStatsClient player = Application.loadedLevelName == "multi_201" && LoadingManager.HasGameServerStarted ? ManagerBehaviour<PlayerStatsClient>.Instance : null;
-			return Application.loadedLevelName + " " + (player != null && player.Owner == OwnerClient.Myself ? player.Owner : OwnerEn.Invalid);
+			return NetworkClient.Instance.CurrentScene.SceneName + " " + Application.loadedLevelName + " " + (player != null && player.Owner == OwnerClient.Myself ? player.Owner : OwnerEn.Invalid);
 		}
 
 		public void Leave()
@@ -189,9 +189,10 @@ namespace Seltalia.Tests
 						joiner.StartQuickgame(PlayerFaction.Demon);
 						// Both in the lobby of the quick match's map; all ready, the host starts the game and both load it.
 						string joinerGame = null;
-						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) != null && NetworkClient.Instance.CurrentScene.SceneName == "multi_201"
-							&& NetworkClient.Instance.PlayerSlots.Count(p => p.UniqueID != 0) == 2));
-						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) == "multi_201 " + OwnerEn.Player2 && JoiningPlayer.LocalGame() == "multi_201 " + OwnerEn.SinglePlayer),
+						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()).StartsWith("multi_201 ") && JoiningPlayer.LocalGame().StartsWith("multi_201 ")
+							&& NetworkClient.Instance.PlayerSlots.Count(p => p.UniqueID != 0) == 2), joinerGame + ", " + JoiningPlayer.LocalGame());
+						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) == "multi_201 multi_201 " + OwnerEn.Player2
+							&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer),
 							joinerGame + ", " + JoiningPlayer.LocalGame());
 					}
 				}
