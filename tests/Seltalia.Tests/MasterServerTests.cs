@@ -51,6 +51,9 @@ namespace Seltalia.Tests
 			StartPlayerQuickgame(faction);
 		}
 
+		/// <summary>
+		/// The same in the test's own AppDomain, for the host.
+		/// </summary>
 		public static void StartPlayerQuickgame(PlayerFaction faction)
 		{
 			StartTests.Start();
@@ -180,7 +183,6 @@ namespace Seltalia.Tests
 				{
 					using (var master = new MasterServer(masterPort))
 					{
-						Engine.FixedFrameTime = 0.1f;
 						JoiningPlayer.StartPlayerQuickgame(PlayerFaction.Horde);
 						Assert.True(Run(master, null, _ => NetworkClient.Instance.IsWaitingForQuickgamePlayers));
 
