@@ -30,9 +30,9 @@ static class MapScene
 	{
 		foreach (string name in RootObjects)
 			Program.CreateRootObject(name);
-		CreateInputModes();
 		// The outside view's unit control: the input mode of a view on another player's dungeon orders through it.
 		Program.CreateRootObject("Seltalia.Client.RTSControl");
+		CreateInputModes();
 
 		GameObject initializerObject = new GameObject(typeof(DungeonInitializer).Name);
 		initializerObject.SetActive(false);
