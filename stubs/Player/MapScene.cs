@@ -36,6 +36,8 @@ static class MapScene
 	{
 		foreach (string name in RootObjects)
 			Program.CreateRootObject(name);
+		// The outside view's unit control: the input mode of a view on another player's dungeon orders through it.
+		Program.CreateRootObject("Seltalia.Client.RTSControl");
 		CreateInputModes();
 
 		GameObject initializerObject = new GameObject(typeof(DungeonInitializer).Name);
