@@ -77,11 +77,12 @@ namespace Seltalia.Tests
 			return world.All.Concat(world.AllInactive).Select(e => e.Id + " " + e.Template.Name).OrderBy(e => e).ToList();
 		}
 
-		// The -saveload start of the shipped map, until its game has started (before the first save).
-		static void StartTiny()
+		// The -saveload start of the shipped map, until its game has started (before the first save, after delayMin to
+		// delayMax seconds of game time).
+		static void StartTiny(string delayMin = "100", string delayMax = "100")
 		{
 			Engine.FixedFrameTime = 0.1f;
-			Start("-saveload", "-scene", "tiny", "-delayMin", "1", "-delayMax", "2");
+			Start("-saveload", "-scene", "tiny", "-delayMin", delayMin, "-delayMax", delayMax);
 			for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "tiny" && LoadingManager.HasGameServerStarted); frame++)
 				Engine.RunFrame();
 		}
@@ -89,7 +90,7 @@ namespace Seltalia.Tests
 		[Fact]
 		public void SaveLoadStartSavesTheShippedMapAndLoadsItBack()
 		{
-			StartTiny();
+			StartTiny("1", "2");
 
 			Assert.Equal("tiny", Application.loadedLevelName);
 			// The shipped map: the player's throne room on dug tiles, a worker, two monsters and an enemy.
@@ -186,8 +187,8 @@ namespace Seltalia.Tests
 			Assert.False(input.Get<MoveToMode>().isActive);
 			Assert.False(input.Get<BuildGimmickInputMode>().isActive);
 			Assert.False(input.Get<FillTileInputMode>().isActive);
-			Assert.True(EvilHand.MyHand != null);
-			Assert.Equal(OwnerClient.Myself, OwnerClient.Get(EvilHand.MyHand));
+			ServerEvilHand hand = EvilHandManager.GetInstance(OwnerEn.SinglePlayer).EvilHand;
+			Assert.Same(NOMClient.Instance.GetClientGameObject(hand.Entity.Id), EvilHand.MyHand.gameObject);
 		}
 
 		[Fact]
@@ -210,16 +211,9 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
-		public void TheHandIsTheLocalPlayersAndPicksUpAUnitTheThroneRoomSpawns()
+		public void AUnitTheThroneRoomSpawnsGetsItsClientObjectAndTheHandPicksItUp()
 		{
-			Engine.FixedFrameTime = 0.1f;
-			// The save/load start with no save within the test's frames.
-			Start("-saveload", "-scene", "tiny", "-delayMin", "100", "-delayMax", "100");
-			for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "tiny" && LoadingManager.HasGameServerStarted); frame++)
-				Engine.RunFrame();
-
-			ServerEvilHand hand = EvilHandManager.GetInstance(OwnerEn.SinglePlayer).EvilHand;
-			Assert.Same(NOMClient.Instance.GetClientGameObject(hand.Entity.Id), EvilHand.MyHand.gameObject);
+			StartTiny();
 
 			// A worker the throne room spawns gets its client object; the hand picks it up as the unit list does.
 			Entity shipped = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity;
