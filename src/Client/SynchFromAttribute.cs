@@ -18,7 +18,8 @@ namespace Seltalia.Client
 	public bool Synced = true;
 
 	/// <summary>
-	/// Without an id, the value is bound by the member's name (SynchID stays 0).
+	/// Without an id, the value is bound by the member's name (SynchID stays 0): RemotesClient gives the member the id
+	/// the server registers for the member of that name of the server component the client class mirrors.
 	/// </summary>
 	public SynchFromAttribute()
 		: this (true)

@@ -211,6 +211,36 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
+		public void ABuffAppliedToAMonsterOnTheServerShowsInItsBuffManagerClientAndTheLoadLogsNoEmptyAssert()
+		{
+			List<string> asserts = new List<string>();
+			Application.LogCallback log = (message, trace, type) => { if (message.Trim() == "ASSERT:") asserts.Add(message); };
+			Application.logMessageReceived += log;
+			try
+			{
+				StartTiny();
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
+			Assert.Empty(asserts);
+
+			// The monster's BuffManagerClient binds its Buffs by name ([SynchFrom] without an id).
+			Entity monster = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).First().Entity;
+			Entity buff = World.BeginCreate(typeof(Buff));
+			buff.Cmp<Buff>().Caster = monster;
+			World.EndCreate(buff);
+			buff.Cmp<Buff>().AddTarget(monster);
+			Component buffs = NOMClient.Instance.GetClientGameObject(monster.Id).GetComponents<Component>().Single(c => c.GetType().Name == "BuffManagerClient");
+			Func<GameObject[]> clientBuffs = () => (GameObject[])buffs.GetType().GetField("Buffs").GetValue(buffs);
+			for (int frame = 0; frame < 20 && (clientBuffs() == null || clientBuffs().Length == 0); frame++)
+				Engine.RunFrame();
+
+			Assert.Equal(new[] { NOMClient.Instance.GetClientGameObject(buff.Id) }, clientBuffs());
+		}
+
+		[Fact]
 		public void AUnitTheThroneRoomSpawnsGetsItsClientObjectAndTheHandPicksItUp()
 		{
 			StartTiny();

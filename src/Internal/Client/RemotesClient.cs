@@ -89,8 +89,9 @@ namespace Seltalia.Internal.Client
 						foreach (SynchFromAttribute synchFrom in member.GetCustomAttributes(typeof(SynchFromAttribute), false))
 						{
 							Type valueType = GetClientValueType(member);
-							if (valueType != null && !synchTypes.ContainsKey(synchFrom.SynchID))
-								synchTypes.Add(synchFrom.SynchID, new KeyValuePair<string, Type>(type.Name + "." + member.Name, valueType));
+							ushort synchID = GetSynchID(synchFrom, member);
+							if (valueType != null && !synchTypes.ContainsKey(synchID))
+								synchTypes.Add(synchID, new KeyValuePair<string, Type>(type.Name + "." + member.Name, valueType));
 						}
 					}
 				}
@@ -200,13 +201,31 @@ namespace Seltalia.Internal.Client
 					foreach (MemberInfo member in t.GetMembers(DeclaredMembers))
 					{
 						foreach (SynchFromAttribute synchFrom in member.GetCustomAttributes(typeof(SynchFromAttribute), false))
-							list.Add(new SynchFromInfo(synchFrom, member, type));
+							list.Add(new SynchFromInfo(GetSynchID(synchFrom, member), member, type, synchFrom.Mandatory));
 					}
 				}
 				list.Sort();
 				synchFromMap.Add(type, list);
 			}
 			return list;
+		}
+
+		/// <summary>
+		/// The attribute's id; without one, the id the server registers for the member of that name (case aside; a
+		/// callback OnXChanged takes X) of the server component the declaring class mirrors (its name
+		/// without "Client"). A name no server member has as such is matched to the first whose name ends with it or
+		/// that it ends with (Buffs: appliedBuffs, trainingTemplate: Template); none gives 0.
+		/// </summary>
+		private static ushort GetSynchID(SynchFromAttribute synchFrom, MemberInfo member)
+		{
+			if (synchFrom.SynchID != 0)
+				return synchFrom.SynchID;
+			string name = member is MethodInfo && member.Name.StartsWith("On") && member.Name.EndsWith("Changed") ? member.Name.Substring(2, member.Name.Length - 9) : member.Name;
+			string server = member.DeclaringType.Name.EndsWith("Client") ? member.DeclaringType.Name.Substring(0, member.DeclaringType.Name.Length - 6) : member.DeclaringType.Name;
+			var infos = RemotesServer.GetAllSynchInfos().Where(i => i.DervType.Name == server).ToList();
+			SynchInfoServer info = infos.FirstOrDefault(i => string.Equals(i.ImplMemberInfo.Name, name, StringComparison.OrdinalIgnoreCase))
+				?? infos.FirstOrDefault(i => i.ImplMemberInfo.Name.EndsWith(name, StringComparison.OrdinalIgnoreCase) || name.EndsWith(i.ImplMemberInfo.Name, StringComparison.OrdinalIgnoreCase));
+			return info != null ? info.SynchID : (ushort)0;
 		}
 
 		public static bool HasSynchFrom(Type type)
