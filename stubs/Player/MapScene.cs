@@ -30,6 +30,9 @@ static class MapScene
 		{ "Brain", new[] { typeof(UnitClient) } },
 		{ "HordeCommonBrainData", new[] { typeof(CommonBrainDataClient) } },
 		{ "SkillMaster", new[] { typeof(SkillMasterClient) } },
+		{ "RingMenuManager", new[] { typeof(RingMenuManagerClient) } },
+		{ "ThroneRoom", new[] { typeof(ThroneRoomClient) } },
+		{ "BuildRoomItem", new[] { typeof(BuildRoomItemClient) } },
 	};
 
 	internal static void Create(string scene)
@@ -66,6 +69,8 @@ static class MapScene
 			template.name = clientObject.name;
 			template._sceneEntityId = entity.First;
 			template.owner = (OwnerEn)Enum.Parse(typeof(OwnerEn), block.FindChild("Owner").Value);
+			Prefabs.SetComponents(template, block);
+			template.Include = Template.Find(block.FindChild("Include").Value);
 			template._EditorSetClientPrefab(clientObject);
 			initializer.AllSceneTemplates.Add(template);
 		}

@@ -115,16 +115,15 @@ namespace Seltalia.Tests
 			Assert.Equal(saved, Entities());
 		}
 
-		[Fact]
-		public void SinglePlayerFromTheMenuBootsTinyWithTheStartGoldAndPaysARoom()
+		// Single player as the menu starts it: connect (OpenSingleplayerMenuButton), list the scenes (CampaignMenu), the
+		// mission with the faction its scene gives (MissionSelectButton), then MissionPreview.StartMission's calls; until
+		// the game has started and the HUD shows the gold.
+		internal static PlayerStatsClient StartTinyFromTheMenu()
 		{
 			Engine.FixedFrameTime = 0.1f;
 			Start();
 			for (int frame = 0; frame < 100 && Application.loadedLevelName != "MainMenu"; frame++)
 				Engine.RunFrame();
-
-			// Single player as the menu starts it: connect (OpenSingleplayerMenuButton), list the scenes (CampaignMenu),
-			// the mission with the faction its scene gives (MissionSelectButton), then MissionPreview.StartMission's calls.
 			EvilUI.ServerConnector connector = new EvilUI.ServerConnector();
 			connector.BeginConnect();
 			for (int frame = 0; frame < 100 && !connector.EndConnect(); frame++)
@@ -138,21 +137,37 @@ namespace Seltalia.Tests
 			LoadingManager.StartGame(scene);
 			for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "tiny" && LoadingManager.HasGameServerStarted); frame++)
 				Engine.RunFrame();
-
 			Assert.Equal("tiny", Application.loadedLevelName);
 			PlayerStatsClient stats = ManagerBehaviour<PlayerStatsClient>.GetInstance(OwnerClient.Myself);
 			for (int frame = 0; frame < 10 && stats.Gold == 0; frame++)
 				Engine.RunFrame();
+			return stats;
+		}
+
+		// The ring menu's click on an item, as RingMenuInputMode opens it over a tile: the menu of the room on the tile,
+		// else the root menu.
+		static void ClickRingMenu<T>(Tile tile) where T : RingMenuItemClient
+		{
+			RingMenuProviderClient provider = RoomClient.Get(tile);
+			if (provider == null)
+				provider = RingMenuManagerClient.Instance;
+			provider.GetRingMenu().OfType<T>().First().OnClick(provider);
+		}
+
+		[Fact]
+		public void SinglePlayerFromTheMenuBootsTinyWithTheStartGoldAndPaysARoom()
+		{
+			PlayerStatsClient stats = StartTinyFromTheMenu();
 			float startGold = TreasureManager.GetInstance(OwnerEn.SinglePlayer).StartingGold;
 			Assert.True(startGold > 0);
 			Assert.Equal(startGold, stats.Gold);
 
-			// A room as the game's input builds it: the build-room mode with the room chosen (BuildRoomItemClient.OnClick),
-			// then the picked area; the map's one dug tile away from the throne room.
+			// The root menu lists its items; a room as the game's input builds it: the room chosen from the menu, then
+			// the picked area, the map's one dug tile away from the throne room.
+			Assert.DoesNotContain(null, RingMenuManagerClient.Instance.GetRingMenu());
+			ClickRingMenu<BuildRoomItemClient>(new Tile(7, 7));
 			BuildRoomMode buildRoom = EvilInputManager.instance.Get<BuildRoomMode>();
-			buildRoom.RoomType = ScriptableObject.CreateInstance<Template>();
-			buildRoom.RoomType.name = "Room";
-			buildRoom.isActive = true;
+			Assert.True(buildRoom.isActive);
 			buildRoom.OnAreaPicked(new List<Tile> { new Tile(7, 7) });
 			for (int frame = 0; frame < 10 && stats.Gold == startGold; frame++)
 				Engine.RunFrame();
@@ -249,7 +264,8 @@ namespace Seltalia.Tests
 			Entity shipped = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity;
 			ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Spawn(0);
 			Entity unit = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single(w => w.Entity != shipped).Entity;
-			Engine.RunFrame();
+			for (int frame = 0; frame < 20 && !NOMClient.Instance.HasNetworkObject(unit.Id); frame++)
+				Engine.RunFrame();
 			GameObject unitObject = NOMClient.Instance.GetClientGameObject(unit.Id);
 			Assert.NotNull(unitObject);
 			Assert.True(EvilHand.MyHand.TryPickup(unitObject, false));

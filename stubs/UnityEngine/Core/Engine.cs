@@ -231,9 +231,16 @@ namespace UnityEngine.StandIn
 			return null;
 		}
 
+		// As the engine's serializer does, a new object's serialized event fields hold an event (with no listeners).
 		static object Create(Type type)
 		{
-			return Activator.CreateInstance(type, true);
+			object created = Activator.CreateInstance(type, true);
+			for (Type t = type; t != null; t = t.BaseType)
+				foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					if (typeof(Events.UnityEventBase).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && field.GetValue(created) == null
+						&& (field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
+						field.SetValue(created, Activator.CreateInstance(field.FieldType));
+			return created;
 		}
 
 		internal static Component AddComponentRaw(GameObject go, Type type)
