@@ -79,6 +79,19 @@ namespace Seltalia.Tests
 			return NetworkClient.Instance.CurrentScene.SceneName + " " + Application.loadedLevelName + " " + (player != null && player.Owner == OwnerClient.Myself ? player.Owner : OwnerEn.Invalid);
 		}
 
+		/// <summary>
+		/// The local player's throne room has its client object (ThroneRoomClient).
+		/// </summary>
+		public static bool HasThroneRoom()
+		{
+			return ThroneRoomClient.GetInstance(OwnerClient.Myself) != null;
+		}
+
+		public bool JoinerHasThroneRoom()
+		{
+			return HasThroneRoom();
+		}
+
 		public void Leave()
 		{
 			UtilsClient.CleanupNetwork();
@@ -196,6 +209,8 @@ namespace Seltalia.Tests
 						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) == "multi_201 multi_201 " + OwnerEn.Player2
 							&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer),
 							joinerGame + ", " + JoiningPlayer.LocalGame());
+						// Each player has its throne room's client object.
+						Assert.True(Run(master, null, _ => joiner.RunFrame() != null && joiner.JoinerHasThroneRoom() && JoiningPlayer.HasThroneRoom()), joiner.JoinerHasThroneRoom() + " " + JoiningPlayer.HasThroneRoom());
 					}
 				}
 				finally
