@@ -33,6 +33,12 @@ static class MapScene
 		{ "RingMenuManager", new[] { typeof(RingMenuManagerClient) } },
 		{ "ThroneRoom", new[] { typeof(ThroneRoomClient) } },
 		{ "BuildRoomItem", new[] { typeof(BuildRoomItemClient) } },
+		{ "TierUpgradeItem", new[] { typeof(TierUpgradeItemClient) } },
+		{ "Workshop", new[] { typeof(WorkshopClient) } },
+		{ "Workstation", new[] { typeof(WorkstationClient) } },
+		{ "BuildGimmickItem", new[] { typeof(BuildGimmickItemClient) } },
+		{ "ProducedResearchItem", new[] { typeof(ProducedResearchItemClient) } },
+		{ "CancelResearchItem", new[] { typeof(CancelResearchItemClient) } },
 	};
 
 	internal static void Create(string scene)

@@ -144,14 +144,42 @@ namespace Seltalia.Tests
 			return stats;
 		}
 
-		// The ring menu's click on an item, as RingMenuInputMode opens it over a tile: the menu of the room on the tile,
-		// else the root menu.
-		static void ClickRingMenu<T>(Tile tile) where T : RingMenuItemClient
+		// The ring menu's click on an item (the first of its class, or the one of the template named), as RingMenuInputMode
+		// opens it over a tile: the menu of the room on the tile, else the root menu.
+		static void ClickRingMenu<T>(Tile tile, string item = null) where T : RingMenuItemClient
 		{
 			RingMenuProviderClient provider = RoomClient.Get(tile);
 			if (provider == null)
 				provider = RingMenuManagerClient.Instance;
-			provider.GetRingMenu().OfType<T>().First().OnClick(provider);
+			provider.GetRingMenu().OfType<T>().First(i => item == null || i.Template.name == item).OnClick(provider);
+		}
+
+		// Runs frames, each held to its frame time (the server's game time follows the wall clock), until done or the
+		// given seconds have passed.
+		static void RunFramesUntil(Func<bool> done, float seconds)
+		{
+			for (int frame = 0; frame < seconds / Engine.FixedFrameTime && !done(); frame++)
+			{
+				Engine.RunFrame();
+				System.Threading.Thread.Sleep((int)(Engine.FixedFrameTime * 1000));
+			}
+		}
+
+		// A room chosen from the root menu on the tile, and the gimmick chosen from its menu placed on the tile, as the
+		// build modes place them at the picked area and at the mouse.
+		static RoomWithWorkstationsClient BuildRoomWithGimmick(Tile tile, string roomItem)
+		{
+			ClickRingMenu<BuildRoomItemClient>(tile, roomItem);
+			EvilInputManager.instance.Get<BuildRoomMode>().OnAreaPicked(new List<Tile> { tile });
+			RunFramesUntil(() => RoomClient.Get(tile) != null, 2);
+			ClickRingMenu<BuildGimmickItemClient>(tile);
+			BuildGimmickInputMode buildGimmick = EvilInputManager.instance.Get<BuildGimmickInputMode>();
+			GameObject preview = (GameObject)typeof(BuildGimmickInputMode).GetField("gimmick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(buildGimmick);
+			preview.transform.position = tile.GetCenterVec3();
+			buildGimmick.MouseButtonDown(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Left));
+			RoomWithWorkstationsClient room = RoomClient.Get(tile).GetComponent<RoomWithWorkstationsClient>();
+			RunFramesUntil(() => room.Workstations.Length > 0, 2);
+			return room;
 		}
 
 		[Fact]
@@ -273,6 +301,57 @@ namespace Seltalia.Tests
 				Engine.RunFrame();
 
 			Assert.True(unit.Cmp<EvilHandPickup>().Carried);
+		}
+
+		[Fact]
+		public void TheRootMenusUpgradeRaisesTheThroneRoomsTier()
+		{
+			PlayerStatsClient stats = StartTinyFromTheMenu();
+			ThroneRoom throneRoom = ThroneRoom.GetInstance(OwnerEn.SinglePlayer);
+			Assert.Equal(1, throneRoom.Tier);
+
+			ClickRingMenu<TierUpgradeItemClient>(new Tile(5, 3));
+			for (int frame = 0; frame < 20 && stats.Tier < 2; frame++)
+				Engine.RunFrame();
+
+			Assert.Equal(2, throneRoom.Tier);
+			Assert.Equal(2, stats.Tier);
+		}
+
+		[Fact]
+		public void ResearchStartsAtTheDeskOfAResearchRoomAndCompletesWhenAMonsterWorksIt()
+		{
+			StartTinyFromTheMenu();
+			Tile tile = new Tile(6, 2);
+			RoomWithWorkstationsClient room = BuildRoomWithGimmick(tile, "BuildResearchRoom");
+			ResearchStation station = World.CmpList<ResearchStation>(OwnerEn.SinglePlayer).Single();
+			ProducedResearchItem research = World.CmpList<ProducedResearchItem>(OwnerEn.SinglePlayer).Single();
+
+			// The desk selected (as the room's workstation panel selects it), the research starts there; cancelled, the
+			// desk is free again.
+			room.SetSelectedWorkstation(room.Workstations[0]);
+			ClickRingMenu<ProducedResearchItemClient>(tile);
+			RunFramesUntil(() => station.CurrentlyResearching != null, 2);
+			Assert.Same(research, station.CurrentlyResearching);
+			ClickRingMenu<CancelResearchItemClient>(tile);
+			RunFramesUntil(() => station.CurrentlyResearching == null, 2);
+			Assert.False(research.InResearch);
+			room.SetSelectedWorkstation(room.Workstations[0]);
+			ClickRingMenu<ProducedResearchItemClient>(tile);
+			RunFramesUntil(() => station.CurrentlyResearching != null, 2);
+			Assert.Same(research, station.CurrentlyResearching);
+
+			// A monster the hand picks up and puts down goes to work at the desk; the research completes.
+			Entity monster = World.CmpList<MonsterWorkshop>(OwnerEn.SinglePlayer).First().Entity;
+			GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monster.Id);
+			Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
+			RunFramesUntil(() => EvilHand.MyHand.IsCarryingSomething(), 2);
+			RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), tile.Center);
+			ProducedResearchItemClient researchClient = NOMClient.Instance.GetClientGameObject(research.Entity.Id).GetComponent<ProducedResearchItemClient>();
+			RunFramesUntil(() => researchClient.IsResearched, 10);
+
+			Assert.True(research.IsResearched);
+			Assert.Null(station.CurrentlyResearching);
 		}
 	}
 }
