@@ -39,6 +39,11 @@ static class MapScene
 		{ "BuildGimmickItem", new[] { typeof(BuildGimmickItemClient) } },
 		{ "ProducedResearchItem", new[] { typeof(ProducedResearchItemClient) } },
 		{ "CancelResearchItem", new[] { typeof(CancelResearchItemClient) } },
+		{ "Arena", new[] { typeof(ArenaClient) } },
+		{ "MonsterInstructor", new[] { typeof(UpgradeRingGimmickClient) } },
+		{ "MonsterTraining", new[] { typeof(MonsterTrainingClient) } },
+		{ "MonsterTrainingItem", new[] { typeof(MonsterTrainingItemClient) } },
+		{ "MonsterTrainingGenericTierItem", new[] { typeof(MonsterTrainingGenericTierItemClient) } },
 	};
 
 	internal static void Create(string scene)

@@ -353,5 +353,33 @@ namespace Seltalia.Tests
 			Assert.True(research.IsResearched);
 			Assert.Null(station.CurrentlyResearching);
 		}
+
+		[Fact]
+		public void AMonsterPutDownAtATrainingRoomsInstructorGetsTheTrainingOptionChosenFromTheRoomsMenu()
+		{
+			StartTinyFromTheMenu();
+			Tile tile = new Tile(6, 2);
+			RoomWithWorkstationsClient room = BuildRoomWithGimmick(tile, "BuildTrainingRoom");
+			MonsterInstructor instructor = World.CmpList<MonsterInstructor>(OwnerEn.SinglePlayer).Single();
+
+			// The hand puts a monster down at the instructor: it becomes the trainee, with its default option.
+			MonsterTraining monster = World.CmpList<MonsterTraining>(OwnerEn.SinglePlayer).First();
+			GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monster.Entity.Id);
+			Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
+			RunFramesUntil(() => EvilHand.MyHand.IsCarryingSomething(), 2);
+			RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), tile.Center);
+			MonsterTrainingClient trainee = monsterObject.GetComponent<MonsterTrainingClient>();
+			RunFramesUntil(() => trainee.CurrentTraining != null, 3);
+			Assert.Same(monster, instructor.Trainee);
+			Assert.Equal("Monster", monster.CurrentTraining.Template.Name);
+
+			// The instructor selected, the room's menu shows the trainee's options; the other one is chosen.
+			room.SetSelectedWorkstation(room.Workstations[0]);
+			RunFramesUntil(() => room.GetRingMenu().OfType<MonsterTrainingItemClient>().Count() == 2, 2);
+			ClickRingMenu<MonsterTrainingItemClient>(tile, "TrainBrute");
+			RunFramesUntil(() => trainee.CurrentTraining.Template.name == "Brute", 2);
+
+			Assert.Equal("Brute", monster.CurrentTraining.Template.Name);
+		}
 	}
 }
