@@ -1201,6 +1201,8 @@ namespace Seltalia.Client
 				{
 					RServerEvilHand.FireUnit(this, gosIn[0].GetComponent<EvilHandPickupClient>());
 				}
+				// The dropped objects leave the drop list, so each can be dropped again.
+				gosIn.RemoveAll(go => !carriedObjects.Any(c => c.gameObject == go));
 
 				time = this.timeHandUpEmpty + (this.IsCarryingSomething() ? this.timeHandUpCarry : 0.0f);
 

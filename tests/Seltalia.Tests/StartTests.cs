@@ -195,7 +195,12 @@ namespace Seltalia.Tests
 		public void DigInputMarksAWallTileOnTheServerAndDrawsItsMark()
 		{
 			StartTiny();
-			Tile wall = new Tile(6, 3);
+			DigMarksItsTile(new Tile(6, 3));
+		}
+
+		// The dig input marks the wall tile on the server, and the client draws its mark.
+		static void DigMarksItsTile(Tile wall)
+		{
 			DigTileInputMode dig = EvilInputManager.instance.Get<DigTileInputMode>();
 
 			// The drag that picks the area starts on the tile.
@@ -211,22 +216,34 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
-		public void AUnitTheThroneRoomSpawnsGetsItsClientObjectAndTheHandPicksItUp()
+		public void AUnitTheThroneRoomSpawnsGetsItsClientObjectAndTheHandPicksItUpAndDropsItTwice()
 		{
 			StartTiny();
 
-			// A worker the throne room spawns gets its client object; the hand picks it up as the unit list does.
+			// A worker the throne room spawns gets its client object; the hand picks it up as the unit list does and drops
+			// it on a dug tile, twice.
 			Entity shipped = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity;
 			ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Spawn(0);
 			Entity unit = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single(w => w.Entity != shipped).Entity;
-			Engine.RunFrame();
+			for (int frame = 0; frame < 20 && NOMClient.Instance.GetClientGameObject(unit.Id) == null; frame++)
+				Engine.RunFrame();
 			GameObject unitObject = NOMClient.Instance.GetClientGameObject(unit.Id);
 			Assert.NotNull(unitObject);
-			Assert.True(EvilHand.MyHand.TryPickup(unitObject, false));
-			for (int frame = 0; frame < 20 && !unit.Cmp<EvilHandPickup>().Carried; frame++)
-				Engine.RunFrame();
+			for (int drop = 0; drop < 2; drop++)
+			{
+				Assert.True(EvilHand.MyHand.TryPickup(unitObject, false), "pickup " + drop);
+				for (int frame = 0; frame < 50 && !(unit.Cmp<EvilHandPickup>().Carried && EvilHand.MyHand.IsCarryingSomething()); frame++)
+					Engine.RunFrame();
+				Assert.True(unit.Cmp<EvilHandPickup>().Carried && EvilHand.MyHand.IsCarryingSomething(), "carried " + drop);
 
-			Assert.True(unit.Cmp<EvilHandPickup>().Carried);
+				// The drop EvilHand.TryDrop asks the server for over walkable ground (the physics stand-in's rays hit nothing).
+				RServerEvilHand.TryDrop(EvilHand.MyHand, unitObject.GetComponent<EvilHandPickupClient>(), new Tile(7, 7).Center);
+				for (int frame = 0; frame < 50 && (unit.Cmp<EvilHandPickup>().Carried || EvilHand.MyHand.IsCarryingSomething()); frame++)
+					Engine.RunFrame();
+				Assert.False(unit.Cmp<EvilHandPickup>().Carried, "server " + drop);
+				Assert.False(EvilHand.MyHand.IsCarryingSomething(), "client " + drop);
+			}
+			DigMarksItsTile(new Tile(6, 3));
 		}
 	}
 }
