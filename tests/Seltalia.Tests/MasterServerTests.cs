@@ -179,6 +179,14 @@ namespace Seltalia.Tests
 				File.AppendAllLines("config-default.cfg", new[] { "Network.MasterServerPort = " + masterPort, "Network.GameServerPort = " + FreePort() });
 				AppDomain joinerDomain = null;
 				JoiningPlayer joiner = null;
+				// The host's exceptions from the fog of war.
+				string fogExceptions = "";
+				Application.LogCallback log = (message, stackTrace, type) =>
+				{
+					if (type == LogType.Exception && (message + stackTrace).Contains("FogOfWarOutside"))
+						fogExceptions += message + "\n" + stackTrace;
+				};
+				Application.logMessageReceived += log;
 				try
 				{
 					using (var master = new MasterServer(masterPort))
@@ -196,10 +204,16 @@ namespace Seltalia.Tests
 						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) == "multi_201 multi_201 " + OwnerEn.Player2
 							&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer),
 							joinerGame + ", " + JoiningPlayer.LocalGame());
+
+						// The game's first seconds: the fog of war uncovers the map for a moment.
+						float loaded = Time.time;
+						Run(master, null, _ => joiner.RunFrame() != null && Time.time > loaded + 2);
+						Assert.Equal("", fogExceptions);
 					}
 				}
 				finally
 				{
+					Application.logMessageReceived -= log;
 					if (joiner != null)
 						joiner.Leave();
 					if (joinerDomain != null)

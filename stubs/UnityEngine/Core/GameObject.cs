@@ -226,7 +226,8 @@ namespace UnityEngine
 			Mesh mesh = new Mesh();
 			mesh.name = type.ToString();
 			go.AddComponent<MeshFilter>().sharedMesh = mesh;
-			go.AddComponent<MeshRenderer>();
+			// As in the engine, the renderer gets the default material.
+			go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
 			switch (type)
 			{
 				case PrimitiveType.Sphere:
