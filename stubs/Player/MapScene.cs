@@ -33,6 +33,9 @@ static class MapScene
 		{ "RingMenuManager", new[] { typeof(RingMenuManagerClient) } },
 		{ "ThroneRoom", new[] { typeof(ThroneRoomClient) } },
 		{ "BuildRoomItem", new[] { typeof(BuildRoomItemClient) } },
+		{ "BuildGimmickItem", new[] { typeof(BuildGimmickItemClient) } },
+		{ "FillRoomItem", new[] { typeof(FillRoomItemClient) } },
+		{ "SpawnItem", new[] { typeof(SpawnItemClient) } },
 	};
 
 	internal static void Create(string scene)

@@ -178,6 +178,50 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
+		public void TheRootMenuPlacesAGimmickMarksAFillAndRecruitsAPaidMonster()
+		{
+			PlayerStatsClient stats = StartTinyFromTheMenu();
+
+			// A gimmick: chosen from the menu, its preview over a dug tile (where the mouse puts it), placed by a click.
+			ClickRingMenu<BuildGimmickItemClient>(new Tile(2, 5));
+			BuildGimmickInputMode gimmickMode = EvilInputManager.instance.Get<BuildGimmickInputMode>();
+			Assert.True(gimmickMode.isActive);
+			GameObject preview = (GameObject)typeof(BuildGimmickInputMode).GetField("gimmick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gimmickMode);
+			preview.transform.position = new Vector3(7.5f, 0, 16.5f);
+			gimmickMode.MouseButtonDown(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Left));
+			for (int frame = 0; frame < 20 && !World.CmpList<Gimmick>(OwnerEn.SinglePlayer).Any(g => NOMClient.Instance.HasNetworkObject(g.Entity.Id)); frame++)
+				Engine.RunFrame();
+			Gimmick gimmick = World.CmpList<Gimmick>(OwnerEn.SinglePlayer).Single();
+			Assert.Equal(new Tile(2, 5), gimmick.Entity.Location.Position.ToTile());
+			Assert.NotNull(NOMClient.Instance.GetClientGameObject(gimmick.Entity.Id).GetComponent<GimmickClient>());
+
+			// Fill: chosen from the menu, then the picked dug tile is marked on the server.
+			Tile dug = new Tile(7, 7);
+			ClickRingMenu<FillRoomItemClient>(dug);
+			FillTileInputMode fill = EvilInputManager.instance.Get<FillTileInputMode>();
+			Assert.True(fill.isActive);
+			fill.OnAreaPicked(new List<Tile> { dug });
+			for (int frame = 0; frame < 20 && !ManagerBehaviour<DigManagerClient>.Instance.IsMarkedForFilling(dug); frame++)
+				Engine.RunFrame();
+			Assert.Contains(dug, FillManager.GetInstance(OwnerEn.SinglePlayer).GetPossibleJobs());
+			Assert.True(ManagerBehaviour<DigManagerClient>.Instance.IsMarkedForFilling(dug));
+
+			// Recruiting: the spawner's monster type the item names is spawned with its client object and paid.
+			float gold = stats.Gold;
+			List<Entity> monsters = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).Select(f => f.Entity).ToList();
+			ClickRingMenu<SpawnItemClient>(dug);
+			Entity recruit = null;
+			for (int frame = 0; frame < 20 && (recruit == null || !NOMClient.Instance.HasNetworkObject(recruit.Id) || stats.Gold == gold); frame++)
+			{
+				Engine.RunFrame();
+				recruit = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).Select(f => f.Entity).FirstOrDefault(e => !monsters.Contains(e));
+			}
+			Assert.NotNull(recruit);
+			Assert.NotNull(NOMClient.Instance.GetClientGameObject(recruit.Id).GetComponent<UnitClient>());
+			Assert.Equal(gold - recruit.Cmp<HiringInfo>().HiringCost, stats.Gold);
+		}
+
+		[Fact]
 		public void BenchmarkRunsOverTheRegionsTerrainAndQuits()
 		{
 			Engine.FixedFrameTime = 0.1f;
