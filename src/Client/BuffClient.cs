@@ -15,10 +15,10 @@ namespace Seltalia.Client
 		[SynchFrom]
 		public BuffType BuffType;
 		
-		[SynchFrom]
+		[SynchFrom(Synch.LocaName.exists)]
 		public bool HasLocaName { get; private set; }
 		
-		[SynchFrom]
+		[SynchFrom(Synch.LocaName.Icon)]
 		private string sprite { get; set; }
 		
 		public Sprite Icon
@@ -29,10 +29,10 @@ namespace Seltalia.Client
 			}
 		}
 		
-		[SynchFrom]
+		[SynchFrom(Synch.LocaName.Title)]
 		public EntryP<ResearchLevel> Title { get; set; }
 		
-		[SynchFrom]
+		[SynchFrom(Synch.LocaName.Description)]
 		public Entry Description { get; set; }
 		
 		[SynchFrom]

@@ -17,7 +17,7 @@ namespace Seltalia.Client
 			Dead,
 		}
 		
-		[SynchFrom(false)]
+		[SynchFrom(Synch.Combat.Alive, false)]
 		private bool alive = true;
 
 		protected VisualRepresentationController controller;
