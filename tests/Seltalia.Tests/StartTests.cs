@@ -178,7 +178,7 @@ namespace Seltalia.Tests
 			preview.transform.position = tile.GetCenterVec3();
 			buildGimmick.MouseButtonDown(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Left));
 			RoomWithWorkstationsClient room = RoomClient.Get(tile).GetComponent<RoomWithWorkstationsClient>();
-			RunFramesUntil(() => room.Workstations.Length > 0, 2);
+			RunFramesUntil(() => room.Workstations.Length > 0 && room.Workstations[0] != null, 2);
 			return room;
 		}
 
@@ -388,18 +388,21 @@ namespace Seltalia.Tests
 			ProducedResearchItem research = World.CmpList<ProducedResearchItem>(OwnerEn.SinglePlayer).Single();
 
 			// The desk selected (as the room's workstation panel selects it), the research starts there; cancelled, the
-			// desk is free again.
-			room.SetSelectedWorkstation(room.Workstations[0]);
-			ClickRingMenu<ProducedResearchItemClient>(tile);
-			RunFramesUntil(() => station.CurrentlyResearching != null, 2);
-			Assert.Same(research, station.CurrentlyResearching);
+			// desk is free again, and the research starts anew.
+			ProducedResearchItemClient researchClient = room.GetRingMenu().OfType<ProducedResearchItemClient>().Single();
+			Action startResearch = () =>
+			{
+				room.SetSelectedWorkstation(room.Workstations[0]);
+				RunFramesUntil(() => researchClient.GetState(room) == RingMenuItemState.Normal, 2);
+				ClickRingMenu<ProducedResearchItemClient>(tile);
+				RunFramesUntil(() => station.CurrentlyResearching != null && researchClient.InResearch, 2);
+				Assert.Same(research, station.CurrentlyResearching);
+			};
+			startResearch();
 			ClickRingMenu<CancelResearchItemClient>(tile);
-			RunFramesUntil(() => station.CurrentlyResearching == null, 2);
+			RunFramesUntil(() => station.CurrentlyResearching == null && !researchClient.InResearch, 2);
 			Assert.False(research.InResearch);
-			room.SetSelectedWorkstation(room.Workstations[0]);
-			ClickRingMenu<ProducedResearchItemClient>(tile);
-			RunFramesUntil(() => station.CurrentlyResearching != null, 2);
-			Assert.Same(research, station.CurrentlyResearching);
+			startResearch();
 
 			// A monster the hand picks up and puts down goes to work at the desk; the research completes.
 			Entity monster = World.CmpList<MonsterWorkshop>(OwnerEn.SinglePlayer).First().Entity;
@@ -407,7 +410,6 @@ namespace Seltalia.Tests
 			Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
 			RunFramesUntil(() => EvilHand.MyHand.IsCarryingSomething(), 2);
 			RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), tile.Center);
-			ProducedResearchItemClient researchClient = NOMClient.Instance.GetClientGameObject(research.Entity.Id).GetComponent<ProducedResearchItemClient>();
 			RunFramesUntil(() => researchClient.IsResearched, 10);
 
 			Assert.True(research.IsResearched);
