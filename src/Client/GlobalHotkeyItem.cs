@@ -7,7 +7,7 @@ namespace Seltalia.Client
 {
 	class GlobalHotkeyItem : RingMenuItemClient
 	{
-		[SynchFrom] public string hotkeyType;
+		[SynchFrom(Synch.MenuHotkey.hotkeyId)] public string hotkeyType;
 
 		float nextEvilLaughAllowed;
 

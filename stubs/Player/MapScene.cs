@@ -36,6 +36,7 @@ static class MapScene
 		{ "BuildGimmickItem", new[] { typeof(BuildGimmickItemClient) } },
 		{ "FillRoomItem", new[] { typeof(FillRoomItemClient) } },
 		{ "SpawnItem", new[] { typeof(SpawnItemClient) } },
+		{ "EvilLaughterRingMenuItem", new[] { typeof(RingMenuItemClient).Assembly.GetType("Seltalia.Client.GlobalHotkeyItem") } },
 	};
 
 	internal static void Create(string scene)
@@ -57,6 +58,9 @@ static class MapScene
 		foreach (Block block in map.allTemplateBlocks)
 			blocks[block.Name] = block;
 		Prefabs.Create(map.allTemplateBlocks, blocks);
+		// The hotkey mode's global hotkeys, which the scene names: the shipped templates of global hotkey items.
+		UnityEngine.Object.FindObjectOfType<HotkeyInputMode>().globalHotkeys = map.allTemplateBlocks
+			.Where(b => ClientClassesOf(b, blocks).Any(c => c.Name == "GlobalHotkeyItem")).Select(b => Template.Find(b.Name)).ToArray();
 		foreach (Pair<int, string> entity in map.serverTemplateNames)
 		{
 			Block block;
@@ -94,7 +98,7 @@ static class MapScene
 
 	// The root object EvilInputManager with each mode the game gets from it (its list defaultModes), all there before
 	// the first of them wakes, and with what the scene gives them: the gamepad's selection marker (a blank circle), the
-	// global hotkeys (none on this map), the skill's place marker (a blank object) and the tile markers' textures (blank).
+	// skill's place marker (a blank object) and the tile markers' textures (blank); the global hotkeys are set in Create.
 	static void CreateInputModes()
 	{
 		GameObject inputObject = new GameObject(typeof(EvilInputManager).Name);
@@ -111,7 +115,6 @@ static class MapScene
 		SetField(marker.AddComponent<RTSMarker>(), "selectionCircle", circle);
 		marker.SetActive(true);
 		SetField(input.GetComponent<RingMenuInputMode>(), "rtsMarker", marker.GetComponent<RTSMarker>());
-		input.GetComponent<HotkeyInputMode>().globalHotkeys = new Template[0];
 		GameObject placeMarker = new GameObject("PlaceMarker");
 		placeMarker.SetActive(false);
 		placeMarker.transform.parent = input.transform;

@@ -132,6 +132,10 @@ namespace Seltalia.Tests
 			for (int frame = 0; frame < 100 && NetworkClient.Instance.AvailableScenes.All(s => s.SceneName != "tiny"); frame++)
 				Engine.RunFrame();
 			SceneInfo scene = NetworkClient.Instance.AvailableScenes.First(s => s.SceneName == "tiny");
+			// The campaign menu's scan of its missions finds tiny available and not yet completed.
+			MissionSelectButton mission = new GameObject("tiny").AddComponent<MissionSelectButton>();
+			typeof(MissionSelectButton).GetField("sceneName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mission, "tiny");
+			Assert.True(mission.IsMissionAvailable() && !mission.IsMissionCompleted());
 			RNetworkServer.SetScene(scene, GameMode.SinglePlayer);
 			RNetworkServer.SetFaction(NetworkClient.Instance.LocalPlayerUniqueID, scene.ForceFaction, UtilsClient.GetAvailableFactions());
 			LoadingManager.StartGame(scene);
@@ -178,7 +182,7 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
-		public void TheRootMenuPlacesAGimmickMarksAFillAndRecruitsAPaidMonster()
+		public void TheRootMenuPlacesAGimmickMarksAFillAndRecruitsAPaidMonsterAndTheHotkeyLaughs()
 		{
 			PlayerStatsClient stats = StartTinyFromTheMenu();
 
@@ -219,6 +223,28 @@ namespace Seltalia.Tests
 			Assert.NotNull(recruit);
 			Assert.NotNull(NOMClient.Instance.GetClientGameObject(recruit.Id).GetComponent<UnitClient>());
 			Assert.Equal(gold - recruit.Cmp<HiringInfo>().HiringCost, stats.Gold);
+
+			// The laughter: the hotkey mode's global hotkey item, clicked as the mode does on its key; the client receives
+			// the laugh.
+			Template laughter = EvilInputManager.instance.Get<HotkeyInputMode>().globalHotkeys.Single(t => t.name == "EvilLaughterKey");
+			bool laughed = false;
+			Application.LogCallback received = (message, stack, type) => laughed |= message.Contains("Recv EvilLaughterManager.Laugh");
+			Application.logMessageReceived += received;
+			EvilSettings.LogLevel = LogLevelEn.Debug;
+			Config.LogLevelRpc = 2;
+			try
+			{
+				RingMenuManagerClient.Instance.GetItem(laughter).OnClick(null);
+				for (int frame = 0; frame < 20 && !laughed; frame++)
+					Engine.RunFrame();
+			}
+			finally
+			{
+				Application.logMessageReceived -= received;
+				EvilSettings.LogLevel = LogLevelEn.Warn1;
+				Config.LogLevelRpc = 0;
+			}
+			Assert.True(laughed);
 		}
 
 		[Fact]
