@@ -192,6 +192,14 @@ namespace Seltalia.Tests
 				File.AppendAllLines("config-default.cfg", new[] { "Network.MasterServerPort = " + masterPort, "Network.GameServerPort = " + FreePort() });
 				AppDomain joinerDomain = null;
 				JoiningPlayer joiner = null;
+				// The host's exceptions from the fog of war.
+				string fogExceptions = "";
+				Application.LogCallback log = (message, stackTrace, type) =>
+				{
+					if (type == LogType.Exception && (message + stackTrace).Contains("FogOfWarOutside"))
+						fogExceptions += message + "\n" + stackTrace;
+				};
+				Application.logMessageReceived += log;
 				try
 				{
 					using (var master = new MasterServer(masterPort))
@@ -211,10 +219,16 @@ namespace Seltalia.Tests
 							joinerGame + ", " + JoiningPlayer.LocalGame());
 						// Each player has its throne room's client object.
 						Assert.True(Run(master, null, _ => joiner.RunFrame() != null && joiner.JoinerHasThroneRoom() && JoiningPlayer.HasThroneRoom()), joiner.JoinerHasThroneRoom() + " " + JoiningPlayer.HasThroneRoom());
+
+						// The game's first seconds: the fog of war uncovers the map for a moment.
+						float loaded = Time.time;
+						Run(master, null, _ => joiner.RunFrame() != null && Time.time > loaded + 2);
+						Assert.Equal("", fogExceptions);
 					}
 				}
 				finally
 				{
+					Application.logMessageReceived -= log;
 					if (joiner != null)
 						joiner.Leave();
 					if (joinerDomain != null)
