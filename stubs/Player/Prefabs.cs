@@ -2,9 +2,9 @@
 // The engine loads them as assets, which are not written; the player builds, for each template of templates.block, its
 // client Template holding the template's component values and include, and for one that carries a PrefabReference a
 // blank client object holding the game's client classes of the template's server components (MapScene.ClientClasses),
-// and the parts the code gets from the object. They are built
-// with each map scene, under an inactive holder so that, like assets, they take no part in the scene while a copy (the
-// client object the client creates for an entity) is active; the Templates of the map before are dropped.
+// and the parts the code gets from the object. They are built with each map scene, under an inactive holder so that,
+// like assets, they take no part in the scene while a copy (the client object the client creates for an entity) is
+// active; the Templates of the map before are dropped.
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
