@@ -168,7 +168,9 @@ namespace Seltalia.Tests
 
 			// The root menu lists its items; a room as the game's input builds it: the room chosen from the menu, then
 			// the picked area, the map's one dug tile away from the throne room.
-			Assert.DoesNotContain(null, RingMenuManagerClient.Instance.GetRingMenu());
+			RingMenuItemClient[] rootMenu = RingMenuManagerClient.Instance.GetRingMenu();
+			Assert.NotEmpty(rootMenu);
+			Assert.DoesNotContain(null, rootMenu);
 			ClickRingMenu<BuildRoomItemClient>(new Tile(7, 7));
 			BuildRoomMode buildRoom = EvilInputManager.instance.Get<BuildRoomMode>();
 			Assert.True(buildRoom.isActive);
