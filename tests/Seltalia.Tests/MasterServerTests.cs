@@ -91,7 +91,7 @@ namespace Seltalia.Tests
 	/// </summary>
 	public class MasterServerTests
 	{
-		static ushort FreePort()
+		internal static ushort FreePort()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
@@ -103,7 +103,7 @@ namespace Seltalia.Tests
 		/// <summary>
 		/// Runs frames of the master server, the host (LoadingManager updates its server and client) and the joiner until done.
 		/// </summary>
-		static bool Run(MasterServer master, JoiningPlayer joiner, Func<ulong[], bool> done)
+		internal static bool Run(MasterServer master, JoiningPlayer joiner, Func<ulong[], bool> done)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
 			while (watch.ElapsedMilliseconds < 10000)

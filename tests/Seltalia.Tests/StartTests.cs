@@ -115,8 +115,8 @@ namespace Seltalia.Tests
 			Assert.Equal(saved, Entities());
 		}
 
-		[Fact]
-		public void SinglePlayerFromTheMenuBootsTinyWithTheStartGoldAndPaysARoom()
+		// Single player from the main menu on tiny, until its game has started.
+		static void StartTinyFromTheMenu()
 		{
 			Engine.FixedFrameTime = 0.1f;
 			Start();
@@ -138,8 +138,13 @@ namespace Seltalia.Tests
 			LoadingManager.StartGame(scene);
 			for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "tiny" && LoadingManager.HasGameServerStarted); frame++)
 				Engine.RunFrame();
-
 			Assert.Equal("tiny", Application.loadedLevelName);
+		}
+
+		[Fact]
+		public void SinglePlayerFromTheMenuBootsTinyWithTheStartGoldAndPaysARoom()
+		{
+			StartTinyFromTheMenu();
 			PlayerStatsClient stats = ManagerBehaviour<PlayerStatsClient>.GetInstance(OwnerClient.Myself);
 			for (int frame = 0; frame < 10 && stats.Gold == 0; frame++)
 				Engine.RunFrame();
@@ -244,6 +249,100 @@ namespace Seltalia.Tests
 				Assert.False(EvilHand.MyHand.IsCarryingSomething(), "client " + drop);
 			}
 			DigMarksItsTile(new Tile(6, 3));
+		}
+
+		// Runs frames until done or until the wall clock passes the seconds: the server's game time follows it.
+		static bool RunFor(double seconds, Func<bool> done)
+		{
+			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+			while (!done() && watch.Elapsed.TotalSeconds < seconds)
+			{
+				Engine.RunFrame();
+				System.Threading.Thread.Sleep(1);
+			}
+			return done();
+		}
+
+		[Fact]
+		public void OnTinyAMonsterFightsTheEnemyOnceTheWayToItIsDug()
+		{
+			StartTinyFromTheMenu();
+			Combat enemy = World.CmpList<Combat>(OwnerEn.AIPlayer5).Single();
+			List<FightActivity> monsters = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).ToList();
+			Tile enemyTile = enemy.Entity.Location.Position.ToTile();
+			Assert.False(TileExtensionsServer.GetTileField(enemyTile).GetDiscovered(enemyTile));
+
+			// The dig input marks the way from the dug area to the enemy's walled-in tile; the worker digs it.
+			List<Tile> way = new List<Tile> { new Tile(5, 6), new Tile(5, 7), new Tile(6, 7) };
+			DigTileInputMode dig = EvilInputManager.instance.Get<DigTileInputMode>();
+			typeof(TileRangeSelectionInputMode).GetField("start", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dig, way[0]);
+			dig.OnAreaPicked(way);
+			Assert.True(RunFor(60, () => enemy.Health < enemy.MaxHealth), "dug: " + string.Join(", ", way.Where(t => TileExtensionsServer.IsDigged(t))));
+
+			Assert.True(way.All(t => TileExtensionsServer.IsDigged(t)));
+			Assert.Contains(monsters, m => m.Target == enemy);
+		}
+
+		[Fact]
+		public void ADestroyedHeartEndsTheSinglePlayerGameAsLost()
+		{
+			StartTinyFromTheMenu();
+			GameOverManagerUI gameOver = ManagerBehaviour<GameOverManagerUI>.GetInstance(OwnerClient.Myself);
+
+			DungeonHeart.GetInstance(OwnerEn.SinglePlayer).Entity.Combat.Kill();
+			Assert.True(RunFor(10, () => gameOver.HasLost));
+
+			Assert.True(GameOverManager.GetInstance(OwnerEn.SinglePlayer).HasLost);
+			Assert.False(PlayerStats.GetInstance(OwnerEn.SinglePlayer).Alive);
+			Assert.False(gameOver.HasWon);
+		}
+
+		[Fact]
+		public void OnMulti201APlayerReachingTheVictoryPointsWins()
+		{
+			ushort masterPort = MasterServerTests.FreePort();
+			File.AppendAllLines("config-default.cfg", new[] { "Network.MasterServerPort = " + masterPort, "Network.GameServerPort = " + MasterServerTests.FreePort() });
+			AppDomain joinerDomain = null;
+			JoiningPlayer joiner = null;
+			try
+			{
+				using (MasterServer master = new MasterServer(masterPort))
+				{
+					// The two-player quick match, as MasterServerTests starts it: the host plays SinglePlayer, the joiner Player2.
+					JoiningPlayer.StartPlayerQuickgame(PlayerFaction.Horde);
+					Assert.True(MasterServerTests.Run(master, null, _ => NetworkClient.Instance.IsWaitingForQuickgamePlayers));
+					joinerDomain = AppDomain.CreateDomain("joiner", null, AppDomain.CurrentDomain.SetupInformation);
+					joiner = (JoiningPlayer)joinerDomain.CreateInstanceAndUnwrap(typeof(JoiningPlayer).Assembly.FullName, typeof(JoiningPlayer).FullName);
+					joiner.StartQuickgame(PlayerFaction.Demon);
+					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() == "multi_201 multi_201 " + OwnerEn.Player2
+						&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer));
+
+					// The host's hand puts a monster of its throne room down at the neutral flag pole: the monster takes the
+					// pole's sector, and the pole's victory points go to the host.
+					FlagPole pole = World.CmpList<FlagPole>().Single();
+					ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Spawn(1);
+					Entity monster = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).Single().Entity;
+					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() != null && NOMClient.Instance.GetClientGameObject(monster.Id) != null));
+					GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monster.Id);
+					Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
+					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() != null && EvilHand.MyHand.IsCarryingSomething()));
+					RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), pole.Entity.Location.Position);
+					GameOverManagerUI gameOver = ManagerBehaviour<GameOverManagerUI>.GetInstance(OwnerClient.Myself);
+					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() != null && gameOver.HasWon));
+
+					Assert.Equal(OwnerEn.SinglePlayer, pole.Sector.Owner);
+					Assert.True(PlayerStats.GetInstance(OwnerEn.SinglePlayer).VicotryPoints >= NetworkServer.Instance.CurrentGameSettings.VictoryPoints);
+					Assert.True(GameOverManager.GetInstance(OwnerEn.SinglePlayer).HasWon);
+					Assert.True(GameOverManager.GetInstance(OwnerEn.Player2).HasLost);
+				}
+			}
+			finally
+			{
+				if (joiner != null)
+					joiner.Leave();
+				if (joinerDomain != null)
+					AppDomain.Unload(joinerDomain);
+			}
 		}
 	}
 }
