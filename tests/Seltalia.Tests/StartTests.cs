@@ -58,6 +58,8 @@ namespace Seltalia.Tests
 				UnityEngine.Object.DestroyImmediate(go);
 			// The next start creates the app's single global object anew, as a new process does.
 			typeof(AppGlobals).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			// And without the game-end handlers of a run before (the benchmark's, which takes each win and loss).
+			typeof(GameOverManagerUI).GetField("WinLose", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Environment.CurrentDirectory = oldDir;
 			Directory.Delete(runDir, true);
 		}
