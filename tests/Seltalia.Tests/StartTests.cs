@@ -58,6 +58,8 @@ namespace Seltalia.Tests
 				UnityEngine.Object.DestroyImmediate(go);
 			// The next start creates the app's single global object anew, as a new process does.
 			typeof(AppGlobals).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			// And without the game-end handlers of a run before (the benchmark's, which takes each win and loss).
+			typeof(GameOverManagerUI).GetField("WinLose", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			Environment.CurrentDirectory = oldDir;
 			Directory.Delete(runDir, true);
 		}
@@ -132,6 +134,10 @@ namespace Seltalia.Tests
 			for (int frame = 0; frame < 100 && NetworkClient.Instance.AvailableScenes.All(s => s.SceneName != "tiny"); frame++)
 				Engine.RunFrame();
 			SceneInfo scene = NetworkClient.Instance.AvailableScenes.First(s => s.SceneName == "tiny");
+			// The campaign menu's scan of its missions finds tiny available and not yet completed.
+			MissionSelectButton mission = new GameObject("tiny").AddComponent<MissionSelectButton>();
+			typeof(MissionSelectButton).GetField("sceneName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mission, "tiny");
+			Assert.True(mission.IsMissionAvailable() && !mission.IsMissionCompleted());
 			RNetworkServer.SetScene(scene, GameMode.SinglePlayer);
 			RNetworkServer.SetFaction(NetworkClient.Instance.LocalPlayerUniqueID, scene.ForceFaction, UtilsClient.GetAvailableFactions());
 			LoadingManager.StartGame(scene);
@@ -154,31 +160,20 @@ namespace Seltalia.Tests
 			provider.GetRingMenu().OfType<T>().First(i => item == null || i.Template.name == item).OnClick(provider);
 		}
 
-		// Runs frames, each held to its frame time (the server's game time follows the wall clock), until done or the
-		// given seconds have passed.
-		static void RunFramesUntil(Func<bool> done, float seconds)
-		{
-			for (int frame = 0; frame < seconds / Engine.FixedFrameTime && !done(); frame++)
-			{
-				Engine.RunFrame();
-				System.Threading.Thread.Sleep((int)(Engine.FixedFrameTime * 1000));
-			}
-		}
-
 		// A room chosen from the root menu on the tile, and the gimmick chosen from its menu placed on the tile, as the
 		// build modes place them at the picked area and at the mouse.
 		static RoomWithWorkstationsClient BuildRoomWithGimmick(Tile tile, string roomItem)
 		{
 			ClickRingMenu<BuildRoomItemClient>(tile, roomItem);
 			EvilInputManager.instance.Get<BuildRoomMode>().OnAreaPicked(new List<Tile> { tile });
-			RunFramesUntil(() => RoomClient.Get(tile) != null, 2);
+			RunFor(2, () => RoomClient.Get(tile) != null);
 			ClickRingMenu<BuildGimmickItemClient>(tile);
 			BuildGimmickInputMode buildGimmick = EvilInputManager.instance.Get<BuildGimmickInputMode>();
 			GameObject preview = (GameObject)typeof(BuildGimmickInputMode).GetField("gimmick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(buildGimmick);
 			preview.transform.position = tile.GetCenterVec3();
 			buildGimmick.MouseButtonDown(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Left));
 			RoomWithWorkstationsClient room = RoomClient.Get(tile).GetComponent<RoomWithWorkstationsClient>();
-			RunFramesUntil(() => room.Workstations.Length > 0 && room.Workstations[0] != null, 2);
+			RunFor(2, () => room.Workstations.Length > 0 && room.Workstations[0] != null);
 			return room;
 		}
 
@@ -192,7 +187,9 @@ namespace Seltalia.Tests
 
 			// The root menu lists its items; a room as the game's input builds it: the room chosen from the menu, then
 			// the picked area, the map's one dug tile away from the throne room.
-			Assert.DoesNotContain(null, RingMenuManagerClient.Instance.GetRingMenu());
+			RingMenuItemClient[] rootMenu = RingMenuManagerClient.Instance.GetRingMenu();
+			Assert.NotEmpty(rootMenu);
+			Assert.DoesNotContain(null, rootMenu);
 			ClickRingMenu<BuildRoomItemClient>(new Tile(7, 7));
 			BuildRoomMode buildRoom = EvilInputManager.instance.Get<BuildRoomMode>();
 			Assert.True(buildRoom.isActive);
@@ -206,7 +203,7 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
-		public void TheRootMenuPlacesAGimmickMarksAFillAndRecruitsAPaidMonster()
+		public void TheRootMenuPlacesAGimmickMarksAFillAndRecruitsAPaidMonsterAndTheHotkeyLaughs()
 		{
 			PlayerStatsClient stats = StartTinyFromTheMenu();
 
@@ -247,6 +244,28 @@ namespace Seltalia.Tests
 			Assert.NotNull(recruit);
 			Assert.NotNull(NOMClient.Instance.GetClientGameObject(recruit.Id).GetComponent<UnitClient>());
 			Assert.Equal(gold - recruit.Cmp<HiringInfo>().HiringCost, stats.Gold);
+
+			// The laughter: the hotkey mode's global hotkey item, clicked as the mode does on its key; the client receives
+			// the laugh.
+			Template laughter = EvilInputManager.instance.Get<HotkeyInputMode>().globalHotkeys.Single(t => t.name == "EvilLaughterKey");
+			bool laughed = false;
+			Application.LogCallback received = (message, stack, type) => laughed |= message.Contains("Recv EvilLaughterManager.Laugh");
+			Application.logMessageReceived += received;
+			EvilSettings.LogLevel = LogLevelEn.Debug;
+			Config.LogLevelRpc = 2;
+			try
+			{
+				RingMenuManagerClient.Instance.GetItem(laughter).OnClick(null);
+				for (int frame = 0; frame < 20 && !laughed; frame++)
+					Engine.RunFrame();
+			}
+			finally
+			{
+				Application.logMessageReceived -= received;
+				EvilSettings.LogLevel = LogLevelEn.Warn1;
+				Config.LogLevelRpc = 0;
+			}
+			Assert.True(laughed);
 		}
 
 		[Fact]
@@ -393,14 +412,14 @@ namespace Seltalia.Tests
 			Action startResearch = () =>
 			{
 				room.SetSelectedWorkstation(room.Workstations[0]);
-				RunFramesUntil(() => researchClient.GetState(room) == RingMenuItemState.Normal, 2);
+				RunFor(2, () => researchClient.GetState(room) == RingMenuItemState.Normal);
 				ClickRingMenu<ProducedResearchItemClient>(tile);
-				RunFramesUntil(() => station.CurrentlyResearching != null && researchClient.InResearch, 2);
+				RunFor(2, () => station.CurrentlyResearching != null && researchClient.InResearch);
 				Assert.Same(research, station.CurrentlyResearching);
 			};
 			startResearch();
 			ClickRingMenu<CancelResearchItemClient>(tile);
-			RunFramesUntil(() => station.CurrentlyResearching == null && !researchClient.InResearch, 2);
+			RunFor(2, () => station.CurrentlyResearching == null && !researchClient.InResearch);
 			Assert.False(research.InResearch);
 			startResearch();
 
@@ -408,9 +427,9 @@ namespace Seltalia.Tests
 			Entity monster = World.CmpList<MonsterWorkshop>(OwnerEn.SinglePlayer).First().Entity;
 			GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monster.Id);
 			Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
-			RunFramesUntil(() => EvilHand.MyHand.IsCarryingSomething(), 2);
+			RunFor(2, () => EvilHand.MyHand.IsCarryingSomething());
 			RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), tile.Center);
-			RunFramesUntil(() => researchClient.IsResearched, 10);
+			RunFor(10, () => researchClient.IsResearched);
 
 			Assert.True(research.IsResearched);
 			Assert.Null(station.CurrentlyResearching);
@@ -428,20 +447,114 @@ namespace Seltalia.Tests
 			MonsterTraining monster = World.CmpList<MonsterTraining>(OwnerEn.SinglePlayer).First();
 			GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monster.Entity.Id);
 			Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
-			RunFramesUntil(() => EvilHand.MyHand.IsCarryingSomething(), 2);
+			RunFor(2, () => EvilHand.MyHand.IsCarryingSomething());
 			RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), tile.Center);
 			MonsterTrainingClient trainee = monsterObject.GetComponent<MonsterTrainingClient>();
-			RunFramesUntil(() => trainee.CurrentTraining != null, 3);
+			RunFor(3, () => trainee.CurrentTraining != null);
 			Assert.Same(monster, instructor.Trainee);
 			Assert.Equal("Monster", monster.CurrentTraining.Template.Name);
 
 			// The instructor selected, the room's menu shows the trainee's options; the other one is chosen.
 			room.SetSelectedWorkstation(room.Workstations[0]);
-			RunFramesUntil(() => room.GetRingMenu().OfType<MonsterTrainingItemClient>().Count() == 2, 2);
+			RunFor(2, () => room.GetRingMenu().OfType<MonsterTrainingItemClient>().Count() == 2);
 			ClickRingMenu<MonsterTrainingItemClient>(tile, "TrainBrute");
-			RunFramesUntil(() => trainee.CurrentTraining.Template.name == "Brute", 2);
+			RunFor(2, () => trainee.CurrentTraining.Template.name == "Brute");
 
 			Assert.Equal("Brute", monster.CurrentTraining.Template.Name);
+		}
+
+		// Runs frames until done or until the wall clock passes the seconds: the server's game time follows it.
+		static bool RunFor(double seconds, Func<bool> done)
+		{
+			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+			while (!done() && watch.Elapsed.TotalSeconds < seconds)
+			{
+				Engine.RunFrame();
+				System.Threading.Thread.Sleep(1);
+			}
+			return done();
+		}
+
+		[Fact]
+		public void OnTinyAMonsterFightsTheEnemyOnceTheWayToItIsDug()
+		{
+			StartTinyFromTheMenu();
+			Combat enemy = World.CmpList<Combat>(OwnerEn.AIPlayer5).Single();
+			List<FightActivity> monsters = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).ToList();
+			Tile enemyTile = enemy.Entity.Location.Position.ToTile();
+			Assert.False(TileExtensionsServer.GetTileField(enemyTile).GetDiscovered(enemyTile));
+
+			// The dig input marks the way from the dug area to the enemy's walled-in tile; the worker digs it.
+			List<Tile> way = new List<Tile> { new Tile(5, 6), new Tile(5, 7), new Tile(6, 7) };
+			DigTileInputMode dig = EvilInputManager.instance.Get<DigTileInputMode>();
+			typeof(TileRangeSelectionInputMode).GetField("start", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dig, way[0]);
+			dig.OnAreaPicked(way);
+			Assert.True(RunFor(60, () => enemy.Health < enemy.MaxHealth), "dug: " + string.Join(", ", way.Where(t => TileExtensionsServer.IsDigged(t))));
+
+			Assert.True(way.All(t => TileExtensionsServer.IsDigged(t)));
+			Assert.Contains(monsters, m => m.Target == enemy);
+		}
+
+		[Fact]
+		public void ADestroyedHeartEndsTheSinglePlayerGameAsLost()
+		{
+			StartTinyFromTheMenu();
+			GameOverManagerUI gameOver = ManagerBehaviour<GameOverManagerUI>.GetInstance(OwnerClient.Myself);
+
+			DungeonHeart.GetInstance(OwnerEn.SinglePlayer).Entity.Combat.Kill();
+			Assert.True(RunFor(10, () => gameOver.HasLost));
+
+			Assert.True(GameOverManager.GetInstance(OwnerEn.SinglePlayer).HasLost);
+			Assert.False(PlayerStats.GetInstance(OwnerEn.SinglePlayer).Alive);
+			Assert.False(gameOver.HasWon);
+		}
+
+		[Fact]
+		public void OnMulti201APlayerReachingTheVictoryPointsWins()
+		{
+			ushort masterPort = MasterServerTests.FreePort();
+			File.AppendAllLines("config-default.cfg", new[] { "Network.MasterServerPort = " + masterPort, "Network.GameServerPort = " + MasterServerTests.FreePort() });
+			AppDomain joinerDomain = null;
+			JoiningPlayer joiner = null;
+			try
+			{
+				using (MasterServer master = new MasterServer(masterPort))
+				{
+					// The two-player quick match, as MasterServerTests starts it: the host plays SinglePlayer, the joiner Player2.
+					JoiningPlayer.StartPlayerQuickgame(PlayerFaction.Horde);
+					Assert.True(MasterServerTests.Run(master, null, _ => NetworkClient.Instance.IsWaitingForQuickgamePlayers));
+					joinerDomain = AppDomain.CreateDomain("joiner", null, AppDomain.CurrentDomain.SetupInformation);
+					joiner = (JoiningPlayer)joinerDomain.CreateInstanceAndUnwrap(typeof(JoiningPlayer).Assembly.FullName, typeof(JoiningPlayer).FullName);
+					joiner.StartQuickgame(PlayerFaction.Demon);
+					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() == "multi_201 multi_201 " + OwnerEn.Player2
+						&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer));
+
+					// The host's hand puts a monster of its throne room down at the neutral flag pole: the monster takes the
+					// pole's sector, and the pole's victory points go to the host.
+					FlagPole pole = World.CmpList<FlagPole>().Single();
+					ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Spawn(1);
+					Entity monster = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).Single().Entity;
+					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() != null && NOMClient.Instance.GetClientGameObject(monster.Id) != null));
+					GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monster.Id);
+					Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
+					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() != null && EvilHand.MyHand.IsCarryingSomething()));
+					RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), pole.Entity.Location.Position);
+					GameOverManagerUI gameOver = ManagerBehaviour<GameOverManagerUI>.GetInstance(OwnerClient.Myself);
+					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() != null && gameOver.HasWon));
+
+					Assert.Equal(OwnerEn.SinglePlayer, pole.Sector.Owner);
+					Assert.True(PlayerStats.GetInstance(OwnerEn.SinglePlayer).VicotryPoints >= NetworkServer.Instance.CurrentGameSettings.VictoryPoints);
+					Assert.True(GameOverManager.GetInstance(OwnerEn.SinglePlayer).HasWon);
+					Assert.True(GameOverManager.GetInstance(OwnerEn.Player2).HasLost);
+				}
+			}
+			finally
+			{
+				if (joiner != null)
+					joiner.Leave();
+				if (joinerDomain != null)
+					AppDomain.Unload(joinerDomain);
+			}
 		}
 	}
 }
