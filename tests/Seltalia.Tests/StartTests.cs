@@ -489,9 +489,16 @@ namespace Seltalia.Tests
 			DigTileInputMode dig = EvilInputManager.instance.Get<DigTileInputMode>();
 			typeof(TileRangeSelectionInputMode).GetField("start", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dig, way[0]);
 			dig.OnAreaPicked(way);
-			Assert.True(RunFor(60, () => enemy.Health < enemy.MaxHealth), "dug: " + string.Join(", ", way.Where(t => TileExtensionsServer.IsDigged(t))));
+			Assert.True(RunFor(60, () => way.All(t => TileExtensionsServer.IsDigged(t))), "dug: " + string.Join(", ", way.Where(t => TileExtensionsServer.IsDigged(t))));
 
-			Assert.True(way.All(t => TileExtensionsServer.IsDigged(t)));
+			// The monsters goof around the dungeon, often farther from the enemy than their aggro radius: the hand puts one
+			// down on the dug way, by the enemy.
+			GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monsters[0].Entity.Id);
+			Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
+			RunFor(2, () => EvilHand.MyHand.IsCarryingSomething());
+			RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), way[2].Center);
+			Assert.True(RunFor(10, () => enemy.Health < enemy.MaxHealth));
+
 			Assert.Contains(monsters, m => m.Target == enemy);
 		}
 
@@ -529,16 +536,11 @@ namespace Seltalia.Tests
 					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() == "multi_201 multi_201 " + OwnerEn.Player2
 						&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer));
 
-					// The host's hand puts a monster of its throne room down at the neutral flag pole: the monster takes the
-					// pole's sector, and the pole's victory points go to the host.
+					// The host's throne room spawns a monster: goofing around its home region, it stays within the neutral
+					// flag pole's capture radius (the map's, over the region's dug area) and takes the pole's sector, and the
+					// pole's victory points go to the host.
 					FlagPole pole = World.CmpList<FlagPole>().Single();
 					ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Spawn(1);
-					Entity monster = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).Single().Entity;
-					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() != null && NOMClient.Instance.GetClientGameObject(monster.Id) != null));
-					GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monster.Id);
-					Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
-					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() != null && EvilHand.MyHand.IsCarryingSomething()));
-					RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), pole.Entity.Location.Position);
 					GameOverManagerUI gameOver = ManagerBehaviour<GameOverManagerUI>.GetInstance(OwnerClient.Myself);
 					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() != null && gameOver.HasWon));
 
