@@ -140,6 +140,8 @@ namespace Seltalia.Tests
 			Assert.True(mission.IsMissionAvailable() && !mission.IsMissionCompleted());
 			RNetworkServer.SetScene(scene, GameMode.SinglePlayer);
 			RNetworkServer.SetFaction(NetworkClient.Instance.LocalPlayerUniqueID, scene.ForceFaction, UtilsClient.GetAvailableFactions());
+			// The loaded map boots the client's current scene, which the server's answer sets.
+			RunFor(5, () => NetworkClient.Instance.CurrentScene.SceneName == "tiny");
 			LoadingManager.StartGame(scene);
 			for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "tiny" && LoadingManager.HasGameServerStarted); frame++)
 				Engine.RunFrame();
