@@ -20,16 +20,18 @@ static class MapScene
 	// The client classes of a scene object or a prefab (Prefabs), by the server component of its template (or of its include).
 	internal static readonly Dictionary<string, Type[]> ClientClasses = new Dictionary<string, Type[]>
 	{
-		{ "PlayerStats", new[] { typeof(PlayerStatsClient), typeof(DigManagerClient), typeof(ImpersonateManagerClient), typeof(TutorialManagerClient),
+		{ "PlayerStats", new[] { typeof(PlayerStatsClient), typeof(RingMenuManagerClient), typeof(DigManagerClient), typeof(ImpersonateManagerClient), typeof(TutorialManagerClient),
 			typeof(MissionGoalManagerClient), typeof(NotificationManagerClient), typeof(GameOverManagerUI), typeof(IdleManagerClient) } },
 		{ "Region", new[] { typeof(Terrain), typeof(TerrainCollider), typeof(TerrainHeightmapExport), typeof(InsideTerrain), typeof(TileManagerClient),
 			typeof(TileVisualization) } },
 		{ "ServerEvilHand", new[] { typeof(EvilHand), typeof(EvilHandSage_GameController) } },
 		{ "Combat", new[] { typeof(CombatClient) } },
 		{ "Mover", new[] { typeof(ClientNavAgent) } },
-		{ "Brain", new[] { typeof(UnitClient) } },
+		{ "Brain", new[] { typeof(UnitClient), typeof(Selectable) } },
 		{ "HordeCommonBrainData", new[] { typeof(CommonBrainDataClient) } },
 		{ "SkillMaster", new[] { typeof(SkillMasterClient) } },
+		{ "Skill", new[] { typeof(SkillClient) } },
+		{ "RtsOrderItem", new[] { typeof(RtsOrderItemClient) } },
 	};
 
 	internal static void Create(string scene)
@@ -58,8 +60,7 @@ static class MapScene
 				continue;
 			GameObject clientObject = new GameObject(entity.Second.Substring(0, entity.Second.LastIndexOf('-')));
 			clientObject.SetActive(false);
-			foreach (Type type in ClientClassesOf(block, blocks))
-				clientObject.AddComponent(type);
+			AddClientClasses(clientObject, block, blocks);
 			if (block.FindChild("Region").IsValid)
 				PlaceRegion(clientObject, block.FindChild("Region"));
 			Template template = ScriptableObject.CreateInstance<Template>();
@@ -118,6 +119,22 @@ static class MapScene
 	static void SetField(object target, string name, object value)
 	{
 		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+	}
+
+	// The client classes of the template, and a child object with those of each child template that has a client object.
+	internal static void AddClientClasses(GameObject clientObject, Block block, Dictionary<string, Block> blocks)
+	{
+		foreach (Type type in ClientClassesOf(block, blocks))
+			clientObject.AddComponent(type);
+		foreach (Block child in block.FindChildren("Child"))
+		{
+			Block childBlock;
+			if (!blocks.TryGetValue(child.Value, out childBlock) || !childBlock.FindChild("PrefabReference").IsValid)
+				continue;
+			GameObject childObject = new GameObject(child.Value.Substring(child.Value.LastIndexOf('.') + 1));
+			childObject.transform.parent = clientObject.transform;
+			AddClientClasses(childObject, childBlock, blocks);
+		}
 	}
 
 	internal static IEnumerable<Type> ClientClassesOf(Block block, Dictionary<string, Block> blocks)

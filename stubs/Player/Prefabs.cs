@@ -25,8 +25,7 @@ static class Prefabs
 				continue;
 			GameObject prefab = new GameObject(block.Name);
 			prefab.transform.parent = assets.transform;
-			foreach (System.Type type in MapScene.ClientClassesOf(block, blocks))
-				prefab.AddComponent(type);
+			MapScene.AddClientClasses(prefab, block, blocks);
 			if (prefab.GetComponent<EvilHand>() != null)
 				AddHandParts(prefab);
 			Template template = ScriptableObject.CreateInstance<Template>();

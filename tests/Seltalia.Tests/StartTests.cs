@@ -115,8 +115,8 @@ namespace Seltalia.Tests
 			Assert.Equal(saved, Entities());
 		}
 
-		[Fact]
-		public void SinglePlayerFromTheMenuBootsTinyWithTheStartGoldAndPaysARoom()
+		// Single player from the main menu on tiny, until its game has started.
+		static void StartTinyFromTheMenu()
 		{
 			Engine.FixedFrameTime = 0.1f;
 			Start();
@@ -138,6 +138,12 @@ namespace Seltalia.Tests
 			LoadingManager.StartGame(scene);
 			for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "tiny" && LoadingManager.HasGameServerStarted); frame++)
 				Engine.RunFrame();
+		}
+
+		[Fact]
+		public void SinglePlayerFromTheMenuBootsTinyWithTheStartGoldAndPaysARoom()
+		{
+			StartTinyFromTheMenu();
 
 			Assert.Equal("tiny", Application.loadedLevelName);
 			PlayerStatsClient stats = ManagerBehaviour<PlayerStatsClient>.GetInstance(OwnerClient.Myself);
@@ -160,6 +166,23 @@ namespace Seltalia.Tests
 			Room room = Room.Get(new Tile(7, 7));
 			Assert.True(room.GoldCostPerTile > 0);
 			Assert.Equal(startGold - room.GoldCostPerTile, stats.Gold);
+		}
+
+		[Fact]
+		public void TheHandSlapsAUnitAndItLosesHealthOnTheServer()
+		{
+			StartTinyFromTheMenu();
+			Combat worker = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity.Combat;
+			float health = worker.Health;
+
+			// The hand over the unit (EvilHand.UpdateHandGui), a right click with the hand empty slaps it.
+			GameObject unit = NOMClient.Instance.GetClientGameObject(worker.Entity.Id);
+			typeof(EvilHand).GetField("underHand", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EvilHand.MyHand, unit.GetComponent<Selectable>());
+			EvilInputManager.instance.Get<DungeonInputMode>().MouseButtonUp(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Right));
+			for (int frame = 0; frame < 20 && worker.Health == health; frame++)
+				Engine.RunFrame();
+
+			Assert.True(worker.Health < health);
 		}
 
 		[Fact]
