@@ -174,37 +174,45 @@ namespace Seltalia.Tests
 		public void TwoQuickMatchPlayersLoadMulti201EachWithItsOwnPlayer()
 		{
 			using (new StartTests())
-			{
-				ushort masterPort = FreePort();
-				File.AppendAllLines("config-default.cfg", new[] { "Network.MasterServerPort = " + masterPort, "Network.GameServerPort = " + FreePort() });
-				AppDomain joinerDomain = null;
-				JoiningPlayer joiner = null;
-				try
-				{
-					using (var master = new MasterServer(masterPort))
-					{
-						JoiningPlayer.StartPlayerQuickgame(PlayerFaction.Horde);
-						Assert.True(Run(master, null, _ => NetworkClient.Instance.IsWaitingForQuickgamePlayers));
+				PlayQuickMatch(run => { });
+		}
 
-						joinerDomain = AppDomain.CreateDomain("joiner", null, AppDomain.CurrentDomain.SetupInformation);
-						joiner = (JoiningPlayer)joinerDomain.CreateInstanceAndUnwrap(typeof(JoiningPlayer).Assembly.FullName, typeof(JoiningPlayer).FullName);
-						joiner.StartQuickgame(PlayerFaction.Demon);
-						// Both in the lobby of the quick match's map; all ready, the host starts the game and both load it.
-						string joinerGame = null;
-						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()).StartsWith("multi_201 ") && JoiningPlayer.LocalGame().StartsWith("multi_201 ")
-							&& NetworkClient.Instance.PlayerSlots.Count(p => p.UniqueID != 0) == 2), joinerGame + ", " + JoiningPlayer.LocalGame());
-						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) == "multi_201 multi_201 " + OwnerEn.Player2
-							&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer),
-							joinerGame + ", " + JoiningPlayer.LocalGame());
-					}
-				}
-				finally
+		/// <summary>
+		/// Two players start a quick match from the main menu (the host here, the joiner in its own AppDomain) and load
+		/// multi_201; then play runs with a function that runs frames of both until its condition holds (false after 10 s).
+		/// </summary>
+		internal static void PlayQuickMatch(Action<Func<Func<bool>, bool>> play)
+		{
+			ushort masterPort = FreePort();
+			File.AppendAllLines("config-default.cfg", new[] { "Network.MasterServerPort = " + masterPort, "Network.GameServerPort = " + FreePort() });
+			AppDomain joinerDomain = null;
+			JoiningPlayer joiner = null;
+			try
+			{
+				using (var master = new MasterServer(masterPort))
 				{
-					if (joiner != null)
-						joiner.Leave();
-					if (joinerDomain != null)
-						AppDomain.Unload(joinerDomain);
+					JoiningPlayer.StartPlayerQuickgame(PlayerFaction.Horde);
+					Assert.True(Run(master, null, _ => NetworkClient.Instance.IsWaitingForQuickgamePlayers));
+
+					joinerDomain = AppDomain.CreateDomain("joiner", null, AppDomain.CurrentDomain.SetupInformation);
+					joiner = (JoiningPlayer)joinerDomain.CreateInstanceAndUnwrap(typeof(JoiningPlayer).Assembly.FullName, typeof(JoiningPlayer).FullName);
+					joiner.StartQuickgame(PlayerFaction.Demon);
+					// Both in the lobby of the quick match's map; all ready, the host starts the game and both load it.
+					string joinerGame = null;
+					Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()).StartsWith("multi_201 ") && JoiningPlayer.LocalGame().StartsWith("multi_201 ")
+						&& NetworkClient.Instance.PlayerSlots.Count(p => p.UniqueID != 0) == 2), joinerGame + ", " + JoiningPlayer.LocalGame());
+					Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) == "multi_201 multi_201 " + OwnerEn.Player2
+						&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer),
+						joinerGame + ", " + JoiningPlayer.LocalGame());
+					play(done => Run(master, null, _ => joiner.RunFrame() != null && done()));
 				}
+			}
+			finally
+			{
+				if (joiner != null)
+					joiner.Leave();
+				if (joinerDomain != null)
+					AppDomain.Unload(joinerDomain);
 			}
 		}
 	}

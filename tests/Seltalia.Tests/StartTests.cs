@@ -185,6 +185,66 @@ namespace Seltalia.Tests
 			Assert.True(worker.Health < health);
 		}
 
+		// On multi_201, the host's new monster put (on the server) into the far corner of the other player's dungeon: off
+		// its own terrain and out of the reach (aggro radius) of that player's heart. Its menu, once its client object has it.
+		static UnitActionProviderClient MonsterOutside(Func<Func<bool>, bool> run, out Entity monster)
+		{
+			Assert.False(ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Spawn(1).Valid);
+			monster = World.CmpList<UnitActionProvider>(OwnerEn.SinglePlayer).Single().Entity;
+			monster.Location.SetPositionEx(new Pos(3015.5f, 17.5f));
+			int id = monster.Id;
+			UnitActionProviderClient menu = null;
+			Assert.True(run(() => NOMClient.Instance.HasNetworkObject(id) && (menu = NOMClient.Instance.GetClientGameObject(id).GetComponent<UnitActionProviderClient>()) != null
+				&& menu.GetRingMenu().Count(item => item != null) == 2 && menu.transform.position.x > 3000));
+			return menu;
+		}
+
+		[Fact]
+		public void AUnitsSkillFromItsMenuHitsATargetOffItsTerrain()
+		{
+			MasterServerTests.PlayQuickMatch(run =>
+			{
+				Entity monster;
+				UnitActionProviderClient menu = MonsterOutside(run, out monster);
+				// The target: the other player's dungeon heart.
+				Combat heart = World.CmpList<DungeonHeart>(OwnerEn.Player2).Single().Entity.Combat;
+				float health = heart.Health;
+				GameObject target = NOMClient.Instance.GetClientGameObject(heart.Entity.Id);
+
+				// The skill's item casts it through the skill-cast mode on the target.
+				RtsSkillItemClient bite = menu.GetRingMenu().OfType<RtsSkillItemClient>().Single();
+				Assert.False(bite.IsDisabled(menu));
+				bite.OnClick(menu);
+				EvilInputManager.instance.Get<SkillCastMode>().ExecuteDirectly(target);
+
+				Assert.True(run(() => heart.Health < health));
+			});
+		}
+
+		[Fact]
+		public void AUnitOrderedFromItsMenuMovesOffItsTerrain()
+		{
+			MasterServerTests.PlayQuickMatch(run =>
+			{
+				Entity monster;
+				UnitActionProviderClient menu = MonsterOutside(run, out monster);
+				// A spot in the same corner, also out of the heart's reach (a click on the ground orders an attack-move).
+				Pos spot = new Pos(3017.5f, 15.5f);
+
+				// The move item turns the move mode on; a click on the ground orders the selected unit there.
+				RtsOrderItemClient move = menu.GetRingMenu().OfType<RtsOrderItemClient>().Single();
+				Assert.False(move.IsDisabled(menu));
+				RTSControl.Instance.Select(menu.GetComponent<Selectable>(), false, false);
+				move.OnClick(menu);
+				MoveToMode moveTo = EvilInputManager.instance.Get<MoveToMode>();
+				Assert.True(run(() => moveTo.isActive));
+				typeof(Picking).GetField("_positionWalkHeightUnderMouse", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Picking.instance, spot.ToVector3Zero());
+				moveTo.MouseButtonDown(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Left));
+
+				Assert.True(run(() => monster.Location.Position.InRange(spot, 1f)));
+			});
+		}
+
 		[Fact]
 		public void BenchmarkRunsOverTheRegionsTerrainAndQuits()
 		{
