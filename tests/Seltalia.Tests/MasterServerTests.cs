@@ -91,7 +91,7 @@ namespace Seltalia.Tests
 	/// </summary>
 	public class MasterServerTests
 	{
-		static ushort FreePort()
+		internal static ushort FreePort()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
@@ -103,7 +103,7 @@ namespace Seltalia.Tests
 		/// <summary>
 		/// Runs frames of the master server, the host (LoadingManager updates its server and client) and the joiner until done.
 		/// </summary>
-		static bool Run(MasterServer master, JoiningPlayer joiner, Func<ulong[], bool> done)
+		internal static bool Run(MasterServer master, JoiningPlayer joiner, Func<ulong[], bool> done)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
 			while (watch.ElapsedMilliseconds < 10000)
@@ -174,7 +174,30 @@ namespace Seltalia.Tests
 		public void TwoQuickMatchPlayersLoadMulti201EachWithItsOwnPlayer()
 		{
 			using (new StartTests())
-				PlayQuickMatch(run => { });
+			{
+				// The host's exceptions from the fog of war.
+				string fogExceptions = "";
+				Application.LogCallback log = (message, stackTrace, type) =>
+				{
+					if (type == LogType.Exception && (message + stackTrace).Contains("FogOfWarOutside"))
+						fogExceptions += message + "\n" + stackTrace;
+				};
+				Application.logMessageReceived += log;
+				try
+				{
+					PlayQuickMatch(run =>
+					{
+						// The game's first seconds: the fog of war uncovers the map for a moment.
+						float loaded = Time.time;
+						run(() => Time.time > loaded + 2);
+						Assert.Equal("", fogExceptions);
+					});
+				}
+				finally
+				{
+					Application.logMessageReceived -= log;
+				}
+			}
 		}
 
 		/// <summary>
