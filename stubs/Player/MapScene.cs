@@ -20,7 +20,7 @@ static class MapScene
 	// The client classes of a scene object or a prefab (Prefabs), by the server component of its template (or of its include).
 	internal static readonly Dictionary<string, Type[]> ClientClasses = new Dictionary<string, Type[]>
 	{
-		{ "PlayerStats", new[] { typeof(PlayerStatsClient), typeof(RingMenuManagerClient), typeof(DigManagerClient), typeof(ImpersonateManagerClient), typeof(TutorialManagerClient),
+		{ "PlayerStats", new[] { typeof(PlayerStatsClient), typeof(DigManagerClient), typeof(ImpersonateManagerClient), typeof(TutorialManagerClient),
 			typeof(MissionGoalManagerClient), typeof(NotificationManagerClient), typeof(GameOverManagerUI), typeof(IdleManagerClient) } },
 		{ "Region", new[] { typeof(Terrain), typeof(TerrainCollider), typeof(TerrainHeightmapExport), typeof(InsideTerrain), typeof(TileManagerClient),
 			typeof(TileVisualization) } },
@@ -32,6 +32,13 @@ static class MapScene
 		{ "SkillMaster", new[] { typeof(SkillMasterClient) } },
 		{ "Skill", new[] { typeof(SkillClient) } },
 		{ "RtsOrderItem", new[] { typeof(RtsOrderItemClient) } },
+		{ "RingMenuManager", new[] { typeof(RingMenuManagerClient) } },
+		{ "ThroneRoom", new[] { typeof(ThroneRoomClient) } },
+		{ "BuildRoomItem", new[] { typeof(BuildRoomItemClient) } },
+		{ "BuildGimmickItem", new[] { typeof(BuildGimmickItemClient) } },
+		{ "FillRoomItem", new[] { typeof(FillRoomItemClient) } },
+		{ "SpawnItem", new[] { typeof(SpawnItemClient) } },
+		{ "EvilLaughterRingMenuItem", new[] { typeof(RingMenuItemClient).Assembly.GetType("Seltalia.Client.GlobalHotkeyItem") } },
 	};
 
 	internal static void Create(string scene)
@@ -53,6 +60,9 @@ static class MapScene
 		foreach (Block block in map.allTemplateBlocks)
 			blocks[block.Name] = block;
 		Prefabs.Create(map.allTemplateBlocks, blocks);
+		// The hotkey mode's global hotkeys, which the scene names: the shipped templates of global hotkey items.
+		UnityEngine.Object.FindObjectOfType<HotkeyInputMode>().globalHotkeys = map.allTemplateBlocks
+			.Where(b => ClientClassesOf(b, blocks).Any(c => c.Name == "GlobalHotkeyItem")).Select(b => Template.Find(b.Name)).ToArray();
 		foreach (Pair<int, string> entity in map.serverTemplateNames)
 		{
 			Block block;
@@ -67,6 +77,8 @@ static class MapScene
 			template.name = clientObject.name;
 			template._sceneEntityId = entity.First;
 			template.owner = (OwnerEn)Enum.Parse(typeof(OwnerEn), block.FindChild("Owner").Value);
+			Prefabs.SetComponents(template, block);
+			template.Include = Template.Find(block.FindChild("Include").Value);
 			template._EditorSetClientPrefab(clientObject);
 			initializer.AllSceneTemplates.Add(template);
 		}
@@ -87,7 +99,7 @@ static class MapScene
 
 	// The root object EvilInputManager with each mode the game gets from it (its list defaultModes), all there before
 	// the first of them wakes, and with what the scene gives them: the gamepad's selection marker (a blank circle), the
-	// global hotkeys (none on this map), the skill's place marker (a blank object) and the tile markers' textures (blank).
+	// skill's place marker (a blank object) and the tile markers' textures (blank); the global hotkeys are set in Create.
 	static void CreateInputModes()
 	{
 		GameObject inputObject = new GameObject(typeof(EvilInputManager).Name);
@@ -104,7 +116,6 @@ static class MapScene
 		SetField(marker.AddComponent<RTSMarker>(), "selectionCircle", circle);
 		marker.SetActive(true);
 		SetField(input.GetComponent<RingMenuInputMode>(), "rtsMarker", marker.GetComponent<RTSMarker>());
-		input.GetComponent<HotkeyInputMode>().globalHotkeys = new Template[0];
 		GameObject placeMarker = new GameObject("PlaceMarker");
 		placeMarker.SetActive(false);
 		placeMarker.transform.parent = input.transform;

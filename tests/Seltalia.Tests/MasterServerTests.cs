@@ -79,6 +79,19 @@ namespace Seltalia.Tests
 			return NetworkClient.Instance.CurrentScene.SceneName + " " + Application.loadedLevelName + " " + (player != null && player.Owner == OwnerClient.Myself ? player.Owner : OwnerEn.Invalid);
 		}
 
+		/// <summary>
+		/// The local player's throne room has its client object (ThroneRoomClient).
+		/// </summary>
+		public static bool HasThroneRoom()
+		{
+			return ThroneRoomClient.GetInstance(OwnerClient.Myself) != null;
+		}
+
+		public bool JoinerHasThroneRoom()
+		{
+			return HasThroneRoom();
+		}
+
 		public void Leave()
 		{
 			UtilsClient.CleanupNetwork();
@@ -185,8 +198,11 @@ namespace Seltalia.Tests
 				Application.logMessageReceived += log;
 				try
 				{
-					PlayQuickMatch(run =>
+					PlayQuickMatch((run, joiner) =>
 					{
+						// Each player has its throne room's client object.
+						Assert.True(run(() => joiner.JoinerHasThroneRoom() && JoiningPlayer.HasThroneRoom()), joiner.JoinerHasThroneRoom() + " " + JoiningPlayer.HasThroneRoom());
+
 						// The game's first seconds: the fog of war uncovers the map for a moment.
 						float loaded = Time.time;
 						run(() => Time.time > loaded + 2);
@@ -202,9 +218,10 @@ namespace Seltalia.Tests
 
 		/// <summary>
 		/// Two players start a quick match from the main menu (the host here, the joiner in its own AppDomain) and load
-		/// multi_201; then play runs with a function that runs frames of both until its condition holds (false after 10 s).
+		/// multi_201; then play runs with a function that runs frames of both until its condition holds (false after 10 s),
+		/// and the joiner.
 		/// </summary>
-		internal static void PlayQuickMatch(Action<Func<Func<bool>, bool>> play)
+		internal static void PlayQuickMatch(Action<Func<Func<bool>, bool>, JoiningPlayer> play)
 		{
 			ushort masterPort = FreePort();
 			File.AppendAllLines("config-default.cfg", new[] { "Network.MasterServerPort = " + masterPort, "Network.GameServerPort = " + FreePort() });
@@ -227,7 +244,7 @@ namespace Seltalia.Tests
 					Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) == "multi_201 multi_201 " + OwnerEn.Player2
 						&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer),
 						joinerGame + ", " + JoiningPlayer.LocalGame());
-					play(done => Run(master, null, _ => joiner.RunFrame() != null && done()));
+					play(done => Run(master, null, _ => joiner.RunFrame() != null && done()), joiner);
 				}
 			}
 			finally

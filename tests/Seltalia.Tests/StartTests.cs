@@ -117,16 +117,15 @@ namespace Seltalia.Tests
 			Assert.Equal(saved, Entities());
 		}
 
-		// Single player from the main menu on tiny, until its game has started.
-		static void StartTinyFromTheMenu()
+		// Single player as the menu starts it: connect (OpenSingleplayerMenuButton), list the scenes (CampaignMenu), the
+		// mission with the faction its scene gives (MissionSelectButton), then MissionPreview.StartMission's calls; until
+		// the game has started and the HUD shows the gold.
+		internal static PlayerStatsClient StartTinyFromTheMenu()
 		{
 			Engine.FixedFrameTime = 0.1f;
 			Start();
 			for (int frame = 0; frame < 100 && Application.loadedLevelName != "MainMenu"; frame++)
 				Engine.RunFrame();
-
-			// Single player as the menu starts it: connect (OpenSingleplayerMenuButton), list the scenes (CampaignMenu),
-			// the mission with the faction its scene gives (MissionSelectButton), then MissionPreview.StartMission's calls.
 			EvilUI.ServerConnector connector = new EvilUI.ServerConnector();
 			connector.BeginConnect();
 			for (int frame = 0; frame < 100 && !connector.EndConnect(); frame++)
@@ -135,31 +134,48 @@ namespace Seltalia.Tests
 			for (int frame = 0; frame < 100 && NetworkClient.Instance.AvailableScenes.All(s => s.SceneName != "tiny"); frame++)
 				Engine.RunFrame();
 			SceneInfo scene = NetworkClient.Instance.AvailableScenes.First(s => s.SceneName == "tiny");
+			// The campaign menu's scan of its missions finds tiny available and not yet completed.
+			MissionSelectButton mission = new GameObject("tiny").AddComponent<MissionSelectButton>();
+			typeof(MissionSelectButton).GetField("sceneName", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mission, "tiny");
+			Assert.True(mission.IsMissionAvailable() && !mission.IsMissionCompleted());
 			RNetworkServer.SetScene(scene, GameMode.SinglePlayer);
 			RNetworkServer.SetFaction(NetworkClient.Instance.LocalPlayerUniqueID, scene.ForceFaction, UtilsClient.GetAvailableFactions());
 			LoadingManager.StartGame(scene);
 			for (int frame = 0; frame < 200 && !(Application.loadedLevelName == "tiny" && LoadingManager.HasGameServerStarted); frame++)
 				Engine.RunFrame();
 			Assert.Equal("tiny", Application.loadedLevelName);
+			PlayerStatsClient stats = ManagerBehaviour<PlayerStatsClient>.GetInstance(OwnerClient.Myself);
+			for (int frame = 0; frame < 10 && stats.Gold == 0; frame++)
+				Engine.RunFrame();
+			return stats;
+		}
+
+		// The ring menu's click on an item, as RingMenuInputMode opens it over a tile: the menu of the room on the tile,
+		// else the root menu.
+		static void ClickRingMenu<T>(Tile tile) where T : RingMenuItemClient
+		{
+			RingMenuProviderClient provider = RoomClient.Get(tile);
+			if (provider == null)
+				provider = RingMenuManagerClient.Instance;
+			provider.GetRingMenu().OfType<T>().First().OnClick(provider);
 		}
 
 		[Fact]
 		public void SinglePlayerFromTheMenuBootsTinyWithTheStartGoldAndPaysARoom()
 		{
-			StartTinyFromTheMenu();
-			PlayerStatsClient stats = ManagerBehaviour<PlayerStatsClient>.GetInstance(OwnerClient.Myself);
-			for (int frame = 0; frame < 10 && stats.Gold == 0; frame++)
-				Engine.RunFrame();
+			PlayerStatsClient stats = StartTinyFromTheMenu();
 			float startGold = TreasureManager.GetInstance(OwnerEn.SinglePlayer).StartingGold;
 			Assert.True(startGold > 0);
 			Assert.Equal(startGold, stats.Gold);
 
-			// A room as the game's input builds it: the build-room mode with the room chosen (BuildRoomItemClient.OnClick),
-			// then the picked area; the map's one dug tile away from the throne room.
+			// The root menu lists its items; a room as the game's input builds it: the room chosen from the menu, then
+			// the picked area, the map's one dug tile away from the throne room.
+			RingMenuItemClient[] rootMenu = RingMenuManagerClient.Instance.GetRingMenu();
+			Assert.NotEmpty(rootMenu);
+			Assert.DoesNotContain(null, rootMenu);
+			ClickRingMenu<BuildRoomItemClient>(new Tile(7, 7));
 			BuildRoomMode buildRoom = EvilInputManager.instance.Get<BuildRoomMode>();
-			buildRoom.RoomType = ScriptableObject.CreateInstance<Template>();
-			buildRoom.RoomType.name = "Room";
-			buildRoom.isActive = true;
+			Assert.True(buildRoom.isActive);
 			buildRoom.OnAreaPicked(new List<Tile> { new Tile(7, 7) });
 			for (int frame = 0; frame < 10 && stats.Gold == startGold; frame++)
 				Engine.RunFrame();
@@ -203,7 +219,7 @@ namespace Seltalia.Tests
 		[Fact]
 		public void AUnitsSkillFromItsMenuHitsATargetOffItsTerrain()
 		{
-			MasterServerTests.PlayQuickMatch(run =>
+			MasterServerTests.PlayQuickMatch((run, joiner) =>
 			{
 				Entity monster;
 				UnitActionProviderClient menu = MonsterOutside(run, out monster);
@@ -225,7 +241,7 @@ namespace Seltalia.Tests
 		[Fact]
 		public void AUnitOrderedFromItsMenuMovesOffItsTerrain()
 		{
-			MasterServerTests.PlayQuickMatch(run =>
+			MasterServerTests.PlayQuickMatch((run, joiner) =>
 			{
 				Entity monster;
 				UnitActionProviderClient menu = MonsterOutside(run, out monster);
@@ -244,6 +260,72 @@ namespace Seltalia.Tests
 
 				Assert.True(run(() => monster.Location.Position.InRange(spot, 1f)));
 			});
+		}
+
+		[Fact]
+		public void TheRootMenuPlacesAGimmickMarksAFillAndRecruitsAPaidMonsterAndTheHotkeyLaughs()
+		{
+			PlayerStatsClient stats = StartTinyFromTheMenu();
+
+			// A gimmick: chosen from the menu, its preview over a dug tile (where the mouse puts it), placed by a click.
+			ClickRingMenu<BuildGimmickItemClient>(new Tile(2, 5));
+			BuildGimmickInputMode gimmickMode = EvilInputManager.instance.Get<BuildGimmickInputMode>();
+			Assert.True(gimmickMode.isActive);
+			GameObject preview = (GameObject)typeof(BuildGimmickInputMode).GetField("gimmick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gimmickMode);
+			preview.transform.position = new Vector3(7.5f, 0, 16.5f);
+			gimmickMode.MouseButtonDown(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Left));
+			for (int frame = 0; frame < 20 && !World.CmpList<Gimmick>(OwnerEn.SinglePlayer).Any(g => NOMClient.Instance.HasNetworkObject(g.Entity.Id)); frame++)
+				Engine.RunFrame();
+			Gimmick gimmick = World.CmpList<Gimmick>(OwnerEn.SinglePlayer).Single();
+			Assert.Equal(new Tile(2, 5), gimmick.Entity.Location.Position.ToTile());
+			Assert.NotNull(NOMClient.Instance.GetClientGameObject(gimmick.Entity.Id).GetComponent<GimmickClient>());
+
+			// Fill: chosen from the menu, then the picked dug tile is marked on the server.
+			Tile dug = new Tile(7, 7);
+			ClickRingMenu<FillRoomItemClient>(dug);
+			FillTileInputMode fill = EvilInputManager.instance.Get<FillTileInputMode>();
+			Assert.True(fill.isActive);
+			fill.OnAreaPicked(new List<Tile> { dug });
+			for (int frame = 0; frame < 20 && !ManagerBehaviour<DigManagerClient>.Instance.IsMarkedForFilling(dug); frame++)
+				Engine.RunFrame();
+			Assert.Contains(dug, FillManager.GetInstance(OwnerEn.SinglePlayer).GetPossibleJobs());
+			Assert.True(ManagerBehaviour<DigManagerClient>.Instance.IsMarkedForFilling(dug));
+
+			// Recruiting: the spawner's monster type the item names is spawned with its client object and paid.
+			float gold = stats.Gold;
+			List<Entity> monsters = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).Select(f => f.Entity).ToList();
+			ClickRingMenu<SpawnItemClient>(dug);
+			Entity recruit = null;
+			for (int frame = 0; frame < 20 && (recruit == null || !NOMClient.Instance.HasNetworkObject(recruit.Id) || stats.Gold == gold); frame++)
+			{
+				Engine.RunFrame();
+				recruit = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).Select(f => f.Entity).FirstOrDefault(e => !monsters.Contains(e));
+			}
+			Assert.NotNull(recruit);
+			Assert.NotNull(NOMClient.Instance.GetClientGameObject(recruit.Id).GetComponent<UnitClient>());
+			Assert.Equal(gold - recruit.Cmp<HiringInfo>().HiringCost, stats.Gold);
+
+			// The laughter: the hotkey mode's global hotkey item, clicked as the mode does on its key; the client receives
+			// the laugh.
+			Template laughter = EvilInputManager.instance.Get<HotkeyInputMode>().globalHotkeys.Single(t => t.name == "EvilLaughterKey");
+			bool laughed = false;
+			Application.LogCallback received = (message, stack, type) => laughed |= message.Contains("Recv EvilLaughterManager.Laugh");
+			Application.logMessageReceived += received;
+			EvilSettings.LogLevel = LogLevelEn.Debug;
+			Config.LogLevelRpc = 2;
+			try
+			{
+				RingMenuManagerClient.Instance.GetItem(laughter).OnClick(null);
+				for (int frame = 0; frame < 20 && !laughed; frame++)
+					Engine.RunFrame();
+			}
+			finally
+			{
+				Application.logMessageReceived -= received;
+				EvilSettings.LogLevel = LogLevelEn.Warn1;
+				Config.LogLevelRpc = 0;
+			}
+			Assert.True(laughed);
 		}
 
 		[Fact]
