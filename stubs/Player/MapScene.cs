@@ -39,6 +39,16 @@ static class MapScene
 		{ "FillRoomItem", new[] { typeof(FillRoomItemClient) } },
 		{ "SpawnItem", new[] { typeof(SpawnItemClient) } },
 		{ "EvilLaughterRingMenuItem", new[] { typeof(RingMenuItemClient).Assembly.GetType("Seltalia.Client.GlobalHotkeyItem") } },
+		{ "TierUpgradeItem", new[] { typeof(TierUpgradeItemClient) } },
+		{ "Workshop", new[] { typeof(WorkshopClient) } },
+		{ "Workstation", new[] { typeof(WorkstationClient) } },
+		{ "ProducedResearchItem", new[] { typeof(ProducedResearchItemClient) } },
+		{ "CancelResearchItem", new[] { typeof(CancelResearchItemClient) } },
+		{ "Arena", new[] { typeof(ArenaClient) } },
+		{ "MonsterInstructor", new[] { typeof(UpgradeRingGimmickClient) } },
+		{ "MonsterTraining", new[] { typeof(MonsterTrainingClient) } },
+		{ "MonsterTrainingItem", new[] { typeof(MonsterTrainingItemClient) } },
+		{ "MonsterTrainingGenericTierItem", new[] { typeof(MonsterTrainingGenericTierItemClient) } },
 	};
 
 	internal static void Create(string scene)
