@@ -48,13 +48,18 @@ namespace Seltalia.Client
             // skipped when keys are matched.
             globalKeyCodes = new KeyCode[globalHotkeys.Length];
             globalKeyItems = new GlobalHotkeyItem[globalHotkeys.Length];
+            var ringMenu = RingMenuManagerClient.GetInstance(OwnerClient.Myself, false);
             for (int i = 0; i < globalHotkeys.Length; i++)
             {
                 var hotkey = globalHotkeys[i].Cmp<RMenuHotkey>();
                 if (hotkey == null)
                     continue;
                 globalKeyCodes[i] = HotkeyManager.instance.GetHotkeyMapping(hotkey.GetValue<string>("HotkeyId"));
-                globalKeyItems[i] = (GlobalHotkeyItem) RingMenuManagerClient.Instance.GetItem(globalHotkeys[i]);
+                // The scan at start comes before the player's ring menu is there; KeyDown scans
+                // again for a bound key whose item is not found yet.
+                if (ringMenu == null)
+                    continue;
+                globalKeyItems[i] = (GlobalHotkeyItem) ringMenu.GetItem(globalHotkeys[i]);
                 if (globalKeyItems[i] == null)
                     LoggingBase<UnityEngine.Object>.Error(this, "GlobalKeyItem {0} for hotkey {1} is null", globalHotkeys[i], globalKeyCodes[i]);
             }
@@ -71,6 +76,8 @@ namespace Seltalia.Client
             }
             for (int i = 0; i < globalHotkeys.Length; i++)
             {
+                if (globalKeyItems[i] == null && globalKeyCodes[i] == key)
+                    ScanHotkeys();
                 // The first matching hotkey wins and stops the search, so two entries bound to the
                 // same key only fire the first.
                 if (globalKeyItems[i] != null && globalKeyCodes[i] == key)

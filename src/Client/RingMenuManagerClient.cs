@@ -17,7 +17,7 @@ namespace Seltalia.Client
 		private new Template[] menu;
 
 		[SynchFrom(38544)]
-		private EntityReference[] items;
+		private EntityReference[] items = new EntityReference[0];
 
 		private Template[] blacklist = new Template[0];
 

@@ -13,9 +13,10 @@ using UnityEngine;
 
 static class MapScene
 {
-	// ConstantsClient first, as the others read it; the camera before Globals: the global features that Globals creates aim at it.
+	// ConstantsClient first, as the others read it; the camera before Globals: the global features that Globals creates aim at it;
+	// HotkeyManager (the key bindings of the shipped keybindings file) before the input modes, which read it.
 	static readonly string[] RootObjects = { "Seltalia.Client.ConstantsClient", "Seltalia.Client.EvilCursor", "Seltalia.Client.GodsCamera", "Seltalia.Client.Globals",
-		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.Picking", "Seltalia.Client.TileMarkerManagerClient" };
+		"DarkTonic.MasterAudio.MasterAudio, Assembly-CSharp-firstpass", "Seltalia.Client.Picking", "Seltalia.Client.TileMarkerManagerClient", "Seltalia.Client.HotkeyManager" };
 
 	// The client classes of a scene object or a prefab (Prefabs), by the server component of its template (or of its include).
 	internal static readonly Dictionary<string, Type[]> ClientClasses = new Dictionary<string, Type[]>

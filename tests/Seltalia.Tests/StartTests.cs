@@ -228,9 +228,11 @@ namespace Seltalia.Tests
 			Assert.NotNull(NOMClient.Instance.GetClientGameObject(recruit.Id).GetComponent<UnitClient>());
 			Assert.Equal(gold - recruit.Cmp<HiringInfo>().HiringCost, stats.Gold);
 
-			// The laughter: the hotkey mode's global hotkey item, clicked as the mode does on its key; the client receives
-			// the laugh.
+			// The laughter: the key the shipped binding gives the global hotkey item's hotkey id, pressed as the input
+			// manager hands a key to its modes; the client receives the laugh.
 			Template laughter = EvilInputManager.instance.Get<HotkeyInputMode>().globalHotkeys.Single(t => t.name == "EvilLaughterKey");
+			KeyCode key = HotkeyManager.instance.GetHotkeyMapping(laughter.Cmp<RMenuHotkey>().GetValue<string>("HotkeyId"));
+			Assert.NotEqual(KeyCode.None, key);
 			bool laughed = false;
 			Application.LogCallback received = (message, stack, type) => laughed |= message.Contains("Recv EvilLaughterManager.Laugh");
 			Application.logMessageReceived += received;
@@ -238,7 +240,7 @@ namespace Seltalia.Tests
 			Config.LogLevelRpc = 2;
 			try
 			{
-				RingMenuManagerClient.Instance.GetItem(laughter).OnClick(null);
+				typeof(EvilInputManager).GetMethod("SendKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(EvilInputManager.instance, new object[] { key });
 				for (int frame = 0; frame < 20 && !laughed; frame++)
 					Engine.RunFrame();
 			}
