@@ -150,14 +150,31 @@ namespace Seltalia.Tests
 			return stats;
 		}
 
-		// The ring menu's click on an item, as RingMenuInputMode opens it over a tile: the menu of the room on the tile,
-		// else the root menu.
-		static void ClickRingMenu<T>(Tile tile) where T : RingMenuItemClient
+		// The ring menu's click on an item (the first of its class, or the one of the template named), as RingMenuInputMode
+		// opens it over a tile: the menu of the room on the tile, else the root menu.
+		static void ClickRingMenu<T>(Tile tile, string item = null) where T : RingMenuItemClient
 		{
 			RingMenuProviderClient provider = RoomClient.Get(tile);
 			if (provider == null)
 				provider = RingMenuManagerClient.Instance;
-			provider.GetRingMenu().OfType<T>().First().OnClick(provider);
+			provider.GetRingMenu().OfType<T>().First(i => item == null || i.Template.name == item).OnClick(provider);
+		}
+
+		// A room chosen from the root menu on the tile, and the gimmick chosen from its menu placed on the tile, as the
+		// build modes place them at the picked area and at the mouse.
+		static RoomWithWorkstationsClient BuildRoomWithGimmick(Tile tile, string roomItem)
+		{
+			ClickRingMenu<BuildRoomItemClient>(tile, roomItem);
+			EvilInputManager.instance.Get<BuildRoomMode>().OnAreaPicked(new List<Tile> { tile });
+			RunFor(2, () => RoomClient.Get(tile) != null);
+			ClickRingMenu<BuildGimmickItemClient>(tile);
+			BuildGimmickInputMode buildGimmick = EvilInputManager.instance.Get<BuildGimmickInputMode>();
+			GameObject preview = (GameObject)typeof(BuildGimmickInputMode).GetField("gimmick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(buildGimmick);
+			preview.transform.position = tile.GetCenterVec3();
+			buildGimmick.MouseButtonDown(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Left));
+			RoomWithWorkstationsClient room = RoomClient.Get(tile).GetComponent<RoomWithWorkstationsClient>();
+			RunFor(2, () => room.Workstations.Length > 0 && room.Workstations[0] != null);
+			return room;
 		}
 
 		[Fact]
@@ -365,6 +382,87 @@ namespace Seltalia.Tests
 				Assert.False(EvilHand.MyHand.IsCarryingSomething(), "client " + drop);
 			}
 			DigMarksItsTile(new Tile(6, 3));
+		}
+
+		[Fact]
+		public void TheRootMenusUpgradeRaisesTheThroneRoomsTier()
+		{
+			PlayerStatsClient stats = StartTinyFromTheMenu();
+			ThroneRoom throneRoom = ThroneRoom.GetInstance(OwnerEn.SinglePlayer);
+			Assert.Equal(1, throneRoom.Tier);
+
+			ClickRingMenu<TierUpgradeItemClient>(new Tile(5, 3));
+			for (int frame = 0; frame < 20 && stats.Tier < 2; frame++)
+				Engine.RunFrame();
+
+			Assert.Equal(2, throneRoom.Tier);
+			Assert.Equal(2, stats.Tier);
+		}
+
+		[Fact]
+		public void ResearchStartsAtTheDeskOfAResearchRoomAndCompletesWhenAMonsterWorksIt()
+		{
+			StartTinyFromTheMenu();
+			Tile tile = new Tile(6, 2);
+			RoomWithWorkstationsClient room = BuildRoomWithGimmick(tile, "BuildResearchRoom");
+			ResearchStation station = World.CmpList<ResearchStation>(OwnerEn.SinglePlayer).Single();
+			ProducedResearchItem research = World.CmpList<ProducedResearchItem>(OwnerEn.SinglePlayer).Single();
+
+			// The desk selected (as the room's workstation panel selects it), the research starts there; cancelled, the
+			// desk is free again, and the research starts anew.
+			ProducedResearchItemClient researchClient = room.GetRingMenu().OfType<ProducedResearchItemClient>().Single();
+			Action startResearch = () =>
+			{
+				room.SetSelectedWorkstation(room.Workstations[0]);
+				RunFor(2, () => researchClient.GetState(room) == RingMenuItemState.Normal);
+				ClickRingMenu<ProducedResearchItemClient>(tile);
+				RunFor(2, () => station.CurrentlyResearching != null && researchClient.InResearch);
+				Assert.Same(research, station.CurrentlyResearching);
+			};
+			startResearch();
+			ClickRingMenu<CancelResearchItemClient>(tile);
+			RunFor(2, () => station.CurrentlyResearching == null && !researchClient.InResearch);
+			Assert.False(research.InResearch);
+			startResearch();
+
+			// A monster the hand picks up and puts down goes to work at the desk; the research completes.
+			Entity monster = World.CmpList<MonsterWorkshop>(OwnerEn.SinglePlayer).First().Entity;
+			GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monster.Id);
+			Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
+			RunFor(2, () => EvilHand.MyHand.IsCarryingSomething());
+			RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), tile.Center);
+			RunFor(10, () => researchClient.IsResearched);
+
+			Assert.True(research.IsResearched);
+			Assert.Null(station.CurrentlyResearching);
+		}
+
+		[Fact]
+		public void AMonsterPutDownAtATrainingRoomsInstructorGetsTheTrainingOptionChosenFromTheRoomsMenu()
+		{
+			StartTinyFromTheMenu();
+			Tile tile = new Tile(6, 2);
+			RoomWithWorkstationsClient room = BuildRoomWithGimmick(tile, "BuildTrainingRoom");
+			MonsterInstructor instructor = World.CmpList<MonsterInstructor>(OwnerEn.SinglePlayer).Single();
+
+			// The hand puts a monster down at the instructor: it becomes the trainee, with its default option.
+			MonsterTraining monster = World.CmpList<MonsterTraining>(OwnerEn.SinglePlayer).First();
+			GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monster.Entity.Id);
+			Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
+			RunFor(2, () => EvilHand.MyHand.IsCarryingSomething());
+			RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), tile.Center);
+			MonsterTrainingClient trainee = monsterObject.GetComponent<MonsterTrainingClient>();
+			RunFor(3, () => trainee.CurrentTraining != null);
+			Assert.Same(monster, instructor.Trainee);
+			Assert.Equal("Monster", monster.CurrentTraining.Template.Name);
+
+			// The instructor selected, the room's menu shows the trainee's options; the other one is chosen.
+			room.SetSelectedWorkstation(room.Workstations[0]);
+			RunFor(2, () => room.GetRingMenu().OfType<MonsterTrainingItemClient>().Count() == 2);
+			ClickRingMenu<MonsterTrainingItemClient>(tile, "TrainBrute");
+			RunFor(2, () => trainee.CurrentTraining.Template.name == "Brute");
+
+			Assert.Equal("Brute", monster.CurrentTraining.Template.Name);
 		}
 
 		// Runs frames until done or until the wall clock passes the seconds: the server's game time follows it.
