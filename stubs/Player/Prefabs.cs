@@ -36,8 +36,7 @@ static class Prefabs
 				continue;
 			GameObject prefab = new GameObject(block.Name);
 			prefab.transform.parent = assets.transform;
-			foreach (System.Type type in MapScene.ClientClassesOf(block, blocks))
-				prefab.AddComponent(type);
+			MapScene.AddClientClasses(prefab, block, blocks);
 			if (prefab.GetComponent<EvilHand>() != null)
 				AddHandParts(prefab);
 			template._EditorSetClientPrefab(prefab);

@@ -188,10 +188,6 @@ namespace Seltalia.Tests
 		{
 			using (new StartTests())
 			{
-				ushort masterPort = FreePort();
-				File.AppendAllLines("config-default.cfg", new[] { "Network.MasterServerPort = " + masterPort, "Network.GameServerPort = " + FreePort() });
-				AppDomain joinerDomain = null;
-				JoiningPlayer joiner = null;
 				// The host's exceptions from the fog of war.
 				string fogExceptions = "";
 				Application.LogCallback log = (message, stackTrace, type) =>
@@ -202,38 +198,61 @@ namespace Seltalia.Tests
 				Application.logMessageReceived += log;
 				try
 				{
-					using (var master = new MasterServer(masterPort))
+					PlayQuickMatch((run, joiner) =>
 					{
-						JoiningPlayer.StartPlayerQuickgame(PlayerFaction.Horde);
-						Assert.True(Run(master, null, _ => NetworkClient.Instance.IsWaitingForQuickgamePlayers));
-
-						joinerDomain = AppDomain.CreateDomain("joiner", null, AppDomain.CurrentDomain.SetupInformation);
-						joiner = (JoiningPlayer)joinerDomain.CreateInstanceAndUnwrap(typeof(JoiningPlayer).Assembly.FullName, typeof(JoiningPlayer).FullName);
-						joiner.StartQuickgame(PlayerFaction.Demon);
-						// Both in the lobby of the quick match's map; all ready, the host starts the game and both load it.
-						string joinerGame = null;
-						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()).StartsWith("multi_201 ") && JoiningPlayer.LocalGame().StartsWith("multi_201 ")
-							&& NetworkClient.Instance.PlayerSlots.Count(p => p.UniqueID != 0) == 2), joinerGame + ", " + JoiningPlayer.LocalGame());
-						Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) == "multi_201 multi_201 " + OwnerEn.Player2
-							&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer),
-							joinerGame + ", " + JoiningPlayer.LocalGame());
 						// Each player has its throne room's client object.
-						Assert.True(Run(master, null, _ => joiner.RunFrame() != null && joiner.JoinerHasThroneRoom() && JoiningPlayer.HasThroneRoom()), joiner.JoinerHasThroneRoom() + " " + JoiningPlayer.HasThroneRoom());
+						Assert.True(run(() => joiner.JoinerHasThroneRoom() && JoiningPlayer.HasThroneRoom()), joiner.JoinerHasThroneRoom() + " " + JoiningPlayer.HasThroneRoom());
 
 						// The game's first seconds: the fog of war uncovers the map for a moment.
 						float loaded = Time.time;
-						Run(master, null, _ => joiner.RunFrame() != null && Time.time > loaded + 2);
+						run(() => Time.time > loaded + 2);
 						Assert.Equal("", fogExceptions);
-					}
+					});
 				}
 				finally
 				{
 					Application.logMessageReceived -= log;
-					if (joiner != null)
-						joiner.Leave();
-					if (joinerDomain != null)
-						AppDomain.Unload(joinerDomain);
 				}
+			}
+		}
+
+		/// <summary>
+		/// Two players start a quick match from the main menu (the host here, the joiner in its own AppDomain) and load
+		/// multi_201; then play runs with a function that runs frames of both until its condition holds (false after 10 s),
+		/// and the joiner.
+		/// </summary>
+		internal static void PlayQuickMatch(Action<Func<Func<bool>, bool>, JoiningPlayer> play)
+		{
+			ushort masterPort = FreePort();
+			File.AppendAllLines("config-default.cfg", new[] { "Network.MasterServerPort = " + masterPort, "Network.GameServerPort = " + FreePort() });
+			AppDomain joinerDomain = null;
+			JoiningPlayer joiner = null;
+			try
+			{
+				using (var master = new MasterServer(masterPort))
+				{
+					JoiningPlayer.StartPlayerQuickgame(PlayerFaction.Horde);
+					Assert.True(Run(master, null, _ => NetworkClient.Instance.IsWaitingForQuickgamePlayers));
+
+					joinerDomain = AppDomain.CreateDomain("joiner", null, AppDomain.CurrentDomain.SetupInformation);
+					joiner = (JoiningPlayer)joinerDomain.CreateInstanceAndUnwrap(typeof(JoiningPlayer).Assembly.FullName, typeof(JoiningPlayer).FullName);
+					joiner.StartQuickgame(PlayerFaction.Demon);
+					// Both in the lobby of the quick match's map; all ready, the host starts the game and both load it.
+					string joinerGame = null;
+					Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()).StartsWith("multi_201 ") && JoiningPlayer.LocalGame().StartsWith("multi_201 ")
+						&& NetworkClient.Instance.PlayerSlots.Count(p => p.UniqueID != 0) == 2), joinerGame + ", " + JoiningPlayer.LocalGame());
+					Assert.True(Run(master, null, _ => (joinerGame = joiner.RunFrame()) == "multi_201 multi_201 " + OwnerEn.Player2
+						&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer),
+						joinerGame + ", " + JoiningPlayer.LocalGame());
+					play(done => Run(master, null, _ => joiner.RunFrame() != null && done()), joiner);
+				}
+			}
+			finally
+			{
+				if (joiner != null)
+					joiner.Leave();
+				if (joinerDomain != null)
+					AppDomain.Unload(joinerDomain);
 			}
 		}
 	}
