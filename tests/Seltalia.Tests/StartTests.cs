@@ -600,44 +600,21 @@ namespace Seltalia.Tests
 		[Fact]
 		public void OnMulti201APlayerReachingTheVictoryPointsWins()
 		{
-			ushort masterPort = MasterServerTests.FreePort();
-			File.AppendAllLines("config-default.cfg", new[] { "Network.MasterServerPort = " + masterPort, "Network.GameServerPort = " + MasterServerTests.FreePort() });
-			AppDomain joinerDomain = null;
-			JoiningPlayer joiner = null;
-			try
+			MasterServerTests.PlayQuickMatch((run, joiner) =>
 			{
-				using (MasterServer master = new MasterServer(masterPort))
-				{
-					// The two-player quick match, as MasterServerTests starts it: the host plays SinglePlayer, the joiner Player2.
-					JoiningPlayer.StartPlayerQuickgame(PlayerFaction.Horde);
-					Assert.True(MasterServerTests.Run(master, null, _ => NetworkClient.Instance.IsWaitingForQuickgamePlayers));
-					joinerDomain = AppDomain.CreateDomain("joiner", null, AppDomain.CurrentDomain.SetupInformation);
-					joiner = (JoiningPlayer)joinerDomain.CreateInstanceAndUnwrap(typeof(JoiningPlayer).Assembly.FullName, typeof(JoiningPlayer).FullName);
-					joiner.StartQuickgame(PlayerFaction.Demon);
-					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() == "multi_201 multi_201 " + OwnerEn.Player2
-						&& JoiningPlayer.LocalGame() == "multi_201 multi_201 " + OwnerEn.SinglePlayer));
+				// The host's throne room spawns a monster: goofing around its home region, it stays within the neutral flag
+				// pole's capture radius (the map's, over the region's dug area) and takes the pole's sector, and the pole's
+				// victory points go to the host.
+				FlagPole pole = World.CmpList<FlagPole>().Single();
+				ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Spawn(1);
+				GameOverManagerUI gameOver = ManagerBehaviour<GameOverManagerUI>.GetInstance(OwnerClient.Myself);
+				Assert.True(run(() => gameOver.HasWon));
 
-					// The host's throne room spawns a monster: goofing around its home region, it stays within the neutral
-					// flag pole's capture radius (the map's, over the region's dug area) and takes the pole's sector, and the
-					// pole's victory points go to the host.
-					FlagPole pole = World.CmpList<FlagPole>().Single();
-					ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Spawn(1);
-					GameOverManagerUI gameOver = ManagerBehaviour<GameOverManagerUI>.GetInstance(OwnerClient.Myself);
-					Assert.True(MasterServerTests.Run(master, null, _ => joiner.RunFrame() != null && gameOver.HasWon));
-
-					Assert.Equal(OwnerEn.SinglePlayer, pole.Sector.Owner);
-					Assert.True(PlayerStats.GetInstance(OwnerEn.SinglePlayer).VicotryPoints >= NetworkServer.Instance.CurrentGameSettings.VictoryPoints);
-					Assert.True(GameOverManager.GetInstance(OwnerEn.SinglePlayer).HasWon);
-					Assert.True(GameOverManager.GetInstance(OwnerEn.Player2).HasLost);
-				}
-			}
-			finally
-			{
-				if (joiner != null)
-					joiner.Leave();
-				if (joinerDomain != null)
-					AppDomain.Unload(joinerDomain);
-			}
+				Assert.Equal(OwnerEn.SinglePlayer, pole.Sector.Owner);
+				Assert.True(PlayerStats.GetInstance(OwnerEn.SinglePlayer).VicotryPoints >= NetworkServer.Instance.CurrentGameSettings.VictoryPoints);
+				Assert.True(GameOverManager.GetInstance(OwnerEn.SinglePlayer).HasWon);
+				Assert.True(GameOverManager.GetInstance(OwnerEn.Player2).HasLost);
+			});
 		}
 	}
 }
