@@ -162,6 +162,15 @@ namespace Seltalia.Tests
 			provider.GetRingMenu().OfType<T>().First(i => item == null || i.Template.name == item).OnClick(provider);
 		}
 
+		// The hand picks the unit up and puts it down at the spot: the request EvilHand.TryDrop sends once the physics ray
+		// finds the ground there (the physics stand-in's rays hit nothing).
+		static void PutDown(GameObject unit, Pos spot)
+		{
+			Assert.True(EvilHand.MyHand.TryPickup(unit, false));
+			RunFor(2, () => EvilHand.MyHand.IsCarryingSomething());
+			RServerEvilHand.TryDrop(EvilHand.MyHand, unit.GetComponent<EvilHandPickupClient>(), spot);
+		}
+
 		// A room chosen from the root menu on the tile, and the gimmick chosen from its menu placed on the tile, as the
 		// build modes place them at the picked area and at the mouse.
 		static RoomWithWorkstationsClient BuildRoomWithGimmick(Tile tile, string roomItem)
@@ -507,9 +516,7 @@ namespace Seltalia.Tests
 			// A monster the hand picks up and puts down goes to work at the desk; the research completes.
 			Entity monster = World.CmpList<MonsterWorkshop>(OwnerEn.SinglePlayer).First().Entity;
 			GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monster.Id);
-			Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
-			RunFor(2, () => EvilHand.MyHand.IsCarryingSomething());
-			RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), tile.Center);
+			PutDown(monsterObject, tile.Center);
 			RunFor(10, () => researchClient.IsResearched);
 
 			Assert.True(research.IsResearched);
@@ -527,9 +534,7 @@ namespace Seltalia.Tests
 			// The hand puts a monster down at the instructor: it becomes the trainee, with its default option.
 			MonsterTraining monster = World.CmpList<MonsterTraining>(OwnerEn.SinglePlayer).First();
 			GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monster.Entity.Id);
-			Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
-			RunFor(2, () => EvilHand.MyHand.IsCarryingSomething());
-			RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), tile.Center);
+			PutDown(monsterObject, tile.Center);
 			MonsterTrainingClient trainee = monsterObject.GetComponent<MonsterTrainingClient>();
 			RunFor(3, () => trainee.CurrentTraining != null);
 			Assert.Same(monster, instructor.Trainee);
@@ -575,9 +580,7 @@ namespace Seltalia.Tests
 			// The monsters goof around the dungeon, often farther from the enemy than their aggro radius: the hand puts one
 			// down on the dug way, by the enemy.
 			GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monsters[0].Entity.Id);
-			Assert.True(EvilHand.MyHand.TryPickup(monsterObject, false));
-			RunFor(2, () => EvilHand.MyHand.IsCarryingSomething());
-			RServerEvilHand.TryDrop(EvilHand.MyHand, monsterObject.GetComponent<EvilHandPickupClient>(), way[2].Center);
+			PutDown(monsterObject, way[2].Center);
 			Assert.True(RunFor(10, () => enemy.Health < enemy.MaxHealth));
 
 			Assert.Contains(monsters, m => m.Target == enemy);
