@@ -578,12 +578,23 @@ namespace Seltalia.Tests
 			Assert.True(RunFor(60, () => way.All(t => TileExtensionsServer.IsDigged(t))), "dug: " + string.Join(", ", way.Where(t => TileExtensionsServer.IsDigged(t))));
 
 			// The monsters goof around the dungeon, often farther from the enemy than their aggro radius: the hand puts one
-			// down on the dug way, by the enemy.
+			// down on the dug way, by the enemy. They fight both ways, and the client takes each hit without an exception.
 			GameObject monsterObject = NOMClient.Instance.GetClientGameObject(monsters[0].Entity.Id);
-			PutDown(monsterObject, way[2].Center);
-			Assert.True(RunFor(10, () => enemy.Health < enemy.MaxHealth));
+			string exceptions = "";
+			Application.LogCallback log = (message, trace, type) => { if (type == LogType.Exception) exceptions += message + "\n" + trace; };
+			Application.logMessageReceived += log;
+			try
+			{
+				PutDown(monsterObject, way[2].Center);
+				Assert.True(RunFor(20, () => enemy.Health < enemy.MaxHealth && monsters[0].Entity.Combat.Health < monsters[0].Entity.Combat.MaxHealth));
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
 
 			Assert.Contains(monsters, m => m.Target == enemy);
+			Assert.Equal("", exceptions);
 		}
 
 		[Fact]
