@@ -32,6 +32,7 @@ static class MapScene
 		{ "HordeCommonBrainData", new[] { typeof(CommonBrainDataClient) } },
 		{ "SkillMaster", new[] { typeof(SkillMasterClient) } },
 		{ "Skill", new[] { typeof(SkillClient) } },
+		{ "Buff", new[] { typeof(BuffClient) } },
 		{ "RtsOrderItem", new[] { typeof(RtsOrderItemClient) } },
 		{ "RingMenuManager", new[] { typeof(RingMenuManagerClient) } },
 		{ "ThroneRoom", new[] { typeof(ThroneRoomClient) } },

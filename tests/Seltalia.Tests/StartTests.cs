@@ -213,6 +213,13 @@ namespace Seltalia.Tests
 			Assert.Equal(startGold - room.GoldCostPerTile, stats.Gold);
 		}
 
+		// The hand over the unit (EvilHand.UpdateHandGui), a right click with the hand empty slaps it.
+		static void Slap(GameObject unit)
+		{
+			typeof(EvilHand).GetField("underHand", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EvilHand.MyHand, unit.GetComponent<Selectable>());
+			EvilInputManager.instance.Get<DungeonInputMode>().MouseButtonUp(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Right));
+		}
+
 		[Fact]
 		public void TheHandSlapsAUnitAndItLosesHealthOnTheServer()
 		{
@@ -220,10 +227,7 @@ namespace Seltalia.Tests
 			Combat worker = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity.Combat;
 			float health = worker.Health;
 
-			// The hand over the unit (EvilHand.UpdateHandGui), a right click with the hand empty slaps it.
-			GameObject unit = NOMClient.Instance.GetClientGameObject(worker.Entity.Id);
-			typeof(EvilHand).GetField("underHand", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EvilHand.MyHand, unit.GetComponent<Selectable>());
-			EvilInputManager.instance.Get<DungeonInputMode>().MouseButtonUp(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Right));
+			Slap(NOMClient.Instance.GetClientGameObject(worker.Entity.Id));
 			for (int frame = 0; frame < 20 && worker.Health == health; frame++)
 				Engine.RunFrame();
 
@@ -412,7 +416,7 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
-		public void ABuffAppliedToAMonsterOnTheServerShowsInItsBuffManagerClientAndTheLoadLogsNoEmptyAssert()
+		public void ASlappedUnitsBuffShowsInItsBuffManagerClientWithItsValuesAndTheLoadLogsNoEmptyAssert()
 		{
 			List<string> asserts = new List<string>();
 			Application.LogCallback log = (message, trace, type) => { if (message.Trim() == "ASSERT:") asserts.Add(message); };
@@ -427,18 +431,25 @@ namespace Seltalia.Tests
 			}
 			Assert.Empty(asserts);
 
-			// The monster's BuffManagerClient binds its Buffs by name ([SynchFrom] without an id).
-			Entity monster = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).First().Entity;
-			Entity buff = World.BeginCreate(typeof(Buff));
-			buff.Cmp<Buff>().Caster = monster;
-			World.EndCreate(buff);
-			buff.Cmp<Buff>().AddTarget(monster);
-			Component buffs = NOMClient.Instance.GetClientGameObject(monster.Id).GetComponents<Component>().Single(c => c.GetType().Name == "BuffManagerClient");
-			Func<GameObject[]> clientBuffs = () => (GameObject[])buffs.GetType().GetField("Buffs").GetValue(buffs);
-			for (int frame = 0; frame < 20 && (clientBuffs() == null || clientBuffs().Length == 0); frame++)
-				Engine.RunFrame();
+			// The slap's buff on the unit; the unit's BuffManagerClient binds its Buffs by name ([SynchFrom] without an id).
+			Entity unit = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity;
+			GameObject unitObject = NOMClient.Instance.GetClientGameObject(unit.Id);
+			Slap(unitObject);
+			Func<GameObject[]> clientBuffs = () =>
+			{
+				Component buffs = unitObject.GetComponents<Component>().SingleOrDefault(c => c.GetType().Name == "BuffManagerClient");
+				return buffs == null ? null : (GameObject[])buffs.GetType().GetField("Buffs").GetValue(buffs);
+			};
+			BuffClient buffClient = null;
+			RunFor(5, () => (buffClient = clientBuffs()?.FirstOrDefault()?.GetComponent<BuffClient>()) != null && buffClient.HasLocaName);
 
-			Assert.Equal(new[] { NOMClient.Instance.GetClientGameObject(buff.Id) }, clientBuffs());
+			Assert.NotNull(buffClient);
+			Buff buff = unit.Cmp<BuffManager>().CurrentAppliedBuffs.Single();
+			Assert.Equal(new[] { NOMClient.Instance.GetClientGameObject(buff.Entity.Id) }, clientBuffs());
+			Assert.Equal(BuffType.Generic, buff.BuffType);
+			Assert.Equal(buff.BuffType, buffClient.BuffType);
+			Assert.True(buffClient.HasLocaName);
+			Assert.Equal(buff.Entity.Cmp<LocaName>().Title, buffClient.Title);
 		}
 
 		[Fact]
