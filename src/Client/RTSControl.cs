@@ -102,16 +102,16 @@ namespace Seltalia.Client
 
 		static Func<Vector3, bool> OnScreenIn(Rect screenRect)
 		{
-			return position => GodsCamera.mainCamera != null && screenRect.Contains(GodsCamera.mainCamera.WorldToScreenPoint(position));
+			return position => GodsCamera.mainCamera != null && screenRect.Contains(GodsCamera.mainCamera.WorldToViewportPoint(position));
 		}
 
-		/// <summary>Selects the unit selectables shown inside the screen rectangle.</summary>
+		/// <summary>Selects the unit selectables shown inside the screen rectangle (in viewport space).</summary>
 		public void SelectGroup(Rect screenRect, bool add)
 		{
 			SelectGroup(OnScreenIn(screenRect), add);
 		}
 
-		/// <summary>Highlights (only) the unit selectables shown inside the screen rectangle.</summary>
+		/// <summary>Highlights (only) the unit selectables shown inside the screen rectangle (in viewport space).</summary>
 		public void HighlightGroup(Rect screenRect)
 		{
 			HighlightGroup(OnScreenIn(screenRect), false);

@@ -29,6 +29,7 @@ static class MapScene
 		{ "Combat", new[] { typeof(CombatClient) } },
 		{ "Mover", new[] { typeof(ClientNavAgent) } },
 		{ "Brain", new[] { typeof(UnitClient), typeof(Selectable) } },
+		{ "Unit", new[] { typeof(DetailsProvider) } },
 		{ "HordeCommonBrainData", new[] { typeof(CommonBrainDataClient) } },
 		{ "SkillMaster", new[] { typeof(SkillMasterClient) } },
 		{ "Skill", new[] { typeof(SkillClient) } },

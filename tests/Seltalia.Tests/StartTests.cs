@@ -234,6 +234,22 @@ namespace Seltalia.Tests
 			Assert.True(worker.Health < health);
 		}
 
+		[Fact]
+		public void TheRtsInputModesDragBoxSelectsAUnit()
+		{
+			StartTinyFromTheMenu();
+			GameObject unit = NOMClient.Instance.GetClientGameObject(World.CmpList<FightActivity>(OwnerEn.SinglePlayer).First().Entity.Id);
+
+			// A drag with the left button from below and left of the unit to above and right of it, in the view.
+			Vector2 at = GodsCamera.mainCamera.WorldToViewportPoint(unit.transform.position);
+			RTSInputMode rts = EvilInputManager.instance.Get<RTSInputMode>();
+			rts.MouseButtonDown(new MouseEventArgs(at - new Vector2(0.1f, 0.1f), Vector2.zero, MouseButton.Left));
+			rts.MouseMove(new MouseEventArgs(at + new Vector2(0.1f, 0.1f), Vector2.zero, MouseButton.Left));
+			rts.MouseButtonUp(new MouseEventArgs(at + new Vector2(0.1f, 0.1f), Vector2.zero, MouseButton.Left));
+
+			Assert.Contains(unit.GetComponent<Selectable>(), RTSControl.Instance.Selection);
+		}
+
 		// On multi_201, the host's new monster put (on the server) into the far corner of the other player's dungeon: off
 		// its own terrain and out of the reach (aggro radius) of that player's heart. Its menu, once its client object has it.
 		static UnitActionProviderClient MonsterOutside(Func<Func<bool>, bool> run, out Entity monster)
