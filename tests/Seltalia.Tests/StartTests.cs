@@ -213,6 +213,13 @@ namespace Seltalia.Tests
 			Assert.Equal(startGold - room.GoldCostPerTile, stats.Gold);
 		}
 
+		// The hand over the unit (EvilHand.UpdateHandGui), a right click with the hand empty slaps it.
+		static void Slap(GameObject unit)
+		{
+			typeof(EvilHand).GetField("underHand", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EvilHand.MyHand, unit.GetComponent<Selectable>());
+			EvilInputManager.instance.Get<DungeonInputMode>().MouseButtonUp(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Right));
+		}
+
 		[Fact]
 		public void TheHandSlapsAUnitAndItLosesHealthOnTheServer()
 		{
@@ -220,14 +227,27 @@ namespace Seltalia.Tests
 			Combat worker = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity.Combat;
 			float health = worker.Health;
 
-			// The hand over the unit (EvilHand.UpdateHandGui), a right click with the hand empty slaps it.
-			GameObject unit = NOMClient.Instance.GetClientGameObject(worker.Entity.Id);
-			typeof(EvilHand).GetField("underHand", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EvilHand.MyHand, unit.GetComponent<Selectable>());
-			EvilInputManager.instance.Get<DungeonInputMode>().MouseButtonUp(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Right));
+			Slap(NOMClient.Instance.GetClientGameObject(worker.Entity.Id));
 			for (int frame = 0; frame < 20 && worker.Health == health; frame++)
 				Engine.RunFrame();
 
 			Assert.True(worker.Health < health);
+		}
+
+		[Fact]
+		public void TheRtsInputModesDragBoxSelectsAUnit()
+		{
+			StartTinyFromTheMenu();
+			GameObject unit = NOMClient.Instance.GetClientGameObject(World.CmpList<FightActivity>(OwnerEn.SinglePlayer).First().Entity.Id);
+
+			// A drag with the left button from below and left of the unit to above and right of it, in the view.
+			Vector2 at = GodsCamera.mainCamera.WorldToViewportPoint(unit.transform.position);
+			RTSInputMode rts = EvilInputManager.instance.Get<RTSInputMode>();
+			rts.MouseButtonDown(new MouseEventArgs(at - new Vector2(0.1f, 0.1f), Vector2.zero, MouseButton.Left));
+			rts.MouseMove(new MouseEventArgs(at + new Vector2(0.1f, 0.1f), Vector2.zero, MouseButton.Left));
+			rts.MouseButtonUp(new MouseEventArgs(at + new Vector2(0.1f, 0.1f), Vector2.zero, MouseButton.Left));
+
+			Assert.Contains(unit.GetComponent<Selectable>(), RTSControl.Instance.Selection);
 		}
 
 		// On multi_201, the host's new monster put (on the server) into the far corner of the other player's dungeon: off
@@ -412,7 +432,7 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
-		public void ABuffAppliedToAMonsterOnTheServerShowsInItsBuffManagerClientAndTheLoadLogsNoEmptyAssert()
+		public void ASlappedUnitsBuffShowsInItsBuffManagerClientWithItsValuesAndTheLoadLogsNoEmptyAssert()
 		{
 			List<string> asserts = new List<string>();
 			Application.LogCallback log = (message, trace, type) => { if (message.Trim() == "ASSERT:") asserts.Add(message); };
@@ -427,18 +447,25 @@ namespace Seltalia.Tests
 			}
 			Assert.Empty(asserts);
 
-			// The monster's BuffManagerClient binds its Buffs by name ([SynchFrom] without an id).
-			Entity monster = World.CmpList<FightActivity>(OwnerEn.SinglePlayer).First().Entity;
-			Entity buff = World.BeginCreate(typeof(Buff));
-			buff.Cmp<Buff>().Caster = monster;
-			World.EndCreate(buff);
-			buff.Cmp<Buff>().AddTarget(monster);
-			Component buffs = NOMClient.Instance.GetClientGameObject(monster.Id).GetComponents<Component>().Single(c => c.GetType().Name == "BuffManagerClient");
-			Func<GameObject[]> clientBuffs = () => (GameObject[])buffs.GetType().GetField("Buffs").GetValue(buffs);
-			for (int frame = 0; frame < 20 && (clientBuffs() == null || clientBuffs().Length == 0); frame++)
-				Engine.RunFrame();
+			// The slap's buff on the unit; the unit's BuffManagerClient binds its Buffs by name ([SynchFrom] without an id).
+			Entity unit = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity;
+			GameObject unitObject = NOMClient.Instance.GetClientGameObject(unit.Id);
+			Slap(unitObject);
+			Func<GameObject[]> clientBuffs = () =>
+			{
+				Component buffs = unitObject.GetComponents<Component>().SingleOrDefault(c => c.GetType().Name == "BuffManagerClient");
+				return buffs == null ? null : (GameObject[])buffs.GetType().GetField("Buffs").GetValue(buffs);
+			};
+			BuffClient buffClient = null;
+			RunFor(5, () => (buffClient = clientBuffs()?.FirstOrDefault()?.GetComponent<BuffClient>()) != null && buffClient.HasLocaName);
 
-			Assert.Equal(new[] { NOMClient.Instance.GetClientGameObject(buff.Id) }, clientBuffs());
+			Assert.NotNull(buffClient);
+			Buff buff = unit.Cmp<BuffManager>().CurrentAppliedBuffs.Single();
+			Assert.Equal(new[] { NOMClient.Instance.GetClientGameObject(buff.Entity.Id) }, clientBuffs());
+			Assert.Equal(BuffType.Generic, buff.BuffType);
+			Assert.Equal(buff.BuffType, buffClient.BuffType);
+			Assert.True(buffClient.HasLocaName);
+			Assert.Equal(buff.Entity.Cmp<LocaName>().Title, buffClient.Title);
 		}
 
 		[Fact]
