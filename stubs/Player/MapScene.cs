@@ -143,7 +143,8 @@ static class MapScene
 		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 	}
 
-	// The client classes of the template, and a child object with those of each child template that has a client object.
+	// The client classes of the template, and a child object with those of each child template that has a client object,
+	// switched off as a prefab is: the client switches on the copy it makes for the child entity.
 	internal static void AddClientClasses(GameObject clientObject, Block block, Dictionary<string, Block> blocks)
 	{
 		foreach (Type type in ClientClassesOf(block, blocks))
@@ -154,6 +155,7 @@ static class MapScene
 			if (!blocks.TryGetValue(child.Value, out childBlock) || !childBlock.FindChild("PrefabReference").IsValid)
 				continue;
 			GameObject childObject = new GameObject(child.Value.Substring(child.Value.LastIndexOf('.') + 1));
+			childObject.SetActive(false);
 			childObject.transform.parent = clientObject.transform;
 			AddClientClasses(childObject, childBlock, blocks);
 		}

@@ -214,6 +214,15 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
+		public void OnTinyTheHeartsClientObjectStandsWhereTheServerHasTheHeart()
+		{
+			StartTinyFromTheMenu();
+			Entity heart = DungeonHeart.GetInstance(OwnerEn.SinglePlayer).Entity;
+
+			Assert.Equal(heart.Location.Position, NOMClient.Instance.GetClientGameObject(heart.Id).transform.position.ToPos());
+		}
+
+		[Fact]
 		public void TheHandSlapsAUnitAndItLosesHealthOnTheServer()
 		{
 			StartTinyFromTheMenu();
