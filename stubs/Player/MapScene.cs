@@ -34,6 +34,7 @@ static class MapScene
 		{ "Skill", new[] { typeof(SkillClient) } },
 		{ "RtsOrderItem", new[] { typeof(RtsOrderItemClient) } },
 		{ "RingMenuManager", new[] { typeof(RingMenuManagerClient) } },
+		{ "Room", new[] { typeof(RoomClient) } },
 		{ "ThroneRoom", new[] { typeof(ThroneRoomClient) } },
 		{ "BuildRoomItem", new[] { typeof(BuildRoomItemClient) } },
 		{ "BuildGimmickItem", new[] { typeof(BuildGimmickItemClient) } },
@@ -166,6 +167,8 @@ static class MapScene
 		Block include;
 		if (block.FindChild("Include").IsValid && blocks.TryGetValue(block.FindChild("Include").Value, out include))
 			block = include;
-		return ClientClasses.Where(c => block.FindChild(c.Key).IsValid).SelectMany(c => c.Value);
+		IEnumerable<Type> types = ClientClasses.Where(c => block.FindChild(c.Key).IsValid).SelectMany(c => c.Value);
+		// A room's own client class (ThroneRoomClient, WorkshopClient, ArenaClient) takes the plain RoomClient's place.
+		return types.Where(t => !types.Any(other => other != t && t.IsAssignableFrom(other)));
 	}
 }

@@ -214,6 +214,28 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
+		public void TheRootMenusRoomHasItsRoomClientAndTheRootMenusRemovalTakesItOff()
+		{
+			StartTinyFromTheMenu();
+			Tile tile = new Tile(7, 7);
+			BuildRoomMode buildRoom = EvilInputManager.instance.Get<BuildRoomMode>();
+			ClickRingMenu<BuildRoomItemClient>(tile);
+			buildRoom.OnAreaPicked(new List<Tile> { tile });
+			Assert.True(RunFor(2, () => RoomClient.Get(tile) != null));
+			RoomClient room = RoomClient.Get(tile);
+			Assert.Same(NOMClient.Instance.GetClientGameObject(Room.Get(tile).Entity.Id), room.gameObject);
+
+			// The removal item, a room item without a room, chosen from the root menu: the picked area loses its room.
+			ClickRingMenu<BuildRoomItemClient>(new Tile(5, 3), "RemoveRoom");
+			Assert.True(buildRoom.isActive && buildRoom.RoomType == null);
+			buildRoom.OnAreaPicked(new List<Tile> { tile });
+			Assert.True(RunFor(2, () => room == null));
+
+			Assert.Null(Room.Get(tile));
+			Assert.Null(RoomClient.Get(tile));
+		}
+
+		[Fact]
 		public void OnTinyTheHeartsClientObjectStandsWhereTheServerHasTheHeart()
 		{
 			StartTinyFromTheMenu();
