@@ -36,6 +36,7 @@ static class MapScene
 		{ "Buff", new[] { typeof(BuffClient) } },
 		{ "RtsOrderItem", new[] { typeof(RtsOrderItemClient) } },
 		{ "RingMenuManager", new[] { typeof(RingMenuManagerClient) } },
+		{ "Room", new[] { typeof(RoomClient) } },
 		{ "ThroneRoom", new[] { typeof(ThroneRoomClient) } },
 		{ "BuildRoomItem", new[] { typeof(BuildRoomItemClient) } },
 		{ "BuildGimmickItem", new[] { typeof(BuildGimmickItemClient) } },
@@ -145,7 +146,8 @@ static class MapScene
 		target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
 	}
 
-	// The client classes of the template, and a child object with those of each child template that has a client object.
+	// The client classes of the template, and a child object with those of each child template that has a client object,
+	// switched off as a prefab is: the client switches on the copy it makes for the child entity.
 	internal static void AddClientClasses(GameObject clientObject, Block block, Dictionary<string, Block> blocks)
 	{
 		foreach (Type type in ClientClassesOf(block, blocks))
@@ -156,6 +158,7 @@ static class MapScene
 			if (!blocks.TryGetValue(child.Value, out childBlock) || !childBlock.FindChild("PrefabReference").IsValid)
 				continue;
 			GameObject childObject = new GameObject(child.Value.Substring(child.Value.LastIndexOf('.') + 1));
+			childObject.SetActive(false);
 			childObject.transform.parent = clientObject.transform;
 			AddClientClasses(childObject, childBlock, blocks);
 		}
@@ -166,6 +169,8 @@ static class MapScene
 		Block include;
 		if (block.FindChild("Include").IsValid && blocks.TryGetValue(block.FindChild("Include").Value, out include))
 			block = include;
-		return ClientClasses.Where(c => block.FindChild(c.Key).IsValid).SelectMany(c => c.Value);
+		IEnumerable<Type> types = ClientClasses.Where(c => block.FindChild(c.Key).IsValid).SelectMany(c => c.Value);
+		// A room's own client class (ThroneRoomClient, WorkshopClient, ArenaClient) takes the plain RoomClient's place.
+		return types.Where(t => !types.Any(other => other != t && t.IsAssignableFrom(other)));
 	}
 }
