@@ -162,12 +162,14 @@ namespace Seltalia.Tests
 			provider.GetRingMenu().OfType<T>().First(i => item == null || i.Template.name == item).OnClick(provider);
 		}
 
-		// The hand picks the unit up and puts it down at the spot: the request EvilHand.TryDrop sends once the physics ray
-		// finds the ground there (the physics stand-in's rays hit nothing).
+		// The hand picks the unit up and puts it down at the spot: the hand follows the point picked under the mouse (kept
+		// while the physics stand-in's rays pick nothing) to the spot, the carried unit with it, and the request
+		// EvilHand.TryDrop sends once the physics ray finds the ground there; the server places the unit where it is carried.
 		static void PutDown(GameObject unit, Pos spot)
 		{
+			typeof(EvilHand).GetField("previousPickPosition", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EvilHand.MyHand, spot.ToVector3Zero());
 			Assert.True(EvilHand.MyHand.TryPickup(unit, false));
-			RunFor(2, () => EvilHand.MyHand.IsCarryingSomething());
+			Assert.True(RunFor(5, () => EvilHand.MyHand.IsCarryingSomething() && unit.transform.position.ToPos().InRange(spot, 0.5f)));
 			RServerEvilHand.TryDrop(EvilHand.MyHand, unit.GetComponent<EvilHandPickupClient>(), spot);
 		}
 
