@@ -526,7 +526,7 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
-		public void AMonsterPutDownAtATrainingRoomsInstructorGetsTheTrainingOptionChosenFromTheRoomsMenu()
+		public void AMonsterPutDownAtATrainingRoomsInstructorTrainsTheOptionChosenFromTheRoomsMenu()
 		{
 			StartTinyFromTheMenu();
 			Tile tile = new Tile(6, 2);
@@ -549,6 +549,14 @@ namespace Seltalia.Tests
 			RunFor(2, () => trainee.CurrentTraining.Template.name == "Brute");
 
 			Assert.Equal("Brute", monster.CurrentTraining.Template.Name);
+
+			// Trained at the instructor for the option's time, the monster becomes a brute, on the server and the client.
+			Entity brute = null;
+			Assert.True(RunFor(15, () => (brute = World.CmpList<MonsterTraining>(OwnerEn.SinglePlayer).Select(m => m.Entity)
+				.FirstOrDefault(e => e.Template.Name == "Brute")) != null && NOMClient.Instance.HasNetworkObject(brute.Id)));
+			Assert.False(monster.IsValid());
+			Assert.True(monsterObject == null);
+			Assert.Equal("Brute", EntityReference.GetTemplate(NOMClient.Instance.GetClientGameObject(brute.Id).transform).name);
 		}
 
 		// Runs frames until done or until the wall clock passes the seconds: the server's game time follows it.
