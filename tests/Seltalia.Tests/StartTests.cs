@@ -162,12 +162,14 @@ namespace Seltalia.Tests
 			provider.GetRingMenu().OfType<T>().First(i => item == null || i.Template.name == item).OnClick(provider);
 		}
 
-		// The hand picks the unit up and puts it down at the spot: the request EvilHand.TryDrop sends once the physics ray
-		// finds the ground there (the physics stand-in's rays hit nothing).
+		// The hand picks the unit up and puts it down at the spot: the hand follows the point picked under the mouse (kept
+		// while the physics stand-in's rays pick nothing) to the spot, the carried unit with it, and the request
+		// EvilHand.TryDrop sends once the physics ray finds the ground there; the server places the unit where it is carried.
 		static void PutDown(GameObject unit, Pos spot)
 		{
+			typeof(EvilHand).GetField("previousPickPosition", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(EvilHand.MyHand, spot.ToVector3Zero());
 			Assert.True(EvilHand.MyHand.TryPickup(unit, false));
-			RunFor(2, () => EvilHand.MyHand.IsCarryingSomething());
+			Assert.True(RunFor(5, () => EvilHand.MyHand.IsCarryingSomething() && unit.transform.position.ToPos().InRange(spot, 0.5f)));
 			RServerEvilHand.TryDrop(EvilHand.MyHand, unit.GetComponent<EvilHandPickupClient>(), spot);
 		}
 
@@ -582,7 +584,7 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
-		public void AMonsterPutDownAtATrainingRoomsInstructorGetsTheTrainingOptionChosenFromTheRoomsMenu()
+		public void AMonsterPutDownAtATrainingRoomsInstructorTrainsTheOptionChosenFromTheRoomsMenu()
 		{
 			StartTinyFromTheMenu();
 			Tile tile = new Tile(6, 2);
@@ -605,6 +607,14 @@ namespace Seltalia.Tests
 			RunFor(2, () => trainee.CurrentTraining.Template.name == "Brute");
 
 			Assert.Equal("Brute", monster.CurrentTraining.Template.Name);
+
+			// Trained at the instructor for the option's time, the monster becomes a brute, on the server and the client.
+			Entity brute = null;
+			Assert.True(RunFor(15, () => (brute = World.CmpList<MonsterTraining>(OwnerEn.SinglePlayer).Select(m => m.Entity)
+				.FirstOrDefault(e => e.Template.Name == "Brute")) != null && NOMClient.Instance.HasNetworkObject(brute.Id)));
+			Assert.False(monster.IsValid());
+			Assert.True(monsterObject == null);
+			Assert.Equal("Brute", EntityReference.GetTemplate(NOMClient.Instance.GetClientGameObject(brute.Id).transform).name);
 		}
 
 		// Runs frames until done or until the wall clock passes the seconds: the server's game time follows it.
