@@ -291,6 +291,22 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
+		public void OnMulti201APlayerBuildsARoomOnItsOwnDugTiles()
+		{
+			MasterServerTests.PlayQuickMatch((run, joiner) =>
+			{
+				// Each player has its worker; the host's room, chosen from the root menu, on its dug tile away from its throne
+				// room.
+				Assert.Equal(new[] { OwnerEn.SinglePlayer, OwnerEn.Player2 }, World.CmpList<WorkerBrain>().Select(w => w.Entity.Owner).OrderBy(o => o).ToArray());
+				Tile dug = new Tile(6, 2);
+				ClickRingMenu<BuildRoomItemClient>(dug);
+				EvilInputManager.instance.Get<BuildRoomMode>().OnAreaPicked(new List<Tile> { dug });
+
+				Assert.True(run(() => Room.Get(dug) != null));
+			});
+		}
+
+		[Fact]
 		public void TheRootMenuPlacesAGimmickMarksAFillAndRecruitsAPaidMonsterAndTheHotkeyLaughs()
 		{
 			PlayerStatsClient stats = StartTinyFromTheMenu();
