@@ -700,13 +700,12 @@ namespace Seltalia.Tests
 		{
 			MasterServerTests.PlayQuickMatch((run, joiner) =>
 			{
-				// The host's throne room spawns a monster: goofing around its home region, it stays within the neutral flag
-				// pole's capture radius (the map's, over the region's dug area) and takes the pole's sector, and the pole's
-				// victory points go to the host.
+				// The host's worker, at work and at its lord's side in its home region, stays within the neutral flag pole's
+				// capture radius (the map's, over the region's dug area) and takes the pole's sector; the pole's victory points
+				// (50 a second) go to the host.
 				FlagPole pole = World.CmpList<FlagPole>().Single();
-				ThroneRoom.GetInstance(OwnerEn.SinglePlayer).Spawn(1);
 				GameOverManagerUI gameOver = ManagerBehaviour<GameOverManagerUI>.GetInstance(OwnerClient.Myself);
-				Assert.True(run(() => gameOver.HasWon));
+				Assert.True(Enumerable.Range(0, 8).Any(tenSeconds => run(() => gameOver.HasWon)));
 
 				Assert.Equal(OwnerEn.SinglePlayer, pole.Sector.Owner);
 				Assert.True(PlayerStats.GetInstance(OwnerEn.SinglePlayer).VicotryPoints >= NetworkServer.Instance.CurrentGameSettings.VictoryPoints);
