@@ -242,6 +242,19 @@ namespace Seltalia.Tests
 
 			Assert.Null(Room.Get(tile));
 			Assert.Null(RoomClient.Get(tile));
+
+			// The throne room may not be removed: the removal over all its tiles leaves it and its heart.
+			Entity throneRoom = World.CmpList<ThroneRoom>(OwnerEn.SinglePlayer).Single().Entity;
+			List<Tile> throneTiles = throneRoom.Area.Tiles.ToList();
+			RoomClient throneRoomClient = RoomClient.Get(throneTiles[0]);
+			Entity heart = DungeonHeart.GetInstance(OwnerEn.SinglePlayer).Entity;
+			buildRoom.OnAreaPicked(throneTiles);
+			RunFor(2, () => !throneRoom.IsValid() || throneRoom.Area.Count < throneTiles.Count);
+
+			Assert.True(throneRoom.IsValid() && heart.IsValid());
+			Assert.Equal(throneTiles.Count, throneRoom.Area.Count);
+			Assert.True(throneRoomClient != null && NOMClient.Instance.HasNetworkObject(heart.Id));
+			Assert.Equal(throneTiles.Count, throneRoomClient.TileCount);
 		}
 
 		[Fact]
@@ -631,6 +644,10 @@ namespace Seltalia.Tests
 			Assert.False(monster.IsValid());
 			Assert.True(monsterObject == null);
 			Assert.Equal("Brute", EntityReference.GetTemplate(NOMClient.Instance.GetClientGameObject(brute.Id).transform).name);
+			// The brute bites, on the server and in its client object's skills.
+			Assert.Equal("Bite", brute.Cmp<SkillMaster>().Skills.Single().Entity.Template.Name);
+			SkillMasterClient skills = NOMClient.Instance.GetClientGameObject(brute.Id).GetComponent<SkillMasterClient>();
+			Assert.True(RunFor(2, () => skills.Skills.Length == 1 && skills.Skills[0] != null));
 		}
 
 		// Runs frames until done or until the wall clock passes the seconds: the server's game time follows it.
