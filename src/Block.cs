@@ -709,6 +709,10 @@ public struct Block : IEquatable<Block> {
 
     public override int GetHashCode()
     {
+      if (!this.IsValid)
+        return 0;
+      if (!string.IsNullOrEmpty(this.Id))
+        return this.Id.GetHashCode();
       if (this.Value != null)
         return this.Value.GetHashCode();
       if (this._children == null)
