@@ -52,7 +52,7 @@ namespace Seltalia.Client
             if(!allowClick && item != null)
                 return;
 
-            if(OnLeftClick != null)
+            if(OnLeftClick != null && eventData.button == PointerEventData.InputButton.Left)
                 OnLeftClick.Invoke();
 
             if(item != null)
