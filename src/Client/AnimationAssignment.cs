@@ -432,6 +432,14 @@ namespace Seltalia.Client
 
 				var changed = false;
 				
+				foreach (var controllerClip in controller.animationClips)
+				{
+					if (controllerClip != null)
+					{
+						clipIds[GetClipId(controllerClip)] = controllerClip;
+					}
+				}
+
 				var currentAssigments = new SortedDictionary<string, Assignment>();
 				var i = 0;
 				// On duplicate clip ids the first entry is kept and later ones are dropped.

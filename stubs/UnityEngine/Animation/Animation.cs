@@ -232,6 +232,7 @@ namespace UnityEngine
 
 	public class RuntimeAnimatorController : Object
 	{
+		public AnimationClip[] animationClips = new AnimationClip[0];
 	}
 
 	public class Avatar : Object
