@@ -14,19 +14,21 @@ namespace Seltalia.Client {
 		private SageStateEnteredDelegate callback_hidden_Enter;
 		public event SageStateEnteredDelegate hidden_Enter {
 			add {
-				// The delegate is registered with Sage only on the first subscriber; later ones
-				// join the same multicast field.
+				// The delegate is registered with Sage on the first subscriber, and registered again
+				// whenever later ones join the same multicast field.
 				if (this.callback_hidden_Enter == null) {
 					this.callback_hidden_Enter += value;
 					this.SetStateEnteredDelegate("Default", "hidden", this.callback_hidden_Enter);
 				} else {
 					this.callback_hidden_Enter += value;
+					this.SetStateEnteredDelegate("Default", "hidden", this.callback_hidden_Enter);
 				}
 			}
 			remove {
-				// Removing the last handler leaves the field null but does not unregister it from
-				// Sage, so the next add registers again.
+				// Removing a handler registers the updated field with Sage; removing the last one
+				// leaves the field null, so the next add registers again.
 				this.callback_hidden_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "hidden", this.callback_hidden_Enter);
 			}
 		}
 		private SageStateExitedDelegate callback_hidden_Exit;
@@ -37,10 +39,12 @@ namespace Seltalia.Client {
 					this.SetStateExitedDelegate("Default", "hidden", this.callback_hidden_Exit);
 				} else {
 					this.callback_hidden_Exit += value;
+					this.SetStateExitedDelegate("Default", "hidden", this.callback_hidden_Exit);
 				}
 			}
 			remove {
 				this.callback_hidden_Exit -= value;
+				this.SetStateExitedDelegate("Default", "hidden", this.callback_hidden_Exit);
 			}
 		}
 		private SageStateEnteredDelegate callback_hit1_Enter;
@@ -51,10 +55,12 @@ namespace Seltalia.Client {
 					this.SetStateEnteredDelegate("Default", "hit1", this.callback_hit1_Enter);
 				} else {
 					this.callback_hit1_Enter += value;
+					this.SetStateEnteredDelegate("Default", "hit1", this.callback_hit1_Enter);
 				}
 			}
 			remove {
 				this.callback_hit1_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "hit1", this.callback_hit1_Enter);
 			}
 		}
 		private SageStateExitedDelegate callback_hit1_Exit;
@@ -65,10 +71,12 @@ namespace Seltalia.Client {
 					this.SetStateExitedDelegate("Default", "hit1", this.callback_hit1_Exit);
 				} else {
 					this.callback_hit1_Exit += value;
+					this.SetStateExitedDelegate("Default", "hit1", this.callback_hit1_Exit);
 				}
 			}
 			remove {
 				this.callback_hit1_Exit -= value;
+				this.SetStateExitedDelegate("Default", "hit1", this.callback_hit1_Exit);
 			}
 		}
 		private SageStateEnteredDelegate callback_hit2_Enter;
@@ -79,10 +87,12 @@ namespace Seltalia.Client {
 					this.SetStateEnteredDelegate("Default", "hit2", this.callback_hit2_Enter);
 				} else {
 					this.callback_hit2_Enter += value;
+					this.SetStateEnteredDelegate("Default", "hit2", this.callback_hit2_Enter);
 				}
 			}
 			remove {
 				this.callback_hit2_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "hit2", this.callback_hit2_Enter);
 			}
 		}
 		private SageStateExitedDelegate callback_hit2_Exit;
@@ -93,10 +103,12 @@ namespace Seltalia.Client {
 					this.SetStateExitedDelegate("Default", "hit2", this.callback_hit2_Exit);
 				} else {
 					this.callback_hit2_Exit += value;
+					this.SetStateExitedDelegate("Default", "hit2", this.callback_hit2_Exit);
 				}
 			}
 			remove {
 				this.callback_hit2_Exit -= value;
+				this.SetStateExitedDelegate("Default", "hit2", this.callback_hit2_Exit);
 			}
 		}
 		private SageStateEnteredDelegate callback_in_Enter;
@@ -107,10 +119,12 @@ namespace Seltalia.Client {
 					this.SetStateEnteredDelegate("Default", "in", this.callback_in_Enter);
 				} else {
 					this.callback_in_Enter += value;
+					this.SetStateEnteredDelegate("Default", "in", this.callback_in_Enter);
 				}
 			}
 			remove {
 				this.callback_in_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "in", this.callback_in_Enter);
 			}
 		}
 		private SageStateExitedDelegate callback_in_Exit;
@@ -121,10 +135,12 @@ namespace Seltalia.Client {
 					this.SetStateExitedDelegate("Default", "in", this.callback_in_Exit);
 				} else {
 					this.callback_in_Exit += value;
+					this.SetStateExitedDelegate("Default", "in", this.callback_in_Exit);
 				}
 			}
 			remove {
 				this.callback_in_Exit -= value;
+				this.SetStateExitedDelegate("Default", "in", this.callback_in_Exit);
 			}
 		}
 		private SageStateEnteredDelegate callback_out_Enter;
@@ -135,10 +151,12 @@ namespace Seltalia.Client {
 					this.SetStateEnteredDelegate("Default", "out", this.callback_out_Enter);
 				} else {
 					this.callback_out_Enter += value;
+					this.SetStateEnteredDelegate("Default", "out", this.callback_out_Enter);
 				}
 			}
 			remove {
 				this.callback_out_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "out", this.callback_out_Enter);
 			}
 		}
 		private SageStateExitedDelegate callback_out_Exit;
@@ -149,10 +167,12 @@ namespace Seltalia.Client {
 					this.SetStateExitedDelegate("Default", "out", this.callback_out_Exit);
 				} else {
 					this.callback_out_Exit += value;
+					this.SetStateExitedDelegate("Default", "out", this.callback_out_Exit);
 				}
 			}
 			remove {
 				this.callback_out_Exit -= value;
+				this.SetStateExitedDelegate("Default", "out", this.callback_out_Exit);
 			}
 		}
 		/// <summary>
