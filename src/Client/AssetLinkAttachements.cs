@@ -66,8 +66,13 @@ namespace Seltalia.Client
                 }
             }
 
+            if (string.IsNullOrEmpty(choosenVariation))
+                ChooseVariation();
+
             for (int i = 0; i < attachments.Length; ++i)
             {
+                if (attachments[i].id.IndexOf('|') != -1 && !attachments[i].id.EndsWith("|" + choosenVariation))
+                    continue;
                 if (attachments[i].attachMode == AttachMode.Always)
                     Activate(i);
             }
