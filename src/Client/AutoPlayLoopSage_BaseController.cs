@@ -17,6 +17,7 @@ namespace Seltalia.Client {
 			}
 			remove {
 				this.callback_idle_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "idle", this.callback_idle_Enter);
 			}
 		}
 		private SageStateExitedDelegate callback_idle_Exit;
@@ -27,6 +28,7 @@ namespace Seltalia.Client {
 			}
 			remove {
 				this.callback_idle_Exit -= value;
+				this.SetStateExitedDelegate("Default", "idle", this.callback_idle_Exit);
 			}
 		}
 		/// <summary>
