@@ -204,7 +204,7 @@ namespace Seltalia.Client
 
     /// <summary>
     /// Each add re-registers the whole combined delegate for layer "attack", state "attach_2".
-    /// Remove only changes the local field.
+    /// Each remove re-registers it the same way.
     /// </summary>
     public event SageStateEnteredDelegate attach_2_Enter
     {
@@ -216,6 +216,7 @@ namespace Seltalia.Client
       remove
       {
         callback_attach_2_Enter -= value;
+        SetStateEnteredDelegate("attack", "attach_2", callback_attach_2_Enter);
       }
     }
 
@@ -231,6 +232,7 @@ namespace Seltalia.Client
       remove
       {
         callback_attach_2_Exit -= value;
+        SetStateExitedDelegate("attack", "attach_2", callback_attach_2_Exit);
       }
     }
 
@@ -246,6 +248,7 @@ namespace Seltalia.Client
       remove
       {
         callback_attack_Enter -= value;
+        SetStateEnteredDelegate("attack", "attack", callback_attack_Enter);
       }
     }
 
@@ -261,6 +264,7 @@ namespace Seltalia.Client
       remove
       {
         callback_attack_Exit -= value;
+        SetStateExitedDelegate("attack", "attack", callback_attack_Exit);
       }
     }
 
@@ -276,6 +280,7 @@ namespace Seltalia.Client
       remove
       {
         callback_exit_Enter -= value;
+        SetStateEnteredDelegate("attack", "exit", callback_exit_Enter);
       }
     }
 
@@ -291,6 +296,7 @@ namespace Seltalia.Client
       remove
       {
         callback_exit_Exit -= value;
+        SetStateExitedDelegate("attack", "exit", callback_exit_Exit);
       }
     }
 
@@ -308,6 +314,7 @@ namespace Seltalia.Client
       remove
       {
         callback_carried_Enter -= value;
+        SetStateEnteredDelegate("Default", "carried", callback_carried_Enter);
       }
     }
 
@@ -323,6 +330,7 @@ namespace Seltalia.Client
       remove
       {
         callback_carried_Exit -= value;
+        SetStateExitedDelegate("Default", "carried", callback_carried_Exit);
       }
     }
 
@@ -338,6 +346,7 @@ namespace Seltalia.Client
       remove
       {
         callback_cast_Enter -= value;
+        SetStateEnteredDelegate("Default", "cast", callback_cast_Enter);
       }
     }
 
@@ -353,6 +362,7 @@ namespace Seltalia.Client
       remove
       {
         callback_cast_Exit -= value;
+        SetStateExitedDelegate("Default", "cast", callback_cast_Exit);
       }
     }
 
@@ -368,6 +378,7 @@ namespace Seltalia.Client
       remove
       {
         callback_dead_Enter -= value;
+        SetStateEnteredDelegate("Default", "dead", callback_dead_Enter);
       }
     }
 
@@ -383,6 +394,7 @@ namespace Seltalia.Client
       remove
       {
         callback_dead_Exit -= value;
+        SetStateExitedDelegate("Default", "dead", callback_dead_Exit);
       }
     }
 
@@ -398,6 +410,7 @@ namespace Seltalia.Client
       remove
       {
         callback_idle_Enter -= value;
+        SetStateEnteredDelegate("Default", "idle", callback_idle_Enter);
       }
     }
 
@@ -413,6 +426,7 @@ namespace Seltalia.Client
       remove
       {
         callback_idle_Exit -= value;
+        SetStateExitedDelegate("Default", "idle", callback_idle_Exit);
       }
     }
 
@@ -428,6 +442,7 @@ namespace Seltalia.Client
       remove
       {
         callback_ragdoll_Enter -= value;
+        SetStateEnteredDelegate("Default", "ragdoll", callback_ragdoll_Enter);
       }
     }
 
@@ -443,6 +458,7 @@ namespace Seltalia.Client
       remove
       {
         callback_ragdoll_Exit -= value;
+        SetStateExitedDelegate("Default", "ragdoll", callback_ragdoll_Exit);
       }
     }
 
@@ -458,6 +474,7 @@ namespace Seltalia.Client
       remove
       {
         callback_special_loop_Enter -= value;
+        SetStateEnteredDelegate("Default", "special_loop", callback_special_loop_Enter);
       }
     }
 
@@ -473,6 +490,7 @@ namespace Seltalia.Client
       remove
       {
         callback_special_loop_Exit -= value;
+        SetStateExitedDelegate("Default", "special_loop", callback_special_loop_Exit);
       }
     }
 
@@ -488,6 +506,7 @@ namespace Seltalia.Client
       remove
       {
         callback_special_once_Enter -= value;
+        SetStateEnteredDelegate("Default", "special_once", callback_special_once_Enter);
       }
     }
 
@@ -503,6 +522,7 @@ namespace Seltalia.Client
       remove
       {
         callback_special_once_Exit -= value;
+        SetStateExitedDelegate("Default", "special_once", callback_special_once_Exit);
       }
     }
 
@@ -518,6 +538,7 @@ namespace Seltalia.Client
       remove
       {
         callback_stunned_Enter -= value;
+        SetStateEnteredDelegate("Default", "stunned", callback_stunned_Enter);
       }
     }
 
@@ -533,6 +554,7 @@ namespace Seltalia.Client
       remove
       {
         callback_stunned_Exit -= value;
+        SetStateExitedDelegate("Default", "stunned", callback_stunned_Exit);
       }
     }
 
@@ -548,6 +570,7 @@ namespace Seltalia.Client
       remove
       {
         callback_walk_Enter -= value;
+        SetStateEnteredDelegate("Default", "walk", callback_walk_Enter);
       }
     }
 
@@ -563,6 +586,7 @@ namespace Seltalia.Client
       remove
       {
         callback_walk_Exit -= value;
+        SetStateExitedDelegate("Default", "walk", callback_walk_Exit);
       }
     }
 
@@ -579,6 +603,7 @@ namespace Seltalia.Client
       remove
       {
         callback_do_nothing_Enter -= value;
+        SetStateEnteredDelegate("ragdoll", "do_nothing", callback_do_nothing_Enter);
       }
     }
 
@@ -594,6 +619,7 @@ namespace Seltalia.Client
       remove
       {
         callback_do_nothing_Exit -= value;
+        SetStateExitedDelegate("ragdoll", "do_nothing", callback_do_nothing_Exit);
       }
     }
 
@@ -609,6 +635,7 @@ namespace Seltalia.Client
       remove
       {
         callback_get_up_prone_Enter -= value;
+        SetStateEnteredDelegate("ragdoll", "get_up_prone", callback_get_up_prone_Enter);
       }
     }
 
@@ -624,6 +651,7 @@ namespace Seltalia.Client
       remove
       {
         callback_get_up_prone_Exit -= value;
+        SetStateExitedDelegate("ragdoll", "get_up_prone", callback_get_up_prone_Exit);
       }
     }
 
@@ -639,6 +667,7 @@ namespace Seltalia.Client
       remove
       {
         callback_get_up_supine_Enter -= value;
+        SetStateEnteredDelegate("ragdoll", "get_up_supine", callback_get_up_supine_Enter);
       }
     }
 
@@ -654,6 +683,7 @@ namespace Seltalia.Client
       remove
       {
         callback_get_up_supine_Exit -= value;
+        SetStateExitedDelegate("ragdoll", "get_up_supine", callback_get_up_supine_Exit);
       }
     }
 
@@ -671,6 +701,7 @@ namespace Seltalia.Client
       remove
       {
         callback_walk_bg_Enter -= value;
+        SetStateEnteredDelegate("walk", "walk_bg", callback_walk_bg_Enter);
       }
     }
 
@@ -686,6 +717,7 @@ namespace Seltalia.Client
       remove
       {
         callback_walk_bg_Exit -= value;
+        SetStateExitedDelegate("walk", "walk_bg", callback_walk_bg_Exit);
       }
     }
   }
