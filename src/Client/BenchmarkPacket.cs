@@ -454,6 +454,8 @@ namespace Seltalia.Client {
                 packetType = PacketType.Unknown;
                 packetReader.Dispose();
                 packetReader = null;
+              } else {
+                break;
               }
             } else if (packetBuffer.Length >= packetLength) {
               byte[] packetData = ReadBytes(packetLength);
