@@ -21,9 +21,11 @@ namespace Seltalia.Client {
     public string sceneAlias;
 
     private string _backendServer = "benchmark-backend.example";
+    [NonSerialized]
+    private bool _backendServerLoaded;
     public string backendServer {
-      get { LoadBackendServerAddress() ; return _backendServer; }
-      set { _backendServer = value; }
+      get { if (!_backendServerLoaded) { LoadBackendServerAddress(); } return _backendServer; }
+      set { _backendServerLoaded = true; _backendServer = value; }
     }
     public int backendPort = 6955;
     public float backendTimeout = 5.0f;
@@ -160,6 +162,7 @@ namespace Seltalia.Client {
     }
 
     private void LoadBackendServerAddress() {
+      _backendServerLoaded = true;
       _backendServer = "localhost";
       try {
         if (!string.IsNullOrEmpty(BackendAddressLookupFile) && File.Exists(BackendAddressLookupFile)) {
