@@ -322,7 +322,7 @@ namespace Seltalia.Client {
       var count = Mathf.Max(1, samples.Length - 1);
       Array.Sort(samples);
       min = samples[0];
-      max = samples[count - 1];
+      max = samples[samples.Length - 1];
 
       var sampleCountOdd = count % 2 == 1;
       var halfSampleIdx = count / 2;
@@ -339,15 +339,16 @@ namespace Seltalia.Client {
       smoothMedian = medianSum / (lastSample - firstSample);
 
       float sum = 0;
-      for (int i = 0; i < count; i++) {
+      for (int i = 0; i < samples.Length; i++) {
         sum += samples[i];
       }
-      average = sum / count;
+      average = sum / samples.Length;
     }
 
     public void Reset() {
       isSceneInitialized = false;
       StopAllCoroutines();
+      coroutine = null;
     }
 
     void InitScene() {
@@ -357,9 +358,8 @@ namespace Seltalia.Client {
 
       // terrains must be filled before ResetBenchmark, because InitializeTerrainInfo indexes it.
       terrainInfo.terrains = EvilTerrain.EvilTerrains.ToArray();
-      totalSamples = terrainInfo.ComputeTotalSampleCount();
-
       ResetBenchmark();
+      totalSamples = terrainInfo.ComputeTotalSampleCount();
       // ResetBenchmark clears isSceneInitialized, so it must be set after that call.
       isSceneInitialized = true;
     }
@@ -377,6 +377,7 @@ namespace Seltalia.Client {
       totalElapsedTime = 0;
 
       StopAllCoroutines();
+      coroutine = null;
     }
 
     void CollectGargabe() {
@@ -688,6 +689,12 @@ namespace Seltalia.Client {
       bool ShouldDoTerrain(EvilTerrain terrain) {
         var terrainSize = terrain.TerrainSize;
         if (terrainSize.X < MAP_BORDER_WIDTH || terrain.TerrainSize.Z < MAP_BORDER_WIDTH) {
+          return false;
+        }
+        int stepsX;
+        int stepsZ;
+        ComputeTerrainSteps(terrain, out stepsX, out stepsZ);
+        if (stepsX <= 0 || stepsZ <= 0) {
           return false;
         }
         return true;

@@ -453,6 +453,22 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
+		public void BenchmarkRestartedMidRunStartsOverAndQuits()
+		{
+			Engine.FixedFrameTime = 0.1f;
+			Start("-benchmark", "-quit", "-scene", "tiny");
+			FieldInfo runner = typeof(Benchmarker).GetField("coroutine", BindingFlags.NonPublic | BindingFlags.Instance);
+			for (int frame = 0; frame < 3000 && (Benchmarker.Instance == null || runner.GetValue(Benchmarker.Instance) == null); frame++)
+				Engine.RunFrame();
+
+			Benchmarker.Instance.ProcessCommand(Benchmarker.Command.restart);
+			for (int frame = 0; frame < 3000 && !Engine.QuitRequested; frame++)
+				Engine.RunFrame();
+
+			Assert.True(Engine.QuitRequested);
+		}
+
+		[Fact]
 		public void MapStartTurnsTheDungeonInputModeOnAndTheToolModesOff()
 		{
 			StartTiny();
