@@ -598,9 +598,10 @@ namespace Seltalia.Client
 					{
                         var baked = geometries[i];
                         Profiler.BeginSample("Alloc 1");
-                        // The mesh comes from the cache before any null check on baked.mesh, so a
-                        // baked entry with no mesh fails here.
-                        meshes[i] = meshCache.GetFree(baked.mesh.Attributes);
+                        // A free mesh is taken from the cache only for entries that carry a
+                        // baked mesh.
+                        if (baked.mesh != null)
+                            meshes[i] = meshCache.GetFree(baked.mesh.Attributes);
                         Profiler.EndSample();
                         try
 						{
@@ -671,6 +672,7 @@ namespace Seltalia.Client
 
 			Profiler.EndSample();
 
+            if (storedResult.meshes != null)
             for (int i = 0; i < storedResult.meshes.Length; i++)
             {
                 // The bucket has taken the meshes; this releases the cache's hold from GetFree.
