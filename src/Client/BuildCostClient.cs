@@ -85,8 +85,8 @@ namespace Seltalia.Client
                     loca += LocaManager.GetDirect(Loca.buildcost_workshop_points, "WorkshopCost", string.Format("<color=#FFFFFF>{0}</color>", workshop)) + "\n";
                     break;
                 case PlayerFaction.Undead:
-                    // Undead uses the workshop-points text with the PotteryCost parameter.
-                    loca += LocaManager.GetDirect(Loca.buildcost_workshop_points, "PotteryCost", string.Format("<color=#FFFFFF>{0}</color>", workshop)) + "\n";
+                    // Undead uses the pottery text with its PotteryCost parameter.
+                    loca += LocaManager.GetDirect(Loca.buildcost_pottery, "PotteryCost", string.Format("<color=#FFFFFF>{0}</color>", workshop)) + "\n";
                     break;
                 default:
                     MyLogger.Fail("Missing faction '{0}'", ManagerBehaviour<PlayerStatsClient>.Instance.CurrentFaction);
