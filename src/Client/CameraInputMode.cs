@@ -51,6 +51,7 @@ namespace Seltalia.Client {
 				return InputResult.Handled;
 			} else if (e.Middle) {
 				middleClickPositionValid = true;
+				clickTime = Time.unscaledTime;
 				clickPositionVP = e.positionVP;
 				lastPositionVP = e.positionVP;
 				if (!BlockScroll)
