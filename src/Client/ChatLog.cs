@@ -80,6 +80,10 @@ namespace Seltalia.Client
         {
             instance = null;
             ChatManager.OnNewChatMessage -= this.NewChatMessage;
+            if (this.inputField != null)
+            {
+                this.inputField.onEndEdit.RemoveListener(this.SubmitMessage);
+            }
             Config.OnAfterConfigReloadClient -= this.OnAfterConfigReload;
             base.OnEvilDisable();
         }
