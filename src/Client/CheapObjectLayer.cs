@@ -730,7 +730,7 @@ namespace Seltalia.Client
             Array.Resize(ref meshesShared, meshesShared.Length - 1);
 
             // Instances on the removed mesh fall back to 0 (invalid); higher indices shift down by
-            // one. materialEvilification indices are not adjusted here.
+            // one. materialEvilification indices above the removed one shift down as well.
             for (int i = 0; i < objectCount; ++i)
             {
                 if (geometry[i].meshIndex == index)
@@ -741,6 +741,16 @@ namespace Seltalia.Client
                 if (geometry[i].meshIndex > index)
                 {
                     --geometry[i].meshIndex;
+                }
+            }
+            if (HasFeature(ObjectFeatures.MaterialEvilification))
+            {
+                for (int i = 0; i < materialEvilification.Length; ++i)
+                {
+                    ref CO_MaterialEvilification mat = ref materialEvilification[i];
+                    if (mat.goodMesh > index) { --mat.goodMesh; }
+                    if (mat.evilMesh > index) { --mat.evilMesh; }
+                    if (mat.blendMesh > index) { --mat.blendMesh; }
                 }
             }
         }
@@ -755,6 +765,7 @@ namespace Seltalia.Client
             if (HasFeature(ObjectFeatures.MaterialConfig))
             {
                 ObjectUtils.Swap(ref properties[from], ref properties[to]);
+                ObjectUtils.Swap(ref propertiesUnity[from], ref propertiesUnity[to]);
             }
             if (HasFeature(ObjectFeatures.Evilification))
             {
