@@ -24,7 +24,9 @@ namespace Seltalia.Client
             for (int i = 0; i < cache.Count; i++)
             {
                 MaterialEntry entry = cache[i];
+#if UNITY_EDITOR
                 if (!EditorUtility.IsPersistent(entry.material))
+#endif
                 {
                     entry.material.DestroyCorrectly();
                 }
