@@ -253,6 +253,7 @@ namespace Seltalia.Client
             return true;
         }
 
+        #if UNITY_EDITOR
         void GetOrAddPropertyModification(ref PropertyModification[] mods, PropertyModification mod)
         {
             for(int i=0; i < mods.Length; i++)
@@ -382,5 +383,6 @@ namespace Seltalia.Client
 
             return result;
         }
+        #endif
     }
 }
