@@ -76,7 +76,7 @@ namespace Seltalia.Client
         public override int GetHashCode()
         {
             // Entity can be null here when the component has no entity.
-            return component.GetHashCode() ^ Entity.GetHashCode();
+            return component.GetHashCode() ^ (Entity == null ? 0 : Entity.GetHashCode());
         }
 
         public bool IsInherited
