@@ -21,6 +21,7 @@ namespace Seltalia.Client {
 			}
 			remove {
 				this.callback_eat_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "eat", this.callback_eat_Enter);
 			}
 		}
 		private SageStateExitedDelegate callback_eat_Exit;
@@ -31,6 +32,7 @@ namespace Seltalia.Client {
 			}
 			remove {
 				this.callback_eat_Exit -= value;
+				this.SetStateExitedDelegate("Default", "eat", this.callback_eat_Exit);
 			}
 		}
 		private SageStateEnteredDelegate callback_start_Enter;
@@ -41,6 +43,7 @@ namespace Seltalia.Client {
 			}
 			remove {
 				this.callback_start_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "start", this.callback_start_Enter);
 			}
 		}
 		private SageStateExitedDelegate callback_start_Exit;
@@ -51,6 +54,7 @@ namespace Seltalia.Client {
 			}
 			remove {
 				this.callback_start_Exit -= value;
+				this.SetStateExitedDelegate("Default", "start", this.callback_start_Exit);
 			}
 		}
 		public void Trigger_trigger_cast() {
