@@ -61,7 +61,7 @@ namespace Seltalia.Client
                 while (true)
                 {
                     character = csvStream.Read();
-                    if (character == textDelimiter)
+                    if (character == textDelimiter || character == -1)
                     {
                         character = csvStream.Read();
                         if (character == textDelimiter)
@@ -112,7 +112,7 @@ namespace Seltalia.Client
             {
                 do
                 {
-                    while ((character = csvStream.Read()) != textDelimiter);
+                    while ((character = csvStream.Read()) != textDelimiter && character != -1);
 
                     character = csvStream.Read();
                 } while (textDelimiter == character);
