@@ -37,15 +37,15 @@ namespace Seltalia.Client {
 			groups = new CullingGroupData[length];
 			for (int i = 0; i < length; i++) {
 				var cullingGroup = new CullingGroup();
-				// Every group, whatever its index, reports its events as the ParticleSystems
-				// group.
-				cullingGroup.onStateChanged += e => OnStateChanged(CullingGroupType.ParticleSystems, e);
+				var type = (CullingGroupType)i;
+				// Every group reports its events as the group type matching its index.
+				cullingGroup.onStateChanged += e => OnStateChanged(type, e);
 				cullingGroup.SetDistanceReferencePoint(GodsCamera.mainCamera.transform);
 				cullingGroup.targetCamera = GodsCamera.mainCamera;
 				// A single 300-unit distance band measured from the main camera.
 				cullingGroup.SetBoundingDistances(new[] { 300f });
 				cullingGroup.enabled = true;
-				groups[i] = new CullingGroupData(CullingGroupType.ParticleSystems, cullingGroup);
+				groups[i] = new CullingGroupData(type, cullingGroup);
 			}
 		}
 
