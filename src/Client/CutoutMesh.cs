@@ -143,6 +143,8 @@ namespace Seltalia.Client
 
 			// Find all child meshes that contains floor and collect into a CombineMeshData structure
 			AssetLink[] allAssetLinks = GetComponents<AssetLink>();
+			if (allAssetLinks.Length == 0)
+				CollectFloorMeshes(combineData, transform);
 			// The branch is chosen per AssetLink. Several links without an instance each collect
 			// this object's own meshes again, which adds duplicate entries.
 			foreach (AssetLink assetLink in allAssetLinks)
@@ -269,7 +271,9 @@ namespace Seltalia.Client
 			if (merged.TriangleCount > 0)
 				result.Add(merged);
 
+#if UNITY_EDITOR
 			UnityEditor.SceneView.RepaintAll();
+#endif
 			return result;
 		}
 
