@@ -137,7 +137,11 @@ namespace Seltalia.Client
 		{
 			// styles is created lazily in OnGUI, so it is null if this component is disabled
 			// before it was first drawn.
-			styles.Dispose();
+			if (styles != null)
+			{
+				styles.Dispose();
+				styles = null;
+			}
 			if (instance == this)
 			{
 				instance = null;
@@ -305,6 +309,10 @@ namespace Seltalia.Client
 		private void bottom()
 		{
 			// Scrolling one line past the end is enough; the scroll view clamps it to the bottom.
+			if (styles == null)
+			{
+				return;
+			}
 			m_scrollPosition.y = (m_messageHistory.Count + 1) * styles.lineHeight;
 		}
 
