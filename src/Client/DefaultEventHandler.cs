@@ -396,7 +396,7 @@ namespace Seltalia.Client
 				string[] segs = file.Split('|');
 				file = segs[0];
 
-				string variationId = handler.VariationId;
+				string variationId = handler != null ? handler.VariationId : null;
 				bool idIsEmpty = string.IsNullOrEmpty(variationId);
 				bool checkedEq = false;
 				for(int i= 1; i<segs.Length; i++)
