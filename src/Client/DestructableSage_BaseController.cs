@@ -32,22 +32,25 @@ namespace Seltalia.Client
 		{
 			add
 			{
-				// The delegate is handed to Sage only when the first handler is added. Later
-				// handlers are combined into the field, but Sage keeps the delegate instance it
-				// was given, so those handlers may not be reached through it.
+				// The combined delegate is handed to Sage again whenever a handler is added, so
+				// Sage always holds the current set of handlers.
 				if (callback_Default_Enter == null)
 				{
 					callback_Default_Enter += value;
 					SetStateEnteredDelegate("better", "Default", callback_Default_Enter);
 				}
 				else
+				{
 					callback_Default_Enter += value;
+					SetStateEnteredDelegate("better", "Default", callback_Default_Enter);
+				}
 			}
 			remove
 			{
-				// Removing the last handler only clears the field; the registration already made
-				// with Sage is left in place.
+				// The remaining handlers are handed to Sage again, replacing the earlier
+				// registration.
 				callback_Default_Enter -= value;
+				SetStateEnteredDelegate("better", "Default", callback_Default_Enter);
 			}
 		}
 
@@ -64,11 +67,15 @@ namespace Seltalia.Client
 					SetStateExitedDelegate("better", "Default", callback_Default_Exit);
 				}
 				else
+				{
 					callback_Default_Exit += value;
+					SetStateExitedDelegate("better", "Default", callback_Default_Exit);
+				}
 			}
 			remove
 			{
 				callback_Default_Exit -= value;
+				SetStateExitedDelegate("better", "Default", callback_Default_Exit);
 			}
 		}
 
@@ -85,11 +92,15 @@ namespace Seltalia.Client
 					SetStateEnteredDelegate("better", "startup", callback_startup_Enter);
 				}
 				else
+				{
 					callback_startup_Enter += value;
+					SetStateEnteredDelegate("better", "startup", callback_startup_Enter);
+				}
 			}
 			remove
 			{
 				callback_startup_Enter -= value;
+				SetStateEnteredDelegate("better", "startup", callback_startup_Enter);
 			}
 		}
 
@@ -106,11 +117,15 @@ namespace Seltalia.Client
 					SetStateExitedDelegate("better", "startup", callback_startup_Exit);
 				}
 				else
+				{
 					callback_startup_Exit += value;
+					SetStateExitedDelegate("better", "startup", callback_startup_Exit);
+				}
 			}
 			remove
 			{
 				callback_startup_Exit -= value;
+				SetStateExitedDelegate("better", "startup", callback_startup_Exit);
 			}
 		}
 
@@ -127,11 +142,15 @@ namespace Seltalia.Client
 					SetStateEnteredDelegate("Default", "full", callback_full_Enter);
 				}
 				else
+				{
 					callback_full_Enter += value;
+					SetStateEnteredDelegate("Default", "full", callback_full_Enter);
+				}
 			}
 			remove
 			{
 				callback_full_Enter -= value;
+				SetStateEnteredDelegate("Default", "full", callback_full_Enter);
 			}
 		}
 
@@ -142,7 +161,7 @@ namespace Seltalia.Client
 		{
 			add
 			{
-				// Same first-handler-only registration as Default_Enter. Note that this state
+				// Same registration as Default_Enter. Note that this state
 				// belongs to the 'Default' machine, not to 'better'.
 				if (callback_full_Exit == null)
 				{
@@ -150,11 +169,15 @@ namespace Seltalia.Client
 					SetStateExitedDelegate("Default", "full", callback_full_Exit);
 				}
 				else
+				{
 					callback_full_Exit += value;
+					SetStateExitedDelegate("Default", "full", callback_full_Exit);
+				}
 			}
 			remove
 			{
 				callback_full_Exit -= value;
+				SetStateExitedDelegate("Default", "full", callback_full_Exit);
 			}
 		}
 		#endregion

@@ -43,14 +43,15 @@ namespace Seltalia.Client
 		{
 			add
 			{
-				// Unlike the Destructable wrapper, every add re-registers the combined delegate
-				// with Sage. Remove does not, so Sage can still hold handlers that were removed.
+				// As in the Destructable wrapper, every add and remove re-registers the combined
+				// delegate with Sage.
 				callback_closed_Enter += value;
 				SetStateEnteredDelegate("Default", "closed", callback_closed_Enter);
 			}
 			remove
 			{
 				callback_closed_Enter -= value;
+				SetStateEnteredDelegate("Default", "closed", callback_closed_Enter);
 			}
 		}
 
@@ -67,6 +68,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_closed_Exit -= value;
+				SetStateExitedDelegate("Default", "closed", callback_closed_Exit);
 			}
 		}
 
@@ -83,6 +85,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_closing_back_Enter -= value;
+				SetStateEnteredDelegate("Default", "closing_back", callback_closing_back_Enter);
 			}
 		}
 
@@ -99,6 +102,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_closing_back_Exit -= value;
+				SetStateExitedDelegate("Default", "closing_back", callback_closing_back_Exit);
 			}
 		}
 
@@ -115,6 +119,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_closing_front_Enter -= value;
+				SetStateEnteredDelegate("Default", "closing_front", callback_closing_front_Enter);
 			}
 		}
 
@@ -131,6 +136,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_closing_front_Exit -= value;
+				SetStateExitedDelegate("Default", "closing_front", callback_closing_front_Exit);
 			}
 		}
 
@@ -147,6 +153,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_die_Enter -= value;
+				SetStateEnteredDelegate("Default", "die", callback_die_Enter);
 			}
 		}
 
@@ -163,6 +170,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_die_Exit -= value;
+				SetStateExitedDelegate("Default", "die", callback_die_Exit);
 			}
 		}
 
@@ -179,6 +187,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_opened_back_Enter -= value;
+				SetStateEnteredDelegate("Default", "opened_back", callback_opened_back_Enter);
 			}
 		}
 
@@ -195,6 +204,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_opened_back_Exit -= value;
+				SetStateExitedDelegate("Default", "opened_back", callback_opened_back_Exit);
 			}
 		}
 
@@ -211,6 +221,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_opened_front_Enter -= value;
+				SetStateEnteredDelegate("Default", "opened_front", callback_opened_front_Enter);
 			}
 		}
 
@@ -227,6 +238,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_opened_front_Exit -= value;
+				SetStateExitedDelegate("Default", "opened_front", callback_opened_front_Exit);
 			}
 		}
 
@@ -243,6 +255,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_opening_back_Enter -= value;
+				SetStateEnteredDelegate("Default", "opening_back", callback_opening_back_Enter);
 			}
 		}
 
@@ -259,6 +272,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_opening_back_Exit -= value;
+				SetStateExitedDelegate("Default", "opening_back", callback_opening_back_Exit);
 			}
 		}
 
@@ -275,6 +289,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_opening_front_Enter -= value;
+				SetStateEnteredDelegate("Default", "opening_front", callback_opening_front_Enter);
 			}
 		}
 
@@ -291,6 +306,7 @@ namespace Seltalia.Client
 			remove
 			{
 				callback_opening_front_Exit -= value;
+				SetStateExitedDelegate("Default", "opening_front", callback_opening_front_Exit);
 			}
 		}
 		#endregion
