@@ -204,7 +204,9 @@ namespace Seltalia.Client {
 
 		private void SetDirty () {
 			this.UpdateName();
+#if UNITY_EDITOR
 			UnityEditor.EditorUtility.SetDirty(this);
+#endif
 		}
 
 		private void UpdateName () {
