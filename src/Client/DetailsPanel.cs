@@ -383,7 +383,7 @@ namespace Seltalia.Client
             {
                 this.activeDetails = this.GetComponent<MultiDetailsProvider>().Create(
                     this.container,
-                    selection.Select(s => s.gameObject).ToArray());
+                    selection.Where(s => s != null).Select(s => s.gameObject).ToArray());
             }
 
             if (this.dim != null)
