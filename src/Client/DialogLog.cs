@@ -106,7 +106,7 @@ namespace Seltalia.Client
                     var go = Object.Instantiate(line.isTutorial ? this.tutorialPrefab : this.textPrefab);
                     var txt = go.GetComponentInChildren<HideableText>();
 
-                    var voice = !line.isTutorial ? null : EvilUIConstants.Instance.GetVoiceName(line.text);
+                    var voice = line.isTutorial ? null : EvilUIConstants.Instance.GetVoiceName(line.text);
                     if (voice != null && !string.IsNullOrEmpty(voice.id))
                     {
                         txt.text = LocaManager.GetDirect<Seltalia.Shared.Loca.DialogLogEntry>(
