@@ -40,6 +40,7 @@ namespace Seltalia.Client
 
         private DlcSelectButton selectedDlc;
         private bool initialized = false;
+        private bool buttonsShifted = false;
         [SerializeField]
         private DlcPlayActions actions;
 
@@ -94,8 +95,9 @@ namespace Seltalia.Client
 
             // Without restore support the restore button is hidden, and the purchase and cancel
             // buttons each move 90 units toward the centre to fill its gap.
-            if (GlobalPlatformManager.CanRestoreTransactions == false)
+            if (GlobalPlatformManager.CanRestoreTransactions == false && !buttonsShifted)
             {
+                buttonsShifted = true;
                 if (purchaseButton != null)
                 {
                     purchaseButton.transform.position += new Vector3(90, 0, 0);
