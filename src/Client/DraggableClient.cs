@@ -120,6 +120,10 @@ namespace Seltalia.Client
 				// finished getting up.
 				StartCoroutine (EndKnockbackWait ());
 			}
+			else
+			{
+				isKnockback = false;
+			}
 		}
 		
 		public void CancelKnockback ()
@@ -167,6 +171,7 @@ namespace Seltalia.Client
 
 					if (firstKnockbackUpdate) // give it a new kick, only after the first update we know what the speed is...
 					{
+						firstKnockbackUpdate = false;
 						// because the knockback position is usually far from the last ragdoll position
 						var factor = MathEx.Clamp01 ((knockbackVelocity.Length - 10f) / 100f);
 					
@@ -205,6 +210,7 @@ namespace Seltalia.Client
 			attachRb = root.GetComponent<Rigidbody> ();
 			// Anchor is kinematic and only free along y, so horizontal motion follows the server
 			// while the body can still rise and fall.
+			DetachPhysics ();
 			dragAnchor = new GameObject ("TowingDevice");
 
 			dragAnchor.transform.position = attachRb.transform.position;
