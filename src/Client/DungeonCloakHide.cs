@@ -71,7 +71,7 @@ namespace Seltalia.Client
 
 			// Visibility follows the discovered state only; every child RendererController is
 			// hidden until the tile is discovered.
-			var visible = tileField.GetDiscovered (tile);
+			var visible = tileField == null || tileField.GetDiscovered (tile);
 			isVisible = visible;
 
 			var rendererControllers = ListPool<RendererController>.Get ();
