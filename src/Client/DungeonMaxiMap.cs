@@ -187,13 +187,18 @@ namespace Seltalia.Client
         }
 
         /// <summary>
-        /// Only the texture is released here. The event handlers added in EvilStart are not
-        /// unsubscribed in this method.
+        /// The event handlers added in EvilStart are unsubscribed here, and the texture is released.
         /// </summary>
         protected override void EvilDestroy()
         {
             if (dungeonMap != null)
             {
+                if (dungeon != null)
+                {
+                    TileManagerClient manager = dungeon.GetComponent<TileManagerClient>();
+                    manager.TileDiggedStatusChange -= TileDigged;
+                    manager.TileFieldEx.internalData.onTileDiscoveredChanged -= this.OnTileDiscovered;
+                }
                 dungeonMap.Dispose();
                 dungeonMap = null;
             }
