@@ -81,12 +81,13 @@ public class EffectPrefabLineRendererRay : EffectVisualizationInit {
 			if(segments != this.lastSegments) {
 				foreach(LineRenderer lr in this.lineRenderer) {
 					lr.SetVertexCount(segments);
-					if(!sameRegion) {
-						lr.enabled = false;
-					}
 				}
 				
 				this.lastSegments = segments;
+			}
+			
+			foreach(LineRenderer lr in this.lineRenderer) {
+				lr.enabled = sameRegion;
 			}
 
 			float dt = (this.endTime - this.startTime);
