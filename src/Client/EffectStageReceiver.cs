@@ -196,7 +196,9 @@ public class EffectStageReceiver : EvilBehaviour, EffectStageHandler.IEffectInfo
             sender.GetComponent<OnCombatDamageForwarder>().OnCombatDamageReceived -= OnDamage;
             return;
         }
-        TriggerEvent( SkillEvent.Hit );
+        var data = new SkillClient.SkillData();
+        data.Target = sender;
+        TriggerOnHit( data, sender.GetServerEntityId() );
     }
 }
 }
