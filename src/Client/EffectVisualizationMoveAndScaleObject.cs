@@ -50,22 +50,29 @@ class EffectVisualizationMoveAndScaleObject : EffectStageHandler {
         if( cp != null ) {
             cp.DisableRagdollForce();
         }
-        // t is used directly as the interpolation factor, so with duration 0.5 the motion reaches
-        // about halfway; with a duration above 1 the factor goes beyond 1 and the values overshoot
-        // the target.
+        // t is divided by duration, so the interpolation factor runs from 0 to 1 over the whole move
+        // and the object ends at the target.
         for( float t = 0; t < duration; t += Time.deltaTime ) {
             // The object can be destroyed while the coroutine runs.
             if( !tr ) {
                 yield break;
             }
             if( scale ) {
-                tr.localScale = Vector3.Slerp( startScale, targetScale, t );
+                tr.localScale = Vector3.Slerp( startScale, targetScale, t / duration );
             }
             if( move ) {
                 // The target position is read every frame, so the object follows a moving target.
-                tr.position = Vector3.Lerp( startPosition, targetPosition.GetPosition( positionTarget, CommonBones.None ), t );
+                tr.position = Vector3.Lerp( startPosition, targetPosition.GetPosition( positionTarget, CommonBones.None ), t / duration );
             }
             yield return null;
+        }
+        if( tr ) {
+            if( scale ) {
+                tr.localScale = targetScale;
+            }
+            if( move ) {
+                tr.position = targetPosition.GetPosition( positionTarget, CommonBones.None );
+            }
         }
     }
 }
