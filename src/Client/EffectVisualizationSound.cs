@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using DarkTonic.MasterAudio;
 using Seltalia.Shared;
@@ -14,6 +15,7 @@ namespace Seltalia.Client
         public string sound;
 
         PlaySoundResult playingSound;
+        private readonly Dictionary<Target, PlaySoundResult> playingSounds = new Dictionary<Target, PlaySoundResult>();
 		public override void OnEvent (SkillEvent ev)
 		{
 			if(ev == startTime)
@@ -29,6 +31,7 @@ namespace Seltalia.Client
 			        curSound.created = this.playingSound.ActingVariation.gameObject;
 			        curSound.target = anim;
 			        this.targets.Add(curSound);
+			        this.playingSounds[curSound] = this.playingSound;
 			    }
 			}
 
@@ -56,10 +59,15 @@ namespace Seltalia.Client
 	            // list keep theirs.
 	            if (target.executionId == this.esr.ExecutionId && target.cookie == this.cookie)
 	            {
-                    if (this.playingSound != null)
+                    PlaySoundResult tracked;
+                    if (this.playingSounds.TryGetValue(target, out tracked))
                     {
-                        SoundManager.StopSound(this.playingSound);
-                        this.playingSound = null;
+                        SoundManager.StopSound(tracked);
+                        this.playingSounds.Remove(target);
+                        if (this.playingSound == tracked)
+                        {
+                            this.playingSound = null;
+                        }
                     }
                     this.targets.RemoveAt(i);
 	            }
