@@ -42,6 +42,19 @@ namespace Seltalia.Client
         SortedList<int, IClientPrefabInit> clientPrefabInits;
 
         /// <summary>
+        /// Orders priorities but never reports two as equal, so several
+        /// components may share the same priority.
+        /// </summary>
+        private class DuplicatePriorityComparer : IComparer<int>
+        {
+            public int Compare(int x, int y)
+            {
+                int result = x.CompareTo(y);
+                return result == 0 ? 1 : result;
+            }
+        }
+
+        /// <summary>
         /// The ID of the entity at the server.
         /// </summary>
         [SerializeField]
@@ -126,7 +139,7 @@ namespace Seltalia.Client
                     prio = ((IClientPrefabInitPriorized)newComp).GetClientPrefabInitPriority();
 
                 if (clientPrefabInits == null)
-                    clientPrefabInits = new SortedList<int, IClientPrefabInit>();
+                    clientPrefabInits = new SortedList<int, IClientPrefabInit>(new DuplicatePriorityComparer());
                 clientPrefabInits.Add((int)prio, (IClientPrefabInit)newComp);
             }
         }
