@@ -468,7 +468,9 @@ namespace Seltalia.Client
 		{
 			if (cinematicModeEnabled)
 			{
+				bool wasVisible = isVisible;
 				SetHandVisible(false);
+				isVisible = wasVisible;
 				EvilCursor.Show = false;
 			}
 			else
