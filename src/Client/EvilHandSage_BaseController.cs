@@ -27,184 +27,183 @@ abstract public class EvilHandSage_BaseController : SeltaliaSageController
 	public event SageStateEnteredDelegate Cast_Enter
 	{
 		add { callback_Cast_Enter += value; SetStateEnteredDelegate("Default", "Cast", callback_Cast_Enter); }
-		// Removing only changes the local delegate without re-registering it, so the library keeps
-		// the handler list from the last add.
-		remove { callback_Cast_Enter -= value; }
+		// Removing re-registers the remaining delegate, so the library drops the removed handler.
+		remove { callback_Cast_Enter -= value; SetStateEnteredDelegate("Default", "Cast", callback_Cast_Enter); }
 	}
 	event SageStateEnteredDelegate callback_Cast_Enter;
 
 	public event SageStateExitedDelegate Cast_Exit
 	{
 		add { callback_Cast_Exit += value; SetStateExitedDelegate("Default", "Cast", callback_Cast_Exit); }
-		remove { callback_Cast_Exit -= value; }
+		remove { callback_Cast_Exit -= value; SetStateExitedDelegate("Default", "Cast", callback_Cast_Exit); }
 	}
 	event SageStateExitedDelegate callback_Cast_Exit;
 
 	public event SageStateEnteredDelegate EvilHandIsNear_Enter
 	{
 		add { callback_EvilHandIsNear_Enter += value; SetStateEnteredDelegate("Default", "EvilHandIsNear", callback_EvilHandIsNear_Enter); }
-		remove { callback_EvilHandIsNear_Enter -= value; }
+		remove { callback_EvilHandIsNear_Enter -= value; SetStateEnteredDelegate("Default", "EvilHandIsNear", callback_EvilHandIsNear_Enter); }
 	}
 	event SageStateEnteredDelegate callback_EvilHandIsNear_Enter;
 
 	public event SageStateExitedDelegate EvilHandIsNear_Exit
 	{
 		add { callback_EvilHandIsNear_Exit += value; SetStateExitedDelegate("Default", "EvilHandIsNear", callback_EvilHandIsNear_Exit); }
-		remove { callback_EvilHandIsNear_Exit -= value; }
+		remove { callback_EvilHandIsNear_Exit -= value; SetStateExitedDelegate("Default", "EvilHandIsNear", callback_EvilHandIsNear_Exit); }
 	}
 	event SageStateExitedDelegate callback_EvilHandIsNear_Exit;
 
 	public event SageStateEnteredDelegate GUI_Enter
 	{
 		add { callback_GUI_Enter += value; SetStateEnteredDelegate("Default", "GUI", callback_GUI_Enter); }
-		remove { callback_GUI_Enter -= value; }
+		remove { callback_GUI_Enter -= value; SetStateEnteredDelegate("Default", "GUI", callback_GUI_Enter); }
 	}
 	event SageStateEnteredDelegate callback_GUI_Enter;
 
 	public event SageStateExitedDelegate GUI_Exit
 	{
 		add { callback_GUI_Exit += value; SetStateExitedDelegate("Default", "GUI", callback_GUI_Exit); }
-		remove { callback_GUI_Exit -= value; }
+		remove { callback_GUI_Exit -= value; SetStateExitedDelegate("Default", "GUI", callback_GUI_Exit); }
 	}
 	event SageStateExitedDelegate callback_GUI_Exit;
 
 	public event SageStateEnteredDelegate hand_slap_left_to_right_Enter
 	{
 		add { callback_hand_slap_left_to_right_Enter += value; SetStateEnteredDelegate("Default", "hand_slap_left_to_right", callback_hand_slap_left_to_right_Enter); }
-		remove { callback_hand_slap_left_to_right_Enter -= value; }
+		remove { callback_hand_slap_left_to_right_Enter -= value; SetStateEnteredDelegate("Default", "hand_slap_left_to_right", callback_hand_slap_left_to_right_Enter); }
 	}
 	event SageStateEnteredDelegate callback_hand_slap_left_to_right_Enter;
 
 	public event SageStateExitedDelegate hand_slap_left_to_right_Exit
 	{
 		add { callback_hand_slap_left_to_right_Exit += value; SetStateExitedDelegate("Default", "hand_slap_left_to_right", callback_hand_slap_left_to_right_Exit); }
-		remove { callback_hand_slap_left_to_right_Exit -= value; }
+		remove { callback_hand_slap_left_to_right_Exit -= value; SetStateExitedDelegate("Default", "hand_slap_left_to_right", callback_hand_slap_left_to_right_Exit); }
 	}
 	event SageStateExitedDelegate callback_hand_slap_left_to_right_Exit;
 
 	public event SageStateEnteredDelegate idle_Enter
 	{
 		add { callback_idle_Enter += value; SetStateEnteredDelegate("Default", "idle", callback_idle_Enter); }
-		remove { callback_idle_Enter -= value; }
+		remove { callback_idle_Enter -= value; SetStateEnteredDelegate("Default", "idle", callback_idle_Enter); }
 	}
 	event SageStateEnteredDelegate callback_idle_Enter;
 
 	public event SageStateExitedDelegate idle_Exit
 	{
 		add { callback_idle_Exit += value; SetStateExitedDelegate("Default", "idle", callback_idle_Exit); }
-		remove { callback_idle_Exit -= value; }
+		remove { callback_idle_Exit -= value; SetStateExitedDelegate("Default", "idle", callback_idle_Exit); }
 	}
 	event SageStateExitedDelegate callback_idle_Exit;
 
 	public event SageStateEnteredDelegate idle_to_right_Enter
 	{
 		add { callback_idle_to_right_Enter += value; SetStateEnteredDelegate("Default", "idle_to_right", callback_idle_to_right_Enter); }
-		remove { callback_idle_to_right_Enter -= value; }
+		remove { callback_idle_to_right_Enter -= value; SetStateEnteredDelegate("Default", "idle_to_right", callback_idle_to_right_Enter); }
 	}
 	event SageStateEnteredDelegate callback_idle_to_right_Enter;
 
 	public event SageStateExitedDelegate idle_to_right_Exit
 	{
 		add { callback_idle_to_right_Exit += value; SetStateExitedDelegate("Default", "idle_to_right", callback_idle_to_right_Exit); }
-		remove { callback_idle_to_right_Exit -= value; }
+		remove { callback_idle_to_right_Exit -= value; SetStateExitedDelegate("Default", "idle_to_right", callback_idle_to_right_Exit); }
 	}
 	event SageStateExitedDelegate callback_idle_to_right_Exit;
 
 	public event SageStateEnteredDelegate left_to_idle_Enter
 	{
 		add { callback_left_to_idle_Enter += value; SetStateEnteredDelegate("Default", "left_to_idle", callback_left_to_idle_Enter); }
-		remove { callback_left_to_idle_Enter -= value; }
+		remove { callback_left_to_idle_Enter -= value; SetStateEnteredDelegate("Default", "left_to_idle", callback_left_to_idle_Enter); }
 	}
 	event SageStateEnteredDelegate callback_left_to_idle_Enter;
 
 	public event SageStateExitedDelegate left_to_idle_Exit
 	{
 		add { callback_left_to_idle_Exit += value; SetStateExitedDelegate("Default", "left_to_idle", callback_left_to_idle_Exit); }
-		remove { callback_left_to_idle_Exit -= value; }
+		remove { callback_left_to_idle_Exit -= value; SetStateExitedDelegate("Default", "left_to_idle", callback_left_to_idle_Exit); }
 	}
 	event SageStateExitedDelegate callback_left_to_idle_Exit;
 
 	public event SageStateEnteredDelegate Pick_Enter
 	{
 		add { callback_Pick_Enter += value; SetStateEnteredDelegate("Default", "Pick", callback_Pick_Enter); }
-		remove { callback_Pick_Enter -= value; }
+		remove { callback_Pick_Enter -= value; SetStateEnteredDelegate("Default", "Pick", callback_Pick_Enter); }
 	}
 	event SageStateEnteredDelegate callback_Pick_Enter;
 
 	public event SageStateExitedDelegate Pick_Exit
 	{
 		add { callback_Pick_Exit += value; SetStateExitedDelegate("Default", "Pick", callback_Pick_Exit); }
-		remove { callback_Pick_Exit -= value; }
+		remove { callback_Pick_Exit -= value; SetStateExitedDelegate("Default", "Pick", callback_Pick_Exit); }
 	}
 	event SageStateExitedDelegate callback_Pick_Exit;
 
 	public event SageStateEnteredDelegate Point_Enter
 	{
 		add { callback_Point_Enter += value; SetStateEnteredDelegate("Default", "Point", callback_Point_Enter); }
-		remove { callback_Point_Enter -= value; }
+		remove { callback_Point_Enter -= value; SetStateEnteredDelegate("Default", "Point", callback_Point_Enter); }
 	}
 	event SageStateEnteredDelegate callback_Point_Enter;
 
 	public event SageStateExitedDelegate Point_Exit
 	{
 		add { callback_Point_Exit += value; SetStateExitedDelegate("Default", "Point", callback_Point_Exit); }
-		remove { callback_Point_Exit -= value; }
+		remove { callback_Point_Exit -= value; SetStateExitedDelegate("Default", "Point", callback_Point_Exit); }
 	}
 	event SageStateExitedDelegate callback_Point_Exit;
 
 	public event SageStateEnteredDelegate right_to_idle_Enter
 	{
 		add { callback_right_to_idle_Enter += value; SetStateEnteredDelegate("Default", "right_to_idle", callback_right_to_idle_Enter); }
-		remove { callback_right_to_idle_Enter -= value; }
+		remove { callback_right_to_idle_Enter -= value; SetStateEnteredDelegate("Default", "right_to_idle", callback_right_to_idle_Enter); }
 	}
 	event SageStateEnteredDelegate callback_right_to_idle_Enter;
 
 	public event SageStateExitedDelegate right_to_idle_Exit
 	{
 		add { callback_right_to_idle_Exit += value; SetStateExitedDelegate("Default", "right_to_idle", callback_right_to_idle_Exit); }
-		remove { callback_right_to_idle_Exit -= value; }
+		remove { callback_right_to_idle_Exit -= value; SetStateExitedDelegate("Default", "right_to_idle", callback_right_to_idle_Exit); }
 	}
 	event SageStateExitedDelegate callback_right_to_idle_Exit;
 
 	public event SageStateEnteredDelegate right_to_left_Enter
 	{
 		add { callback_right_to_left_Enter += value; SetStateEnteredDelegate("Default", "right_to_left", callback_right_to_left_Enter); }
-		remove { callback_right_to_left_Enter -= value; }
+		remove { callback_right_to_left_Enter -= value; SetStateEnteredDelegate("Default", "right_to_left", callback_right_to_left_Enter); }
 	}
 	event SageStateEnteredDelegate callback_right_to_left_Enter;
 
 	public event SageStateExitedDelegate right_to_left_Exit
 	{
 		add { callback_right_to_left_Exit += value; SetStateExitedDelegate("Default", "right_to_left", callback_right_to_left_Exit); }
-		remove { callback_right_to_left_Exit -= value; }
+		remove { callback_right_to_left_Exit -= value; SetStateExitedDelegate("Default", "right_to_left", callback_right_to_left_Exit); }
 	}
 	event SageStateExitedDelegate callback_right_to_left_Exit;
 
 	public event SageStateEnteredDelegate RoomPaint_Enter
 	{
 		add { callback_RoomPaint_Enter += value; SetStateEnteredDelegate("Default", "RoomPaint", callback_RoomPaint_Enter); }
-		remove { callback_RoomPaint_Enter -= value; }
+		remove { callback_RoomPaint_Enter -= value; SetStateEnteredDelegate("Default", "RoomPaint", callback_RoomPaint_Enter); }
 	}
 	event SageStateEnteredDelegate callback_RoomPaint_Enter;
 
 	public event SageStateExitedDelegate RoomPaint_Exit
 	{
 		add { callback_RoomPaint_Exit += value; SetStateExitedDelegate("Default", "RoomPaint", callback_RoomPaint_Exit); }
-		remove { callback_RoomPaint_Exit -= value; }
+		remove { callback_RoomPaint_Exit -= value; SetStateExitedDelegate("Default", "RoomPaint", callback_RoomPaint_Exit); }
 	}
 	event SageStateExitedDelegate callback_RoomPaint_Exit;
 
 	public event SageStateEnteredDelegate Shove_Enter
 	{
 		add { callback_Shove_Enter += value; SetStateEnteredDelegate("Default", "Shove", callback_Shove_Enter); }
-		remove { callback_Shove_Enter -= value; }
+		remove { callback_Shove_Enter -= value; SetStateEnteredDelegate("Default", "Shove", callback_Shove_Enter); }
 	}
 	event SageStateEnteredDelegate callback_Shove_Enter;
 
 	public event SageStateExitedDelegate Shove_Exit
 	{
 		add { callback_Shove_Exit += value; SetStateExitedDelegate("Default", "Shove", callback_Shove_Exit); }
-		remove { callback_Shove_Exit -= value; }
+		remove { callback_Shove_Exit -= value; SetStateExitedDelegate("Default", "Shove", callback_Shove_Exit); }
 	}
 	event SageStateExitedDelegate callback_Shove_Exit;
 
