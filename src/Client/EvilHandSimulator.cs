@@ -491,7 +491,7 @@ namespace Seltalia.Client
 			var root = GetRootBone(info, fromRagDoll);
 
 			Transform attachBone = null;
-			if(info.evilHandPickupClient.carryBone != null)
+			if(info.evilHandPickupClient != null && info.evilHandPickupClient.carryBone != null)
 			{
 				// Compatible with Magicka 1.0: carryBone is defined in path of Mimic of Animated
 				var animtatedRoot = info.biped.GetRoot(CharacterPhysics.HierarchyType.Animated); // must use 'Animated' for path to be identical for both DeadBody and DeadBodyMimic
