@@ -357,7 +357,7 @@ namespace Seltalia.Client
 			
             for (int i = 0; i < allKeyCodes.Length; ++i)
 			{
-				KeyCode code = (KeyCode)i;
+				KeyCode code = allKeyCodes[i];
 				if (Input.GetKeyDown(code))
 					SendKeyDown(code);
 				if (Input.GetKey(code))
