@@ -373,10 +373,11 @@ namespace Seltalia.Client
             Vector2 bottomLeft = screenPos + new Vector2(-size.x, -size.y);
             // True if any corner offset by size lands inside the 0..1 range checked by
             // IsScreenPointOnScreen.
-            return IsScreenPointOnScreen(Camera.ViewportToScreenPoint(topRight)) ||
-                IsScreenPointOnScreen(Camera.ViewportToScreenPoint(bottomRight)) ||
-                IsScreenPointOnScreen(Camera.ViewportToScreenPoint(topLeft)) ||
-                IsScreenPointOnScreen(Camera.ViewportToScreenPoint(bottomLeft));
+            Vector2 guiScale = new Vector2(1.0f / Instance.RectTransform.sizeDelta.x, 1.0f / Instance.RectTransform.sizeDelta.y);
+            return IsScreenPointOnScreen(Vector2.Scale(topRight, guiScale)) ||
+                IsScreenPointOnScreen(Vector2.Scale(bottomRight, guiScale)) ||
+                IsScreenPointOnScreen(Vector2.Scale(topLeft, guiScale)) ||
+                IsScreenPointOnScreen(Vector2.Scale(bottomLeft, guiScale));
         }
 
         static bool IsScreenPointOnScreen(Vector2 pos)
@@ -386,12 +387,14 @@ namespace Seltalia.Client
 
         public static Sprite LoadSprite(string spriteName)
         {
+#if UNITY_EDITOR
             if (EvilUIConstants.Instance == null)
             {
                 // With no constants instance, for example outside play mode, the sprite table is
                 // read from the prefab through the editor asset database.
                 return ((EvilUIConstants)UnityEditor.AssetDatabase.LoadAssetAtPath("Assets/Prefabs/MetaGameSettings.prefab", typeof(EvilUIConstants))).LoadSprite(spriteName);
             }
+#endif
 
             return EvilUIConstants.Instance.LoadSprite(spriteName);
         }
