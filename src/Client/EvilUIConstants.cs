@@ -163,9 +163,9 @@ namespace Seltalia.Client
 		{
 			if( Instance != null && TeamUtility.IO.InputManager.Instance != null )
 			{
-				// Both branches pick Windows_Gamepad, so the lookup always uses that configuration
-				// whatever the joystick state.
-				HotkeySpriteMappingPlatformEn platform = HotkeySpriteMappingPlatformEn.Windows_Gamepad;
+				// Keyboard and mouse is used unless a joystick is active, in which case the
+				// Windows_Gamepad configuration is used.
+				HotkeySpriteMappingPlatformEn platform = HotkeySpriteMappingPlatformEn.KeyboardAndMouse;
 
 				if( EvilInputManager.Joystick )
 				{
