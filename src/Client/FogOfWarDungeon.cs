@@ -26,6 +26,7 @@ namespace Seltalia.Client {
 		Tile siz;
 		Tile pos;
 		public int tileUpdateRadius = 3;
+		bool diggedSubscribed;
 
 		protected override void OnEvilEnable()
 		{
@@ -53,10 +54,15 @@ namespace Seltalia.Client {
 			GetComponent<TileManagerClient>().TileDiscovered += onTileDiscoveredChanged;
 			// Digging a tile changes its discovered state too, so it clears fog through the same
 			// path as discovery.
-			tileField.internalData.onTileDigged += (s, args) =>
+			if (!diggedSubscribed)
 			{
-				onTileDiscoveredChanged(args.tile);
-			};
+				diggedSubscribed = true;
+				tileField.internalData.onTileDigged += (s, args) =>
+				{
+					if (fowTexture != null)
+						onTileDiscoveredChanged(args.tile);
+				};
+			}
 
 			// Covers tiles that were discovered before this component was enabled.
 			foreach (var tile in tileField.all)
@@ -67,6 +73,7 @@ namespace Seltalia.Client {
 
 		protected override void OnEvilDisable()
 		{
+			GetComponent<TileManagerClient>().TileDiscovered -= onTileDiscoveredChanged;
 			fowTexture.Dispose();
 			fowTexture = null;
 
