@@ -161,6 +161,8 @@ namespace Seltalia.Client
                     EvilCursor.ResetCursor();
                     var state = EvilInputManager.instance.GetModesActiveState();
                     var toApply = activeMode == Mode.Dungeon ? cachedDungeonModesActive : cachedOutsideModesActive;
+                    if (toApply == null || cachedGUIModesActive == null)
+                        return;
                     // Modes turned on or off while over the GUI differ from the GUI defaults;
                     // those changes are kept and override the saved view state.
                     for (int i = 0; i < state.Length; i++)
