@@ -77,6 +77,11 @@ namespace Seltalia.Client
     {
       ApplyColor(instance);
       ComputeAndApplyRimColor(instance);
+      if (rimColorOverrides.Count > 0 || useDynamicRimColor)
+      {
+        MaterialProperties.SetProperty(instance, MaterialProperties.rimColor, currentRimColor);
+        MaterialProperties.SetProperty(instance, MaterialProperties.rimPower, currentRimPower);
+      }
     }
     
     // -------------------------------------------------------------------------
@@ -304,7 +309,7 @@ namespace Seltalia.Client
       {
         token = nextToken++; // note: this is barely thread safe, but in our case it's used on the client, which isn't threaded, so will be fine.
       }
-      roc.token = token;
+      roc.token = permanent ? -1 : token;
       roc.color = color;
       roc.power = power;
       rimColorOverrides.Add(roc);
