@@ -150,8 +150,10 @@ namespace Seltalia.Client
 				return null;
 			
 			// if we're in the editor but not playing, we can instantiate the prefab directly, to keep any connections and overrides shown in the UI.
+#if UNITY_EDITOR
 			if (!Application.isPlaying)
 				return (T)UnityEditor.PrefabUtility.InstantiatePrefab(prefab);
+#endif
 			
 			// Instantiate appends a clone suffix to the name, so the prefab's name is restored.
 			var instance = UnityEngine.Object.Instantiate<T>(prefab);
