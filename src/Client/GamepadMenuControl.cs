@@ -249,10 +249,11 @@ namespace Seltalia.Client
 			}
 
 			var index = selectedIndex;
+			var tries = 0;
 			do
 			{
 				index = (index + 1) % Controls.Count;
-			} while (!IsButtonAvailable(index) && index != selectedIndex);
+			} while (!IsButtonAvailable(index) && index != selectedIndex && ++tries < Controls.Count);
 			Select (index);
 		}
 
@@ -264,10 +265,11 @@ namespace Seltalia.Client
 			}
 
 			var index = selectedIndex;
+			var tries = 0;
 			do
 			{
 				index = (index + Controls.Count - 1) % Controls.Count;
-			} while (!IsButtonAvailable(index) && index != selectedIndex);
+			} while (!IsButtonAvailable(index) && index != selectedIndex && ++tries < Controls.Count);
 			Select (index);
 		}
 
