@@ -31,7 +31,7 @@ namespace Seltalia.Client
 		{
 			if(vertical)
 			{
-				Select ((selectedIndex + 1) % DlcCount);
+				Select (DlcCount == 0 ? -1 : (selectedIndex + 1) % DlcCount);
 			}
 		}
 
@@ -39,7 +39,7 @@ namespace Seltalia.Client
 		{
 			if(vertical)
 			{
-				Select ((selectedIndex + DlcCount - 1) % DlcCount);
+				Select (DlcCount == 0 ? -1 : (selectedIndex + DlcCount - 1) % DlcCount);
 			}
 		}
 
