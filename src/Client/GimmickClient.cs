@@ -270,6 +270,25 @@ namespace Seltalia.Client
                 var cmp = template.Cmp<RGimmick>();
                 if (cmp != null)
                 {
+                    //Snap the rotation according to the orientation setting:
+                    var rotSnap = cmp.GetValue<GimmickBuildRotationSnapping>("RotationSnapping");
+                    if (rotSnap == GimmickBuildRotationSnapping.None)
+                    {
+                        location.Heading = global::Heading.Identity;
+                    }
+                    else if (rotSnap == GimmickBuildRotationSnapping.FourSides)
+                    {
+                        // Rounds to the nearest multiple of 90 degrees: 100 gives (145)/90*90 =
+                        // 90, and 350 gives 360.
+                        location.Heading = new global::Heading((float)((int)(location.Heading.Angle + 45) / 90 * 90));
+                    }
+                    else if (rotSnap == GimmickBuildRotationSnapping.TwoSides)
+                    {
+                        // Only headings strictly between 225 and 315 become 270; every other
+                        // heading becomes 0.
+                        location.Heading = new global::Heading(location.Heading.Angle < 315 && location.Heading.Angle > 225 ? 270 : 0);
+                    }
+
                     var dimSnap = cmp.GetValue<GimmickBuildSnapping>("Snapping");
                     if (dimSnap == GimmickBuildSnapping.NavCell)
                     {
@@ -309,26 +328,9 @@ namespace Seltalia.Client
                         }
                     }
 
-                    //Snap the rotation according to the orientation setting:
-                    var rotSnap = cmp.GetValue<GimmickBuildRotationSnapping>("RotationSnapping");
-                    if (rotSnap == GimmickBuildRotationSnapping.None)
-                    {
-                        location.Heading = global::Heading.Identity;
-                    }
-                    else if (rotSnap == GimmickBuildRotationSnapping.FourSides)
-                    {
-                        // Rounds to the nearest multiple of 90 degrees: 100 gives (145)/90*90 =
-                        // 90, and 350 gives 360.
-                        location.Heading = new global::Heading((float)((int)(location.Heading.Angle + 45) / 90 * 90));
-                    }
-                    else if (rotSnap == GimmickBuildRotationSnapping.TwoSides)
-                    {
-                        // Only headings strictly between 225 and 315 become 270; every other
-                        // heading becomes 0.
-                        location.Heading = new global::Heading(location.Heading.Angle < 315 && location.Heading.Angle > 225 ? 270 : 0);
-                    }
-
                     dimReq = GetDimReq(template, location);
+                    if (dimReq.Center.ToTile().GetTileField() == null)
+                        return Loca.builderror_position_blocked;
 
                     //Should we need a room?
                     var needsRoom = cmp.GetValue<string>("NeedsRoom");
@@ -387,6 +389,8 @@ namespace Seltalia.Client
 
             //Tile blocked? - Currently we allow to build where enemies are, or enter shrines etc.
             var tileField = dimReq.Center.ToTile().GetTileField();
+            if (tileField == null)
+                return Loca.builderror_position_blocked;
             // The whole footprint must be dug and free of any other gimmick.
             IEnumerable<SeltaliaAsync.Evil.Tile> touch = dimReq.Extents == Pos.Zero ? new[] { location.Position.ToTile() } : dimReq.GetAllTouchedTiles(tileField.internalData);
             foreach (var tile in touch)

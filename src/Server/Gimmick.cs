@@ -183,6 +183,21 @@ namespace Seltalia.Server {
             }
 
             {
+                // Handle rotation snapping:
+
+                GimmickBuildRotationSnapping rotationSnapping = template_gimmick.GetDefaultValue<GimmickBuildRotationSnapping>("RotationSnapping");
+                if(rotationSnapping == GimmickBuildRotationSnapping.None) {
+                    location.Heading = Heading.Identity;
+                } else if(rotationSnapping == GimmickBuildRotationSnapping.NinetyDegree) {
+                    // Rounds to the nearest multiple of 90, so 44 gives 0 and 46 gives 90. 315 and
+                    // above rounds to 360 rather than wrapping to 0.
+                    location.Heading = new Heading((int) ((location.Heading.Angle + 45) / 90) * 90);
+                } else if(rotationSnapping == GimmickBuildRotationSnapping.TwoSides) {
+                    // Only headings strictly between 225 and 315 become 270. Everything else,
+                    // including exactly 225 or 315, becomes 0.
+                    location.Heading = new Heading(location.Heading.Angle < 315 && location.Heading.Angle > 225 ? 270 : 0);
+                }
+
                 // Handle snapping:
 
                 GimmickBuildSnapping snapping = template_gimmick.GetDefaultValue<GimmickBuildSnapping>("Snapping");
@@ -206,21 +221,6 @@ namespace Seltalia.Server {
                             location.Position = nearestCrystal.Entity.Location.Position;
                         }
                     }
-                }
-
-                // Handle rotation snapping:
-
-                GimmickBuildRotationSnapping rotationSnapping = template_gimmick.GetDefaultValue<GimmickBuildRotationSnapping>("RotationSnapping");
-                if(rotationSnapping == GimmickBuildRotationSnapping.None) {
-                    location.Heading = Heading.Identity;
-                } else if(rotationSnapping == GimmickBuildRotationSnapping.NinetyDegree) {
-                    // Rounds to the nearest multiple of 90, so 44 gives 0 and 46 gives 90. 315 and
-                    // above rounds to 360 rather than wrapping to 0.
-                    location.Heading = new Heading((int) ((location.Heading.Angle + 45) / 90) * 90);
-                } else if(rotationSnapping == GimmickBuildRotationSnapping.TwoSides) {
-                    // Only headings strictly between 225 and 315 become 270. Everything else,
-                    // including exactly 225 or 315, becomes 0.
-                    location.Heading = new Heading(location.Heading.Angle < 315 && location.Heading.Angle > 225 ? 270 : 0);
                 }
             }
 

@@ -382,6 +382,10 @@ namespace Seltalia.Tests
 			BuildGimmickInputMode gimmickMode = EvilInputManager.instance.Get<BuildGimmickInputMode>();
 			Assert.True(gimmickMode.isActive);
 			GameObject preview = (GameObject)typeof(BuildGimmickInputMode).GetField("gimmick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gimmickMode);
+			// Off the terrain, where no tile field is, the click is refused and the mode stays on.
+			preview.transform.position = new Vector3(-30f, 0, -30f);
+			gimmickMode.MouseButtonDown(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Left));
+			Assert.True(gimmickMode.isActive);
 			preview.transform.position = new Vector3(7.5f, 0, 16.5f);
 			gimmickMode.MouseButtonDown(new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Left));
 			for (int frame = 0; frame < 20 && !World.CmpList<Gimmick>(OwnerEn.SinglePlayer).Any(g => NOMClient.Instance.HasNetworkObject(g.Entity.Id)); frame++)
