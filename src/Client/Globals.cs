@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Seltalia.Client;
 using Seltalia.Shared;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 using UnityEngine;
 
 namespace Seltalia.Client
@@ -235,7 +237,11 @@ namespace Seltalia.Client
 
 				if (globalPref != null)
 				{
+#if UNITY_EDITOR
 					globalTransform = (PrefabUtility.InstantiatePrefab(globalPref) as GameObject).transform;
+#else
+					globalTransform = (Instantiate(globalPref) as GameObject).transform;
+#endif
 				}
 				else
 				{
@@ -249,10 +255,12 @@ namespace Seltalia.Client
 
 				// Recording the modifications keeps the new parent and name on the prefab instance
 				// when the scene is saved.
+#if UNITY_EDITOR
 				if (PrefabUtility.GetPrefabType(globalTransform.gameObject) == PrefabType.PrefabInstance)
 				{
 					PrefabUtility.RecordPrefabInstancePropertyModifications(globalTransform.gameObject);
 				}
+#endif
 			}
 
 			// Returns null if the found or loaded object lacks a T component.
