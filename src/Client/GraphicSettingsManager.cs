@@ -102,7 +102,7 @@ namespace Seltalia.Client
 				}
 				else if (maximumAR > displayAR)
 				{
-					target.height = (int)(maxOutputHeight / displayAR);
+					target.height = (int)(maxOutputWidth / displayAR);
 					target.width = maxOutputWidth;
 				}
 			}
