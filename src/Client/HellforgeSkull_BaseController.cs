@@ -18,14 +18,14 @@ abstract public class HellforgeSkull_BaseController : SeltaliaSageController
 	public event SageStateEnteredDelegate idle_Enter
 	{
 		add { callback_idle_Enter += value; SetStateEnteredDelegate("Default", "idle", callback_idle_Enter); }
-		remove { callback_idle_Enter -= value; }
+		remove { callback_idle_Enter -= value; SetStateEnteredDelegate("Default", "idle", callback_idle_Enter); }
 	}
 	event SageStateEnteredDelegate callback_idle_Enter;
 
 	public event SageStateExitedDelegate idle_Exit
 	{
 		add { callback_idle_Exit += value; SetStateExitedDelegate("Default", "idle", callback_idle_Exit); }
-		remove { callback_idle_Exit -= value; }
+		remove { callback_idle_Exit -= value; SetStateExitedDelegate("Default", "idle", callback_idle_Exit); }
 	}
 	event SageStateExitedDelegate callback_idle_Exit;
 
