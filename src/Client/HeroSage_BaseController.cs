@@ -30,160 +30,159 @@ abstract public class HeroSage_BaseController : SeltaliaSageController
 	SageInternal.SageTriggerVariable triggerVar_trigger_cast;
 
 	/// <summary>
-	/// Each add re-registers the combined delegate with the library; a remove changes only the
-	/// local delegate.
+	/// Each add or remove re-registers the combined delegate with the library.
 	/// </summary>
 	public event SageStateEnteredDelegate attach_2_Enter
 	{
 		add { callback_attach_2_Enter += value; SetStateEnteredDelegate("attack", "attach_2", callback_attach_2_Enter); }
-		remove { callback_attach_2_Enter -= value; }
+		remove { callback_attach_2_Enter -= value; SetStateEnteredDelegate("attack", "attach_2", callback_attach_2_Enter); }
 	}
 	event SageStateEnteredDelegate callback_attach_2_Enter;
 
 	public event SageStateExitedDelegate attach_2_Exit
 	{
 		add { callback_attach_2_Exit += value; SetStateExitedDelegate("attack", "attach_2", callback_attach_2_Exit); }
-		remove { callback_attach_2_Exit -= value; }
+		remove { callback_attach_2_Exit -= value; SetStateExitedDelegate("attack", "attach_2", callback_attach_2_Exit); }
 	}
 	event SageStateExitedDelegate callback_attach_2_Exit;
 
 	public event SageStateEnteredDelegate attack_Enter
 	{
 		add { callback_attack_Enter += value; SetStateEnteredDelegate("attack", "attack", callback_attack_Enter); }
-		remove { callback_attack_Enter -= value; }
+		remove { callback_attack_Enter -= value; SetStateEnteredDelegate("attack", "attack", callback_attack_Enter); }
 	}
 	event SageStateEnteredDelegate callback_attack_Enter;
 
 	public event SageStateExitedDelegate attack_Exit
 	{
 		add { callback_attack_Exit += value; SetStateExitedDelegate("attack", "attack", callback_attack_Exit); }
-		remove { callback_attack_Exit -= value; }
+		remove { callback_attack_Exit -= value; SetStateExitedDelegate("attack", "attack", callback_attack_Exit); }
 	}
 	event SageStateExitedDelegate callback_attack_Exit;
 
 	public event SageStateEnteredDelegate exit_Enter
 	{
 		add { callback_exit_Enter += value; SetStateEnteredDelegate("attack", "exit", callback_exit_Enter); }
-		remove { callback_exit_Enter -= value; }
+		remove { callback_exit_Enter -= value; SetStateEnteredDelegate("attack", "exit", callback_exit_Enter); }
 	}
 	event SageStateEnteredDelegate callback_exit_Enter;
 
 	public event SageStateExitedDelegate exit_Exit
 	{
 		add { callback_exit_Exit += value; SetStateExitedDelegate("attack", "exit", callback_exit_Exit); }
-		remove { callback_exit_Exit -= value; }
+		remove { callback_exit_Exit -= value; SetStateExitedDelegate("attack", "exit", callback_exit_Exit); }
 	}
 	event SageStateExitedDelegate callback_exit_Exit;
 
 	public event SageStateEnteredDelegate cast_Enter
 	{
 		add { callback_cast_Enter += value; SetStateEnteredDelegate("Default", "cast", callback_cast_Enter); }
-		remove { callback_cast_Enter -= value; }
+		remove { callback_cast_Enter -= value; SetStateEnteredDelegate("Default", "cast", callback_cast_Enter); }
 	}
 	event SageStateEnteredDelegate callback_cast_Enter;
 
 	public event SageStateExitedDelegate cast_Exit
 	{
 		add { callback_cast_Exit += value; SetStateExitedDelegate("Default", "cast", callback_cast_Exit); }
-		remove { callback_cast_Exit -= value; }
+		remove { callback_cast_Exit -= value; SetStateExitedDelegate("Default", "cast", callback_cast_Exit); }
 	}
 	event SageStateExitedDelegate callback_cast_Exit;
 
 	public event SageStateEnteredDelegate dead_Enter
 	{
 		add { callback_dead_Enter += value; SetStateEnteredDelegate("Default", "dead", callback_dead_Enter); }
-		remove { callback_dead_Enter -= value; }
+		remove { callback_dead_Enter -= value; SetStateEnteredDelegate("Default", "dead", callback_dead_Enter); }
 	}
 	event SageStateEnteredDelegate callback_dead_Enter;
 
 	public event SageStateExitedDelegate dead_Exit
 	{
 		add { callback_dead_Exit += value; SetStateExitedDelegate("Default", "dead", callback_dead_Exit); }
-		remove { callback_dead_Exit -= value; }
+		remove { callback_dead_Exit -= value; SetStateExitedDelegate("Default", "dead", callback_dead_Exit); }
 	}
 	event SageStateExitedDelegate callback_dead_Exit;
 
 	public event SageStateEnteredDelegate idle_Enter
 	{
 		add { callback_idle_Enter += value; SetStateEnteredDelegate("Default", "idle", callback_idle_Enter); }
-		remove { callback_idle_Enter -= value; }
+		remove { callback_idle_Enter -= value; SetStateEnteredDelegate("Default", "idle", callback_idle_Enter); }
 	}
 	event SageStateEnteredDelegate callback_idle_Enter;
 
 	public event SageStateExitedDelegate idle_Exit
 	{
 		add { callback_idle_Exit += value; SetStateExitedDelegate("Default", "idle", callback_idle_Exit); }
-		remove { callback_idle_Exit -= value; }
+		remove { callback_idle_Exit -= value; SetStateExitedDelegate("Default", "idle", callback_idle_Exit); }
 	}
 	event SageStateExitedDelegate callback_idle_Exit;
 
 	public event SageStateEnteredDelegate ragdoll_Enter
 	{
 		add { callback_ragdoll_Enter += value; SetStateEnteredDelegate("Default", "ragdoll", callback_ragdoll_Enter); }
-		remove { callback_ragdoll_Enter -= value; }
+		remove { callback_ragdoll_Enter -= value; SetStateEnteredDelegate("Default", "ragdoll", callback_ragdoll_Enter); }
 	}
 	event SageStateEnteredDelegate callback_ragdoll_Enter;
 
 	public event SageStateExitedDelegate ragdoll_Exit
 	{
 		add { callback_ragdoll_Exit += value; SetStateExitedDelegate("Default", "ragdoll", callback_ragdoll_Exit); }
-		remove { callback_ragdoll_Exit -= value; }
+		remove { callback_ragdoll_Exit -= value; SetStateExitedDelegate("Default", "ragdoll", callback_ragdoll_Exit); }
 	}
 	event SageStateExitedDelegate callback_ragdoll_Exit;
 
 	public event SageStateEnteredDelegate special_loop_Enter
 	{
 		add { callback_special_loop_Enter += value; SetStateEnteredDelegate("Default", "special_loop", callback_special_loop_Enter); }
-		remove { callback_special_loop_Enter -= value; }
+		remove { callback_special_loop_Enter -= value; SetStateEnteredDelegate("Default", "special_loop", callback_special_loop_Enter); }
 	}
 	event SageStateEnteredDelegate callback_special_loop_Enter;
 
 	public event SageStateExitedDelegate special_loop_Exit
 	{
 		add { callback_special_loop_Exit += value; SetStateExitedDelegate("Default", "special_loop", callback_special_loop_Exit); }
-		remove { callback_special_loop_Exit -= value; }
+		remove { callback_special_loop_Exit -= value; SetStateExitedDelegate("Default", "special_loop", callback_special_loop_Exit); }
 	}
 	event SageStateExitedDelegate callback_special_loop_Exit;
 
 	public event SageStateEnteredDelegate special_once_Enter
 	{
 		add { callback_special_once_Enter += value; SetStateEnteredDelegate("Default", "special_once", callback_special_once_Enter); }
-		remove { callback_special_once_Enter -= value; }
+		remove { callback_special_once_Enter -= value; SetStateEnteredDelegate("Default", "special_once", callback_special_once_Enter); }
 	}
 	event SageStateEnteredDelegate callback_special_once_Enter;
 
 	public event SageStateExitedDelegate special_once_Exit
 	{
 		add { callback_special_once_Exit += value; SetStateExitedDelegate("Default", "special_once", callback_special_once_Exit); }
-		remove { callback_special_once_Exit -= value; }
+		remove { callback_special_once_Exit -= value; SetStateExitedDelegate("Default", "special_once", callback_special_once_Exit); }
 	}
 	event SageStateExitedDelegate callback_special_once_Exit;
 
 	public event SageStateEnteredDelegate stunned_Enter
 	{
 		add { callback_stunned_Enter += value; SetStateEnteredDelegate("Default", "stunned", callback_stunned_Enter); }
-		remove { callback_stunned_Enter -= value; }
+		remove { callback_stunned_Enter -= value; SetStateEnteredDelegate("Default", "stunned", callback_stunned_Enter); }
 	}
 	event SageStateEnteredDelegate callback_stunned_Enter;
 
 	public event SageStateExitedDelegate stunned_Exit
 	{
 		add { callback_stunned_Exit += value; SetStateExitedDelegate("Default", "stunned", callback_stunned_Exit); }
-		remove { callback_stunned_Exit -= value; }
+		remove { callback_stunned_Exit -= value; SetStateExitedDelegate("Default", "stunned", callback_stunned_Exit); }
 	}
 	event SageStateExitedDelegate callback_stunned_Exit;
 
 	public event SageStateEnteredDelegate walk_Enter
 	{
 		add { callback_walk_Enter += value; SetStateEnteredDelegate("Default", "walk", callback_walk_Enter); }
-		remove { callback_walk_Enter -= value; }
+		remove { callback_walk_Enter -= value; SetStateEnteredDelegate("Default", "walk", callback_walk_Enter); }
 	}
 	event SageStateEnteredDelegate callback_walk_Enter;
 
 	public event SageStateExitedDelegate walk_Exit
 	{
 		add { callback_walk_Exit += value; SetStateExitedDelegate("Default", "walk", callback_walk_Exit); }
-		remove { callback_walk_Exit -= value; }
+		remove { callback_walk_Exit -= value; SetStateExitedDelegate("Default", "walk", callback_walk_Exit); }
 	}
 	event SageStateExitedDelegate callback_walk_Exit;
 
@@ -191,14 +190,14 @@ abstract public class HeroSage_BaseController : SeltaliaSageController
 	{
 		// This state is in the "walk" layer, not "Default".
 		add { callback_walk_bg_Enter += value; SetStateEnteredDelegate("walk", "walk_bg", callback_walk_bg_Enter); }
-		remove { callback_walk_bg_Enter -= value; }
+		remove { callback_walk_bg_Enter -= value; SetStateEnteredDelegate("walk", "walk_bg", callback_walk_bg_Enter); }
 	}
 	event SageStateEnteredDelegate callback_walk_bg_Enter;
 
 	public event SageStateExitedDelegate walk_bg_Exit
 	{
 		add { callback_walk_bg_Exit += value; SetStateExitedDelegate("walk", "walk_bg", callback_walk_bg_Exit); }
-		remove { callback_walk_bg_Exit -= value; }
+		remove { callback_walk_bg_Exit -= value; SetStateExitedDelegate("walk", "walk_bg", callback_walk_bg_Exit); }
 	}
 	event SageStateExitedDelegate callback_walk_bg_Exit;
 

@@ -85,218 +85,217 @@ public abstract class WorkerSage_BaseController : SeltaliaSageController
 		// After each add, the full combined delegate is registered again rather than just the new
 		// handler, so the runtime always holds every subscriber added so far.
 		add { callback_die_Enter += value; SetStateEnteredDelegate("dead", "die", callback_die_Enter); }
-		// Remove only changes the local field and does not call SetStateEnteredDelegate again. If
-		// the runtime keeps the delegate it was last given, a removed handler can keep firing
-		// until another add registers the list again.
-		remove { callback_die_Enter -= value; }
+		// Remove registers the remaining combined delegate again, so a removed handler no longer
+		// fires.
+		remove { callback_die_Enter -= value; SetStateEnteredDelegate("dead", "die", callback_die_Enter); }
 	}
 	public event SageStateExitedDelegate die_Exit
 	{
 		add { callback_die_Exit += value; SetStateExitedDelegate("dead", "die", callback_die_Exit); }
-		remove { callback_die_Exit -= value; }
+		remove { callback_die_Exit -= value; SetStateExitedDelegate("dead", "die", callback_die_Exit); }
 	}
 	public event SageStateEnteredDelegate get_up_prone_Enter
 	{
 		add { callback_get_up_prone_Enter += value; SetStateEnteredDelegate("dead", "get_up_prone", callback_get_up_prone_Enter); }
-		remove { callback_get_up_prone_Enter -= value; }
+		remove { callback_get_up_prone_Enter -= value; SetStateEnteredDelegate("dead", "get_up_prone", callback_get_up_prone_Enter); }
 	}
 	public event SageStateExitedDelegate get_up_prone_Exit
 	{
 		add { callback_get_up_prone_Exit += value; SetStateExitedDelegate("dead", "get_up_prone", callback_get_up_prone_Exit); }
-		remove { callback_get_up_prone_Exit -= value; }
+		remove { callback_get_up_prone_Exit -= value; SetStateExitedDelegate("dead", "get_up_prone", callback_get_up_prone_Exit); }
 	}
 	public event SageStateEnteredDelegate get_up_supine_Enter
 	{
 		add { callback_get_up_supine_Enter += value; SetStateEnteredDelegate("dead", "get_up_supine", callback_get_up_supine_Enter); }
-		remove { callback_get_up_supine_Enter -= value; }
+		remove { callback_get_up_supine_Enter -= value; SetStateEnteredDelegate("dead", "get_up_supine", callback_get_up_supine_Enter); }
 	}
 	public event SageStateExitedDelegate get_up_supine_Exit
 	{
 		add { callback_get_up_supine_Exit += value; SetStateExitedDelegate("dead", "get_up_supine", callback_get_up_supine_Exit); }
-		remove { callback_get_up_supine_Exit -= value; }
+		remove { callback_get_up_supine_Exit -= value; SetStateExitedDelegate("dead", "get_up_supine", callback_get_up_supine_Exit); }
 	}
 	public event SageStateEnteredDelegate admire_Enter
 	{
 		add { callback_admire_Enter += value; SetStateEnteredDelegate("Default", "admire", callback_admire_Enter); }
-		remove { callback_admire_Enter -= value; }
+		remove { callback_admire_Enter -= value; SetStateEnteredDelegate("Default", "admire", callback_admire_Enter); }
 	}
 	public event SageStateExitedDelegate admire_Exit
 	{
 		add { callback_admire_Exit += value; SetStateExitedDelegate("Default", "admire", callback_admire_Exit); }
-		remove { callback_admire_Exit -= value; }
+		remove { callback_admire_Exit -= value; SetStateExitedDelegate("Default", "admire", callback_admire_Exit); }
 	}
 	public event SageStateEnteredDelegate brewery_Enter
 	{
 		add { callback_brewery_Enter += value; SetStateEnteredDelegate("Default", "brewery", callback_brewery_Enter); }
-		remove { callback_brewery_Enter -= value; }
+		remove { callback_brewery_Enter -= value; SetStateEnteredDelegate("Default", "brewery", callback_brewery_Enter); }
 	}
 	public event SageStateExitedDelegate brewery_Exit
 	{
 		add { callback_brewery_Exit += value; SetStateExitedDelegate("Default", "brewery", callback_brewery_Exit); }
-		remove { callback_brewery_Exit -= value; }
+		remove { callback_brewery_Exit -= value; SetStateExitedDelegate("Default", "brewery", callback_brewery_Exit); }
 	}
 	public event SageStateEnteredDelegate build_trap_Enter
 	{
 		add { callback_build_trap_Enter += value; SetStateEnteredDelegate("Default", "build_trap", callback_build_trap_Enter); }
-		remove { callback_build_trap_Enter -= value; }
+		remove { callback_build_trap_Enter -= value; SetStateEnteredDelegate("Default", "build_trap", callback_build_trap_Enter); }
 	}
 	public event SageStateExitedDelegate build_trap_Exit
 	{
 		add { callback_build_trap_Exit += value; SetStateExitedDelegate("Default", "build_trap", callback_build_trap_Exit); }
-		remove { callback_build_trap_Exit -= value; }
+		remove { callback_build_trap_Exit -= value; SetStateExitedDelegate("Default", "build_trap", callback_build_trap_Exit); }
 	}
 	public event SageStateEnteredDelegate carried_Enter
 	{
 		add { callback_carried_Enter += value; SetStateEnteredDelegate("Default", "carried", callback_carried_Enter); }
-		remove { callback_carried_Enter -= value; }
+		remove { callback_carried_Enter -= value; SetStateEnteredDelegate("Default", "carried", callback_carried_Enter); }
 	}
 	public event SageStateExitedDelegate carried_Exit
 	{
 		add { callback_carried_Exit += value; SetStateExitedDelegate("Default", "carried", callback_carried_Exit); }
-		remove { callback_carried_Exit -= value; }
+		remove { callback_carried_Exit -= value; SetStateExitedDelegate("Default", "carried", callback_carried_Exit); }
 	}
 	public event SageStateEnteredDelegate dead_Enter
 	{
 		add { callback_dead_Enter += value; SetStateEnteredDelegate("Default", "dead", callback_dead_Enter); }
-		remove { callback_dead_Enter -= value; }
+		remove { callback_dead_Enter -= value; SetStateEnteredDelegate("Default", "dead", callback_dead_Enter); }
 	}
 	public event SageStateExitedDelegate dead_Exit
 	{
 		add { callback_dead_Exit += value; SetStateExitedDelegate("Default", "dead", callback_dead_Exit); }
-		remove { callback_dead_Exit -= value; }
+		remove { callback_dead_Exit -= value; SetStateExitedDelegate("Default", "dead", callback_dead_Exit); }
 	}
 	public event SageStateEnteredDelegate dig_Enter
 	{
 		add { callback_dig_Enter += value; SetStateEnteredDelegate("Default", "dig", callback_dig_Enter); }
-		remove { callback_dig_Enter -= value; }
+		remove { callback_dig_Enter -= value; SetStateEnteredDelegate("Default", "dig", callback_dig_Enter); }
 	}
 	public event SageStateExitedDelegate dig_Exit
 	{
 		add { callback_dig_Exit += value; SetStateExitedDelegate("Default", "dig", callback_dig_Exit); }
-		remove { callback_dig_Exit -= value; }
+		remove { callback_dig_Exit -= value; SetStateExitedDelegate("Default", "dig", callback_dig_Exit); }
 	}
 	public event SageStateEnteredDelegate fill_Enter
 	{
 		add { callback_fill_Enter += value; SetStateEnteredDelegate("Default", "fill", callback_fill_Enter); }
-		remove { callback_fill_Enter -= value; }
+		remove { callback_fill_Enter -= value; SetStateEnteredDelegate("Default", "fill", callback_fill_Enter); }
 	}
 	public event SageStateExitedDelegate fill_Exit
 	{
 		add { callback_fill_Exit += value; SetStateExitedDelegate("Default", "fill", callback_fill_Exit); }
-		remove { callback_fill_Exit -= value; }
+		remove { callback_fill_Exit -= value; SetStateExitedDelegate("Default", "fill", callback_fill_Exit); }
 	}
 	public event SageStateEnteredDelegate idle_Enter
 	{
 		add { callback_idle_Enter += value; SetStateEnteredDelegate("Default", "idle", callback_idle_Enter); }
-		remove { callback_idle_Enter -= value; }
+		remove { callback_idle_Enter -= value; SetStateEnteredDelegate("Default", "idle", callback_idle_Enter); }
 	}
 	public event SageStateExitedDelegate idle_Exit
 	{
 		add { callback_idle_Exit += value; SetStateExitedDelegate("Default", "idle", callback_idle_Exit); }
-		remove { callback_idle_Exit -= value; }
+		remove { callback_idle_Exit -= value; SetStateExitedDelegate("Default", "idle", callback_idle_Exit); }
 	}
 	public event SageStateEnteredDelegate pray_Enter
 	{
 		add { callback_pray_Enter += value; SetStateEnteredDelegate("Default", "pray", callback_pray_Enter); }
-		remove { callback_pray_Enter -= value; }
+		remove { callback_pray_Enter -= value; SetStateEnteredDelegate("Default", "pray", callback_pray_Enter); }
 	}
 	public event SageStateExitedDelegate pray_Exit
 	{
 		add { callback_pray_Exit += value; SetStateExitedDelegate("Default", "pray", callback_pray_Exit); }
-		remove { callback_pray_Exit -= value; }
+		remove { callback_pray_Exit -= value; SetStateExitedDelegate("Default", "pray", callback_pray_Exit); }
 	}
 	public event SageStateEnteredDelegate ragdoll_Enter
 	{
 		add { callback_ragdoll_Enter += value; SetStateEnteredDelegate("Default", "ragdoll", callback_ragdoll_Enter); }
-		remove { callback_ragdoll_Enter -= value; }
+		remove { callback_ragdoll_Enter -= value; SetStateEnteredDelegate("Default", "ragdoll", callback_ragdoll_Enter); }
 	}
 	public event SageStateExitedDelegate ragdoll_Exit
 	{
 		add { callback_ragdoll_Exit += value; SetStateExitedDelegate("Default", "ragdoll", callback_ragdoll_Exit); }
-		remove { callback_ragdoll_Exit -= value; }
+		remove { callback_ragdoll_Exit -= value; SetStateExitedDelegate("Default", "ragdoll", callback_ragdoll_Exit); }
 	}
 	public event SageStateEnteredDelegate special_loop_Enter
 	{
 		add { callback_special_loop_Enter += value; SetStateEnteredDelegate("Default", "special_loop", callback_special_loop_Enter); }
-		remove { callback_special_loop_Enter -= value; }
+		remove { callback_special_loop_Enter -= value; SetStateEnteredDelegate("Default", "special_loop", callback_special_loop_Enter); }
 	}
 	public event SageStateExitedDelegate special_loop_Exit
 	{
 		add { callback_special_loop_Exit += value; SetStateExitedDelegate("Default", "special_loop", callback_special_loop_Exit); }
-		remove { callback_special_loop_Exit -= value; }
+		remove { callback_special_loop_Exit -= value; SetStateExitedDelegate("Default", "special_loop", callback_special_loop_Exit); }
 	}
 	public event SageStateEnteredDelegate special_once_Enter
 	{
 		add { callback_special_once_Enter += value; SetStateEnteredDelegate("Default", "special_once", callback_special_once_Enter); }
-		remove { callback_special_once_Enter -= value; }
+		remove { callback_special_once_Enter -= value; SetStateEnteredDelegate("Default", "special_once", callback_special_once_Enter); }
 	}
 	public event SageStateExitedDelegate special_once_Exit
 	{
 		add { callback_special_once_Exit += value; SetStateExitedDelegate("Default", "special_once", callback_special_once_Exit); }
-		remove { callback_special_once_Exit -= value; }
+		remove { callback_special_once_Exit -= value; SetStateExitedDelegate("Default", "special_once", callback_special_once_Exit); }
 	}
 	public event SageStateEnteredDelegate stunned_Enter
 	{
 		add { callback_stunned_Enter += value; SetStateEnteredDelegate("Default", "stunned", callback_stunned_Enter); }
-		remove { callback_stunned_Enter -= value; }
+		remove { callback_stunned_Enter -= value; SetStateEnteredDelegate("Default", "stunned", callback_stunned_Enter); }
 	}
 	public event SageStateExitedDelegate stunned_Exit
 	{
 		add { callback_stunned_Exit += value; SetStateExitedDelegate("Default", "stunned", callback_stunned_Exit); }
-		remove { callback_stunned_Exit -= value; }
+		remove { callback_stunned_Exit -= value; SetStateExitedDelegate("Default", "stunned", callback_stunned_Exit); }
 	}
 	public event SageStateEnteredDelegate transport_Enter
 	{
 		add { callback_transport_Enter += value; SetStateEnteredDelegate("Default", "transport", callback_transport_Enter); }
-		remove { callback_transport_Enter -= value; }
+		remove { callback_transport_Enter -= value; SetStateEnteredDelegate("Default", "transport", callback_transport_Enter); }
 	}
 	public event SageStateExitedDelegate transport_Exit
 	{
 		add { callback_transport_Exit += value; SetStateExitedDelegate("Default", "transport", callback_transport_Exit); }
-		remove { callback_transport_Exit -= value; }
+		remove { callback_transport_Exit -= value; SetStateExitedDelegate("Default", "transport", callback_transport_Exit); }
 	}
 	public event SageStateEnteredDelegate walk_Enter
 	{
 		add { callback_walk_Enter += value; SetStateEnteredDelegate("Default", "walk", callback_walk_Enter); }
-		remove { callback_walk_Enter -= value; }
+		remove { callback_walk_Enter -= value; SetStateEnteredDelegate("Default", "walk", callback_walk_Enter); }
 	}
 	public event SageStateExitedDelegate walk_Exit
 	{
 		add { callback_walk_Exit += value; SetStateExitedDelegate("Default", "walk", callback_walk_Exit); }
-		remove { callback_walk_Exit -= value; }
+		remove { callback_walk_Exit -= value; SetStateExitedDelegate("Default", "walk", callback_walk_Exit); }
 	}
 	public event SageStateEnteredDelegate idle_animation_Enter
 	{
 		// Nested state: "idle_animation" is registered under "idle", not under "Default".
 		add { callback_idle_animation_Enter += value; SetStateEnteredDelegate("idle", "idle_animation", callback_idle_animation_Enter); }
-		remove { callback_idle_animation_Enter -= value; }
+		remove { callback_idle_animation_Enter -= value; SetStateEnteredDelegate("idle", "idle_animation", callback_idle_animation_Enter); }
 	}
 	public event SageStateExitedDelegate idle_animation_Exit
 	{
 		add { callback_idle_animation_Exit += value; SetStateExitedDelegate("idle", "idle_animation", callback_idle_animation_Exit); }
-		remove { callback_idle_animation_Exit -= value; }
+		remove { callback_idle_animation_Exit -= value; SetStateExitedDelegate("idle", "idle_animation", callback_idle_animation_Exit); }
 	}
 	public event SageStateEnteredDelegate do_nothing_Enter
 	{
 		// "do_nothing" is registered under "ragdoll", so it only relates to that parent.
 		add { callback_do_nothing_Enter += value; SetStateEnteredDelegate("ragdoll", "do_nothing", callback_do_nothing_Enter); }
-		remove { callback_do_nothing_Enter -= value; }
+		remove { callback_do_nothing_Enter -= value; SetStateEnteredDelegate("ragdoll", "do_nothing", callback_do_nothing_Enter); }
 	}
 	public event SageStateExitedDelegate do_nothing_Exit
 	{
 		add { callback_do_nothing_Exit += value; SetStateExitedDelegate("ragdoll", "do_nothing", callback_do_nothing_Exit); }
-		remove { callback_do_nothing_Exit -= value; }
+		remove { callback_do_nothing_Exit -= value; SetStateExitedDelegate("ragdoll", "do_nothing", callback_do_nothing_Exit); }
 	}
 	public event SageStateEnteredDelegate walk_bg_Enter
 	{
 		// "walk_bg" is registered under "walk".
 		add { callback_walk_bg_Enter += value; SetStateEnteredDelegate("walk", "walk_bg", callback_walk_bg_Enter); }
-		remove { callback_walk_bg_Enter -= value; }
+		remove { callback_walk_bg_Enter -= value; SetStateEnteredDelegate("walk", "walk_bg", callback_walk_bg_Enter); }
 	}
 	public event SageStateExitedDelegate walk_bg_Exit
 	{
 		add { callback_walk_bg_Exit += value; SetStateExitedDelegate("walk", "walk_bg", callback_walk_bg_Exit); }
-		remove { callback_walk_bg_Exit -= value; }
+		remove { callback_walk_bg_Exit -= value; SetStateExitedDelegate("walk", "walk_bg", callback_walk_bg_Exit); }
 	}
 
 
