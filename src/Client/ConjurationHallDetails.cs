@@ -167,9 +167,7 @@ namespace Seltalia.Client
                 }
                 tmp = this._shrinesValue;
                 tmp.s_text(workingShrines.ToString() + " / " + totalShrines.ToString());
-                // With no shrines totalShrines is 0 and the float division yields NaN rather than
-                // throwing.
-                this.shrinesBar.fillAmount = ((float)workingShrines) / totalShrines;
+                this.shrinesBar.fillAmount = totalShrines > 0 ? ((float)workingShrines) / totalShrines : 0f;
                 this.UpdateWorkstations();
             }
         }

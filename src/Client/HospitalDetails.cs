@@ -131,7 +131,7 @@ namespace Seltalia.Client
 					}
 				}
 				_bedsValue.s_text (x.ToString () + " / " + y.ToString ());
-				bedsBar.fillAmount = (float)x / (float)y;
+				bedsBar.fillAmount = y > 0 ? (float)x / (float)y : 0f;
 
 				UpdateWorkstations ();
 			}

@@ -114,9 +114,7 @@ namespace Seltalia.Client
 				}
 				
 				_relaxValue.s_text(workingCount+" / "+maxWorkingCount);
-				// With no relax workstations the maximum is 0, so the division yields NaN rather
-				// than throwing.
-				relaxBar.fillAmount = workingCount / ((float)maxWorkingCount);
+				relaxBar.fillAmount = maxWorkingCount > 0 ? workingCount / ((float)maxWorkingCount) : 0f;
 			}
 		}
 		
