@@ -26,6 +26,7 @@ namespace Seltalia.Client
 
 		private bool loadMenu;
 		private float timeStamp;
+		private bool lookupTimeReset;
 
 		[SerializeField]
 		private float timeOut = 5;
@@ -49,9 +50,12 @@ namespace Seltalia.Client
 					return;
 				}
 
-				// The timeout restarts here, so the game-server wait below gets its own full
+				// The timeout restarts once here, so the game-server wait below gets its own full
 				// timeOut seconds on the next update.
-				timeStamp = Time.realtimeSinceStartup;
+				if (!lookupTimeReset) {
+					lookupTimeReset = true;
+					timeStamp = Time.realtimeSinceStartup;
+				}
 
 				if (NetworkClient.Instance.IsConnectingToGameServer && Time.realtimeSinceStartup - timeStamp < timeOut) {
 					return;
@@ -152,6 +156,7 @@ namespace Seltalia.Client
 				UtilsClient.CleanupNetwork ();
 			} else {
 				loadMenu = true;
+				lookupTimeReset = false;
 				timeStamp = Time.realtimeSinceStartup;
 				LoadingScreen ();
 			}
