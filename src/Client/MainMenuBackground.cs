@@ -16,9 +16,9 @@ namespace Seltalia.Client
 		{
 			var diff = parent.sizeDelta.x - rectTransform.sizeDelta.x;
 
-			// Example: parent 1920 wide, background 2400 wide gives diff -480, so no offset;
-			// parent 2400 and background 1920 gives diff 480 and x = -240.
-			rectTransform.anchoredPosition = new Vector2(diff > 0.0f ? -0.5f * diff : 0.0f, 0.0f);
+			// Example: parent 1920 wide, background 2400 wide gives diff -480 and x = -240;
+			// parent 2400 and background 1920 gives diff 480, so no offset.
+			rectTransform.anchoredPosition = new Vector2(diff < 0.0f ? 0.5f * diff : 0.0f, 0.0f);
 		}
 
 		protected override void OnEvilEnable()
