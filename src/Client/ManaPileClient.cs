@@ -82,6 +82,7 @@ namespace Seltalia.Client
             // Skips repeat calls so the update is not registered or unregistered twice.
             if (isActivated == active)
                 return;
+            isActivated = active;
 
             if (bigBalls != null)
             {
@@ -139,7 +140,7 @@ namespace Seltalia.Client
                     continue;
                 }
 
-                // A remainder below one big capacity leaves that big slot untouched and goes on to
+                // A remainder below one big capacity hides that big slot and goes on to
                 // the small balls.
                 if (value >= Config.ManaBallBigCapacity)
                 {
@@ -149,6 +150,8 @@ namespace Seltalia.Client
 
                     value -= Config.ManaBallBigCapacity;
                 }
+                else if (bigBalls[i] != null)
+                    bigBalls[i].gameObject.SetRenderersVisible(false);
             }
 
             for (var i = 0; i < smallBalls.Length; i++)
