@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 using UnityEngine.Rendering;
 
 namespace Seltalia.Client
@@ -58,7 +60,9 @@ namespace Seltalia.Client
 
     public bool Return(UnityEngine.Material material)
     {
-      var instances = this.GetInstances(material);
+      for (int e = 0; e < cache.Count; e++)
+      {
+      var instances = cache[e].instances;
       for (int i = 0; i < instances.Count; i++)
       {
 	var instance = instances[i];
@@ -83,6 +87,7 @@ namespace Seltalia.Client
 	  return true;
 	}
       }
+      }
       return false;
     }
 
@@ -91,8 +96,7 @@ namespace Seltalia.Client
       for (int i = 0;i < cache.Count; i++)
       {
 	var entry = cache[i];
-	// Unknown originals get a new empty entry, so a Return for an unmanaged material leaves an
-	// empty entry behind.
+	// Unknown originals get a new empty entry.
 	if (entry.original == material)
 	{ return cache[i].instances; }
       }
@@ -115,8 +119,10 @@ namespace Seltalia.Client
       }
       else
       {
+#if UNITY_EDITOR
 	var assetPath = AssetDatabase.GetAssetPath(this.gameObject);
 	AssetDatabase.AddObjectToAsset(mat, assetPath);
+#endif
       }
       return mat;
     }
