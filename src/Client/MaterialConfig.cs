@@ -119,9 +119,16 @@ namespace Seltalia.Client
 		public MyMaterialPropertyBlock MyMaterialPropertyBlock {
 			get { return properties; }
 			set { 
+				if (WasDepEnabled) {
+					properties.onPropertyBlockChanged -= ReassignProperties;
+				}
 				properties = value;
 				// Copies the new block's lists into the serialized fields so they persist.
 				properties.GetInternal (ref propColors, ref propFloats, ref propMatrices, ref propVectors, ref propTextures);
+				if (WasDepEnabled) {
+					properties.onPropertyBlockChanged += ReassignProperties;
+					ReassignProperties ();
+				}
 			}
 		}
 
