@@ -53,6 +53,7 @@ namespace Seltalia.Client
 			// until shown again.
 			if(visible)
 				transform.localPosition = MiniMap.GetPositionOnMiniMap(provider.transform.position);
+			GetComponent<Image>().enabled = visible;
 			icon.enabled = visible;
 		}
 
@@ -141,7 +142,8 @@ namespace Seltalia.Client
 			// backdrop.
 			if(provider.iconType == MiniMapIconProvider.MiniIconType.PlayerColored)
 			{
-				icon = new GameObject("ColoredIcon").AddComponent<Image>();
+				Transform colored = transform.Find("ColoredIcon");
+				icon = colored != null ? colored.GetComponent<Image>() : new GameObject("ColoredIcon").AddComponent<Image>();
 				icon.transform.SetParent(transform, false);
 				icon.sprite = provider.ColoredSprite;
 				icon.rectTransform.anchoredPosition = Vector2.zero;
