@@ -128,10 +128,9 @@ namespace Seltalia.Client {
 				callback_arena_train_Enter += value;
 				this.SetStateEnteredDelegate("Default", "arena_train", callback_arena_train_Enter);
 			} remove {
-				// Remove does not pass the list on again, so a removed handler may still be called
-				// until the next add re-registers the list. Removing the last handler leaves the
-				// old delegate registered.
+				// Remove passes the list on again, so a removed handler is no longer called.
 				callback_arena_train_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "arena_train", callback_arena_train_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate attack_Enter {
@@ -140,6 +139,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "attack", callback_attack_Enter);
 			} remove {
 				callback_attack_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "attack", callback_attack_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate beat_worker_Enter {
@@ -148,6 +148,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "beat_worker", callback_beat_worker_Enter);
 			} remove {
 				callback_beat_worker_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "beat_worker", callback_beat_worker_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate cast_Enter {
@@ -156,6 +157,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "cast", callback_cast_Enter);
 			} remove {
 				callback_cast_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "cast", callback_cast_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate dead_Enter {
@@ -164,6 +166,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "dead", callback_dead_Enter);
 			} remove {
 				callback_dead_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "dead", callback_dead_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate drink_beer_Enter {
@@ -172,6 +175,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "drink_beer", callback_drink_beer_Enter);
 			} remove {
 				callback_drink_beer_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "drink_beer", callback_drink_beer_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate evil_hand_is_near_Enter {
@@ -180,6 +184,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "evil_hand_is_near", callback_evil_hand_is_near_Enter);
 			} remove {
 				callback_evil_hand_is_near_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "evil_hand_is_near", callback_evil_hand_is_near_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate fetch_gold_Enter {
@@ -188,6 +193,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "fetch_gold", callback_fetch_gold_Enter);
 			} remove {
 				callback_fetch_gold_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "fetch_gold", callback_fetch_gold_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate fortify_wall_Enter {
@@ -196,6 +202,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "fortify_wall", callback_fortify_wall_Enter);
 			} remove {
 				callback_fortify_wall_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "fortify_wall", callback_fortify_wall_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate heal_hospital_Enter {
@@ -204,6 +211,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "heal_hospital", callback_heal_hospital_Enter);
 			} remove {
 				callback_heal_hospital_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "heal_hospital", callback_heal_hospital_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate idle_Enter {
@@ -212,6 +220,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "idle", callback_idle_Enter);
 			} remove {
 				callback_idle_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "idle", callback_idle_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate none_Enter {
@@ -220,6 +229,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "none", callback_none_Enter);
 			} remove {
 				callback_none_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "none", callback_none_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate onStrike_Enter {
@@ -228,6 +238,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "onStrike", callback_onStrike_Enter);
 			} remove {
 				callback_onStrike_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "onStrike", callback_onStrike_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate ragdoll_Enter {
@@ -236,6 +247,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "ragdoll", callback_ragdoll_Enter);
 			} remove {
 				callback_ragdoll_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "ragdoll", callback_ragdoll_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate resurrect_Enter {
@@ -244,6 +256,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "resurrect", callback_resurrect_Enter);
 			} remove {
 				callback_resurrect_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "resurrect", callback_resurrect_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate special_loop_Enter {
@@ -252,6 +265,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "special_loop", callback_special_loop_Enter);
 			} remove {
 				callback_special_loop_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "special_loop", callback_special_loop_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate special_once_Enter {
@@ -260,6 +274,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "special_once", callback_special_once_Enter);
 			} remove {
 				callback_special_once_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "special_once", callback_special_once_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate staff_room_Enter {
@@ -268,6 +283,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "staff_room", callback_staff_room_Enter);
 			} remove {
 				callback_staff_room_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "staff_room", callback_staff_room_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate stunned_Enter {
@@ -276,6 +292,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "stunned", callback_stunned_Enter);
 			} remove {
 				callback_stunned_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "stunned", callback_stunned_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate walk_Enter {
@@ -284,6 +301,7 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "walk", callback_walk_Enter);
 			} remove {
 				callback_walk_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "walk", callback_walk_Enter);
 			}
 		}
 		public event SageStateEnteredDelegate work_Enter {
@@ -292,18 +310,20 @@ namespace Seltalia.Client {
 				this.SetStateEnteredDelegate("Default", "work", callback_work_Enter);
 			} remove {
 				callback_work_Enter -= value;
+				this.SetStateEnteredDelegate("Default", "work", callback_work_Enter);
 			}
 		}
 
 		// State Exited Handlers
 		public event SageStateExitedDelegate arena_train_Exit {
-			// As with the Enter events: the merged delegate is passed again on every add only.
+			// As with the Enter events: the merged delegate is passed again on every add and remove.
 			add {
 				callback_arena_train_Exit += value;
 				this.SetStateExitedDelegate("Default", "arena_train", callback_arena_train_Exit);
 			} remove {
-				// Not passed on again after removal, same as the Enter removals.
+				// Passed on again after removal, same as the Enter removals.
 				callback_arena_train_Exit -= value;
+				this.SetStateExitedDelegate("Default", "arena_train", callback_arena_train_Exit);
 			}
 		}
 		public event SageStateExitedDelegate attack_Exit {
@@ -312,6 +332,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "attack", callback_attack_Exit);
 			} remove {
 				callback_attack_Exit -= value;
+				this.SetStateExitedDelegate("Default", "attack", callback_attack_Exit);
 			}
 		}
 		public event SageStateExitedDelegate beat_worker_Exit {
@@ -320,6 +341,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "beat_worker", callback_beat_worker_Exit);
 			} remove {
 				callback_beat_worker_Exit -= value;
+				this.SetStateExitedDelegate("Default", "beat_worker", callback_beat_worker_Exit);
 			}
 		}
 		public event SageStateExitedDelegate cast_Exit {
@@ -328,6 +350,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "cast", callback_cast_Exit);
 			} remove {
 				callback_cast_Exit -= value;
+				this.SetStateExitedDelegate("Default", "cast", callback_cast_Exit);
 			}
 		}
 		public event SageStateExitedDelegate dead_Exit {
@@ -336,6 +359,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "dead", callback_dead_Exit);
 			} remove {
 				callback_dead_Exit -= value;
+				this.SetStateExitedDelegate("Default", "dead", callback_dead_Exit);
 			}
 		}
 		public event SageStateExitedDelegate drink_beer_Exit {
@@ -344,6 +368,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "drink_beer", callback_drink_beer_Exit);
 			} remove {
 				callback_drink_beer_Exit -= value;
+				this.SetStateExitedDelegate("Default", "drink_beer", callback_drink_beer_Exit);
 			}
 		}
 		public event SageStateExitedDelegate evil_hand_is_near_Exit {
@@ -352,6 +377,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "evil_hand_is_near", callback_evil_hand_is_near_Exit);
 			} remove {
 				callback_evil_hand_is_near_Exit -= value;
+				this.SetStateExitedDelegate("Default", "evil_hand_is_near", callback_evil_hand_is_near_Exit);
 			}
 		}
 		public event SageStateExitedDelegate fetch_gold_Exit {
@@ -360,6 +386,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "fetch_gold", callback_fetch_gold_Exit);
 			} remove {
 				callback_fetch_gold_Exit -= value;
+				this.SetStateExitedDelegate("Default", "fetch_gold", callback_fetch_gold_Exit);
 			}
 		}
 		public event SageStateExitedDelegate fortify_wall_Exit {
@@ -368,6 +395,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "fortify_wall", callback_fortify_wall_Exit);
 			} remove {
 				callback_fortify_wall_Exit -= value;
+				this.SetStateExitedDelegate("Default", "fortify_wall", callback_fortify_wall_Exit);
 			}
 		}
 		public event SageStateExitedDelegate heal_hospital_Exit {
@@ -376,6 +404,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "heal_hospital", callback_heal_hospital_Exit);
 			} remove {
 				callback_heal_hospital_Exit -= value;
+				this.SetStateExitedDelegate("Default", "heal_hospital", callback_heal_hospital_Exit);
 			}
 		}
 		public event SageStateExitedDelegate idle_Exit {
@@ -384,6 +413,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "idle", callback_idle_Exit);
 			} remove {
 				callback_idle_Exit -= value;
+				this.SetStateExitedDelegate("Default", "idle", callback_idle_Exit);
 			}
 		}
 		public event SageStateExitedDelegate none_Exit {
@@ -392,6 +422,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "none", callback_none_Exit);
 			} remove {
 				callback_none_Exit -= value;
+				this.SetStateExitedDelegate("Default", "none", callback_none_Exit);
 			}
 		}
 		public event SageStateExitedDelegate onStrike_Exit {
@@ -400,6 +431,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "onStrike", callback_onStrike_Exit);
 			} remove {
 				callback_onStrike_Exit -= value;
+				this.SetStateExitedDelegate("Default", "onStrike", callback_onStrike_Exit);
 			}
 		}
 		public event SageStateExitedDelegate ragdoll_Exit {
@@ -408,6 +440,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "ragdoll", callback_ragdoll_Exit);
 			} remove {
 				callback_ragdoll_Exit -= value;
+				this.SetStateExitedDelegate("Default", "ragdoll", callback_ragdoll_Exit);
 			}
 		}
 		public event SageStateExitedDelegate resurrect_Exit {
@@ -416,6 +449,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "resurrect", callback_resurrect_Exit);
 			} remove {
 				callback_resurrect_Exit -= value;
+				this.SetStateExitedDelegate("Default", "resurrect", callback_resurrect_Exit);
 			}
 		}
 		public event SageStateExitedDelegate special_loop_Exit {
@@ -424,6 +458,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "special_loop", callback_special_loop_Exit);
 			} remove {
 				callback_special_loop_Exit -= value;
+				this.SetStateExitedDelegate("Default", "special_loop", callback_special_loop_Exit);
 			}
 		}
 		public event SageStateExitedDelegate special_once_Exit {
@@ -432,6 +467,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "special_once", callback_special_once_Exit);
 			} remove {
 				callback_special_once_Exit -= value;
+				this.SetStateExitedDelegate("Default", "special_once", callback_special_once_Exit);
 			}
 		}
 		public event SageStateExitedDelegate staff_room_Exit {
@@ -440,6 +476,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "staff_room", callback_staff_room_Exit);
 			} remove {
 				callback_staff_room_Exit -= value;
+				this.SetStateExitedDelegate("Default", "staff_room", callback_staff_room_Exit);
 			}
 		}
 		public event SageStateExitedDelegate stunned_Exit {
@@ -448,6 +485,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "stunned", callback_stunned_Exit);
 			} remove {
 				callback_stunned_Exit -= value;
+				this.SetStateExitedDelegate("Default", "stunned", callback_stunned_Exit);
 			}
 		}
 		public event SageStateExitedDelegate walk_Exit {
@@ -456,6 +494,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "walk", callback_walk_Exit);
 			} remove {
 				callback_walk_Exit -= value;
+				this.SetStateExitedDelegate("Default", "walk", callback_walk_Exit);
 			}
 		}
 		public event SageStateExitedDelegate work_Exit {
@@ -464,6 +503,7 @@ namespace Seltalia.Client {
 				this.SetStateExitedDelegate("Default", "work", callback_work_Exit);
 			} remove {
 				callback_work_Exit -= value;
+				this.SetStateExitedDelegate("Default", "work", callback_work_Exit);
 			}
 		}
 
