@@ -179,7 +179,10 @@ public class MonsterSage_GameController : MonsterSage_BaseController, Biped.IAni
 	{
 		if(!inFight && weaponDrawn == 0)
 		{
-			SetProp(propsManager.idleProp);
+			if(propsManager != null)
+			{
+				SetProp(propsManager.idleProp);
+			}
 		}
 		else
 		{
