@@ -191,7 +191,7 @@ namespace Seltalia.Client
                     items[i]._unitName.s_text(units[i].Name);
                     items[i].portrait.sprite = units[i].icon;
 
-                    bool isCarried = EvilHand.MyHand.IsCarried(units[i].GetComponent<EvilHandPickupClient>());
+                    bool isCarried = EvilHand.MyHand != null && EvilHand.MyHand.IsCarried(units[i].GetComponent<EvilHandPickupClient>());
 
                     JumpToObjectButton jump = items[i].GetOrAddComponent<JumpToObjectButton>();
                     jump.Target = units[i].gameObject;
@@ -281,7 +281,7 @@ namespace Seltalia.Client
         /// </summary>
         private bool IsSubSelected(int i)
         {
-            if(EvilHand.MyHand.IsCarried(units[i].GetComponent<EvilHandPickupClient>()))
+            if(EvilHand.MyHand != null && EvilHand.MyHand.IsCarried(units[i].GetComponent<EvilHandPickupClient>()))
             {
                 return EvilHand.MyHand.visualizedCarry == units[i].gameObject;
             }
