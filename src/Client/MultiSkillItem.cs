@@ -274,6 +274,10 @@ namespace Seltalia.Client
 					for (int i = 0; i < ringItems.Count; i++)
 					{
 						SkillClient skill = firstItem.GetSkill(providers[i]);
+						if (skill == null)
+						{
+							continue;
+						}
 
 						// A running toggleable skill is cancelled instead of cast. Only the first
 						// cast error is kept in error.
@@ -313,6 +317,7 @@ namespace Seltalia.Client
 							SkillCastMode skillCastMode = EvilInputManager.instance.Get<SkillCastMode>();
 							skillCastMode.isAttack = skills[0].IsStandardAttackAction;
 							skillCastMode.Cursor = !firstItem.UseCustomCursor ? (!skills[0].IsStandardAttackAction ? CursorEn.Uncast : CursorEn.Attack) : firstItem.CustomCursor;
+							skillCastMode.skills.Clear();
 							skillCastMode.skills.AddRange(skills);
 							skillCastMode.isActive = true;
 						}
