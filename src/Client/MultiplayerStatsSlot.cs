@@ -73,7 +73,7 @@ namespace Seltalia.Client
                 _playerName.s_text(player.PlayerName);
                 // Health values are rounded for display, so 37.6 of 120 shows "38 / 120". The
                 // heart is assigned only in SetPlayer when a throne room exists for the owner.
-                _score.s_text(deathmatch ? Mathf.RoundToInt(heart.Health) + " / " + Mathf.RoundToInt(heart.MaxHealth) : player.VictoryPoints + " / " +  UtilsClient.CurrentGameSettings.VictoryPoints);
+                _score.s_text(deathmatch ? (heart != null ? Mathf.RoundToInt(heart.Health) + " / " + Mathf.RoundToInt(heart.MaxHealth) : "") : player.VictoryPoints + " / " +  UtilsClient.CurrentGameSettings.VictoryPoints);
                 _dungeonLevel.s_text("" + player.Tier);
                 
             }
