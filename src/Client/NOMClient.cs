@@ -297,14 +297,10 @@ namespace Seltalia.Client
                         int id = Factory<int>.Instance.Deserialize(dataReader);
                         Debug.NetworkDebug(id, "SynchData: {0}", id);
                         NetworkObjectData networkObject = GetNetworkObjectData(id);
-                        // For an unknown id the size and payload are not read, so the next loop
-                        // iteration reads the leftover bytes of this record as if they started a
-                        // new one.
-                        if (networkObject != null)
-                        {
-                            ushort size = Factory<ushort>.Instance.Deserialize(dataReader);
-                            networkObject.Deserialize(size, dataReader, changedSynchItems, componentsToNotify);
-                        }
+                        ushort size = Factory<ushort>.Instance.Deserialize(dataReader);
+                        // size counts synch items, not bytes: an unknown id's items are read into a
+                        // throwaway object so the next record starts at the right position.
+                        (networkObject ?? new NetworkObjectData(id)).Deserialize(size, dataReader, changedSynchItems, componentsToNotify);
                     }
                 }
             }

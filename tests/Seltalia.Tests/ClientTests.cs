@@ -142,6 +142,19 @@ namespace Seltalia.Tests
 				nom.CallOnAfterPropertySynch();
 				Assert.Equal(30f, combat.Health);
 				Assert.Equal(1, changes);
+
+				// In a batched message a record of an entity the client does not know is read past.
+				var batch = new MemoryStream();
+				var writer = new BinaryWriter(batch);
+				foreach (var id in new[] { entityId + 1, entityId })
+				{
+					Factory<int>.Instance.SerializeComplete(id, writer);
+					Factory<ushort>.Instance.SerializeComplete((ushort)1, writer);
+					writer.Write(SynchMessage(healthId, id == entityId ? 20f : 8.25f));
+				}
+				writer.Flush();
+				nom.ReceiveSynchDataMessage(0, batch.ToArray());
+				Assert.Equal(20f, combat.Health);
 			}
 			finally
 			{
