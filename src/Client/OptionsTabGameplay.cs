@@ -122,6 +122,7 @@ namespace Seltalia.Client
 
             Config.ShowHints = showHints;
             Config.AlwaysShowFloatingNames = showFloatingNames;
+            Config.PointPickingHand = simpleEvilHand;
             Config.AutosaveInterval = autoSaveInterval;
             Config.ShowQuickgameNotification = showQuickgameNotification;
 
