@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SeltaliaAsync.Evil;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 using UnityEngine;
 
 namespace Seltalia.Client
@@ -199,7 +201,11 @@ namespace Seltalia.Client
 
 				// The warning is held back while entering or leaving play mode, when colliders may
 				// legitimately be disabled.
+#if UNITY_EDITOR
 				if (!collider.enabled && Application.isPlaying && !EditorApplication.isPlayingOrWillChangePlaymode)
+#else
+				if (!collider.enabled && Application.isPlaying)
+#endif
 				{
 					Warn(evilTerrain, "PickDungeon raycasts on deactivated collider");
 				}
@@ -227,10 +233,10 @@ namespace Seltalia.Client
 			for (var index = 0; index < rayCastHits.Length; index++)
 			{
 				Selectable selectable = null;
-				// The walk starts at the parent and runs to the root without stopping, so the
-				// outermost selectable ancestor wins. A collider whose selectable sits on its own
-				// transform is ignored. Several colliders of one object add it more than once.
-				for (var transform = rayCastHits[index].collider.transform.parent; transform != null; transform = transform.parent)
+				// The walk starts at the collider's own transform and runs to the root without
+				// stopping, so the outermost selectable wins. Several colliders of one object add
+				// it more than once.
+				for (var transform = rayCastHits[index].collider.transform; transform != null; transform = transform.parent)
 				{
 					var candidateSelectable = transform.GetComponent<Selectable>();
 					if (candidateSelectable != null && candidateSelectable.IsSelectable)
