@@ -36,7 +36,7 @@ namespace Seltalia.Client
         public static void CombatDamageOn(GameObject target, float damage, DamageTypeEn damageType)
         {
             // No popup is created while the server is shutting down.
-            if (UtilsClient.IsServerShuttingDown)
+            if (UtilsClient.IsServerShuttingDown || target == null)
             {
                 return;
             }
