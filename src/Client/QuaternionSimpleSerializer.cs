@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Seltalia.Evil;
 
 using UnityEngine;
@@ -12,7 +13,7 @@ namespace Seltalia.Client
     {
         public string ToSimpleString(Quaternion value)
         {
-            return string.Format("{0} {1} {2} {3}", value.x, value.y, value.z, value.w);
+            return string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}", value.x, value.y, value.z, value.w);
         }
 
         public Quaternion FromSimpleString(string value)
@@ -31,7 +32,7 @@ namespace Seltalia.Client
             if (end == -1)
                 end = value.Length;
 
-            float result = float.Parse(value.Substring(i, end-i));
+            float result = float.Parse(value.Substring(i, end-i), CultureInfo.InvariantCulture);
             // Skips the single separating space; two spaces in a row leave an empty field and
             // throw.
             i = end + 1;
