@@ -374,7 +374,16 @@ namespace Seltalia.Client
             
             //Ringmenu Inputs
             if (panel != null && panel.IsMenuOpen)
+            {
+                if (e.Left)
+                {
+                    consumeLeftUp = false;
+                    rtsSelection = false;
+                }
+                if (e.Right)
+                    consumeRightUp = false;
                 return InputResult.Completed;
+            }
 
             //RTS selection
             if (e.Left)
