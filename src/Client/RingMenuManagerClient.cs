@@ -63,7 +63,7 @@ namespace Seltalia.Client
 			// Returns the first item whose template matches, or null when none does.
 			for (int i = 0; i < this.items.Length; i++)
 			{
-				if (this.items[i].entityTemplate == template)
+				if (this.items[i] != null && this.items[i].entityTemplate == template)
 				{
 					return this.items[i].GetComponent<RingMenuItemClient>();
 				}
