@@ -54,6 +54,14 @@ namespace Seltalia.Client
 				}
 
 				RingMenuManagerClient ringMenuManager = RingMenuManagerClient.GetInstance(reference.Owner);
+				if (ringMenuManager == null)
+				{
+					// Not cached, so a later call resolves again once the manager is available.
+					RingMenuItemClient[] unresolved = this.cachedInstances;
+					this.cachedInstances = null;
+					return unresolved;
+				}
+
 				if (ringMenuManager != null && this.menu != null)
 				{
 					for (int index = 0; index < this.menu.Length; index++)
