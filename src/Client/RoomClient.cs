@@ -39,7 +39,7 @@ namespace Seltalia.Client
             get
             {
                 // Falls back to a fresh empty set so callers can enumerate before the first sync;
-                // TileCount has no such fallback and reads the field directly.
+                // TileCount likewise reports zero before the first sync.
                 return tiles ?? new HashSet<Tile>(TileComparer.Default);
             }
         }
@@ -48,7 +48,7 @@ namespace Seltalia.Client
         {
             get
             {
-                return tiles.Count;
+                return tiles == null ? 0 : tiles.Count;
             }
         }
 
@@ -149,7 +149,7 @@ namespace Seltalia.Client
         public static IEnumerable<RoomClient> GetMyRooms(Type type)
         {
             // Null entries left by removed tiles are skipped here.
-            foreach (var r in rooms.Values)
+            foreach (var r in rooms.Values.Distinct())
                 if (
                     r != null &&
                     type.IsAssignableFrom(r.GetType()) &&
@@ -161,7 +161,7 @@ namespace Seltalia.Client
         public static IEnumerable<T> GetMyRooms<T>() where T : RoomClient
         {
             // The type test also rejects null entries.
-            foreach (var r in rooms.Values)
+            foreach (var r in rooms.Values.Distinct())
                 if (
                     r is T &&
                     OwnerClient.Get(r) == OwnerClient.Myself
