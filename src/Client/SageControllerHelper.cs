@@ -380,8 +380,9 @@ namespace Seltalia.Client {
 			bool findWithoutName = (anim.IndexOf('@') == -1);
 			for(int i = 0;i<this.specialAnimations.Count; ++i) {
 				string s = this.specialAnimations[i];
+				if(s == null) continue;
 				if(findWithoutName) {
-					// Throws if a clip entry is null.
+					// Entries without a clip were skipped above.
 					int at = s.IndexOf('@');
 					if(at != -1) s = s.Substring(at+1);
 				}
