@@ -22,8 +22,7 @@ public abstract class SpawnLoopDespawnSage_BaseController : SeltaliaSageControll
     {
         add
         {
-            // Registers with the state machine only for the first handler; later handlers join the
-            // same delegate field.
+            // Registers the combined delegate with the state machine on every add.
             if (callback_despawn_Enter == null)
             {
                 callback_despawn_Enter += value;
@@ -32,11 +31,11 @@ public abstract class SpawnLoopDespawnSage_BaseController : SeltaliaSageControll
             else
             {
                 callback_despawn_Enter += value;
+                SetStateEnteredDelegate("Default", "despawn", callback_despawn_Enter);
             }
         }
-        // Removing handlers never unregisters from the state machine, and once the field is null
-        // again the next add registers anew.
-        remove { callback_despawn_Enter -= value; }
+        // Removing handlers registers the remaining delegate with the state machine.
+        remove { callback_despawn_Enter -= value; SetStateEnteredDelegate("Default", "despawn", callback_despawn_Enter); }
     }
     public event SageStateExitedDelegate despawn_Exit
     {
@@ -50,9 +49,10 @@ public abstract class SpawnLoopDespawnSage_BaseController : SeltaliaSageControll
             else
             {
                 callback_despawn_Exit += value;
+                SetStateExitedDelegate("Default", "despawn", callback_despawn_Exit);
             }
         }
-        remove { callback_despawn_Exit -= value; }
+        remove { callback_despawn_Exit -= value; SetStateExitedDelegate("Default", "despawn", callback_despawn_Exit); }
     }
 
     public event SageStateEnteredDelegate hide_Enter
@@ -67,9 +67,10 @@ public abstract class SpawnLoopDespawnSage_BaseController : SeltaliaSageControll
             else
             {
                 callback_hide_Enter += value;
+                SetStateEnteredDelegate("Default", "hide", callback_hide_Enter);
             }
         }
-        remove { callback_hide_Enter -= value; }
+        remove { callback_hide_Enter -= value; SetStateEnteredDelegate("Default", "hide", callback_hide_Enter); }
     }
     public event SageStateExitedDelegate hide_Exit
     {
@@ -83,9 +84,10 @@ public abstract class SpawnLoopDespawnSage_BaseController : SeltaliaSageControll
             else
             {
                 callback_hide_Exit += value;
+                SetStateExitedDelegate("Default", "hide", callback_hide_Exit);
             }
         }
-        remove { callback_hide_Exit -= value; }
+        remove { callback_hide_Exit -= value; SetStateExitedDelegate("Default", "hide", callback_hide_Exit); }
     }
 
     public event SageStateEnteredDelegate show_Enter
@@ -100,9 +102,10 @@ public abstract class SpawnLoopDespawnSage_BaseController : SeltaliaSageControll
             else
             {
                 callback_show_Enter += value;
+                SetStateEnteredDelegate("Default", "show", callback_show_Enter);
             }
         }
-        remove { callback_show_Enter -= value; }
+        remove { callback_show_Enter -= value; SetStateEnteredDelegate("Default", "show", callback_show_Enter); }
     }
     public event SageStateExitedDelegate show_Exit
     {
@@ -116,9 +119,10 @@ public abstract class SpawnLoopDespawnSage_BaseController : SeltaliaSageControll
             else
             {
                 callback_show_Exit += value;
+                SetStateExitedDelegate("Default", "show", callback_show_Exit);
             }
         }
-        remove { callback_show_Exit -= value; }
+        remove { callback_show_Exit -= value; SetStateExitedDelegate("Default", "show", callback_show_Exit); }
     }
 
     public event SageStateEnteredDelegate spawn_Enter
@@ -133,9 +137,10 @@ public abstract class SpawnLoopDespawnSage_BaseController : SeltaliaSageControll
             else
             {
                 callback_spawn_Enter += value;
+                SetStateEnteredDelegate("Default", "spawn", callback_spawn_Enter);
             }
         }
-        remove { callback_spawn_Enter -= value; }
+        remove { callback_spawn_Enter -= value; SetStateEnteredDelegate("Default", "spawn", callback_spawn_Enter); }
     }
     public event SageStateExitedDelegate spawn_Exit
     {
@@ -149,9 +154,10 @@ public abstract class SpawnLoopDespawnSage_BaseController : SeltaliaSageControll
             else
             {
                 callback_spawn_Exit += value;
+                SetStateExitedDelegate("Default", "spawn", callback_spawn_Exit);
             }
         }
-        remove { callback_spawn_Exit -= value; }
+        remove { callback_spawn_Exit -= value; SetStateExitedDelegate("Default", "spawn", callback_spawn_Exit); }
     }
     
 	public bool show
