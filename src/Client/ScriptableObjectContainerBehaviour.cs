@@ -1,7 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
 
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 
 namespace Seltalia.Client
 {
@@ -11,6 +13,7 @@ namespace Seltalia.Client
         [SerializeField]
         private List<ScriptableObject> subAssets = new List<ScriptableObject>();
 
+#if UNITY_EDITOR
         private void RemoveNotOwnedSubAssets()
         {
             for (int i = subAssets.Count - 1; i >= 0; i--)
@@ -25,6 +28,7 @@ namespace Seltalia.Client
                 }
             }
         }
+#endif
 
         /// <summary>
         /// get's called by the prefab registry once our prefab got updated.
@@ -33,6 +37,7 @@ namespace Seltalia.Client
         /// <param name="source"></param>
         public void OnPrefabUpdated(MonoBehaviour source)
         {
+#if UNITY_EDITOR
             RemoveNotOwnedSubAssets();
 
             SerializedObject sourceSerialized = new SerializedObject(source);
@@ -94,8 +99,10 @@ namespace Seltalia.Client
 
             subAssets = usedSubAssets;
             UtilsClient.SetEvilDirty(this);
+#endif
         }
 
+#if UNITY_EDITOR
         private ScriptableObject OnPrefabUpdatedProperty(SerializedProperty source, SerializedProperty target)
         {
             ScriptableObject sourceState = (ScriptableObject)source.objectReferenceValue;
@@ -144,6 +151,7 @@ namespace Seltalia.Client
             AssetDatabase.AddObjectToAsset(state, this);
             UtilsClient.SetEvilDirty(this);
         }
+#endif
 
         /// <summary>
         /// Creates a new scriptable object instance of the given type
@@ -151,11 +159,13 @@ namespace Seltalia.Client
         protected T CreateScriptableObject<T>() where T : ScriptableObject
         {
             T instance = ScriptableObject.CreateInstance<T>();
+#if UNITY_EDITOR
             if(EditorUtility.IsPersistent(this))
             {
                 SaveAsSubAsset(instance);
                 subAssets.Add(instance);
             }
+#endif
 
             return instance;
         }
@@ -169,6 +179,7 @@ namespace Seltalia.Client
         {
             // if we are now, we should not be able to destroy our self
             // but add our self in the sub asses, because of a bug in the prefab registry
+#if UNITY_EDITOR
             bool removed = false;
             if(EditorUtility.IsPersistent(this) && EditorUtility.IsPersistent(obj))
             {
@@ -178,6 +189,9 @@ namespace Seltalia.Client
             // if we leak, destroy always time
             if(!EditorUtility.IsPersistent(obj) || removed)
                 DestroyImmediate(obj, true);
+#else
+            DestroyImmediate(obj, true);
+#endif
         }
     }
 }
