@@ -208,6 +208,20 @@ namespace Seltalia.Client
                 unit.OnDied += UnitDied;
             }
 
+            var entRef = GetComponent<EntityReference>();
+            if (entRef != null)
+            {
+                entRef.OwnerChanged += OwnerChanged;
+                entRef.RegionChanged += RegionChanged;
+            }
+
+            if (_effectsCloned)
+            {
+                return;
+            }
+
+            _effectsCloned = true;
+
             if (selectedEffect != null)
             {
                 // The serialized prefab reference is replaced by a child copy, so it is cloned
@@ -233,13 +247,6 @@ namespace Seltalia.Client
         {
             base.EvilStart();
             UpdateColor();
-
-            var entRef = GetComponent<EntityReference>();
-            if (entRef != null)
-            {
-                entRef.OwnerChanged += OwnerChanged;
-                entRef.RegionChanged += RegionChanged;
-            }
         }
 
         protected override void OnEvilDisable()
@@ -324,6 +331,7 @@ namespace Seltalia.Client
 
         [SerializeField] private bool _selected;
         private bool _highlighted;
+        private bool _effectsCloned;
 
         private Collider[] selectableCollider;
 
