@@ -36,19 +36,19 @@ namespace Seltalia.Client
         private SageStateEnteredDelegate callback_Float_dead_Enter;
         private SageStateExitedDelegate callback_Float_dead_Exit;
         /// <summary>
-        /// Registers with the state machine only on the first subscription, while the field is
-        /// still null. Later adds only combine into the field, and remove never re-registers.
+        /// Every add or remove changes the field and registers the combined delegate with the
+        /// state machine.
         /// </summary>
-        public event SageStateEnteredDelegate Float_dead_Enter { add { if (callback_Float_dead_Enter == null) { callback_Float_dead_Enter += value; SetStateEnteredDelegate("FishyFishyFishy", "Float_dead", callback_Float_dead_Enter); } else { callback_Float_dead_Enter += value; } } remove { callback_Float_dead_Enter -= value; } }
-        public event SageStateExitedDelegate Float_dead_Exit { add { if (callback_Float_dead_Exit == null) { callback_Float_dead_Exit += value; SetStateExitedDelegate("FishyFishyFishy", "Float_dead", callback_Float_dead_Exit); } else { callback_Float_dead_Exit += value; } } remove { callback_Float_dead_Exit -= value; } }
+        public event SageStateEnteredDelegate Float_dead_Enter { add { if (callback_Float_dead_Enter == null) { callback_Float_dead_Enter += value; SetStateEnteredDelegate("FishyFishyFishy", "Float_dead", callback_Float_dead_Enter); } else { callback_Float_dead_Enter += value; SetStateEnteredDelegate("FishyFishyFishy", "Float_dead", callback_Float_dead_Enter); } } remove { callback_Float_dead_Enter -= value; SetStateEnteredDelegate("FishyFishyFishy", "Float_dead", callback_Float_dead_Enter); } }
+        public event SageStateExitedDelegate Float_dead_Exit { add { if (callback_Float_dead_Exit == null) { callback_Float_dead_Exit += value; SetStateExitedDelegate("FishyFishyFishy", "Float_dead", callback_Float_dead_Exit); } else { callback_Float_dead_Exit += value; SetStateExitedDelegate("FishyFishyFishy", "Float_dead", callback_Float_dead_Exit); } } remove { callback_Float_dead_Exit -= value; SetStateExitedDelegate("FishyFishyFishy", "Float_dead", callback_Float_dead_Exit); } }
         private SageStateEnteredDelegate callback_Swim_8_Enter;
         private SageStateExitedDelegate callback_Swim_8_Exit;
-        public event SageStateEnteredDelegate Swim_8_Enter { add { if (callback_Swim_8_Enter == null) { callback_Swim_8_Enter += value; SetStateEnteredDelegate("FishyFishyFishy", "Swim_8", callback_Swim_8_Enter); } else { callback_Swim_8_Enter += value; } } remove { callback_Swim_8_Enter -= value; } }
-        public event SageStateExitedDelegate Swim_8_Exit { add { if (callback_Swim_8_Exit == null) { callback_Swim_8_Exit += value; SetStateExitedDelegate("FishyFishyFishy", "Swim_8", callback_Swim_8_Exit); } else { callback_Swim_8_Exit += value; } } remove { callback_Swim_8_Exit -= value; } }
+        public event SageStateEnteredDelegate Swim_8_Enter { add { if (callback_Swim_8_Enter == null) { callback_Swim_8_Enter += value; SetStateEnteredDelegate("FishyFishyFishy", "Swim_8", callback_Swim_8_Enter); } else { callback_Swim_8_Enter += value; SetStateEnteredDelegate("FishyFishyFishy", "Swim_8", callback_Swim_8_Enter); } } remove { callback_Swim_8_Enter -= value; SetStateEnteredDelegate("FishyFishyFishy", "Swim_8", callback_Swim_8_Enter); } }
+        public event SageStateExitedDelegate Swim_8_Exit { add { if (callback_Swim_8_Exit == null) { callback_Swim_8_Exit += value; SetStateExitedDelegate("FishyFishyFishy", "Swim_8", callback_Swim_8_Exit); } else { callback_Swim_8_Exit += value; SetStateExitedDelegate("FishyFishyFishy", "Swim_8", callback_Swim_8_Exit); } } remove { callback_Swim_8_Exit -= value; SetStateExitedDelegate("FishyFishyFishy", "Swim_8", callback_Swim_8_Exit); } }
         private SageStateEnteredDelegate callback_Swim_Circle_Enter;
         private SageStateExitedDelegate callback_Swim_Circle_Exit;
-        public event SageStateEnteredDelegate Swim_Circle_Enter { add { if (callback_Swim_Circle_Enter == null) { callback_Swim_Circle_Enter += value; SetStateEnteredDelegate("FishyFishyFishy", "Swim_Circle", callback_Swim_Circle_Enter); } else { callback_Swim_Circle_Enter += value; } } remove { callback_Swim_Circle_Enter -= value; } }
-        public event SageStateExitedDelegate Swim_Circle_Exit { add { if (callback_Swim_Circle_Exit == null) { callback_Swim_Circle_Exit += value; SetStateExitedDelegate("FishyFishyFishy", "Swim_Circle", callback_Swim_Circle_Exit); } else { callback_Swim_Circle_Exit += value; } } remove { callback_Swim_Circle_Exit -= value; } }
+        public event SageStateEnteredDelegate Swim_Circle_Enter { add { if (callback_Swim_Circle_Enter == null) { callback_Swim_Circle_Enter += value; SetStateEnteredDelegate("FishyFishyFishy", "Swim_Circle", callback_Swim_Circle_Enter); } else { callback_Swim_Circle_Enter += value; SetStateEnteredDelegate("FishyFishyFishy", "Swim_Circle", callback_Swim_Circle_Enter); } } remove { callback_Swim_Circle_Enter -= value; SetStateEnteredDelegate("FishyFishyFishy", "Swim_Circle", callback_Swim_Circle_Enter); } }
+        public event SageStateExitedDelegate Swim_Circle_Exit { add { if (callback_Swim_Circle_Exit == null) { callback_Swim_Circle_Exit += value; SetStateExitedDelegate("FishyFishyFishy", "Swim_Circle", callback_Swim_Circle_Exit); } else { callback_Swim_Circle_Exit += value; SetStateExitedDelegate("FishyFishyFishy", "Swim_Circle", callback_Swim_Circle_Exit); } } remove { callback_Swim_Circle_Exit -= value; SetStateExitedDelegate("FishyFishyFishy", "Swim_Circle", callback_Swim_Circle_Exit); } }
     }
     /// <summary>
     /// An empty concrete subclass so the component can be added from the menu. Unity can't add an
@@ -87,24 +87,24 @@ namespace Seltalia.Client
         private SageStateEnteredDelegate callback_activate_Enter;
         private SageStateExitedDelegate callback_activate_Exit;
         /// <summary>
-        /// Unlike the atmo_fish events, every add re-registers the combined delegate under
-        /// ("Default", "activate"). The machine is handed the full list after each subscription.
-        /// Remove only changes the field and does not re-register.
+        /// As with the atmo_fish events, every add re-registers the combined delegate under
+        /// ("Default", "activate"). The machine is handed the full list after each subscription
+        /// and each removal.
         /// </summary>
-        public event SageStateEnteredDelegate activate_Enter { add { callback_activate_Enter += value; SetStateEnteredDelegate("Default", "activate", callback_activate_Enter); } remove { callback_activate_Enter -= value; } }
-        public event SageStateExitedDelegate activate_Exit { add { callback_activate_Exit += value; SetStateExitedDelegate("Default", "activate", callback_activate_Exit); } remove { callback_activate_Exit -= value; } }
+        public event SageStateEnteredDelegate activate_Enter { add { callback_activate_Enter += value; SetStateEnteredDelegate("Default", "activate", callback_activate_Enter); } remove { callback_activate_Enter -= value; SetStateEnteredDelegate("Default", "activate", callback_activate_Enter); } }
+        public event SageStateExitedDelegate activate_Exit { add { callback_activate_Exit += value; SetStateExitedDelegate("Default", "activate", callback_activate_Exit); } remove { callback_activate_Exit -= value; SetStateExitedDelegate("Default", "activate", callback_activate_Exit); } }
         private SageStateEnteredDelegate callback_active_loop_Enter;
         private SageStateExitedDelegate callback_active_loop_Exit;
-        public event SageStateEnteredDelegate active_loop_Enter { add { callback_active_loop_Enter += value; SetStateEnteredDelegate("Default", "active_loop", callback_active_loop_Enter); } remove { callback_active_loop_Enter -= value; } }
-        public event SageStateExitedDelegate active_loop_Exit { add { callback_active_loop_Exit += value; SetStateExitedDelegate("Default", "active_loop", callback_active_loop_Exit); } remove { callback_active_loop_Exit -= value; } }
+        public event SageStateEnteredDelegate active_loop_Enter { add { callback_active_loop_Enter += value; SetStateEnteredDelegate("Default", "active_loop", callback_active_loop_Enter); } remove { callback_active_loop_Enter -= value; SetStateEnteredDelegate("Default", "active_loop", callback_active_loop_Enter); } }
+        public event SageStateExitedDelegate active_loop_Exit { add { callback_active_loop_Exit += value; SetStateExitedDelegate("Default", "active_loop", callback_active_loop_Exit); } remove { callback_active_loop_Exit -= value; SetStateExitedDelegate("Default", "active_loop", callback_active_loop_Exit); } }
         private SageStateEnteredDelegate callback_deactivate_Enter;
         private SageStateExitedDelegate callback_deactivate_Exit;
-        public event SageStateEnteredDelegate deactivate_Enter { add { callback_deactivate_Enter += value; SetStateEnteredDelegate("Default", "deactivate", callback_deactivate_Enter); } remove { callback_deactivate_Enter -= value; } }
-        public event SageStateExitedDelegate deactivate_Exit { add { callback_deactivate_Exit += value; SetStateExitedDelegate("Default", "deactivate", callback_deactivate_Exit); } remove { callback_deactivate_Exit -= value; } }
+        public event SageStateEnteredDelegate deactivate_Enter { add { callback_deactivate_Enter += value; SetStateEnteredDelegate("Default", "deactivate", callback_deactivate_Enter); } remove { callback_deactivate_Enter -= value; SetStateEnteredDelegate("Default", "deactivate", callback_deactivate_Enter); } }
+        public event SageStateExitedDelegate deactivate_Exit { add { callback_deactivate_Exit += value; SetStateExitedDelegate("Default", "deactivate", callback_deactivate_Exit); } remove { callback_deactivate_Exit -= value; SetStateExitedDelegate("Default", "deactivate", callback_deactivate_Exit); } }
         private SageStateEnteredDelegate callback_inactive_loop_Enter;
         private SageStateExitedDelegate callback_inactive_loop_Exit;
-        public event SageStateEnteredDelegate inactive_loop_Enter { add { callback_inactive_loop_Enter += value; SetStateEnteredDelegate("Default", "inactive_loop", callback_inactive_loop_Enter); } remove { callback_inactive_loop_Enter -= value; } }
-        public event SageStateExitedDelegate inactive_loop_Exit { add { callback_inactive_loop_Exit += value; SetStateExitedDelegate("Default", "inactive_loop", callback_inactive_loop_Exit); } remove { callback_inactive_loop_Exit -= value; } }
+        public event SageStateEnteredDelegate inactive_loop_Enter { add { callback_inactive_loop_Enter += value; SetStateEnteredDelegate("Default", "inactive_loop", callback_inactive_loop_Enter); } remove { callback_inactive_loop_Enter -= value; SetStateEnteredDelegate("Default", "inactive_loop", callback_inactive_loop_Enter); } }
+        public event SageStateExitedDelegate inactive_loop_Exit { add { callback_inactive_loop_Exit += value; SetStateExitedDelegate("Default", "inactive_loop", callback_inactive_loop_Exit); } remove { callback_inactive_loop_Exit -= value; SetStateExitedDelegate("Default", "inactive_loop", callback_inactive_loop_Exit); } }
     }
     [AddComponentMenu("Sage/Game/demo_conj_pitofevil_GameController")]
     public class demo_conj_pitofevil_GameController : demo_conj_pitofevil_BaseController
@@ -131,11 +131,11 @@ namespace Seltalia.Client
         private SageStateEnteredDelegate callback_random_idle_Enter;
         private SageStateExitedDelegate callback_random_idle_Exit;
         /// <summary>
-        /// Registers on the first subscription only, as in atmo_fish, under ("Idles",
-        /// "random_idle").
+        /// Re-registers the combined delegate on every add and remove, as in atmo_fish, under
+        /// ("Idles", "random_idle").
         /// </summary>
-        public event SageStateEnteredDelegate random_idle_Enter { add { if (callback_random_idle_Enter == null) { callback_random_idle_Enter += value; SetStateEnteredDelegate("Idles", "random_idle", callback_random_idle_Enter); } else { callback_random_idle_Enter += value; } } remove { callback_random_idle_Enter -= value; } }
-        public event SageStateExitedDelegate random_idle_Exit { add { if (callback_random_idle_Exit == null) { callback_random_idle_Exit += value; SetStateExitedDelegate("Idles", "random_idle", callback_random_idle_Exit); } else { callback_random_idle_Exit += value; } } remove { callback_random_idle_Exit -= value; } }
+        public event SageStateEnteredDelegate random_idle_Enter { add { if (callback_random_idle_Enter == null) { callback_random_idle_Enter += value; SetStateEnteredDelegate("Idles", "random_idle", callback_random_idle_Enter); } else { callback_random_idle_Enter += value; SetStateEnteredDelegate("Idles", "random_idle", callback_random_idle_Enter); } } remove { callback_random_idle_Enter -= value; SetStateEnteredDelegate("Idles", "random_idle", callback_random_idle_Enter); } }
+        public event SageStateExitedDelegate random_idle_Exit { add { if (callback_random_idle_Exit == null) { callback_random_idle_Exit += value; SetStateExitedDelegate("Idles", "random_idle", callback_random_idle_Exit); } else { callback_random_idle_Exit += value; SetStateExitedDelegate("Idles", "random_idle", callback_random_idle_Exit); } } remove { callback_random_idle_Exit -= value; SetStateExitedDelegate("Idles", "random_idle", callback_random_idle_Exit); } }
     }
     [AddComponentMenu("Sage/Game/demon_heart_SageLibrary_GameController")]
     public class demon_heart_SageLibrary_GameController : demon_heart_SageLibrary_BaseController
@@ -169,15 +169,14 @@ namespace Seltalia.Client
 	    private SageStateEnteredDelegate callback_active_Enter;
 	    private SageStateExitedDelegate callback_active_Exit;
 	    /// <summary>
-	    /// Re-registers the combined delegate on every add, as in demo_conj_pitofevil. Remove
-	    /// leaves the registration untouched.
+	    /// Re-registers the combined delegate on every add and remove, as in demo_conj_pitofevil.
 	    /// </summary>
-	    public event SageStateEnteredDelegate active_Enter { add { callback_active_Enter += value; SetStateEnteredDelegate("Default", "active", callback_active_Enter); } remove { callback_active_Enter -= value; } }
-	    public event SageStateExitedDelegate active_Exit { add { callback_active_Exit += value; SetStateExitedDelegate("Default", "active", callback_active_Exit); } remove { callback_active_Exit -= value; } }
+	    public event SageStateEnteredDelegate active_Enter { add { callback_active_Enter += value; SetStateEnteredDelegate("Default", "active", callback_active_Enter); } remove { callback_active_Enter -= value; SetStateEnteredDelegate("Default", "active", callback_active_Enter); } }
+	    public event SageStateExitedDelegate active_Exit { add { callback_active_Exit += value; SetStateExitedDelegate("Default", "active", callback_active_Exit); } remove { callback_active_Exit -= value; SetStateExitedDelegate("Default", "active", callback_active_Exit); } }
 	    private SageStateEnteredDelegate callback_inactive_Enter;
 	    private SageStateExitedDelegate callback_inactive_Exit;
-	    public event SageStateEnteredDelegate inactive_Enter { add { callback_inactive_Enter += value; SetStateEnteredDelegate("Default", "inactive", callback_inactive_Enter); } remove { callback_inactive_Enter -= value; } }
-	    public event SageStateExitedDelegate inactive_Exit { add { callback_inactive_Exit += value; SetStateExitedDelegate("Default", "inactive", callback_inactive_Exit); } remove { callback_inactive_Exit -= value; } }
+	    public event SageStateEnteredDelegate inactive_Enter { add { callback_inactive_Enter += value; SetStateEnteredDelegate("Default", "inactive", callback_inactive_Enter); } remove { callback_inactive_Enter -= value; SetStateEnteredDelegate("Default", "inactive", callback_inactive_Enter); } }
+	    public event SageStateExitedDelegate inactive_Exit { add { callback_inactive_Exit += value; SetStateExitedDelegate("Default", "inactive", callback_inactive_Exit); } remove { callback_inactive_Exit -= value; SetStateExitedDelegate("Default", "inactive", callback_inactive_Exit); } }
 	}
 
 	/// <summary>GENERATED INSTANCED EVENT MANAGER FOR SageStateMachine 'Workstation_SimpleInactiveActive'</summary>
@@ -211,12 +210,12 @@ namespace Seltalia.Client
 
 	    private SageStateEnteredDelegate callback_active_Enter;
 	    private SageStateExitedDelegate callback_active_Exit;
-	    public event SageStateEnteredDelegate active_Enter { add { callback_active_Enter += value; SetStateEnteredDelegate("Default", "active", callback_active_Enter); } remove { callback_active_Enter -= value; } }
-	    public event SageStateExitedDelegate active_Exit { add { callback_active_Exit += value; SetStateExitedDelegate("Default", "active", callback_active_Exit); } remove { callback_active_Exit -= value; } }
+	    public event SageStateEnteredDelegate active_Enter { add { callback_active_Enter += value; SetStateEnteredDelegate("Default", "active", callback_active_Enter); } remove { callback_active_Enter -= value; SetStateEnteredDelegate("Default", "active", callback_active_Enter); } }
+	    public event SageStateExitedDelegate active_Exit { add { callback_active_Exit += value; SetStateExitedDelegate("Default", "active", callback_active_Exit); } remove { callback_active_Exit -= value; SetStateExitedDelegate("Default", "active", callback_active_Exit); } }
 	    private SageStateEnteredDelegate callback_inactive_Enter;
 	    private SageStateExitedDelegate callback_inactive_Exit;
-	    public event SageStateEnteredDelegate inactive_Enter { add { callback_inactive_Enter += value; SetStateEnteredDelegate("Default", "inactive", callback_inactive_Enter); } remove { callback_inactive_Enter -= value; } }
-	    public event SageStateExitedDelegate inactive_Exit { add { callback_inactive_Exit += value; SetStateExitedDelegate("Default", "inactive", callback_inactive_Exit); } remove { callback_inactive_Exit -= value; } }
+	    public event SageStateEnteredDelegate inactive_Enter { add { callback_inactive_Enter += value; SetStateEnteredDelegate("Default", "inactive", callback_inactive_Enter); } remove { callback_inactive_Enter -= value; SetStateEnteredDelegate("Default", "inactive", callback_inactive_Enter); } }
+	    public event SageStateExitedDelegate inactive_Exit { add { callback_inactive_Exit += value; SetStateExitedDelegate("Default", "inactive", callback_inactive_Exit); } remove { callback_inactive_Exit -= value; SetStateExitedDelegate("Default", "inactive", callback_inactive_Exit); } }
 	}
 
 	/// <summary>
