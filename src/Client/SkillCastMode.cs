@@ -202,9 +202,8 @@ namespace Seltalia.Client
                 return;
 
             SetExampleSkill();
-            // Unlike the other callers, this dereferences exampleSkill without a null check. It
-            // relies on a valid skill being present while active.
-            if (!exampleSkill.IsValid())
+            // Like the other callers, this returns when no valid skill is left.
+            if (exampleSkill == null || !exampleSkill.IsValid())
                 return;
             if (exampleSkill.IsPositionTarget)
                 return;
