@@ -403,6 +403,9 @@ namespace Seltalia.Client
 		
 			if (groupLooped)
 			{
+				soundsFadingIn.RemoveAll(f => f.sound == sound);
+				soundsFadingIntro.RemoveAll(f => f.sound == sound);
+
 				// A looped sound already fading out isn't queued twice.
 				if (!IsFadingOut(sound))
 				{
