@@ -16,14 +16,14 @@ namespace Seltalia.Client {
 			set { enumVar_cast_state.Value = (int)value; }
 		}
 		
-		public event SageStateEnteredDelegate eat_Enter { add { callback_eat_Enter += value; SetStateEnteredDelegate( "Default", "eat", callback_eat_Enter ); } remove { callback_eat_Enter -= value; } }
-		public event SageStateExitedDelegate eat_Exit { add { callback_eat_Exit += value; SetStateExitedDelegate( "Default", "eat", callback_eat_Exit ); } remove { callback_eat_Exit -= value; } }
-		public event SageStateEnteredDelegate idle_Enter { add { callback_idle_Enter += value; SetStateEnteredDelegate( "Default", "idle", callback_idle_Enter ); } remove { callback_idle_Enter -= value; } }
-		public event SageStateExitedDelegate idle_Exit { add { callback_idle_Exit += value; SetStateExitedDelegate( "Default", "idle", callback_idle_Exit ); } remove { callback_idle_Exit -= value; } }
-		public event SageStateEnteredDelegate produce_Enter { add { callback_produce_Enter += value; SetStateEnteredDelegate( "Default", "produce", callback_produce_Enter ); } remove { callback_produce_Enter -= value; } }
-		public event SageStateExitedDelegate produce_Exit { add { callback_produce_Exit += value; SetStateExitedDelegate( "Default", "produce", callback_produce_Exit ); } remove { callback_produce_Exit -= value; } }
-		public event SageStateEnteredDelegate pump_Enter { add { callback_pump_Enter += value; SetStateEnteredDelegate( "Default", "pump", callback_pump_Enter ); } remove { callback_pump_Enter -= value; } }
-		public event SageStateExitedDelegate pump_Exit { add { callback_pump_Exit += value; SetStateExitedDelegate( "Default", "pump", callback_pump_Exit ); } remove { callback_pump_Exit -= value; } }
+		public event SageStateEnteredDelegate eat_Enter { add { callback_eat_Enter += value; SetStateEnteredDelegate( "Default", "eat", callback_eat_Enter ); } remove { callback_eat_Enter -= value; SetStateEnteredDelegate( "Default", "eat", callback_eat_Enter ); } }
+		public event SageStateExitedDelegate eat_Exit { add { callback_eat_Exit += value; SetStateExitedDelegate( "Default", "eat", callback_eat_Exit ); } remove { callback_eat_Exit -= value; SetStateExitedDelegate( "Default", "eat", callback_eat_Exit ); } }
+		public event SageStateEnteredDelegate idle_Enter { add { callback_idle_Enter += value; SetStateEnteredDelegate( "Default", "idle", callback_idle_Enter ); } remove { callback_idle_Enter -= value; SetStateEnteredDelegate( "Default", "idle", callback_idle_Enter ); } }
+		public event SageStateExitedDelegate idle_Exit { add { callback_idle_Exit += value; SetStateExitedDelegate( "Default", "idle", callback_idle_Exit ); } remove { callback_idle_Exit -= value; SetStateExitedDelegate( "Default", "idle", callback_idle_Exit ); } }
+		public event SageStateEnteredDelegate produce_Enter { add { callback_produce_Enter += value; SetStateEnteredDelegate( "Default", "produce", callback_produce_Enter ); } remove { callback_produce_Enter -= value; SetStateEnteredDelegate( "Default", "produce", callback_produce_Enter ); } }
+		public event SageStateExitedDelegate produce_Exit { add { callback_produce_Exit += value; SetStateExitedDelegate( "Default", "produce", callback_produce_Exit ); } remove { callback_produce_Exit -= value; SetStateExitedDelegate( "Default", "produce", callback_produce_Exit ); } }
+		public event SageStateEnteredDelegate pump_Enter { add { callback_pump_Enter += value; SetStateEnteredDelegate( "Default", "pump", callback_pump_Enter ); } remove { callback_pump_Enter -= value; SetStateEnteredDelegate( "Default", "pump", callback_pump_Enter ); } }
+		public event SageStateExitedDelegate pump_Exit { add { callback_pump_Exit += value; SetStateExitedDelegate( "Default", "pump", callback_pump_Exit ); } remove { callback_pump_Exit -= value; SetStateExitedDelegate( "Default", "pump", callback_pump_Exit ); } }
 		
 		public void Trigger_trigger_cast() { triggerVar_trigger_cast.Set(); }
 		public void Trigger_trigger_cast_end() { triggerVar_trigger_cast_end.Set(); }

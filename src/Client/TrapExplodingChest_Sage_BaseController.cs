@@ -11,12 +11,12 @@ namespace Seltalia.Client {
 	
 	public abstract class TrapExplodingChest_Sage_BaseController : SeltaliaSageController
 	{
-		public event SageStateEnteredDelegate boomAnimation_Enter { add { callback_boomAnimation_Enter += value; SetStateEnteredDelegate( "Default", "boomAnimation", callback_boomAnimation_Enter ); } remove { callback_boomAnimation_Enter -= value; } }
-		public event SageStateExitedDelegate boomAnimation_Exit { add { callback_boomAnimation_Exit += value; SetStateExitedDelegate( "Default", "boomAnimation", callback_boomAnimation_Exit ); } remove { callback_boomAnimation_Exit -= value; } }
-		public event SageStateEnteredDelegate do_nothing_Enter { add { callback_do_nothing_Enter += value; SetStateEnteredDelegate( "Default", "do_nothing", callback_do_nothing_Enter ); } remove { callback_do_nothing_Enter -= value; } }
-		public event SageStateExitedDelegate do_nothing_Exit { add { callback_do_nothing_Exit += value; SetStateExitedDelegate( "Default", "do_nothing", callback_do_nothing_Exit ); } remove { callback_do_nothing_Exit -= value; } }
-		public event SageStateEnteredDelegate idle_Enter { add { callback_idle_Enter += value; SetStateEnteredDelegate( "Default", "idle", callback_idle_Enter ); } remove { callback_idle_Enter -= value; } }
-		public event SageStateExitedDelegate idle_Exit { add { callback_idle_Exit += value; SetStateExitedDelegate( "Default", "idle", callback_idle_Exit ); } remove { callback_idle_Exit -= value; } }
+		public event SageStateEnteredDelegate boomAnimation_Enter { add { callback_boomAnimation_Enter += value; SetStateEnteredDelegate( "Default", "boomAnimation", callback_boomAnimation_Enter ); } remove { callback_boomAnimation_Enter -= value; SetStateEnteredDelegate( "Default", "boomAnimation", callback_boomAnimation_Enter ); } }
+		public event SageStateExitedDelegate boomAnimation_Exit { add { callback_boomAnimation_Exit += value; SetStateExitedDelegate( "Default", "boomAnimation", callback_boomAnimation_Exit ); } remove { callback_boomAnimation_Exit -= value; SetStateExitedDelegate( "Default", "boomAnimation", callback_boomAnimation_Exit ); } }
+		public event SageStateEnteredDelegate do_nothing_Enter { add { callback_do_nothing_Enter += value; SetStateEnteredDelegate( "Default", "do_nothing", callback_do_nothing_Enter ); } remove { callback_do_nothing_Enter -= value; SetStateEnteredDelegate( "Default", "do_nothing", callback_do_nothing_Enter ); } }
+		public event SageStateExitedDelegate do_nothing_Exit { add { callback_do_nothing_Exit += value; SetStateExitedDelegate( "Default", "do_nothing", callback_do_nothing_Exit ); } remove { callback_do_nothing_Exit -= value; SetStateExitedDelegate( "Default", "do_nothing", callback_do_nothing_Exit ); } }
+		public event SageStateEnteredDelegate idle_Enter { add { callback_idle_Enter += value; SetStateEnteredDelegate( "Default", "idle", callback_idle_Enter ); } remove { callback_idle_Enter -= value; SetStateEnteredDelegate( "Default", "idle", callback_idle_Enter ); } }
+		public event SageStateExitedDelegate idle_Exit { add { callback_idle_Exit += value; SetStateExitedDelegate( "Default", "idle", callback_idle_Exit ); } remove { callback_idle_Exit -= value; SetStateExitedDelegate( "Default", "idle", callback_idle_Exit ); } }
 		
 		public void Trigger_boom() { triggerVar_boom.Set(); }
 
