@@ -182,9 +182,10 @@ namespace Seltalia.Client
 		protected override void EvilStart()
 		{
 			base.EvilStart();
-			// Marks every bucket dirty; bucketSystem must already exist from Init, otherwise this
-			// throws.
-			RebuildAll();
+			// Marks every bucket dirty; skipped until Init has created bucketSystem, since Init
+			// rebuilds everything itself.
+			if(bucketSystem != null)
+				RebuildAll();
 		}
 		
 		public event Action<StaticGeometryManager> beforeUpdateOnce;
