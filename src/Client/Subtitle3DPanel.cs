@@ -71,6 +71,7 @@ namespace Seltalia.Client
             subtitle3D.gameObject.SetActive(true);
             subtitle3D.Init(provider, loca);
             subtitles.Add(provider, subtitle3D);
+            provider.OnDialog3DStopped += DestroySubtitle;
 
             // Subscribed after Add so that finishing always finds the entry to remove.
             subtitle3D.OnFinished += DestroySubtitle;
@@ -83,6 +84,7 @@ namespace Seltalia.Client
 
             Subtitle3D subtitle3D;
             if(subtitles.TryGetValue(provider, out subtitle3D)) {
+                provider.OnDialog3DStopped -= DestroySubtitle;
                 if(subtitle3D != null) {
                     subtitle3D.OnFinished -= DestroySubtitle;
                     Destroy(subtitle3D.gameObject);
