@@ -112,10 +112,16 @@ namespace Seltalia.Client
                 }
 
                 if (sectorList[i] != null)
+                {
                     sectorList[i].SetParentSectorList(null);
+                    sectorList[i].OwnerChanged -= OnSectorOwnerChanged;
+                }
 
                 if (value != null)
+                {
                     value.SetParentSectorList(this);
+                    value.OwnerChanged += OnSectorOwnerChanged;
+                }
 
                 sectorList[i] = value;
                 SectorsChanged();
@@ -329,11 +335,11 @@ namespace Seltalia.Client
         }
 
         /// <summary>
-        /// This references UnityEditor, so the class only builds inside the editor.
+        /// Advances visual sector states only while playing.
         /// </summary>
         public void Update()
         {
-            if (UnityEditor.EditorApplication.isPlaying)
+            if (Application.isPlaying)
             {
                 UpdateVisualSectorStates();
             }
@@ -623,6 +629,8 @@ namespace Seltalia.Client
                 foreach (var sector in sectorList)
                 {
                     sector.SetParentSectorList(this);
+                    sector.OwnerChanged -= OnSectorOwnerChanged;
+                    sector.OwnerChanged += OnSectorOwnerChanged;
                 }
                 RecomputeLookup();
             }
