@@ -143,6 +143,8 @@ namespace Seltalia.Client {
 				entity.RegionChanged -= RegionChanged;
 			}
 
+			provider.OnActivityChanged -= ActivityChanged;
+
 			pickup = null;
 		}
 
