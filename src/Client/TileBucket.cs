@@ -229,6 +229,7 @@ namespace Seltalia.Client
 				GameObject target = BucketBaker.Instance.GetUnityRef(r.unityId);
 				if (target == null)
 				{
+					processed++;
 					continue;
 				}
 				// Applies the ref's orientation then scale to the prefab's own offset before
