@@ -48,6 +48,8 @@ namespace Seltalia.Client
 		)
 		{
 			var data = GetTileField(tile);
+			if (data == null)
+				return false;
 			// A straight north-south run, dug to the north and south and closed to the east and
 			// west. Otherwise it must be an east-west run.
 			if (data.IsDigged(tile.North))
