@@ -50,6 +50,7 @@ namespace Seltalia.Client
 
 		void IPoolLifetime.OnPoolRelease(ref float destroyTime)
 		{
+			Layer = default(MarkerLayer);
 			textures.Clear();
 			colors.Clear();
 		}
