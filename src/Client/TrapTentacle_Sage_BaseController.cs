@@ -61,71 +61,101 @@ namespace Seltalia.Client
 				callback_attack_Enter += value;
 				SetStateEnteredDelegate ( "Default", "attack", callback_attack_Enter );
 			}
-			// Removing a handler does not pass the new list to the state.
-			remove { callback_attack_Enter -= value; }
+			// Removing a handler also passes the new list to the state.
+			remove {
+				callback_attack_Enter -= value;
+				SetStateEnteredDelegate ( "Default", "attack", callback_attack_Enter );
+			}
 		}
 		public event SageStateExitedDelegate attack_Exit {
 			add {
 				callback_attack_Exit += value;
 				SetStateExitedDelegate ( "Default", "attack", callback_attack_Exit );
 			}
-			remove { callback_attack_Exit -= value; }
+			remove {
+				callback_attack_Exit -= value;
+				SetStateExitedDelegate ( "Default", "attack", callback_attack_Exit );
+			}
 		}
 		public event SageStateEnteredDelegate die_Enter {
 			add {
 				callback_die_Enter += value;
 				SetStateEnteredDelegate ( "Default", "die", callback_die_Enter );
 			}
-			remove { callback_die_Enter -= value; }
+			remove {
+				callback_die_Enter -= value;
+				SetStateEnteredDelegate ( "Default", "die", callback_die_Enter );
+			}
 		}
 		public event SageStateExitedDelegate die_Exit {
 			add {
 				callback_die_Exit += value;
 				SetStateExitedDelegate ( "Default", "die", callback_die_Exit );
 			}
-			remove { callback_die_Exit -= value; }
+			remove {
+				callback_die_Exit -= value;
+				SetStateExitedDelegate ( "Default", "die", callback_die_Exit );
+			}
 		}
 		public event SageStateEnteredDelegate die_pose_Enter {
 			add {
 				callback_die_pose_Enter += value;
 				SetStateEnteredDelegate ( "Default", "die_pose", callback_die_pose_Enter );
 			}
-			remove { callback_die_pose_Enter -= value; }
+			remove {
+				callback_die_pose_Enter -= value;
+				SetStateEnteredDelegate ( "Default", "die_pose", callback_die_pose_Enter );
+			}
 		}
 		public event SageStateExitedDelegate die_pose_Exit {
 			add {
 				callback_die_pose_Exit += value;
 				SetStateExitedDelegate ( "Default", "die_pose", callback_die_pose_Exit );
 			}
-			remove { callback_die_pose_Exit -= value; }
+			remove {
+				callback_die_pose_Exit -= value;
+				SetStateExitedDelegate ( "Default", "die_pose", callback_die_pose_Exit );
+			}
 		}
 		public event SageStateEnteredDelegate idle_Enter {
 			add {
 				callback_idle_Enter += value;
 				SetStateEnteredDelegate ( "Default", "idle", callback_idle_Enter );
 			}
-			remove { callback_idle_Enter -= value; }
+			remove {
+				callback_idle_Enter -= value;
+				SetStateEnteredDelegate ( "Default", "idle", callback_idle_Enter );
+			}
 		}
 		public event SageStateExitedDelegate idle_Exit {
 			add {
 				callback_idle_Exit += value;
 				SetStateExitedDelegate ( "Default", "idle", callback_idle_Exit );
 			}
-			remove { callback_idle_Exit -= value; }
+			remove {
+				callback_idle_Exit -= value;
+				SetStateExitedDelegate ( "Default", "idle", callback_idle_Exit );
+			}
 		}
 		public event SageStateEnteredDelegate spawn_Enter {
 			add {
 				callback_spawn_Enter += value;
 				SetStateEnteredDelegate ( "Default", "spawn", callback_spawn_Enter );
 			}
-			remove { callback_spawn_Enter -= value; }
+			remove {
+				callback_spawn_Enter -= value;
+				SetStateEnteredDelegate ( "Default", "spawn", callback_spawn_Enter );
+			}
 		}
 		public event SageStateExitedDelegate spawn_Exit {
 			add {
 				callback_spawn_Exit += value;
 				SetStateExitedDelegate ( "Default", "spawn", callback_spawn_Exit );
 			}
-			remove { callback_spawn_Exit -= value; }
+			remove {
+				callback_spawn_Exit -= value;
+				SetStateExitedDelegate ( "Default", "spawn", callback_spawn_Exit );
+			}
 		}
 		#endregion
 	}
