@@ -50,8 +50,8 @@ namespace Seltalia.Client
 		private SageStateEnteredDelegate callback_idle_animation_Enter;
 		private SageStateExitedDelegate callback_idle_animation_Exit;
 		/// <summary>
-		/// The delegate is registered with the state only on the first add. Later adds go to the
-		/// same field, which the state already holds.
+		/// The delegate is registered with the state on the first add. Later adds register the
+		/// combined field with the state again.
 		/// </summary>
 		public event SageStateEnteredDelegate attack_Enter {
 			add { 
@@ -63,10 +63,11 @@ namespace Seltalia.Client
 				else
 				{
 					callback_attack_Enter += value;
+					SetStateEnteredDelegate ( "Default", "attack", callback_attack_Enter );
 				}
 			}
-			// If the last handler is removed, the next add registers again.
-			remove { callback_attack_Enter -= value; }
+			// The state is given the updated delegate after each removal.
+			remove { callback_attack_Enter -= value; SetStateEnteredDelegate ( "Default", "attack", callback_attack_Enter ); }
 		}
 		public event SageStateExitedDelegate attack_Exit {
 			add {
@@ -78,9 +79,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_attack_Exit += value;
+					SetStateExitedDelegate ( "Default", "attack", callback_attack_Exit );
 				}
 			}
-			remove { callback_attack_Exit -= value; }
+			remove { callback_attack_Exit -= value; SetStateExitedDelegate ( "Default", "attack", callback_attack_Exit ); }
 		}
 		public event SageStateEnteredDelegate broken_Enter {
 			add {
@@ -92,9 +94,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_broken_Enter += value;
+					SetStateEnteredDelegate ( "Default", "broken", callback_broken_Enter );
 				}
 			}
-			remove { callback_broken_Enter -= value; }
+			remove { callback_broken_Enter -= value; SetStateEnteredDelegate ( "Default", "broken", callback_broken_Enter ); }
 		}
 		public event SageStateExitedDelegate broken_Exit {
 			add {
@@ -106,9 +109,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_broken_Exit += value;
+					SetStateExitedDelegate ( "Default", "broken", callback_broken_Exit );
 				}
 			}
-			remove { callback_broken_Exit -= value; }
+			remove { callback_broken_Exit -= value; SetStateExitedDelegate ( "Default", "broken", callback_broken_Exit ); }
 		}
 		public event SageStateEnteredDelegate idle_Enter {
 			add {
@@ -120,9 +124,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_Enter += value;
+					SetStateEnteredDelegate ( "Default", "idle", callback_idle_Enter );
 				}
 			}
-			remove { callback_idle_Enter -= value; }
+			remove { callback_idle_Enter -= value; SetStateEnteredDelegate ( "Default", "idle", callback_idle_Enter ); }
 		}
 		public event SageStateExitedDelegate idle_Exit {
 			add {
@@ -134,9 +139,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_Exit += value;
+					SetStateExitedDelegate ( "Default", "idle", callback_idle_Exit );
 				}
 			}
-			remove { callback_idle_Exit -= value; }
+			remove { callback_idle_Exit -= value; SetStateExitedDelegate ( "Default", "idle", callback_idle_Exit ); }
 		}
 		public event SageStateEnteredDelegate idle_animation_Enter {
 			add {
@@ -148,9 +154,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_animation_Enter += value;
+					SetStateEnteredDelegate ( "Default", "idle_animation", callback_idle_animation_Enter );
 				}
 			}
-			remove { callback_idle_animation_Enter -= value; }
+			remove { callback_idle_animation_Enter -= value; SetStateEnteredDelegate ( "Default", "idle_animation", callback_idle_animation_Enter ); }
 		}
 		public event SageStateExitedDelegate idle_animation_Exit {
 			add {
@@ -162,9 +169,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_animation_Exit += value;
+					SetStateExitedDelegate ( "Default", "idle_animation", callback_idle_animation_Exit );
 				}
 			}
-			remove { callback_idle_animation_Exit -= value; }
+			remove { callback_idle_animation_Exit -= value; SetStateExitedDelegate ( "Default", "idle_animation", callback_idle_animation_Exit ); }
 		}
 		#endregion
 	}
