@@ -72,8 +72,8 @@ namespace Seltalia.Client
 		private SageStateEnteredDelegate callback_idle_deactivation_Enter;
 		private SageStateExitedDelegate callback_idle_deactivation_Exit;
 		/// <summary>
-		/// The delegate is registered with the state only on the first add. Later adds go to the
-		/// same field, which the state already holds.
+		/// The delegate is registered with the state on every add, so the state always holds
+		/// the current combined delegate.
 		/// </summary>
 		public event SageStateEnteredDelegate activation_Enter {
 			add { 
@@ -85,10 +85,11 @@ namespace Seltalia.Client
 				else
 				{
 					callback_activation_Enter += value;
+					SetStateEnteredDelegate ( "Default", "activation", callback_activation_Enter );
 				}
 			}
-			// If the last handler is removed, the next add registers again.
-			remove { callback_activation_Enter -= value; }
+			// The state is given the updated delegate after each removal.
+			remove { callback_activation_Enter -= value; SetStateEnteredDelegate ( "Default", "activation", callback_activation_Enter ); }
 		}
 		public event SageStateExitedDelegate activation_Exit {
 			add {
@@ -100,9 +101,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_activation_Exit += value;
+					SetStateExitedDelegate ( "Default", "activation", callback_activation_Exit );
 				}
 			}
-			remove { callback_activation_Exit -= value; }
+			remove { callback_activation_Exit -= value; SetStateExitedDelegate ( "Default", "activation", callback_activation_Exit ); }
 		}
 		public event SageStateEnteredDelegate active_Enter {
 			add { 
@@ -114,9 +116,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_active_Enter += value;
+					SetStateEnteredDelegate ( "Default", "active", callback_active_Enter );
 				}
 			}
-			remove { callback_active_Enter -= value; }
+			remove { callback_active_Enter -= value; SetStateEnteredDelegate ( "Default", "active", callback_active_Enter ); }
 		}
 		public event SageStateExitedDelegate active_Exit {
 			add {
@@ -128,9 +131,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_active_Exit += value;
+					SetStateExitedDelegate ( "Default", "active", callback_active_Exit );
 				}
 			}
-			remove { callback_active_Exit -= value; }
+			remove { callback_active_Exit -= value; SetStateExitedDelegate ( "Default", "active", callback_active_Exit ); }
 		}
 		public event SageStateEnteredDelegate broken_Enter {
 			add { 
@@ -142,9 +146,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_broken_Enter += value;
+					SetStateEnteredDelegate ( "Default", "broken", callback_broken_Enter );
 				}
 			}
-			remove { callback_broken_Enter -= value; }
+			remove { callback_broken_Enter -= value; SetStateEnteredDelegate ( "Default", "broken", callback_broken_Enter ); }
 		}
 		public event SageStateExitedDelegate broken_Exit {
 			add {
@@ -156,9 +161,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_broken_Exit += value;
+					SetStateExitedDelegate ( "Default", "broken", callback_broken_Exit );
 				}
 			}
-			remove { callback_broken_Exit -= value; }
+			remove { callback_broken_Exit -= value; SetStateExitedDelegate ( "Default", "broken", callback_broken_Exit ); }
 		}
 		public event SageStateEnteredDelegate deactivation_Enter {
 			add {
@@ -170,9 +176,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_deactivation_Enter += value;
+					SetStateEnteredDelegate ( "Default", "deactivation", callback_deactivation_Enter );
 				}
 			}
-			remove { callback_deactivation_Enter -= value; }
+			remove { callback_deactivation_Enter -= value; SetStateEnteredDelegate ( "Default", "deactivation", callback_deactivation_Enter ); }
 		}
 		public event SageStateExitedDelegate deactivation_Exit {
 			add {
@@ -184,9 +191,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_deactivation_Exit += value;
+					SetStateExitedDelegate ( "Default", "deactivation", callback_deactivation_Exit );
 				}
 			}
-			remove { callback_deactivation_Exit -= value; }
+			remove { callback_deactivation_Exit -= value; SetStateExitedDelegate ( "Default", "deactivation", callback_deactivation_Exit ); }
 		}
 		public event SageStateEnteredDelegate idle_Enter {
 			add {
@@ -198,9 +206,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_Enter += value;
+					SetStateEnteredDelegate ( "Default", "idle", callback_idle_Enter );
 				}
 			}
-			remove { callback_idle_Enter -= value; }
+			remove { callback_idle_Enter -= value; SetStateEnteredDelegate ( "Default", "idle", callback_idle_Enter ); }
 		}
 		public event SageStateExitedDelegate idle_Exit {
 			add {
@@ -212,9 +221,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_Exit += value;
+					SetStateExitedDelegate ( "Default", "idle", callback_idle_Exit );
 				}
 			}
-			remove { callback_idle_Exit -= value; }
+			remove { callback_idle_Exit -= value; SetStateExitedDelegate ( "Default", "idle", callback_idle_Exit ); }
 		}
 		public event SageStateEnteredDelegate idle_activation_Enter {
 			add {
@@ -226,9 +236,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_activation_Enter += value;
+					SetStateEnteredDelegate ( "Default", "idle_activation", callback_idle_activation_Enter );
 				}
 			}
-			remove { callback_idle_activation_Enter -= value; }
+			remove { callback_idle_activation_Enter -= value; SetStateEnteredDelegate ( "Default", "idle_activation", callback_idle_activation_Enter ); }
 		}
 		public event SageStateExitedDelegate idle_activation_Exit {
 			add {
@@ -240,9 +251,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_activation_Exit += value;
+					SetStateExitedDelegate ( "Default", "idle_activation", callback_idle_activation_Exit );
 				}
 			}
-			remove { callback_idle_activation_Exit -= value; }
+			remove { callback_idle_activation_Exit -= value; SetStateExitedDelegate ( "Default", "idle_activation", callback_idle_activation_Exit ); }
 		}
 		public event SageStateEnteredDelegate idle_animation_Enter {
 			add {
@@ -254,9 +266,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_animation_Enter += value;
+					SetStateEnteredDelegate ( "Default", "idle_animation", callback_idle_animation_Enter );
 				}
 			}
-			remove { callback_idle_animation_Enter -= value; }
+			remove { callback_idle_animation_Enter -= value; SetStateEnteredDelegate ( "Default", "idle_animation", callback_idle_animation_Enter ); }
 		}
 		public event SageStateExitedDelegate idle_animation_Exit {
 			add {
@@ -268,9 +281,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_animation_Exit += value;
+					SetStateExitedDelegate ( "Default", "idle_animation", callback_idle_animation_Exit );
 				}
 			}
-			remove { callback_idle_animation_Exit -= value; }
+			remove { callback_idle_animation_Exit -= value; SetStateExitedDelegate ( "Default", "idle_animation", callback_idle_animation_Exit ); }
 		}
 		public event SageStateEnteredDelegate idle_deactivation_Enter {
 			add {
@@ -282,9 +296,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_deactivation_Enter += value;
+					SetStateEnteredDelegate ( "Default", "idle_deactivation", callback_idle_deactivation_Enter );
 				}
 			}
-			remove { callback_idle_deactivation_Enter -= value; }
+			remove { callback_idle_deactivation_Enter -= value; SetStateEnteredDelegate ( "Default", "idle_deactivation", callback_idle_deactivation_Enter ); }
 		}
 		public event SageStateExitedDelegate idle_deactivation_Exit {
 			add {
@@ -296,9 +311,10 @@ namespace Seltalia.Client
 				else
 				{
 					callback_idle_deactivation_Exit += value;
+					SetStateExitedDelegate ( "Default", "idle_deactivation", callback_idle_deactivation_Exit );
 				}
 			}
-			remove { callback_idle_deactivation_Exit -= value; }
+			remove { callback_idle_deactivation_Exit -= value; SetStateExitedDelegate ( "Default", "idle_deactivation", callback_idle_deactivation_Exit ); }
 		}
 		#endregion
 	}
