@@ -64,10 +64,9 @@ namespace Seltalia.Client
 
 		void OnTrapTriggerExit(Collider c)
 		{
-			var parent = c == null ? null : c.transform.parent;
-			// Only the direct parent is checked here, while the enter handler searches all
+			// The unit is looked up the same way as in the enter handler, searching all
 			// parents.
-			var client = parent == null ? null : parent.GetComponent<CombatClient>();
+			var client = c == null ? null : c.GetComponentInParent<CombatClient>();
 			entered.Remove(client);
 		}
 
