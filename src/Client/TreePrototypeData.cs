@@ -84,6 +84,7 @@ namespace Seltalia.Client
 				{
 					prototypes[i] = prototypes[prototypes.Length - 1];
 					Array.Resize<TreePrototypeEx>(ref prototypes, prototypes.Length - 1);
+					UtilsClient.SetEvilDirty(this);
 					return;
 				}
 			}
