@@ -24,11 +24,9 @@ namespace Seltalia.Client
             Vector2 target = fadeIn ? insideScreen : outsideScreen;
             RectTransform rt = GetComponent<RectTransform>();
             Vector2 pos = rt.anchoredPosition;
-            Vector2 dist = target - pos;
-            // Clamping with Min stops overshoot only while moving in the positive direction; a
-            // negative step is taken in full.
-            pos.x = Mathf.Min(pos.x + Mathf.Sign(dist.x) * fadeSpeed * Time.deltaTime, target.x);
-            pos.y = Mathf.Min(pos.y + Mathf.Sign(dist.y) * fadeSpeed * Time.deltaTime, target.y);
+            // MoveTowards steps each axis toward the target and stops on it, in either direction.
+            pos.x = Mathf.MoveTowards(pos.x, target.x, fadeSpeed * Time.deltaTime);
+            pos.y = Mathf.MoveTowards(pos.y, target.y, fadeSpeed * Time.deltaTime);
 
             rt.anchoredPosition = pos;
 

@@ -188,6 +188,13 @@ namespace UnityEngine
 			return a + (b - a) * Clamp01(t);
 		}
 
+		public static float MoveTowards(float current, float target, float maxDelta)
+		{
+			if (Abs(target - current) <= maxDelta)
+				return target;
+			return current + Sign(target - current) * maxDelta;
+		}
+
 		public static bool Approximately(float a, float b)
 		{
 			return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
