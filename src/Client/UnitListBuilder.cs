@@ -3,7 +3,9 @@ using Seltalia.Shared;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
+#if UNITY_EDITOR
 using UnityEditor.Events;
+#endif
 
 namespace Seltalia.Client
 {
@@ -137,6 +139,7 @@ namespace Seltalia.Client
 			return xId.CompareTo(yId);
 		}
 
+#if UNITY_EDITOR
 		[ContextMenu("Create All From This")]
 		void CreateAllFromThis()
 		{
@@ -199,5 +202,6 @@ namespace Seltalia.Client
             //delete original
             DestroyImmediate(gameObject);
         }
+#endif
 	}
 }
