@@ -37,7 +37,7 @@ namespace Seltalia.Client
                     }
                 }
                 this.types = value;
-                if (this.types != null)
+                if (this.types != null && All.Contains(this))
                 {
                     for (int i = 0; i < this.types.Length; i++)
                     {
