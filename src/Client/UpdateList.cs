@@ -32,6 +32,7 @@ internal class UpdateList<T>{
 			list.Clear();
 			
 		}else{//iterating? Remove each from the end of the list to avoid shifting every list member.
+			deletes.Clear();
 			// Walks downward so each RemoveAt sees an index that is still valid whichever branch
 			// it takes.
 			for(int a = list.Count-1; a >= 0; a--){
