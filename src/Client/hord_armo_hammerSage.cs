@@ -23,13 +23,13 @@ public abstract class hord_armo_hammerSage_BaseController : SeltaliaSageControll
 	{
 		add
 		{
-			// Unlike the Awake controller, every add registers again, passing the combined
+			// As in the Awake controller, every add registers again, passing the combined
 			// delegate as it stands after this subscriber is added.
 			callback_active_Enter += value;
 			SetStateEnteredDelegate("Default", "active", callback_active_Enter);
 		}
-		// Removing only updates the field and does not register again.
-		remove { callback_active_Enter -= value; }
+		// Removing also registers again, passing the combined delegate that remains.
+		remove { callback_active_Enter -= value; SetStateEnteredDelegate("Default", "active", callback_active_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback_active_Exit;
@@ -40,7 +40,7 @@ public abstract class hord_armo_hammerSage_BaseController : SeltaliaSageControll
 			callback_active_Exit += value;
 			SetStateExitedDelegate("Default", "active", callback_active_Exit);
 		}
-		remove { callback_active_Exit -= value; }
+		remove { callback_active_Exit -= value; SetStateExitedDelegate("Default", "active", callback_active_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback_idle_Enter;
@@ -51,7 +51,7 @@ public abstract class hord_armo_hammerSage_BaseController : SeltaliaSageControll
 			callback_idle_Enter += value;
 			SetStateEnteredDelegate("Default", "idle", callback_idle_Enter);
 		}
-		remove { callback_idle_Enter -= value; }
+		remove { callback_idle_Enter -= value; SetStateEnteredDelegate("Default", "idle", callback_idle_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback_idle_Exit;
@@ -62,7 +62,7 @@ public abstract class hord_armo_hammerSage_BaseController : SeltaliaSageControll
 			callback_idle_Exit += value;
 			SetStateExitedDelegate("Default", "idle", callback_idle_Exit);
 		}
-		remove { callback_idle_Exit -= value; }
+		remove { callback_idle_Exit -= value; SetStateExitedDelegate("Default", "idle", callback_idle_Exit); }
 	}
 	
 	#endregion

@@ -32,9 +32,8 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 	{
 		add
 		{
-			// The delegate is handed to SetStateEnteredDelegate only when the field is null, that
-			// is, for the first subscriber or the first after all have been removed. Later adds
-			// only change the field and make no further registration call.
+			// The combined delegate is handed to SetStateEnteredDelegate on every add, so the
+			// state machine holds all current subscribers.
 			if (callback__01_idle_sleep_Enter == null)
 			{
 				callback__01_idle_sleep_Enter += value;
@@ -43,11 +42,14 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_01_idle_sleep", callback__01_idle_sleep_Enter);
 			}
 			else
+			{
 				callback__01_idle_sleep_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_01_idle_sleep", callback__01_idle_sleep_Enter);
+			}
 		}
-		// Removing does not call back into the state machine, even when the field becomes null.
-		// The next add after that registers again.
-		remove { callback__01_idle_sleep_Enter -= value; }
+		// Removing hands the remaining delegate to the state machine again, null once the last
+		// one is removed.
+		remove { callback__01_idle_sleep_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_01_idle_sleep", callback__01_idle_sleep_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__01_idle_sleep_Exit;
@@ -55,7 +57,7 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 	{
 		add
 		{
-			// Same first-subscriber rule as the enter event. Exit registrations go through
+			// Same registration as the enter event. Exit registrations go through
 			// SetStateExitedDelegate, not the entered variant.
 			if (callback__01_idle_sleep_Exit == null)
 			{
@@ -63,9 +65,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_01_idle_sleep", callback__01_idle_sleep_Exit);
 			}
 			else
+			{
 				callback__01_idle_sleep_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_01_idle_sleep", callback__01_idle_sleep_Exit);
+			}
 		}
-		remove { callback__01_idle_sleep_Exit -= value; }
+		remove { callback__01_idle_sleep_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_01_idle_sleep", callback__01_idle_sleep_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__01_idle_sleep_2_Enter;
@@ -74,17 +79,20 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 		add
 		{
 			// Every event below follows the same pattern. The state machine is told of the
-			// delegate only on the null-to-first transition. Keep that branch if you change one
-			// accessor, so all states behave alike.
+			// delegate on every add and remove. Keep that if you change one accessor, so all
+			// states behave alike.
 			if (callback__01_idle_sleep_2_Enter == null)
 			{
 				callback__01_idle_sleep_2_Enter += value;
 				SetStateEnteredDelegate("Awake_StateMachine", "_01_idle_sleep_2", callback__01_idle_sleep_2_Enter);
 			}
 			else
+			{
 				callback__01_idle_sleep_2_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_01_idle_sleep_2", callback__01_idle_sleep_2_Enter);
+			}
 		}
-		remove { callback__01_idle_sleep_2_Enter -= value; }
+		remove { callback__01_idle_sleep_2_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_01_idle_sleep_2", callback__01_idle_sleep_2_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__01_idle_sleep_2_Exit;
@@ -98,9 +106,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_01_idle_sleep_2", callback__01_idle_sleep_2_Exit);
 			}
 			else
+			{
 				callback__01_idle_sleep_2_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_01_idle_sleep_2", callback__01_idle_sleep_2_Exit);
+			}
 		}
-		remove { callback__01_idle_sleep_2_Exit -= value; }
+		remove { callback__01_idle_sleep_2_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_01_idle_sleep_2", callback__01_idle_sleep_2_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__02_awake_Enter;
@@ -116,9 +127,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_02_awake", callback__02_awake_Enter);
 			}
 			else
+			{
 				callback__02_awake_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_02_awake", callback__02_awake_Enter);
+			}
 		}
-		remove { callback__02_awake_Enter -= value; }
+		remove { callback__02_awake_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_02_awake", callback__02_awake_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__02_awake_Exit;
@@ -132,9 +146,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_02_awake", callback__02_awake_Exit);
 			}
 			else
+			{
 				callback__02_awake_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_02_awake", callback__02_awake_Exit);
+			}
 		}
-		remove { callback__02_awake_Exit -= value; }
+		remove { callback__02_awake_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_02_awake", callback__02_awake_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__03_standup_Enter;
@@ -148,9 +165,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_03_standup", callback__03_standup_Enter);
 			}
 			else
+			{
 				callback__03_standup_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_03_standup", callback__03_standup_Enter);
+			}
 		}
-		remove { callback__03_standup_Enter -= value; }
+		remove { callback__03_standup_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_03_standup", callback__03_standup_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__03_standup_Exit;
@@ -164,9 +184,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_03_standup", callback__03_standup_Exit);
 			}
 			else
+			{
 				callback__03_standup_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_03_standup", callback__03_standup_Exit);
+			}
 		}
-		remove { callback__03_standup_Exit -= value; }
+		remove { callback__03_standup_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_03_standup", callback__03_standup_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__04_again_Enter;
@@ -180,9 +203,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_04_again", callback__04_again_Enter);
 			}
 			else
+			{
 				callback__04_again_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_04_again", callback__04_again_Enter);
+			}
 		}
-		remove { callback__04_again_Enter -= value; }
+		remove { callback__04_again_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_04_again", callback__04_again_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__04_again_Exit;
@@ -196,9 +222,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_04_again", callback__04_again_Exit);
 			}
 			else
+			{
 				callback__04_again_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_04_again", callback__04_again_Exit);
+			}
 		}
-		remove { callback__04_again_Exit -= value; }
+		remove { callback__04_again_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_04_again", callback__04_again_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__04_idle_02_Enter;
@@ -212,9 +241,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_04_idle_02", callback__04_idle_02_Enter);
 			}
 			else
+			{
 				callback__04_idle_02_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_04_idle_02", callback__04_idle_02_Enter);
+			}
 		}
-		remove { callback__04_idle_02_Enter -= value; }
+		remove { callback__04_idle_02_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_04_idle_02", callback__04_idle_02_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__04_idle_02_Exit;
@@ -228,9 +260,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_04_idle_02", callback__04_idle_02_Exit);
 			}
 			else
+			{
 				callback__04_idle_02_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_04_idle_02", callback__04_idle_02_Exit);
+			}
 		}
-		remove { callback__04_idle_02_Exit -= value; }
+		remove { callback__04_idle_02_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_04_idle_02", callback__04_idle_02_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__04_idle_hangAround_Enter;
@@ -244,9 +279,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_04_idle_hangAround", callback__04_idle_hangAround_Enter);
 			}
 			else
+			{
 				callback__04_idle_hangAround_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_04_idle_hangAround", callback__04_idle_hangAround_Enter);
+			}
 		}
-		remove { callback__04_idle_hangAround_Enter -= value; }
+		remove { callback__04_idle_hangAround_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_04_idle_hangAround", callback__04_idle_hangAround_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__04_idle_hangAround_Exit;
@@ -260,9 +298,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_04_idle_hangAround", callback__04_idle_hangAround_Exit);
 			}
 			else
+			{
 				callback__04_idle_hangAround_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_04_idle_hangAround", callback__04_idle_hangAround_Exit);
+			}
 		}
-		remove { callback__04_idle_hangAround_Exit -= value; }
+		remove { callback__04_idle_hangAround_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_04_idle_hangAround", callback__04_idle_hangAround_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__05_wakeDL_Enter;
@@ -276,9 +317,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_05_wakeDL", callback__05_wakeDL_Enter);
 			}
 			else
+			{
 				callback__05_wakeDL_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_05_wakeDL", callback__05_wakeDL_Enter);
+			}
 		}
-		remove { callback__05_wakeDL_Enter -= value; }
+		remove { callback__05_wakeDL_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_05_wakeDL", callback__05_wakeDL_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__05_wakeDL_Exit;
@@ -292,9 +336,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_05_wakeDL", callback__05_wakeDL_Exit);
 			}
 			else
+			{
 				callback__05_wakeDL_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_05_wakeDL", callback__05_wakeDL_Exit);
+			}
 		}
-		remove { callback__05_wakeDL_Exit -= value; }
+		remove { callback__05_wakeDL_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_05_wakeDL", callback__05_wakeDL_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__06_lookAround_Enter;
@@ -308,9 +355,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_06_lookAround", callback__06_lookAround_Enter);
 			}
 			else
+			{
 				callback__06_lookAround_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_06_lookAround", callback__06_lookAround_Enter);
+			}
 		}
-		remove { callback__06_lookAround_Enter -= value; }
+		remove { callback__06_lookAround_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_06_lookAround", callback__06_lookAround_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__06_lookAround_Exit;
@@ -324,9 +374,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_06_lookAround", callback__06_lookAround_Exit);
 			}
 			else
+			{
 				callback__06_lookAround_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_06_lookAround", callback__06_lookAround_Exit);
+			}
 		}
-		remove { callback__06_lookAround_Exit -= value; }
+		remove { callback__06_lookAround_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_06_lookAround", callback__06_lookAround_Exit); }
 	}
 	
 	/// <summary>
@@ -344,9 +397,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_07_light_torches", callback__07_light_torches_Enter);
 			}
 			else
+			{
 				callback__07_light_torches_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_07_light_torches", callback__07_light_torches_Enter);
+			}
 		}
-		remove { callback__07_light_torches_Enter -= value; }
+		remove { callback__07_light_torches_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_07_light_torches", callback__07_light_torches_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__07_light_torches_Exit;
@@ -360,9 +416,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_07_light_torches", callback__07_light_torches_Exit);
 			}
 			else
+			{
 				callback__07_light_torches_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_07_light_torches", callback__07_light_torches_Exit);
+			}
 		}
-		remove { callback__07_light_torches_Exit -= value; }
+		remove { callback__07_light_torches_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_07_light_torches", callback__07_light_torches_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__08_tap_2_Enter;
@@ -376,9 +435,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_08_tap_2", callback__08_tap_2_Enter);
 			}
 			else
+			{
 				callback__08_tap_2_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_08_tap_2", callback__08_tap_2_Enter);
+			}
 		}
-		remove { callback__08_tap_2_Enter -= value; }
+		remove { callback__08_tap_2_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_08_tap_2", callback__08_tap_2_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__08_tap_2_Exit;
@@ -392,9 +454,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_08_tap_2", callback__08_tap_2_Exit);
 			}
 			else
+			{
 				callback__08_tap_2_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_08_tap_2", callback__08_tap_2_Exit);
+			}
 		}
-		remove { callback__08_tap_2_Exit -= value; }
+		remove { callback__08_tap_2_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_08_tap_2", callback__08_tap_2_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__08_tapOnGround_Enter;
@@ -408,9 +473,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_08_tapOnGround", callback__08_tapOnGround_Enter);
 			}
 			else
+			{
 				callback__08_tapOnGround_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_08_tapOnGround", callback__08_tapOnGround_Enter);
+			}
 		}
-		remove { callback__08_tapOnGround_Enter -= value; }
+		remove { callback__08_tapOnGround_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_08_tapOnGround", callback__08_tapOnGround_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__08_tapOnGround_Exit;
@@ -424,9 +492,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_08_tapOnGround", callback__08_tapOnGround_Exit);
 			}
 			else
+			{
 				callback__08_tapOnGround_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_08_tapOnGround", callback__08_tapOnGround_Exit);
+			}
 		}
-		remove { callback__08_tapOnGround_Exit -= value; }
+		remove { callback__08_tapOnGround_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_08_tapOnGround", callback__08_tapOnGround_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__09_ISeeYou_Enter;
@@ -440,9 +511,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_09_ISeeYou", callback__09_ISeeYou_Enter);
 			}
 			else
+			{
 				callback__09_ISeeYou_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_09_ISeeYou", callback__09_ISeeYou_Enter);
+			}
 		}
-		remove { callback__09_ISeeYou_Enter -= value; }
+		remove { callback__09_ISeeYou_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_09_ISeeYou", callback__09_ISeeYou_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__09_ISeeYou_Exit;
@@ -456,9 +530,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_09_ISeeYou", callback__09_ISeeYou_Exit);
 			}
 			else
+			{
 				callback__09_ISeeYou_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_09_ISeeYou", callback__09_ISeeYou_Exit);
+			}
 		}
-		remove { callback__09_ISeeYou_Exit -= value; }
+		remove { callback__09_ISeeYou_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_09_ISeeYou", callback__09_ISeeYou_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__10_idle_Enter;
@@ -472,9 +549,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_10_idle", callback__10_idle_Enter);
 			}
 			else
+			{
 				callback__10_idle_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_10_idle", callback__10_idle_Enter);
+			}
 		}
-		remove { callback__10_idle_Enter -= value; }
+		remove { callback__10_idle_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_10_idle", callback__10_idle_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__10_idle_Exit;
@@ -488,9 +568,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_10_idle", callback__10_idle_Exit);
 			}
 			else
+			{
 				callback__10_idle_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_10_idle", callback__10_idle_Exit);
+			}
 		}
-		remove { callback__10_idle_Exit -= value; }
+		remove { callback__10_idle_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_10_idle", callback__10_idle_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__10_idle_2_Enter;
@@ -504,9 +587,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_10_idle_2", callback__10_idle_2_Enter);
 			}
 			else
+			{
 				callback__10_idle_2_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_10_idle_2", callback__10_idle_2_Enter);
+			}
 		}
-		remove { callback__10_idle_2_Enter -= value; }
+		remove { callback__10_idle_2_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_10_idle_2", callback__10_idle_2_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__10_idle_2_Exit;
@@ -520,9 +606,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_10_idle_2", callback__10_idle_2_Exit);
 			}
 			else
+			{
 				callback__10_idle_2_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_10_idle_2", callback__10_idle_2_Exit);
+			}
 		}
-		remove { callback__10_idle_2_Exit -= value; }
+		remove { callback__10_idle_2_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_10_idle_2", callback__10_idle_2_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__11_light_torches_Enter;
@@ -536,9 +625,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_11_light_torches", callback__11_light_torches_Enter);
 			}
 			else
+			{
 				callback__11_light_torches_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_11_light_torches", callback__11_light_torches_Enter);
+			}
 		}
-		remove { callback__11_light_torches_Enter -= value; }
+		remove { callback__11_light_torches_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_11_light_torches", callback__11_light_torches_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__11_light_torches_Exit;
@@ -552,9 +644,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_11_light_torches", callback__11_light_torches_Exit);
 			}
 			else
+			{
 				callback__11_light_torches_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_11_light_torches", callback__11_light_torches_Exit);
+			}
 		}
-		remove { callback__11_light_torches_Exit -= value; }
+		remove { callback__11_light_torches_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_11_light_torches", callback__11_light_torches_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__12_idle_cast_Enter;
@@ -568,9 +663,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_12_idle_cast", callback__12_idle_cast_Enter);
 			}
 			else
+			{
 				callback__12_idle_cast_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_12_idle_cast", callback__12_idle_cast_Enter);
+			}
 		}
-		remove { callback__12_idle_cast_Enter -= value; }
+		remove { callback__12_idle_cast_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_12_idle_cast", callback__12_idle_cast_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__12_idle_cast_Exit;
@@ -584,9 +682,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_12_idle_cast", callback__12_idle_cast_Exit);
 			}
 			else
+			{
 				callback__12_idle_cast_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_12_idle_cast", callback__12_idle_cast_Exit);
+			}
 		}
-		remove { callback__12_idle_cast_Exit -= value; }
+		remove { callback__12_idle_cast_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_12_idle_cast", callback__12_idle_cast_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__12_idle_cast_2_Enter;
@@ -600,9 +701,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_12_idle_cast_2", callback__12_idle_cast_2_Enter);
 			}
 			else
+			{
 				callback__12_idle_cast_2_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_12_idle_cast_2", callback__12_idle_cast_2_Enter);
+			}
 		}
-		remove { callback__12_idle_cast_2_Enter -= value; }
+		remove { callback__12_idle_cast_2_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_12_idle_cast_2", callback__12_idle_cast_2_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__12_idle_cast_2_Exit;
@@ -616,9 +720,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_12_idle_cast_2", callback__12_idle_cast_2_Exit);
 			}
 			else
+			{
 				callback__12_idle_cast_2_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_12_idle_cast_2", callback__12_idle_cast_2_Exit);
+			}
 		}
-		remove { callback__12_idle_cast_2_Exit -= value; }
+		remove { callback__12_idle_cast_2_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_12_idle_cast_2", callback__12_idle_cast_2_Exit); }
 	}
 	
 	private SageStateEnteredDelegate callback__13_bigSlam_Enter;
@@ -632,9 +739,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "_13_bigSlam", callback__13_bigSlam_Enter);
 			}
 			else
+			{
 				callback__13_bigSlam_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "_13_bigSlam", callback__13_bigSlam_Enter);
+			}
 		}
-		remove { callback__13_bigSlam_Enter -= value; }
+		remove { callback__13_bigSlam_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "_13_bigSlam", callback__13_bigSlam_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback__13_bigSlam_Exit;
@@ -648,9 +758,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "_13_bigSlam", callback__13_bigSlam_Exit);
 			}
 			else
+			{
 				callback__13_bigSlam_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "_13_bigSlam", callback__13_bigSlam_Exit);
+			}
 		}
-		remove { callback__13_bigSlam_Exit -= value; }
+		remove { callback__13_bigSlam_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "_13_bigSlam", callback__13_bigSlam_Exit); }
 	}
 	
 	/// <summary>
@@ -668,9 +781,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateEnteredDelegate("Awake_StateMachine", "sleeping", callback_sleeping_Enter);
 			}
 			else
+			{
 				callback_sleeping_Enter += value;
+				SetStateEnteredDelegate("Awake_StateMachine", "sleeping", callback_sleeping_Enter);
+			}
 		}
-		remove { callback_sleeping_Enter -= value; }
+		remove { callback_sleeping_Enter -= value; SetStateEnteredDelegate("Awake_StateMachine", "sleeping", callback_sleeping_Enter); }
 	}
 	
 	private SageStateExitedDelegate callback_sleeping_Exit;
@@ -684,9 +800,12 @@ public abstract class hord_EvilHand_awake_BaseController : SeltaliaSageControlle
 				SetStateExitedDelegate("Awake_StateMachine", "sleeping", callback_sleeping_Exit);
 			}
 			else
+			{
 				callback_sleeping_Exit += value;
+				SetStateExitedDelegate("Awake_StateMachine", "sleeping", callback_sleeping_Exit);
+			}
 		}
-		remove { callback_sleeping_Exit -= value; }
+		remove { callback_sleeping_Exit -= value; SetStateExitedDelegate("Awake_StateMachine", "sleeping", callback_sleeping_Exit); }
 	}
 	
 	#endregion
