@@ -167,6 +167,7 @@ public class DynamicMeshTest : EvilBehaviour, IEvilUpdate, IUpdateAlwaysEditor
 
 		// Cleared before UpdateMesh so the filter holds no mesh from an earlier enable.
 		filter.mesh = null;
+		OnValidate();
 		UpdateMesh();
 
 		testMaterial = new Material(Shader.Find("Seltalia/Engine/Unlit/Color"));
