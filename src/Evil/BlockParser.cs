@@ -430,6 +430,11 @@ namespace Seltalia.Evil
                 if ( c == '/' && r.Peek() == '/' )
                 {
                     Comment();
+                    if ( stopAtEolAndIgnoreSpace )
+                    {
+                        tok.Type = '"';
+                        return tok;
+                    }
                 }
                 else if ( c == '/' && r.Peek() == '*' )
                 {
@@ -564,7 +569,7 @@ namespace Seltalia.Evil
                 if ( lastChar == ' ' && c == '/' && next == '/' )
                 {
                     Comment();
-                    return sb.ToString();
+                    return !stopAtEol ? sb.ToString() : sb.ToString().Trim();
                 }
 
                 if ( c == '/' && next == '*' )

@@ -20,5 +20,15 @@ namespace Seltalia.Tests
 			Assert.Equal("3", again.FindChild("Unit").FindChild("Bag").FindChild("Gold").Value);
 			Assert.Equal("40", unit.FindChild("Health").Value);
 		}
+
+		[Fact]
+		public void ALineCommentEndsTheValueOfItsLine()
+		{
+			Block unit = Block.Parse("Unit\n{\n\tTitle = // none yet\n\tHealth = 40 // at start\n\tGold = 3\n}\n", true).FindChild("Unit");
+
+			Assert.True(unit.FindChild("Title").IsNull);
+			Assert.Equal("40", unit.FindChild("Health").Value);
+			Assert.Equal("3", unit.FindChild("Gold").Value);
+		}
 	}
 }
