@@ -40,7 +40,7 @@ namespace Seltalia.Evil
             DebugUtils.Assert(del.Target == null || del.Target is UnityEngine.Object, "SerializableCallback must be a static function or a member function of an UnityEngine.Object.");
             this.method = del.Method.Name;
             this.target = del.Target as UnityEngine.Object;
-            Init();
+            methodInfo = del.Method;
         }
 
         public static bool IsValid(SerializableCallback callback)
