@@ -95,8 +95,8 @@ namespace Seltalia.Evil.Serializers
     /// </summary>
     public override void CreateInstanceFromBlock(ref T[,] obj, Block block, SerializationContext context)
     {
-      int maxDim0 = 0;
-      int maxDim1 = 0;
+      int maxDim0 = -1;
+      int maxDim1 = -1;
       foreach (Block child in block.Children )
       {
         // A name without an underscore, or with non-numeric parts, makes the parse fail here.
@@ -119,9 +119,9 @@ namespace Seltalia.Evil.Serializers
       {
         for (int j = 0; j < obj.GetLength(1); ++j)
         {
-          // Cells are loaded with no context, so references inside a grid cannot resolve to
+          // Cells are loaded with the context, so references inside a grid can resolve to
           // objects elsewhere.
-          obj[i, j] = Factory<T>.Instance.DeserializeBlock(block.FindChild(i + "_" + j), obj != null ? obj[i,j] : default(T), null);
+          obj[i, j] = Factory<T>.Instance.DeserializeBlock(block.FindChild(i + "_" + j), obj != null ? obj[i,j] : default(T), context);
         }        
       }
     }
