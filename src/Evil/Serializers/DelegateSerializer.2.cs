@@ -372,6 +372,21 @@ namespace Seltalia.Evil.Serializers
             Delegate del = orig as Delegate;
             Delegate cloned = c as Delegate;
 
+            // A multicast delegate is cloned entry by entry and recombined in the same order.
+            var entries = del.GetInvocationList();
+            if (entries.Length > 1)
+            {
+                Delegate[] clonedEntries = new Delegate[entries.Length];
+                for (int i = 0; i < entries.Length; i++)
+                {
+                    T entry = null;
+                    CloneTo(entries[i] as T, ref entry, context);
+                    clonedEntries[i] = entry as Delegate;
+                }
+                c = Delegate.Combine(clonedEntries) as T;
+                return;
+            }
+
             // Static delegates carry no state, so the original delegate itself is reused.
             if (del.Target == null)
             {
