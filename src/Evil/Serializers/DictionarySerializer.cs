@@ -150,6 +150,7 @@ namespace Seltalia.Evil.Serializers
                         // serialize key block
                         Block keyBlock = Factory<T>.Instance.SerializeBlock(kvp.Key, default(T), false, context);
                         partBlocks.Add(Pair.Create(keyBlock, Block.Simple("<removed>")));
+                        simpleKey &= ((keyBlock.IsSimple == true) && (keyBlock.IsEmpty == false));
                         allStrings &= (IsOneStringPossible(keyBlock));
                     }
                 }
