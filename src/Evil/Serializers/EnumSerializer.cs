@@ -147,9 +147,10 @@ namespace Seltalia.Evil.Serializers
                 return default(T);
             }
 
-            // Tokens are OR-ed into an int, so values beyond the int range are not restored;
+            // Tokens are OR-ed into a 64-bit value, so every underlying type is restored;
             // unknown non-numeric tokens are skipped.
-            int value = 0;
+            long value = 0;
+            bool isUnsigned64 = Enum.GetUnderlyingType(typeof(T)) == typeof(ulong);
             foreach (string tk in block.Value.Split(' ', '|', ','))
             {
                 T et;
@@ -157,7 +158,9 @@ namespace Seltalia.Evil.Serializers
                 {
                     // Names parse to their enum value; plain numbers are accepted as well, e.g. "A
                     // 4" gives A | 4.
-                    value |= et.ToInt32(CultureInfo.InvariantCulture.NumberFormat);
+                    value |= isUnsigned64
+                        ? unchecked((long)et.ToUInt64(CultureInfo.InvariantCulture.NumberFormat))
+                        : et.ToInt64(CultureInfo.InvariantCulture.NumberFormat);
                 }
                 else
                 {
