@@ -67,7 +67,7 @@ namespace Seltalia.Shared
 
             // Now must sort it so it's the same every time!
             Array.Sort(
-                this.fieldData.fields, (one, two) => one.Name.CompareTo(two.Name));
+                this.fieldData.fields, (one, two) => string.Compare(one.Name, two.Name, StringComparison.InvariantCulture));
 
             // Serializers are looked up once per field type here rather than on every call.
             this.fieldData.serializers = new ISerializerFactory<object>[this.fieldData.fields.Length];

@@ -51,7 +51,7 @@ namespace Seltalia.Evil.Serializers
 
             // Now must sort it so it's the same every time!
             Array.Sort(
-                this.fields, (one, two) => one.Name.CompareTo(two.Name));
+                this.fields, (one, two) => string.Compare(one.Name, two.Name, StringComparison.InvariantCulture));
 
             this.serializers = new ISerializerFactory<object>[this.fields.Length];
             for (int i = 0; i < this.fields.Length; i++)
