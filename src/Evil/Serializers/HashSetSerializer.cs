@@ -110,11 +110,15 @@ namespace Seltalia.Evil.Serializers
                     inoutValue = new HashSet<T>();
                 }
             }
+            else
+            {
+                // An existing set is emptied and reused, so only the items read here remain.
+                inoutValue.Clear();
+            }
 
             for (int i = 0; i < count; i++)
             {
-                // Adding into an existing set keeps earlier entries, and duplicate items collapse
-                // into one.
+                // Duplicate items collapse into one.
                 inoutValue.Add(Factory<T>.Instance.Deserialize(inStream, context));
             }
         }

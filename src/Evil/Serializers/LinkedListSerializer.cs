@@ -83,10 +83,14 @@ namespace Seltalia.Evil.Serializers
                 return;
             }
 
-            // Items are appended to any existing list; they do not replace it.
+            // An existing list is emptied and reused, so only the items read here remain.
             if (inoutValue == null)
             {
                 inoutValue = new LinkedList<T>();
+            }
+            else
+            {
+                inoutValue.Clear();
             }
 
             int count = Factory<int>.Instance.Deserialize(inStream, context);

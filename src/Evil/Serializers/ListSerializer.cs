@@ -85,10 +85,14 @@ namespace Seltalia.Evil.Serializers
 
             // The count is read before the list is made, the same order as the writer.
             int count = Factory<int>.Instance.Deserialize(inStream, context);
-            // An existing list is appended to, not cleared, so earlier items stay in front.
+            // An existing list is emptied and reused, so only the items read here remain.
             if (inoutValue == null)
             {
                 inoutValue = new List<T>();
+            }
+            else
+            {
+                inoutValue.Clear();
             }
 
             for (int i = 0; i < count; i++)
