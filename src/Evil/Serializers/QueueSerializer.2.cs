@@ -36,9 +36,14 @@ namespace Seltalia.Evil.Serializers
 
       int count = Factory<int>.Instance.Deserialize(inStream, context);
       inoutValue = new Queue<T>();
+      T[] items = new T[count];
       for (int i = 0; i < count; i++)
       {
-        inoutValue.Enqueue(Factory<T>.Instance.Deserialize(inStream, context));
+        items[i] = Factory<T>.Instance.Deserialize(inStream, context);
+      }
+      for (int i = count - 1; i >= 0; i--)
+      {
+        inoutValue.Enqueue(items[i]);
       }
     }
 
