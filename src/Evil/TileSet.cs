@@ -271,6 +271,11 @@ namespace Seltalia.Evil
 		bool GetTagIndex(string tag, out int index) {
 			tag = CleanTag(tag);
 			
+			if (tagWeightAssignments == null) {
+				index = -1;
+				return false;
+			}
+			
 			// Linear search. Each stored tag is cleaned again, so entries saved before cleaning
 			// still match.
 			for (index = 0; index < tagWeightAssignments.Length; ++index) {
