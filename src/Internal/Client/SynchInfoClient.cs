@@ -141,13 +141,16 @@ namespace Seltalia.Internal.Client
 						DebugUtils.Assert(genericArguments.Length == 1, 
 						                  "Do we allow more than one generic Type for an IEnumerable [Synch]? -- Ask Sam");
 
-						// With more than one generic argument genType stays null and the next
-						// branch builds a list of a null type.
+						// With more than one generic argument genType stays null and the value
+						// is read as one plain value, as the server writes it.
 						if (genericArguments.Length == 1) { // Allow generic types of only length 1
 							genType = genericArguments[0];
 						}
 					} else { 
 						if (clientType.IsArray) { genType = clientType.GetElementType(); }
+					}
+					if (genType == null) {
+						return (SynchInfoClient) Activator.CreateInstance(typeof(SynchItemClient<>).MakeGenericType(clientType), new object[] { new SynchInfoHeader(synchID, synchName, clientType) } );
 					}
 
 					// Lists of Component or GameObject are stored as List<GameObject> so each
@@ -165,7 +168,7 @@ namespace Seltalia.Internal.Client
 						Type scType = null;
 						// Non-enum value types get the struct variant, which uses a different
 						// containment test when diffing the list.
-						if (genType.IsValueType && !genType.IsEnum) {
+						if (genType.IsValueType && !genType.IsEnum && Nullable.GetUnderlyingType(genType) == null) {
 							scType = typeof(SynchItemIEnumerableStructClient<>).MakeGenericType(genType);
 						} else {
 							scType = typeof(SynchItemIEnumerableClient<>).MakeGenericType(genType);
