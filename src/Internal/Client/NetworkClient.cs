@@ -253,10 +253,16 @@ namespace Seltalia.Internal.Client
 						rpc.Handle();
 						ProfilerShared.Stop(ProfilerType.ClientHandleRPC, rpc.RpcTargetInfo.Name);
 					}
+					catch
+					{
+						// The list is cleared before the exception propagates, so the same RPCs
+						// are not handled again in the next update.
+						systemRPCs.Clear();
+						throw;
+					}
 					finally
 					{
-						// Each system RPC is disposed even if its handler throws. The exception
-						// still propagates, and Clear below is then skipped for this update.
+						// Each system RPC is disposed even if its handler throws.
 						rpc.Dispose(); // Game logic RPCs are disposed in ServerFrame.Handle()
 					}
 				}

@@ -143,22 +143,27 @@ namespace Seltalia.Internal.Server
 
         public void Handle()
         {
-            for (int i = 0; i < rpcList.Count; i++)
+            try
             {
-                if (IsShutdown)
-                    break;// Server might have shutdown us (HandleRPC)
-
-                RpcPacket packet = rpcList[i];
-
-                // Ignore ALL packets until the server has booted, except standard URPC packets
-                if (IsBooted || packet.RPC_ID < 255)
+                for (int i = 0; i < rpcList.Count; i++)
                 {
-                    LOG.RpcInfo(packet);
-                    packet.Handle();
+                    if (IsShutdown)
+                        break;// Server might have shutdown us (HandleRPC)
+
+                    RpcPacket packet = rpcList[i];
+
+                    // Ignore ALL packets until the server has booted, except standard URPC packets
+                    if (IsBooted || packet.RPC_ID < 255)
+                    {
+                        LOG.RpcInfo(packet);
+                        packet.Handle();
+                    }
                 }
             }
-
-            rpcList.Clear();
+            finally
+            {
+                rpcList.Clear();
+            }
         }
 
         private void CheckIfClientProcessDied()
