@@ -106,7 +106,7 @@ namespace Seltalia.Internal.Server
                     Type Arguments = null;
 
                     // For a generic type with more than one argument, Arguments stays null, and
-                    // the MakeGenericType call below throws.
+                    // the member falls through to the plain value synch below.
                     if (memberType.IsGenericType)
                     {
                         var args = memberType.GetGenericArguments();
@@ -121,11 +121,14 @@ namespace Seltalia.Internal.Server
                         Arguments = memberType.GetElementType();
                     }
 
-                    var synchIEnumerableItemServerType = typeof(SynchItemIEnumerableServer<,>).MakeGenericType(memberType, Arguments);
-                    // The component argument is null. This prototype must be cloned before
-                    // CheckValueChange or any read.
-                    return (SynchInfoServer)Activator.CreateInstance(synchIEnumerableItemServerType, synchID,
-                        memberinfo, null, declType, implClass, dervClass);
+                    if (Arguments != null)
+                    {
+                        var synchIEnumerableItemServerType = typeof(SynchItemIEnumerableServer<,>).MakeGenericType(memberType, Arguments);
+                        // The component argument is null. This prototype must be cloned before
+                        // CheckValueChange or any read.
+                        return (SynchInfoServer)Activator.CreateInstance(synchIEnumerableItemServerType, synchID,
+                            memberinfo, null, declType, implClass, dervClass);
+                    }
                 }
             }
 
