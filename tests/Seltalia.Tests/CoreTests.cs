@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Seltalia.Shared;
 using Xunit;
 
@@ -76,6 +78,25 @@ namespace Seltalia.Tests
 			Assert.Equal("qwertz", Config.KeyboardScheme);
 			Assert.Equal(0.5f, Config.BenchmarkerServerSpeed);
 			Assert.Equal(2, Config.LogLevelNetwork);
+		}
+
+		[Fact]
+		public void ReloadConfigReadsADotDecimalUnderACommaDecimalCulture()
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(Utils.GetConfigFilePath()));
+			File.WriteAllLines(Utils.GetConfigFilePath(), new[] { "Benchmarker.ServerSpeed = 0.5" });
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Config.ReloadConfig();
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+
+			Assert.Equal(0.5f, Config.BenchmarkerServerSpeed);
 		}
 
 		private static void WriteSave(string name, string saveDateUtc)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using Seltalia;
 using Seltalia.Shared;
@@ -285,9 +286,9 @@ namespace Seltalia.Internal.Shared
                 return DefaultValue;
             }
             float f;
-            // This parse uses the current culture, so the decimal separator depends on the
-            // machine.
-            if (float.TryParse(value, out f))
+            // The invariant culture is tried first, so a dot is always the decimal separator; a
+            // value written in the machine's culture (GetValue), such as "0,5", still parses.
+            if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out f) || float.TryParse(value, out f))
             {
                 return f;
             }
