@@ -359,8 +359,8 @@ namespace Seltalia.Internal.Shared
         /// </summary>
         protected void CalculateAvr()
         {
-            // avrTimer is never restarted, so the seconds form divides by the time since
-            // construction, not since the last sample.
+            // avrTimer is restarted when an interval closes, so the seconds form divides by the
+            // time since the last sample.
             long div = PerFrameAvr ? avrFrameCounter : (avrTimer.ElapsedMilliseconds / 1000);
             if (div == 0) 
                 div = 1;
@@ -566,6 +566,8 @@ namespace Seltalia.Internal.Shared
                 ResetAvrCounters();
                 // Restarts the frame divisor so the next interval averages only its own frames.
                 avrFrameCounter = 0;
+                avrTimer.Reset();
+                avrTimer.Start();
 
                 this.currentSampleNr = currentSampleNr;
             }
