@@ -1,5 +1,7 @@
 using UnityEngine;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 
 /// <summary>
 /// Runs in the editor, so the distance in WorkVectorPos updates without play mode.
@@ -10,7 +12,9 @@ public class Measure : MonoBehaviour {
   public float WorkVectorPos;
   public GameObject otherMeasure;
 
+#if UNITY_EDITOR
   [MenuItem("CustomTools/MeasureDistanceTool")]
+#endif
   static void MeasureDistance() {
     // Removes the previous pair by name, then creates two objects that point at each other.
     GameObject g = GameObject.Find("MeasureObject1");
