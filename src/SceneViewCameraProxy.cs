@@ -151,27 +151,36 @@ public class SceneViewCameraProxy : MonoBehaviour
                 // a component that was already on the camera.
                 targetComponent = gameObject.AddComponent(type);
                 targets[index].createdComponents.Add(targetComponent);
-                (targetComponent as MonoBehaviour).enabled = false; // Leave late update time slot available
+                Behaviour createdBehaviour = targetComponent as Behaviour;
+                if (createdBehaviour != null)
+                {
+                    createdBehaviour.enabled = false; // Leave late update time slot available
+                }
                 EditorUtility.CopySerialized(component, targetComponent);
-                (targetComponent as MonoBehaviour).enabled = true;
+                if (createdBehaviour != null)
+                {
+                    createdBehaviour.enabled = true;
+                }
                 continue;
             }
 
             // A disabled copy is refreshed from the source before it is enabled again, so it picks
             // up settings changed while it was off.
-            if ((targetComponent as MonoBehaviour).enabled != (component as MonoBehaviour).enabled)
+            Behaviour targetBehaviour = targetComponent as Behaviour;
+            Behaviour sourceBehaviour = component as Behaviour;
+            if (targetBehaviour != null && sourceBehaviour != null && targetBehaviour.enabled != sourceBehaviour.enabled)
             {
-                if (!(targetComponent as MonoBehaviour).enabled)
+                if (!targetBehaviour.enabled)
                 {
                     EditorUtility.CopySerialized(component, targetComponent);
                 }
-                (targetComponent as MonoBehaviour).enabled = (component as MonoBehaviour).enabled;
+                targetBehaviour.enabled = sourceBehaviour.enabled;
             }
         }
 
-        // Only runs when more copies exist than source components. A copy is kept when a source
+        // Only runs when copies exist. A copy is kept when a source
         // component of the same type still exists.
-        if (targets[index].createdComponents.Count > components.Length)
+        if (targets[index].createdComponents.Count > 0)
         {
             List<Component> createdComponents = targets[index].createdComponents;
 
