@@ -298,13 +298,15 @@ namespace Seltalia.Server {
             Location target = null;
 
             foreach (var c in cmpList) {
-                // Matches units of the type in any region. Distances are squared only to compare
-                // them.
+                // Matches units of the type in this unit's region. Distances are squared only to
+                // compare them.
                 if (!UnitType.HasType(c.Entity, chaseUnitType)) continue;
 
                 if (myRegion == null) {
                     myRegion = Entity.Region;
                 }
+
+                if (c.Entity.Region != myRegion) continue;
 
                 if (!Combat.IsAlive(c.Entity)) continue;
 
