@@ -135,9 +135,8 @@ namespace Seltalia.Server
                 {
                     // A perk on the buff entity is added as one extra part whose type is the
                     // perk's own type, so the loop below picks up the perk component itself as a
-                    // part. This line assumes partsData is not null when a perk is present; the
-                    // null checks further down come only after it.
-                    Array.Resize(ref partsData, partsData.Length + 1);
+                    // part. A missing partsData array is started with this single extra part.
+                    Array.Resize(ref partsData, partsData == null ? 1 : partsData.Length + 1);
                     partsData[partsData.Length - 1] = new PartData()
                     {
                         Type = TypeUtils.GetStorage(perk.GetType()),
@@ -257,7 +256,7 @@ namespace Seltalia.Server
             bool noFocusPoints = HasNoFocusPoints(sender);
             // Membership is checked in both directions, so repeated focus-point changes neither
             // add a unit twice nor remove a unit that was never a target.
-            if (noFocusPoints && !targets.Contains(sender.Entity))
+            if (noFocusPoints && IsOwnerMatch(sender.Entity) && !targets.Contains(sender.Entity))
                 AddTarget(sender.Entity);
             else if (!noFocusPoints && targets.Contains(sender.Entity))
                 RemoveTarget(sender.Entity);
@@ -576,7 +575,10 @@ namespace Seltalia.Server
 
             public sealed override void UnApply(Entity e)
             {
-                // Unlike Apply, this does not check for a null Property.
+                // Like Apply, a part without a Property is skipped.
+                if (Property == null)
+                    return;
+
                 IComponent cmp = (IComponent)e.Cmp(Component);
                 if (cmp == null)
                     return;
@@ -900,10 +902,11 @@ namespace Seltalia.Server
                         break;
 
                     case BuffManipulator.Set:
-                        // When the component's own Add and Clear methods are used, oldValue is not
-                        // captured, yet un-applying reads it as List<T>.
+                        // The previous contents are kept in oldValue as List<T> so that
+                        // un-applying can restore them.
                         if (clearMethod != null && addMethod != null)
                         {
+                            oldValue = new List<T>((IEnumerable<T>)Property.GetValue(cmp));
                             clearMethod.Invoke(cmp, null);
                             if (addMethod.GetParameters().Length == 2)
                                 addMethod.Invoke(cmp, new object[] { Value, Buff.Caster });
