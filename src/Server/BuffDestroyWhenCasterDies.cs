@@ -11,7 +11,7 @@ namespace Seltalia.Server
 
         /// <summary>
         /// This runs in the late creation callback, so Caster is already set. The caster's death
-        /// destroys this component; a caster without combat never triggers it.
+        /// destroys the buff; a caster without combat never triggers it.
         /// </summary>
         public void OnEndCreateLate(bool isNewCreated)
         {
