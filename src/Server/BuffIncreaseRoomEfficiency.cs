@@ -52,14 +52,15 @@ namespace Seltalia.Server
 
         public override void Apply(Entity e)
         {
+            Entity = e;
             e.Location.OnTileChanged.Register(OnTileChanged);
             SetCurrentBuffedRoom(Room.Get(e.Location.Tile));
         }
 
         void OnTileChanged(Tile oldTile)
         {
-            // The room is taken from the tile passed in by OnTileChanged.
-            SetCurrentBuffedRoom(Room.Get(oldTile));
+            // The room is taken from the tile the entity now stands on.
+            SetCurrentBuffedRoom(Room.Get(Entity.Location.Tile));
         }
 
         public override void UnApply(Entity e)
