@@ -28,8 +28,8 @@ namespace Seltalia.Server
 
         private void OnAttackReceived(Combat.DamageData data, Combat defender)
         {
-            // Damage marked as ignorable is let through, so the charge is saved for a hit it can
-            // block.
+            // Damage flagged CanDamageIgnored (it hits even ignored units, as traps do) is let
+            // through, so the charge is saved for a hit it can block.
             if (data.CanDamageIgnored)
             {
                 return;
