@@ -9,19 +9,22 @@ namespace Seltalia.Server
         [Persist]
         EntityTemplate spawnTemplate;
 
+        bool spawned;
+
         public Entity Entity { get; private set; }
 
         public override void Apply(Entity e)
 		{
+            spawned = false;
             e.Combat.Died.Register1(OnDied);
 		}
 
         public override void UnApply(Entity e)
         {
-            // A target already dead at unapply still spawns; OnDied unregisters itself first so
-            // one death spawns only once.
+            // A target already dead at unapply still spawns, unless OnDied already spawned for it,
+            // so one death spawns only once.
             e.Combat.Died.Unregister(OnDied);
-            if (!Combat.IsAlive(e))
+            if (!spawned && !Combat.IsAlive(e))
             {
                 Spawn(e);
             }
@@ -36,6 +39,7 @@ namespace Seltalia.Server
 
         void Spawn(Entity e)
         {
+            spawned = true;
             var summon = Buff.Entity.BeginCreate(spawnTemplate);
             if (summon.Location != null)
             {
