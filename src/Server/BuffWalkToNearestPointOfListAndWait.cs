@@ -51,7 +51,7 @@ namespace Seltalia.Server
             e.Puppet.SetOrderActivity(e.CmpOrAdd<WalkToNearestPointOfListOrder>(), listOfTargets, false, false, true);
 
             var doNothing = e.CmpOrAdd<DoNothingDeactivatable>();
-            doNothing.DoNothing = false;
+            doNothing.DoNothing = true;
             e.Puppet.SetOrderActivity(doNothing, listOfTargets, true, false, true);
         }
 
