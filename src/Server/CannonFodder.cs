@@ -57,8 +57,8 @@ namespace Seltalia.Server
 
 			LoggingBase<IComponent>.Assert(this, sector != null, "CannonFodder spawner outside of all sectors, will not work");
 
-			// The subscription is only made for newly created entities, so a reloaded spawner does
-			// not follow owner changes.
+			// The subscription is only made for newly created entities; the sector saves its
+			// handlers, so a reloaded spawner still follows owner changes.
 			if (isNewCreated && this.sector != null)
 			{
 				sector.OwnerChanged += SectorOwnerChanged;
@@ -92,7 +92,7 @@ namespace Seltalia.Server
 			}
 			else
 			{
-				World.Destroy(this);
+				World.Destroy(spawnedEntity);
 			}
 
 			this.spawnedEntity = null;

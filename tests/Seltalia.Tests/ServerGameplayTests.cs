@@ -75,6 +75,21 @@ Enemy
 		Armor = 4
 	}
 }
+Marker
+{
+	Location = {}
+}
+MarkerSpawner
+{
+	Location = {}
+	CannonFodder
+	{
+		UnitToSpawn = Marker
+		OwnerOfSpawnedUnit = SinglePlayer
+		KillDelayMin = 0
+		KillDelayMax = 0
+	}
+}
 ";
 
 		private readonly TestServer test = new TestServer();
@@ -157,6 +172,22 @@ Enemy
 			Assert.Same(room, Room.Get(new Tile(4, 3)));
 			Assert.Null(Room.Get(new Tile(5, 3)));
 			Assert.Equal(2, room.Entity.Area.Count);
+		}
+
+		[Fact]
+		public void SpawnerRemovesItsUnitWhenItsSectorIsLost()
+		{
+			var sector = new Sector(new Seltalia.Polygon(new List<Pos> { new Pos(0, 0), new Pos(24, 0), new Pos(24, 24), new Pos(0, 24) }), "Sector", OwnerEn.NeutralPlayer16, 1);
+			Region.GetRegion(new Tile(3, 3)).Entity.CmpOrAdd<RegionSectors>().sectorList.Add(sector);
+			Entity spawner = Create("MarkerSpawner", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+
+			sector.Owner = OwnerEn.SinglePlayer;
+			Entity marker = World.All.Single(e => e.Template.Name == "Marker");
+			sector.Owner = OwnerEn.Player2;
+			Tick(5);
+
+			Assert.False(marker.IsValid());
+			Assert.True(spawner.IsValid());
 		}
 
 		[Fact]
