@@ -251,7 +251,7 @@ public class CostFieldCheap: IComponent, ICostField, ICostFieldChangeable, IVali
 	public bool IsWalkable(NavCell cell)
 	{
 		var cost = GetCostAsEnum(cell);
-		return cost == CostEn.Wall;
+		return cost != CostEn.Wall;
 	}
 
 	private void SetOpaque(NavCell cell, bool opaque)
