@@ -79,7 +79,7 @@ namespace Seltalia.Server
 			int num2 = !horizontal ? cell.Z : cell.X;
 			bool flag2 = num2 < 1 || num2 > 2;
 			// Inactive: cells inside both 1..2 ranges, the door centre, cost nothing.
-			if (!flag2)
+			if (!flag && !flag2)
 			{
 				return 0;
 			}
