@@ -91,8 +91,8 @@ namespace Seltalia.Server
 					blocking.SetLocationComponent( Entity.Location );
 					blocking.SetEnabled();
 				}
-				// The second argument to Add tells whether this obstacle is a wall. Remove must be
-				// given the same flag later.
+				// The second argument to Add tells whether this obstacle is a wall, so whether adding
+				// it changes walkability.
 				if ( this.lockedRegister != LockedEn.Unlocked ) {
 					var cf = Entity.GetCostField( this.lockedRegister );
 					if ( cf != null ) {
@@ -138,8 +138,8 @@ namespace Seltalia.Server
 			// remove costfield from old state
 			var oldcf = Entity.GetCostField( this.lockedRegister );
 			if ( oldcf != null ) {
-				// Removal uses the current wall flag. This must match the flag used when the field
-				// was added.
+				// Removal uses the current wall flag, so an obstacle that turned into a wall since it
+				// was added changes walkability as it goes.
 				oldcf.Remove( this, cost == CostFieldCheap.CostEn.Wall );
 			}
 			// update state
