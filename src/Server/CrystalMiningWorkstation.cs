@@ -49,7 +49,11 @@ namespace Seltalia.Server
 				RManaCrystalClient.UpdateVisualRepresentation(Crystal, false, false);
 			var library = Room.Get<Library>(Entity.Location.Tile);
 			if (library != null)
+			{
+				if (IsSmallExtractor)
+					library.Entity.Area.TileAreaChanged.Unregister(RebuildWorkplaces);
 				AI.Updater.AddNextFrame(library.CheckAllCrystalsForFreeExtractors);
+			}
 		}
 
 		/// <summary>
