@@ -41,7 +41,7 @@ namespace Seltalia.Server
 			{
 			get
 				{
-				foreach (var room in World.CmpList<TRoom>())
+				foreach (var room in World.CmpList<TRoom>(Entity.Owner))
 					foreach (var t in room.StorageTiles)
 						yield return t;
 				}

@@ -24,6 +24,10 @@ namespace Seltalia.Tests
 				.Add("Owner", "SinglePlayer")
 				.Add("PlayerStats", Block.Empty)
 				.Add("TreasureManager", Block.Empty.Add("StartingGold", "0").Add("PileTemplate1x1", "GoldPile"));
+			Block player2 = Block.Empty.Named("Player2")
+				.Add("Owner", "Player2")
+				.Add("PlayerStats", Block.Empty)
+				.Add("TreasureManager", Block.Empty.Add("StartingGold", "0").Add("PileTemplate1x1", "GoldPile"));
 			Block pile = Block.Empty.Named("GoldPile").Add("Location", Block.Empty).Add("CurrencyPile", Block.Empty);
 			// A buff that raises the gold per tile of its target by 50 for one second.
 			var part = new Buff.PartData {
@@ -37,7 +41,7 @@ namespace Seltalia.Tests
 				.Add("Buff", Block.Empty
 					.Add("Duration", "1")
 					.Add("PartsData", Factory<Buff.PartData[]>.Instance.SerializeBlock(new[] { part }, null, false, null)));
-			test.Boot(new[] { TestServer.WorldTemplate().Add("PlayerEntityManager", Block.Empty), TestServer.DungeonTemplate(), player },
+			test.Boot(new[] { TestServer.WorldTemplate().Add("PlayerEntityManager", Block.Empty), TestServer.DungeonTemplate(), player, player2 },
 				new[] { buff, pile });
 		}
 
@@ -51,15 +55,20 @@ namespace Seltalia.Tests
 			TestServer.Tick();
 		}
 
+		private static void CreateVault(OwnerEn owner, params Tile[] tiles)
+		{
+			Entity vault = World.BeginCreate(typeof(Room), typeof(Treasury), typeof(TileArea), typeof(Location));
+			vault.Owner = owner;
+			foreach (Tile tile in tiles)
+				vault.Area.AddTile(tile);
+			World.EndCreate(vault);
+		}
+
 		[Fact]
 		public void PaymentFailsWhenThePileIsShort()
 		{
 			TreasureManager treasure = TreasureManager.GetInstance(OwnerEn.SinglePlayer);
-			Entity vault = World.BeginCreate(typeof(Room), typeof(Treasury), typeof(TileArea), typeof(Location));
-			vault.Owner = OwnerEn.SinglePlayer;
-			vault.Area.AddTile(new Tile(2, 2));
-			vault.Area.AddTile(new Tile(3, 2));
-			World.EndCreate(vault);
+			CreateVault(OwnerEn.SinglePlayer, new Tile(2, 2), new Tile(3, 2));
 			treasure.AddToRoomOrCreateLoot(150f, new Tile(2, 2).Center);
 			Assert.Equal(150f, treasure.Current);
 
@@ -68,6 +77,19 @@ namespace Seltalia.Tests
 
 			Assert.True(treasure.TryPay(120f));
 			Assert.Equal(30f, treasure.Current);
+		}
+
+		[Fact]
+		public void GoldForAllStoragesGoesOnlyIntoTheOwnersVaults()
+		{
+			TreasureManager treasure = TreasureManager.GetInstance(OwnerEn.SinglePlayer);
+			CreateVault(OwnerEn.Player2, new Tile(5, 5));
+			CreateVault(OwnerEn.SinglePlayer, new Tile(2, 2));
+
+			treasure.AddOrCreateLootGlobal(treasure.GoldPerTile + 50f);
+
+			Assert.Equal(treasure.GoldPerTile, treasure.Get(new Tile(2, 2)));
+			Assert.Equal(0f, treasure.Get(new Tile(5, 5)));
 		}
 
 		[Fact]
