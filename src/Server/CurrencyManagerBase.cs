@@ -896,7 +896,7 @@ namespace Seltalia.Server
 					"visualizations dictionary is corrupt for tile {0}. Expected '{1}' but was '{2}'", t, p,
 					visualizations.ContainsKey(t) ? visualizations[t] : null);
 
-				if (visualizations.ContainsKey(t))
+				if (visualizations.ContainsKey(t) && visualizations[t] != p)
 				{
 					// Unexpectedly, there was another visualization element on this tile.
 					// Probably a join that was not supposed to join.
