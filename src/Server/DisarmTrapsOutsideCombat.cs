@@ -68,7 +68,8 @@ namespace Seltalia.Server
 					continue;
 				if (!deactivateSkill.IsAffected(t.Entity))
 					continue;
-				// A trap the skill could already perform on right now is skipped.
+				// A trap the skill could not perform on right now is skipped: a valid result from
+				// CouldPerform is the reason why not.
 				if (deactivateSkill.CouldPerform(Skill.SkillData.FromTarget(t.Entity)).Valid)
 					continue;
 				if(!Entity.IsReachable(t.Entity.Location.Position))
