@@ -79,6 +79,7 @@ namespace Seltalia.Server
 			if (this.isActive)
 			{
 				TileManager.TileDiggedStatusChanged.Unregister(new TileManager.TileDiggedStatusChangedFn(this.OnTileDigFill));
+				DungeonCloakObserver.DungeonCloakObserverCreated.Unregister(new Action<DungeonCloakObserver>(this.ObserverAdded));
 			}
 		}
 
