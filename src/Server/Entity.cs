@@ -93,8 +93,9 @@ namespace Seltalia.Server
 
         /// <summary>
         /// EndCreate already counts as valid, so components get change notifications while the
-        /// entity is still finishing creation. Inactive, Uninitialized, Dispose and Destroyed are
-        /// outside the range.
+        /// entity is still finishing creation. Dispose counts too, so the components of an entity
+        /// being destroyed are still disposed. Inactive, Uninitialized and Destroyed are outside
+        /// the range.
         /// </summary>
         public bool Valid => Lifetime > LifetimeEn.Inactive && Lifetime < LifetimeEn.Destroyed; // we are aware in EndCreate, so that components can already respond to changes.
 
