@@ -61,8 +61,9 @@ namespace Seltalia.Server
                 return;
             // The counter only ever moves forward, to the invalidated id, so later ids come after
             // it. Ids outside the range are ignored.
-            if ((Upwards && PreviousId < invalidId) || (!Upwards && PreviousId > invalidId))
-                PreviousId = invalidId;
+            for (int prev = Volatile.Read(ref PreviousId); (Upwards && prev < invalidId) || (!Upwards && prev > invalidId); prev = Volatile.Read(ref PreviousId))
+                if (Interlocked.CompareExchange(ref PreviousId, invalidId, prev) == prev)
+                    break;
         }
 
         internal void _DebugResetIdGenerator()
