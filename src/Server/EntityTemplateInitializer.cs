@@ -36,6 +36,7 @@ namespace Seltalia.Server
 		Dictionary<Block,string> Filenames = new Dictionary<Block, string>(EvilGenericComparer<Block>.Default);
 		DependencyResolver<Block> Resolver = new DependencyResolver<Block>(new BlockByNameComparer());
 		Dictionary<Type,Block> componentDefaults = new Dictionary<Type, Block>();
+		HashSet<string> mergedBlocks = new HashSet<string>();
 		
 		public TemplateInitializer(IEnumerable<Block> componentDefaults)
 		{
@@ -121,6 +122,7 @@ namespace Seltalia.Server
 			
 			template.incompleteComponentTemplates = new List<EntityTemplate.IncompleteComponentTemplateInfo>();
 			
+			mergedBlocks.Clear();
 			MergeComponentsRecursive(template, block, new HashSet<string>());
 			// Stored as null when empty, which the readers in EntityTemplate check for.
 			if (template.incompleteComponentTemplates.Count == 0)
@@ -140,7 +142,9 @@ namespace Seltalia.Server
 		{
 			// Included blocks merge first and this block merges last, so its component blocks are
 			// appended later and override included ones. The removal set is shared across the
-			// whole recursion.
+			// whole recursion. A block reached through several includes merges only once.
+			if (!mergedBlocks.Add(block.Name))
+				return;
 			foreach (var include in block.FindChildren("Include"))
 			{
 				if (!include.IsSimple)
