@@ -32,7 +32,7 @@ namespace Seltalia.Server
             {
                 var compType = entry.ComponentType;
                 var elAttrib = compType.GetCustomAttributeInHierarchy<EntityTemplateLogicAttribute>();
-                if (elAttrib != null && elAttrib.AccessType.IsAssignableFrom(typeof(T)))
+                if (elAttrib != null && typeof(T).IsAssignableFrom(elAttrib.AccessType))
                     yield return Pair.Create((T)Activator.CreateInstance(elAttrib.ImplementationType), entry);
             }
         }
