@@ -1103,7 +1103,10 @@ namespace Seltalia.Server
                     {
                         info.entriesBySender.Remove(info.sender);
                         if (info.entriesBySender.Count == 0)
-                            senderEntries.Remove(info.eventId);
+                        {
+                            RemoveIfSame(this.senderEntries, info.eventId, info.entriesBySender);
+                            RemoveIfSame(senderEntriesNonSerialized, info.eventId, info.entriesBySender);
+                        }
                     }
                 }
 
@@ -1113,7 +1116,10 @@ namespace Seltalia.Server
                 {
                     CleanNullEntries(pair.Value);
                     if (pair.Value.Count == 0)
-                        globalEntries.Remove(pair.Key);
+                    {
+                        RemoveIfSame(this.globalEntries, pair.Key, pair.Value);
+                        RemoveIfSame(globalEntriesNonSerialized, pair.Key, pair.Value);
+                    }
                 }
 
                 needsCleanupGlobal.Clear();
@@ -1123,7 +1129,7 @@ namespace Seltalia.Server
                 foreach (var entry in queuedRegisters)
                 {
                     if ((entry.target == null || entry.target.IsValid()) && (entry.sender == null || entry.sender.IsValid()))
-                        DoRegisterNow(entry, globalEntries, senderEntries);
+                        DoRegisterNow(entry, this.globalEntries, this.senderEntries);
                 }
 
                 queuedRegisters.Clear();
@@ -1137,6 +1143,13 @@ namespace Seltalia.Server
                 queuedRegistersNonSerialized.Clear();
             }
             ProfilerShared.Stop(ProfilerType.ServerGameLogic, "Event " + eventId);
+        }
+
+        private static void RemoveIfSame<T>(Dictionary<string, T> map, string key, T value) where T : class
+        {
+            T current;
+            if (map.TryGetValue(key, out current) && current == value)
+                map.Remove(key);
         }
 
         [DebuggerNonUserCode]
