@@ -270,9 +270,13 @@ namespace Seltalia.Server
 		[RPCTarget]
 		void FirePutdownFinished( PosHead clientPosHead_TODO )
 		{
+			if( !Carried ) return;
 			Carried = false;
 
-			Entity.Location.location = clientPosHead_TODO;
+			if( !float.IsNaN(clientPosHead_TODO.Position.X) && !float.IsNaN(clientPosHead_TODO.Position.Z) && Entity.IsWalkable(clientPosHead_TODO.Position) )
+				Entity.Location.location = clientPosHead_TODO;
+			else
+				Entity.Location.SynchToClient();
 			PutdownFinished.Raise(this);
 
 			if(mayUsePortals && Combat.IsAlive(Entity))
