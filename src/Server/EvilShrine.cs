@@ -193,6 +193,7 @@ namespace Seltalia.Server
             {
                 return;
             }
+            AI.Updater.RemoveEvent(OnResurrectionFinished);
             this.StopResurrecting(currentlyResurrecting, false);
         }
 
