@@ -215,9 +215,9 @@ namespace Seltalia.Server
                 }
             }
 
-            // The finished event is raised only while the end time has not yet passed, so a ritual
-            // cut short before its end also raises it.
-            if (ritualFinishedTime != 0 && AI.Time <= ritualFinishedTime)
+            // The finished event is raised only once the end time has passed, so a ritual
+            // cut short before its end does not raise it.
+            if (ritualFinishedTime != 0 && AI.Time > ritualFinishedTime)
             {
                 GameEventManager.Raise(finishedEvent, Entity.Owner);
             }
