@@ -122,8 +122,8 @@ namespace Seltalia.Server
 		public Heading Heading
 		{
 			// The body rotation is in radians and Heading is in degrees, with the sign flipped in
-			// the setter.
-			get { return new Heading( Body.Rotation*57.29578f ); }
+			// both the getter and the setter.
+			get { return new Heading( -Body.Rotation*57.29578f ); }
 			set { Body.Rotation = -value.Angle*0.01745329f; }
 		}
 
