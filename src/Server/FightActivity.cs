@@ -935,7 +935,7 @@ namespace Seltalia.Server
 			if (outsideOrHome)
 			{
 				var hidden = enemy.Entity.Cmp<IsSeenBy>();
-				if (enemy.Entity.Owner != Entity.Owner && !hidden.IsSeenByAlliance(Entity.Owner))
+				if (hidden != null && enemy.Entity.Owner != Entity.Owner && !hidden.IsSeenByAlliance(Entity.Owner))
 					return false;
 			}
 
