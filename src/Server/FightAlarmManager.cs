@@ -184,9 +184,9 @@ namespace Seltalia.Server
       {
         var fightPositions = fightPositionsHashSet.ToList();
 
-        // This clears alerts across all owners for anyone who is not a current responder.
+        // This clears alerts of this owner for anyone who is not a current responder.
         // Responders outside the flooded area keep whatever alert they already had.
-        foreach (var alerted in World.CmpList<FightAlerted>())
+        foreach (var alerted in World.CmpList<FightAlerted>(Entity.Owner))
         {
           if (!allAttackers.Contains(alerted.Entity))
             alerted.SetFightPositions(null);
