@@ -225,6 +225,12 @@ namespace Seltalia.Server {
                     sheduled.RemoveAt(i);
                 }
             }
+            // Nothing builds any more, so the next queued field starts now; StartCalculate
+            // registers the updater again, which starts the rest.
+            if (pending.Count == 0 && sheduled.Count > 0) {
+                StartCalculate(sheduled[sheduled.Count - 1].First);
+                sheduled.RemoveAt(sheduled.Count - 1);
+            }
 
             bool lastFlowfield4Costfield = true;
             foreach (EntryKey k in fields.Keys) {
