@@ -187,7 +187,7 @@ namespace Seltalia.Server
             if (workPlace != null && workPlace.Stage != Job.Progress.Finished)
                 workPlace.Stage = Job.Progress.Aborted;
 
-            if (workPlace.ResponsibleWorker == Entity)
+            if (workPlace != null && workPlace.ResponsibleWorker == Entity)
                 workPlace.ResponsibleWorker = null;
 
             workPlace = null;
