@@ -455,7 +455,7 @@ using System.IO;
 
           foreach (Entity entity in worldImpl.AllInactive)
           {
-            Seltalia.Server.Serialization.EntitySerializer.SerializeBlockToStream(null, entity, entity.Template, ctx, true);
+            Seltalia.Server.Serialization.EntitySerializer.SerializeBlockToStream(null, entity, entity.Template, ctx, false);
           }
 
           ctx.RefAwareness.SecondRun();
