@@ -29,8 +29,8 @@ namespace Seltalia.Server {
       if (sector == null)
       return;
 
-      // Only new gates subscribe; a loaded gate gets no OwnerChanged handler here, so it unlocks
-      // on a later owner change only if something else subscribes it.
+      // Only new gates subscribe; the sector saves its handlers, so a loaded gate still unlocks
+      // on a later owner change.
       if (isNewCreated)
       {
         // A sector already held by a human unlocks at once and never subscribes.
