@@ -75,7 +75,7 @@ namespace Seltalia.Server {
       {
         this.slappedTwice = false;
         this.DoSlap(false);
-        this.slappedUntil = AI.Time + slapTime;
+        this.SlappedUntil = AI.Time + slapTime;
       }
       else
       {
@@ -83,7 +83,7 @@ namespace Seltalia.Server {
         // The brain is reset before slappedUntil is extended and checked again, so the check sees
         // IsSlappedTwice as true.
         this.Entity.Brain.ForceResetBrain();
-        this.slappedUntil = AI.Time + slapTime;
+        this.SlappedUntil = AI.Time + slapTime;
         this.Entity.Brain.CheckBrain();
       }
     }

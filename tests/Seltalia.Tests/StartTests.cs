@@ -273,11 +273,14 @@ namespace Seltalia.Tests
 			Combat worker = World.CmpList<WorkerBrain>(OwnerEn.SinglePlayer).Single().Entity.Combat;
 			float health = worker.Health;
 
-			Slap(NOMClient.Instance.GetClientGameObject(worker.Entity.Id));
+			GameObject unit = NOMClient.Instance.GetClientGameObject(worker.Entity.Id);
+			Slap(unit);
 			for (int frame = 0; frame < 20 && worker.Health == health; frame++)
 				Engine.RunFrame();
 
 			Assert.True(worker.Health < health);
+			// The client gets the slap's end, which its unit controllers read for the slap.
+			Assert.True(RunFor(2, () => NOMClient.Instance.GetValue<float>(unit, Synch.GettingSlapped.slappedUntil) > 0));
 		}
 
 		[Fact]
