@@ -353,14 +353,16 @@ namespace Seltalia.Server {
 
             BuildCost bcost = entity.Cmp<BuildCost>();
             if(bcost != null) {
-                // g may be null here if the template has a BuildCost but no Gimmick. Setting
-                // IsHologram below would then throw.
+                // g may be null here if the template has a BuildCost but no Gimmick. Then no
+                // hologram state is set below.
                 bcost.Pay(room, g);
 
                 if(bcost.WorkshopPoints > 0) {
                     // Gimmicks that need workshop points start as holograms. Traps among them are
                     // disabled until they are finished.
-                    g.IsHologram = true;
+                    if(g != null) {
+                        g.IsHologram = true;
+                    }
 
                     WorkshopManager.UpdateToolboxesCount(owner);
 
