@@ -47,7 +47,7 @@ namespace Seltalia.Server
             // Partial lets the job be resumed after the carried gold is dropped.
             if (done || currentlyHoldingGold >= effectiveGoldCapacity)
             {
-                Data.Stage = Job.Progress.Partial;
+                Data.Stage = done ? Job.Progress.Finished : Job.Progress.Partial;
                 return Stop();
             }
             return null;
