@@ -54,7 +54,7 @@ namespace Seltalia.Server
                 
                 // Only notifies when the loop registered at least one guard, as checked in the
                 // next step.
-                if (!this.isCurrentlyGuarded)
+                if (!this.isCurrentlyGuarded && guards.Count > 0)
                 {
                     SetIsGuarded();
                 } 
