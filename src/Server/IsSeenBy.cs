@@ -18,6 +18,7 @@ namespace Seltalia.Server {
         /// </summary>
         int isSeenByOwner;
         int cacheFrameNr;
+        int cachedOwnersThisFrame;
         readonly List<OwnerEn> allyOwners = new List<OwnerEn>();
 
         public void OnEndCreate(bool isNewCreated) {
@@ -51,16 +52,20 @@ namespace Seltalia.Server {
         }
 
         /// <summary>
-        /// The cache is refreshed once per frame, and only for the owner asked first in that frame.
-        /// Bits for other owners keep their value from earlier frames.
+        /// Each owner's bit is refreshed at most once per frame, the first time that owner is asked
+        /// in that frame.
         /// </summary>
         public bool IsSeenByOwner(OwnerEn owner) {
             if(AI.FrameCount > cacheFrameNr) {
-                UpdateIsSeenByOwner(owner);
+                cachedOwnersThisFrame = 0;
                 cacheFrameNr = AI.FrameCount;
             }
 
             int index = (int) owner;
+            if((cachedOwnersThisFrame & (1 << index)) == 0) {
+                UpdateIsSeenByOwner(owner);
+                cachedOwnersThisFrame |= 1 << index;
+            }
             return (isSeenByOwner & (1 << index)) != 0;
         }
 
