@@ -128,7 +128,15 @@ namespace Seltalia.Server
         {
             if (this.IsArrivalCalculated)
             {
-                return this.GetArrivalTimeFast(worker.Entity);
+                // The fill counts tile steps; as the slow path, the time is the path length over
+                // the maximum speed.
+                var mover = worker.Entity.Cmp<Mover>();
+                float steps = this.GetArrivalTimeFast(worker.Entity);
+                if (mover == null || mover.MaxSpeed == 0 || steps == float.MaxValue)
+                {
+                    return float.MaxValue;
+                }
+                return steps * Tile.SIZE / mover.MaxSpeed;
             }
             else
             {
