@@ -44,6 +44,12 @@ namespace Seltalia.Server
 		#endregion
 
 		/// <summary>
+		/// The latest lifetime timer of each ping, null for a permanent one. Not saved: after a load a
+		/// ping's timer finds no entry and removes the ping.
+		/// </summary>
+		private readonly Dictionary<Pair<Entity, PingType>, Updater.TimedEvent> pingTimers = new Dictionary<Pair<Entity, PingType>, Updater.TimedEvent>();
+
+		/// <summary>
 		/// Call this to allow you to register a global MissionGoal state change event.
 		/// </summary>
 		public static EventRegistrar<Action<MissionGoal>, MissionGoal> MissionGoalStateChanged
@@ -249,10 +255,13 @@ namespace Seltalia.Server
 
 			RMissionGoalManagerClient.AddPing(this, entity, pingType, false);
 
+			Updater.TimedEvent timer = null;
 			if (!permanent)
 			{
-				AI.Updater.AddTimedEvent(DestroyPing, pingLifeTime).Cookie = pair;
+				timer = AI.Updater.AddTimedEvent(DestroyPing, pingLifeTime);
+				timer.Cookie = pair;
 			}
+			pingTimers[pair] = timer;
 		}
 
 		/// <summary>
@@ -273,6 +282,14 @@ namespace Seltalia.Server
 		private void DestroyPing(float timeLeft, Updater.TimedEvent timedEvent)
 		{
 			var pair = (Pair<Entity, PingType>)timedEvent.Cookie;
+			Updater.TimedEvent timer;
+			if (pingTimers.TryGetValue(pair, out timer) && timer != timedEvent)
+			{
+				// The ping was added again after this timer started.
+				return;
+			}
+
+			pingTimers.Remove(pair);
 			RemovePingWithType(pair.First, pair.Second);
 		}
 
