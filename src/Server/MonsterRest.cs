@@ -243,7 +243,7 @@ namespace Seltalia.Server
                     RestingPlace oldRestingPlace = restingPlace;
                     restingPlace = null;
                     TryFindInRoom(rpOfInterest, false);
-                    if (oldRestingPlace.IsValid() && oldRestingPlace != restingPlace)
+                    if (restingPlace.IsValid() && oldRestingPlace.IsValid() && oldRestingPlace != restingPlace)
                     {
                         World.Destroy(oldRestingPlace);
                     }
