@@ -335,9 +335,8 @@ namespace Seltalia.Server {
                 return;
             }
             var list = this.GetAvailableTraining();
-            // The index is compared against the list count while the item is looked up by
-            // InstructorIndex. No match yields null, which cancels the training.
-            if (index >= list.Count) {
+            // The item is looked up by InstructorIndex. No match falls back to XP training.
+            if (!list.Any(a => a.InstructorIndex == index)) {
                 this.SetTrainingForXp();
                 return;
             }
