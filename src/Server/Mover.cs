@@ -326,7 +326,7 @@ public class Mover : ActivityData<Mover.MovementData>, IActivityPerformAll
 			}
 			if(teleport == null)
 			{
-				teleport = FindBestTeleport(Data.Target.Position, targetRegion, myRegion);
+				teleport = FindBestTeleport(Data.MultiTargets != null ? Data.MultiTargets.First() : Data.Target.Position, targetRegion, myRegion);
 			}
 			
 			if (null == teleport)
