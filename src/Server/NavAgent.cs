@@ -474,7 +474,7 @@ public class  NavAgent   {
                     var iVecX = centerCell.X != cardinalNeighbour.X; 
                     // For an east/west neighbour the X axis is compared, and otherwise Z.
                     // Subtracting half a cell gives the distance to the wall's near face.
-                    var blockDist = (iVecX ? cardinalCenter.X - nearFormationPosition.X : cardinalCenter.Z - nearFormationPosition.Z);
+                    var blockDist = Math.Abs(iVecX ? cardinalCenter.X - nearFormationPosition.X : cardinalCenter.Z - nearFormationPosition.Z);
                     blockDist -= (NavCell.Width / 2);
                     if(Math.Abs(blockDist) < 0.075f) {
                         // The push is half a cell step pointing away from the wall. Direction is
