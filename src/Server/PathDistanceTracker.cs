@@ -170,7 +170,7 @@ namespace Seltalia.Server
 
 			Queue<FloodEntry> queue = new Queue<FloodEntry>();
 			// The start tile sits at row tilesRangeToScan and bit 15 of that row, so each row
-			// covers columns X-15..X+16 around it.
+			// covers columns X-16..X+15 around it.
 			queue.Enqueue(new FloodEntry() { index = tilesRangeToScan, shift = 15, remaining = tilesRangeToScan });
 
 			DoorManager dm = DoorManager.Instance;
@@ -188,24 +188,24 @@ namespace Seltalia.Server
 				if(entry.remaining > 0)
 				{
 					//left
-					if((access[entry.index] & (check >> 1)) != 0 && (data[entry.index] & (check >> 1)) == 0 && !dm.IsBlockedByDoor(this.from.X + (15 - entry.shift) - 1, this.from.Z + tilesRangeToScan - entry.index))
+					if((access[entry.index] & (check >> 1)) != 0 && (data[entry.index] & (check >> 1)) == 0 && !dm.IsBlockedByDoor(this.from.X + (15 - entry.shift) + 1, this.from.Z + tilesRangeToScan - entry.index))
 					{
 						queue.Enqueue(new FloodEntry() { index = entry.index, shift = entry.shift - 1, remaining = entry.remaining - 1 });
 					}
 
 					//right
-					if((access[entry.index] & (check << 1)) != 0 && (data[entry.index] & (check << 1)) == 0 && !dm.IsBlockedByDoor(this.from.X + (15 - entry.shift) + 1, this.from.Z + tilesRangeToScan - entry.index))
+					if((access[entry.index] & (check << 1)) != 0 && (data[entry.index] & (check << 1)) == 0 && !dm.IsBlockedByDoor(this.from.X + (15 - entry.shift) - 1, this.from.Z + tilesRangeToScan - entry.index))
 					{
 						queue.Enqueue(new FloodEntry() { index = entry.index, shift = entry.shift + 1, remaining = entry.remaining - 1 });
 					}
 					//up
-					if(entry.index > 0 && (access[entry.index - 1] & check) != 0 && (data[entry.index - 1] & check) == 0 && !dm.IsBlockedByDoor(this.from.X + (15 - entry.shift), this.from.Z + tilesRangeToScan - entry.index - 1))
+					if(entry.index > 0 && (access[entry.index - 1] & check) != 0 && (data[entry.index - 1] & check) == 0 && !dm.IsBlockedByDoor(this.from.X + (15 - entry.shift), this.from.Z + tilesRangeToScan - entry.index + 1))
 					{
 						queue.Enqueue(new FloodEntry() { index = entry.index - 1, shift = entry.shift, remaining = entry.remaining - 1 });
 					}
 
 					//down
-					if(entry.index + 1 < data.Length && (access[entry.index + 1] & check) != 0 && (data[entry.index + 1] & check) == 0 && !dm.IsBlockedByDoor(this.from.X + (15 - entry.shift), this.from.Z + tilesRangeToScan - entry.index + 1))
+					if(entry.index + 1 < data.Length && (access[entry.index + 1] & check) != 0 && (data[entry.index + 1] & check) == 0 && !dm.IsBlockedByDoor(this.from.X + (15 - entry.shift), this.from.Z + tilesRangeToScan - entry.index - 1))
 					{
 						queue.Enqueue(new FloodEntry() { index = entry.index + 1, shift = entry.shift, remaining = entry.remaining - 1 });
 					}
@@ -238,7 +238,7 @@ namespace Seltalia.Server
 
 			// Row and bit follow the same mapping as DoCalculate: z = 0 gives row tilesRangeToScan
 			// and x = 0 gives bit 15.
-			int row = this.data[tilesRangeToScan - z];
+			int row = this.data[tilesRangeToScan + z];
 			int pos = 1 << (x + 15);
 			return (row & pos) != 0;
 		}

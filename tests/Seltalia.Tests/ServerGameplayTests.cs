@@ -75,6 +75,13 @@ Enemy
 		Armor = 4
 	}
 }
+TrackedEnemy
+{
+	Location = {}
+	PhxStimulus = {}
+	Combat = {}
+	PathDistanceTracker = {}
+}
 Marker
 {
 	Location = {}
@@ -143,6 +150,20 @@ MarkerSpawner
 				Tick(1);
 
 			Assert.Equal(enemy.MaxHealth - expected, enemy.Health);
+		}
+
+		[Fact]
+		public void UnitAttacksAnEnemyThatItCanReachOnTheDugTileBesideIt()
+		{
+			// The enemy's path distance tracker tells which tiles it can reach; the monster stands one row south.
+			Dig(new Tile(3, 3), new Tile(3, 4));
+			Create("Monster", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			Combat enemy = Create("TrackedEnemy", OwnerEn.AIPlayer5, new Tile(3, 4).Center).Combat;
+
+			for (int i = 0; i < 100 && enemy.Health == enemy.MaxHealth; i++)
+				Tick(1);
+
+			Assert.True(enemy.Health < enemy.MaxHealth);
 		}
 
 		[Fact]
