@@ -32,6 +32,13 @@ namespace Seltalia.Server
 
         public IEnumerable<BrainInstruction> PerformAll()
         {
+            // Without patrol points she stands still for a while; ending at once would make the
+            // walk brain restart the patrol again and again within the same frame.
+            if (patrolPath.Length == 0)
+            {
+                yield return Wait(waitTimeAtEndOfPatrol);
+                yield break;
+            }
             while (true)
             {
                 // At the last point she only turns to face that location's direction. Any other
@@ -44,8 +51,8 @@ namespace Seltalia.Server
                 }
                 else
                 {
-                    // With an empty path, patrolPath.Length - 1 is -1, so this branch indexes
-                    // element 0 and goes out of range.
+                    // An empty path never reaches this branch, as the patrol waits and ends before
+                    // the loop.
                     yield return MoveIfPossible(patrolPath[currentPatrolIndex].Position);
                 }
 
@@ -55,7 +62,8 @@ namespace Seltalia.Server
                     yield return Wait(waitTimeAtEndOfPatrol);
                 }
 
-                currentPatrolIndex += patrolDirection;
+                if (patrolPath.Length > 1)
+                    currentPatrolIndex += patrolDirection;
 
                 // The direction flips on reaching either end, so the next step heads back the
                 // other way.
