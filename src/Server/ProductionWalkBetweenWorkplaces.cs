@@ -96,8 +96,8 @@ namespace Seltalia.Server
             }
 
 	        // Also reached when all three tries failed while myWorkplace and newConfig still hold
-	        // the last failed choice; that case is not caught here.
-	        if (myWorkplace == null || newConfig.AnimationId == null)
+	        // the last failed choice; triesLeft catches that case.
+	        if (triesLeft == 0 || myWorkplace == null || newConfig.AnimationId == null)
 		    {
 				yield return Wait(1f);
 	            yield return Abort($"no more tries to find workplace. myWorkplace={myWorkplace} newConfig.AnimationId={newConfig.AnimationId}");
