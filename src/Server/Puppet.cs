@@ -89,9 +89,9 @@ namespace Seltalia.Server
 
         public void ClearOrdersNonScript()
         {
-            // Nothing to clear when every queued order is a script order (this includes an empty
-            // queue), so the events and brain check are skipped.
-            if (orders.All(o => o.IsScript))
+            // Nothing to clear when every queued order and any running order is a script order
+            // (this includes an empty queue), so the events and brain check are skipped.
+            if (orders.All(o => o.IsScript) && (!runningOrder.Valid || runningOrder.IsScript))
                 return;
             // Script orders keep their order in the queue; only player orders are removed.
             orders = new Queue<Order>(orders.Where(o => o.IsScript));
@@ -477,8 +477,8 @@ namespace Seltalia.Server
 
             var skillData = Skill.SkillData.FromTarget(Data.Entity);
             var context = skill.CouldPerform(skillData);
-            // When the skill could be performed, this activity stops rather than waiting on the
-            // skill.
+            // A valid context is the reason the skill cannot be performed; then this activity
+            // stops rather than waiting on the skill.
             if (context.Valid)
                 return Stop();
             return Wait(skill, skillData);
