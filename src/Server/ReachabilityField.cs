@@ -63,7 +63,7 @@ namespace Seltalia.Server
                     var isWalkableCell = directAccess[index] >= 0;
                     if (isWalkableCell)
                     {
-                        var up = directAccess[index - width] >= 0;
+                        var up = z > 1 && directAccess[index - width] >= 0;
                         if (!left && !up)
                         {
                             // Neither the left nor the up neighbour is walkable, so this cell
