@@ -196,6 +196,7 @@ namespace Seltalia.Server
 				}
 				ResurrectionSpot = null;
 				PlaySpawnAfterResurrect = false;
+				resurrectStartTime = -1f;
 			}
 		}
 
