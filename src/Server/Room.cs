@@ -761,10 +761,11 @@ namespace Seltalia.Server
                 World.Destroy(roomBuffs[i]);
             roomBuffs.Clear();
 
-            // Removes this room's tiles from the shared lookup so later Get calls return null for
-            // them.
+            // Removes the tiles that still point to this room from the shared lookup so later Get
+            // calls return null for them; tiles a merge gave to another room keep their entry.
             foreach (var tile in Entity.Area.Tiles)
-                tile2Room.Remove(tile);
+                if (Get(tile) == this)
+                    tile2Room.Remove(tile);
         }
 
         public override string ToString()

@@ -193,6 +193,17 @@ MarkerSpawner
 			Assert.Same(room, Room.Get(new Tile(4, 3)));
 			Assert.Null(Room.Get(new Tile(5, 3)));
 			Assert.Equal(2, room.Entity.Area.Count);
+
+			// A second room on (6, 3); the tile between joins both into one room that owns all four.
+			Dig(new Tile(5, 3), new Tile(6, 3));
+			Room.CreateOrAdd(new Commander(OwnerEn.SinglePlayer), "Lair", new[] { new Tile(6, 3) }.ToList());
+			Assert.NotSame(room, Room.Get(new Tile(6, 3)));
+			Room.CreateOrAdd(new Commander(OwnerEn.SinglePlayer), "Lair", new[] { new Tile(5, 3) }.ToList());
+
+			Room joined = Room.Get(new Tile(5, 3));
+			Assert.Equal(4, joined.Entity.Area.Count);
+			foreach (int x in new[] { 3, 4, 6 })
+				Assert.Same(joined, Room.Get(new Tile(x, 3)));
 		}
 
 		[Fact]
