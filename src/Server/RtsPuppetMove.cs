@@ -77,7 +77,7 @@ namespace Seltalia.Server
             var currentPosition = Entity.Location.Position;
             // Both conditions must hold; without a reachable enemy, standing still is not treated
             // as stalled. Example: MaxSpeed 5 gives a threshold of 0.5.
-            if (Combat.CloseCombatEnemies.Any(c => Combat.CanAttack(c)) && currentPosition.InRange(lastSignificantMovementPos, Entity.Cmp<Mover>().MaxSpeed / 10))
+            if (Combat != null && Combat.CloseCombatEnemies.Any(c => Combat.CanAttack(c)) && currentPosition.InRange(lastSignificantMovementPos, Entity.Cmp<Mover>().MaxSpeed / 10))
                 return true;
             // The reference point only moves forward while the unit is progressing or has no enemy
             // to attack.
