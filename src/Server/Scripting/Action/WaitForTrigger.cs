@@ -54,9 +54,12 @@ namespace Seltalia.Server.Scripting.Action
             {
                 bool state = condition.CheckCondition(Parent.VariableContainer);
                 ScriptDebugger.ConditionCheckCondition(condition, state, VariableContainer.Parent);
-                // On a failed condition it returns before the old variables are put back, so the
-                // trigger variables stay set.
-                if (!state) return;
+                // On a failed condition the old variables are put back before it returns.
+                if (!state)
+                {
+                    Parent.VariableContainer.SetTriggerVariables(oldVariables);
+                    return;
+                }
             }
 
             // restore variables
