@@ -64,12 +64,12 @@ namespace Seltalia.Server.Scripting
 		}
 
 		/// <summary>
-		/// Accepts a found variable whose value type is the desired type or derived from it;
+		/// Accepts a found variable that is a script variable of exactly the desired value type;
 		/// otherwise it warns and returns null, as if not found.
 		/// </summary>
 		private ScriptVariable<T> CheckType<T>(ScriptVariable<T> desiredVariable, IScriptVariable foundVariable)
 		{
-			if (desiredVariable.GetValueType().IsAssignableFrom(foundVariable.GetValueType()))
+			if (foundVariable is ScriptVariable<T>)
 			{
 				return (ScriptVariable<T>)foundVariable;
 			}
