@@ -13,6 +13,7 @@ namespace Seltalia.Server.Serialization
 
 		private static ComponentCompleteSerializeManager _instance;
 		private Dictionary<Type, IComponentCompleteSerializer> serializer = new Dictionary<Type, IComponentCompleteSerializer> ();
+		private readonly object registerLock = new object ();
 		
 		#endregion
 		
@@ -63,16 +64,18 @@ namespace Seltalia.Server.Serialization
 		{
 			// Copy-on-write: the live dictionary is never mutated, so GetSerializer can read it
 			// without a lock while a new type is being added.
-			Dictionary<Type, IComponentCompleteSerializer> clone = new Dictionary<Type, IComponentCompleteSerializer> (serializer);
-			
-			// Builds a ComponentSerializer closed over the given type; registering a type again
-			// replaces its serializer.
-			clone [type] = (IComponentCompleteSerializer)Activator.CreateInstance (typeof(ComponentSerializer<>).MakeGenericType (type));
-			
-			// Makes sure the clone's entries are written before the new reference is published to
-			// other threads.
-			Thread.MemoryBarrier ();
-			serializer = clone;
+			lock (registerLock) {
+				Dictionary<Type, IComponentCompleteSerializer> clone = new Dictionary<Type, IComponentCompleteSerializer> (serializer);
+				
+				// Builds a ComponentSerializer closed over the given type; registering a type again
+				// replaces its serializer.
+				clone [type] = (IComponentCompleteSerializer)Activator.CreateInstance (typeof(ComponentSerializer<>).MakeGenericType (type));
+				
+				// Makes sure the clone's entries are written before the new reference is published to
+				// other threads.
+				Thread.MemoryBarrier ();
+				serializer = clone;
+			}
 		}
 
 		#endregion
