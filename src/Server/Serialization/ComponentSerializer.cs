@@ -99,7 +99,8 @@ namespace Seltalia.Server.Serialization
         Factory<System.Type>.Instance.DeserializeBlock(ref type, block.FindChild("Class"), context);
         Entity entity = obj == null ? null : (Entity)obj.Entity;
         Factory<Entity>.Instance.DeserializeBlock(ref entity, entityBlock, context);
-        obj = (T)entity.Cmp(type);
+        if (entity != null)
+          obj = (T)entity.Cmp(type);
       }
     }
 
@@ -196,7 +197,10 @@ namespace Seltalia.Server.Serialization
     {
       InitPersistenceMembers();
       if (component is IPersistableComponentHelper)
+      {
         ((IPersistableComponentHelper)component).DeserializeBlock(component, component.GetTemplate(), block, context);
+        return;
+      }
       object boxedObject = (T)component;
       foreach (var member in persistenceMembers)
       {
