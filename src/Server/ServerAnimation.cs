@@ -226,7 +226,7 @@ namespace Seltalia.Server
 				d.Dragger = null;
 			}
 
-			this.currentDragged = target;
+			this.CurrentDragged = target;
 
 			if (currentDragged != null)
 			{
