@@ -501,7 +501,7 @@ namespace Seltalia.Server {
 				}
 				
 				if (data.Target.IsValid ()) {
-					if (data.Target.Combat != null && Master.Combat.InCloseCombatWith (data.Target.Combat)) {
+					if (data.Target.Combat != null && Master.Combat != null && Master.Combat.InCloseCombatWith (data.Target.Combat)) {
 						return MovementNeedEn.NoNeed;
 					}else if (FightActivity.TargetInSightAndRange (Master, data.Target, range)) {
 						return MovementNeedEn.NoNeed;
