@@ -69,8 +69,8 @@ namespace Seltalia.Server
                 return false;
             }
 
-            // aroundWhom only chooses which entity is excluded from the count. Distance is always
-            // measured from the master's position below.
+            // aroundWhom chooses which entity is excluded from the count and whose position
+            // distance is measured from below.
             Entity target = aroundWhom == AroundWhomEn.SpellTarget ? data.Target : Skill.Master;
 
             if (target == null)
@@ -104,7 +104,7 @@ namespace Seltalia.Server
             if (units == null)
                 return false;
 
-            Pos myPos = Skill.Master.Location.Position;
+            Pos myPos = target.Location.Position;
             // The query is lazy and is evaluated once by the Count in the switch. The radius test
             // uses squared distance, so radius 5 admits units up to 25 squared units away.
             units = units.Where(e => e.IsValid() && e != target && !e.Combat.Ignored && e.Location.Position.DistanceSq(myPos) <= radius*radius);

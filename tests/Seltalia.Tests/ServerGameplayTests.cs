@@ -46,6 +46,19 @@ Monster
 	WaitForEnemiesActivity = {}
 	FightActivity = {}
 }
+Slam
+{
+	Skill = {}
+	SkillAiCastFilterNumberOfOtherUnitsAround = {}
+}
+Slammer
+{
+	Child = Slam
+	Location = {}
+	PhxStimulus = {}
+	Combat = {}
+	SkillMaster = {}
+}
 Worker
 {
 	Location = {}
@@ -164,6 +177,22 @@ MarkerSpawner
 				Tick(1);
 
 			Assert.True(enemy.Health < enemy.MaxHealth);
+		}
+
+		[Fact]
+		public void SkillCastFilterCountsTheEnemiesAroundTheSpellTarget()
+		{
+			Dig(new Tile(3, 3), new Tile(4, 3), new Tile(5, 3), new Tile(6, 3), new Tile(7, 3));
+			Entity slammer = Create("Slammer", OwnerEn.SinglePlayer, new Pos(10, 10.5f));
+			Entity target = Create("Enemy", OwnerEn.AIPlayer5, new Pos(20, 10.5f));
+			var filter = slammer.Cmp<SkillMaster>().Skills.Single().Entity.Cmp<SkillAiCastFilterNumberOfOtherUnitsAround>();
+			var data = new Skill.SkillData { Target = target };
+
+			Create("Enemy", OwnerEn.AIPlayer5, new Pos(11, 10.5f));
+			Assert.False(filter.ShouldCast(data));
+
+			Create("Enemy", OwnerEn.AIPlayer5, new Pos(21, 10.5f));
+			Assert.True(filter.ShouldCast(data));
 		}
 
 		[Fact]
