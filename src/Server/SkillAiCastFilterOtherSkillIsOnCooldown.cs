@@ -9,6 +9,11 @@ namespace Seltalia.Server
         public override bool ShouldCast(Skill.SkillData data)
         {
             Skill otherSkill = OtherSkill;
+            if (otherSkill == null)
+            {
+                LoggingBase<IComponent>.Fail(this, "Other skill {0} was not found", otherSkill);
+                return false;
+            }
 
             SkillCooldown skillCooldown = otherSkill.Entity.Cmp<SkillCooldown>();
             if (skillCooldown == null)
