@@ -9,6 +9,8 @@ namespace Seltalia.Server
         public override bool ShouldCast(Skill.SkillData data)
         {
             Skill otherSkill = OtherSkill;
+            if (otherSkill == null)
+                return false;
 
             SkillCooldown skillCooldown = otherSkill.Entity.Cmp<SkillCooldown>();
             if (skillCooldown != null && skillCooldown.CooldownRemaining > 0)
