@@ -38,7 +38,7 @@ namespace Seltalia.Server
 		private static IEnumerable<SkillLocaEffect> GetLoca(IComponentTemplate c)
 		{
 			EntityTemplate buffTemplate = c.Template;
-			if (buffTemplate != null)
+			if (buffTemplate != null && buffTemplate.Child("Buff") != null)
 			{
 				return RtsSkillItem.BuildLoca(buffTemplate.Child("Buff"));
 			}
