@@ -16,7 +16,7 @@ namespace Seltalia.Server
 
 			// With MaxHealth 200 on the summon master and 50 percent, the heal is 100.
 			var healAmount = summoned.Master.Combat.MaxHealth * (healAmountPercent/100.0f);
-			if (healAmount > 0) {
+			if (healAmount > 0 && e.Combat != null) {
 				var beforeHealth = e.Combat.Health;
 				e.Combat.Health += healAmount;
 				var afterHealth = e.Combat.Health;

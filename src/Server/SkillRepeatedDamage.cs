@@ -105,7 +105,10 @@ namespace Seltalia.Server
 				}
 				// Damage comes from the skill's own Combat with the raw damage value, without the
 				// caster's damage factor.
-				entity.Combat.ReceiveDamage(this.Skill.Combat, this.damage);
+				if (entity.Combat != null)
+				{
+					entity.Combat.ReceiveDamage(this.Skill.Combat, this.damage);
+				}
 				if (this.buff != null)
 				{
 					// Each tick adds a new buff to every affected unit. All of them stay tracked

@@ -59,7 +59,8 @@ namespace Seltalia.Server
 			// The loop walks a copy, so it is unaffected if damage changes the affected set.
 			foreach (Entity entity in Skill.affectedEntities.ToArray())
 			{
-				entity.Combat.ReceiveDamage(Skill.Master.Combat, damage * Attack.GetDamageFactor(Skill.Master));
+				if (entity.Combat != null)
+					entity.Combat.ReceiveDamage(Skill.Master.Combat, damage * Attack.GetDamageFactor(Skill.Master));
 
 				ServerNavAgent agent = entity.Cmp<ServerNavAgent>();
 				if (agent != null)

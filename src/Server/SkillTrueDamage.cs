@@ -29,8 +29,12 @@ namespace Seltalia.Server
 
 		public override void OnEntityAffected(Entity target)
 		{
-			// Only the main target is skipped when invisible. There is no Combat null check, so
-			// every affected entity must have Combat.
+			if (target.Combat == null)
+			{
+				return;
+			}
+
+			// Only the main target is skipped when invisible.
 			if (this.Skill.Data.Target == target)
 			{
 				if (target.Combat.IsInvisible)
