@@ -18,7 +18,7 @@ namespace Seltalia.Server
 		[Persist, Hidden]
 		private int currentAmountOfDamageEvents;
 
-		Damage ISkillTotalDamageProvider.ApproximatelyTotalDamage  { get { return damage * Attack.GetDamageFactor(Skill.Master); } }
+		Damage ISkillTotalDamageProvider.ApproximatelyTotalDamage  { get { return damage * (Attack.GetDamageFactor(Skill.Master) * (amountOfDamageEvents + 1)); } }
 
 		/// <summary>
 		/// Example: 3 events every 10 s with a factor of 1 give 30 s.
