@@ -67,13 +67,10 @@ namespace Seltalia.Server
         {
             base.OnEndCreate(isNewCreated);
             //NOTE: Loot fallback position - the throne-position should be used if no library exists to drop the mana to
-            if (isNewCreated)
+            ThroneRoom throneRoom = World.CmpList<ThroneRoom>(Entity.Owner).FirstOrDefault();
+            if (throneRoom != null)
             {
-                ThroneRoom throneRoom = World.CmpList<ThroneRoom>(Entity.Owner).FirstOrDefault();
-                if (throneRoom != null)
-                {
-                    fallbackLootPosition = throneRoom.RoyalCrystalPosition;
-                }
+                fallbackLootPosition = throneRoom.RoyalCrystalPosition;
             }
         }
 
