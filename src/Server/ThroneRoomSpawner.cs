@@ -349,7 +349,7 @@ public bool TrySpawn(int type, out Entity spawnedEntity, bool sheduleWhenOnCoold
 	OnFinishedSpawning.Raise();
 	
 	spawnedEntity = ent;
-	return true;
+	return ent != null;
 }
 
 public EventRegistrar OnStartSpawning { get { return new EventRegistrar(this, "OnStartSpawning"); } }
