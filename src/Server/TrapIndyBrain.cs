@@ -187,6 +187,9 @@ namespace Seltalia.Server
         /// </summary>
         void Explode()
         {
+            if (collide)
+                return;
+
             ServerUtils.Set(this, 43775, ref collide, true);
             ServerUtils.Set(this, 37229, ref moving, false);
 
