@@ -35,7 +35,10 @@ namespace Seltalia.Server
             {
                 for (int i = 0; i < types.Length; i++)
                 {
-                    SetPanelActive(types[i], activePanels[types[i]]);
+                    bool active;
+                    if (!activePanels.TryGetValue(types[i], out active))
+                        active = true;
+                    SetPanelActive(types[i], active);
                 }
             }
         }
