@@ -34,7 +34,7 @@ namespace Seltalia.Server
         public override void OnPush()
         {
             base.OnPush();
-            // Each push registers the handler again, and nothing here unregisters it.
+            // Each push registers the handler; OnPop unregisters it.
             Fight.FightStart.Register(OnSomeonStartFight);
 
             goToNextIndex = Thought.WhenTriggered("GoToNextIndex").Do(GoToNextIndex);
@@ -67,6 +67,7 @@ namespace Seltalia.Server
         {
             base.OnPop();
             AI.Updater.RemoveEvent(OnGoToNextIndex);
+            Fight.FightStart.Unregister(OnSomeonStartFight);
         }
 
 
