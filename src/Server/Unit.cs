@@ -213,9 +213,9 @@ public class BrewBeer: JobActivity<BrewJob>, IActivityPerformAll, IBrainDescript
 		if (workstationGimmickDimensionRequirement != null) {
 			workstationBounds = workstationGimmickDimensionRequirement.GetBounds();
 		} else {
-			// No dimension requirement exists here, so the bounds grow to cover the workstation's
+			// No dimension requirement exists here, so the bounds are set to the workstation's
 			// own tile.
-			workstationBounds.Encapsulate(Data.Workstation.Entity.Location.Tile.GetBounds());
+			workstationBounds = Data.Workstation.Entity.Location.Tile.GetBounds();
 		}
 
 		if (IsInsideWorkstation()) {
