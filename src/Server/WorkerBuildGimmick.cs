@@ -206,7 +206,7 @@ namespace Seltalia.Server
 						this.reserves.RemoveAtUnsorted(i);
 						// Remaining is zero or negative, so this carries the excess over to the
 						// next reservation on the same tile.
-						pickedUp = (pickedUp + remaining);
+						pickedUp = (0F - remaining);
 						if ((pickedUp <= 0)) {
 							return true;
 						}
@@ -363,11 +363,10 @@ namespace Seltalia.Server
 			
 			// Runs in reverse index order.
 			if ((stillUsed.Count != this.reserves.Count)) {
-				for (int i = 0; (i < this.reserves.Count); i++) {
+				for (int i = (this.reserves.Count - 1); (i >= 0); i--) {
 					if (!stillUsed.Contains(i)) {
 						this.reserves[i].token.Dispose();
 						this.reserves.RemoveAtUnsorted(i);
-						i -= 1;
 					}
 				}
 			}
