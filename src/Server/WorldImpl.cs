@@ -66,7 +66,10 @@ namespace Seltalia.Server
                     list = new List<IComponent>();
                     lists[(Int32)component.Entity.Owner] = list;
                 }
-                list.Add(component);
+                if (!list.Contains(component))
+                {
+                    list.Add(component);
+                }
             }
 
             if (type.BaseType != null)
