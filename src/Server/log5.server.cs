@@ -79,8 +79,8 @@ namespace Seltalia.Server
 		}
 
 		/// <summary>
-		/// Recursive with no visited check, so a dependency cycle recurses until the stack
-		/// overflows.
+		/// Recursive; dependencies already collected are skipped, so a dependency cycle
+		/// terminates.
 		/// </summary>
 		public void CollectAllDependencies(HashSet<Type> allDependencies, Type c)
 		{
@@ -89,7 +89,10 @@ namespace Seltalia.Server
 			// manager is current.
 			foreach (var dependency in Instance.GetDependencies(c))
 			{
-				CollectAllDependencies(allDependencies, dependency);
+				if (!allDependencies.Contains(dependency))
+				{
+					CollectAllDependencies(allDependencies, dependency);
+				}
 			}
 		}
 	}
