@@ -106,7 +106,7 @@ public static class ClassTools
     }
     public static bool IsGenericTypeAssignableFrom(this Type genericTypeDefinition, Type type)
     {
-        if (type == typeof(object))
+        if (type == null || type == typeof(object))
             return false;
         if (type.IsGenericType && genericTypeDefinition.IsAssignableFrom(type.GetGenericTypeDefinition()))
             return true;
