@@ -117,6 +117,11 @@ namespace Seltalia.Shared
         /// <param name="context">The context for deserialization, may be null</param>
         public override void Deserialize(ref T inoutValue, BinaryReader inStream, SerializationContext context)
         {
+            if (inoutValue == null)
+            {
+                inoutValue = this.instanceCreator();
+            }
+
             // A class is a reference, so boxing here just aliases inoutValue; every SetValue
             // changes that same instance.
             object value = inoutValue;
