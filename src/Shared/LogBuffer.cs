@@ -72,14 +72,25 @@ namespace Seltalia.Shared {
         }
 
         private void ThreadRun() {
-            try {
-                // Keeps draining after doUpdate is cleared so queued entries still reach the file.
-                while (this.doUpdate || !this.IsEmpty()) { // this.IsEmpty = make sure all entries are written to disk
+            // Keeps draining after doUpdate is cleared so queued entries still reach the file.
+            while (this.doUpdate || !this.IsEmpty()) { // this.IsEmpty = make sure all entries are written to disk
+                try {
                     this.WriteNextEntryToFile();
-                }
 //logging is not always up and working so we have to ignore logging problems silently
-            } catch {
+                } catch {
+                    this.SkipCurrentEntry();
+                }
             }
+        }
+
+        private void SkipCurrentEntry() {
+            if (this.IsEmpty()) {
+                return;
+            }
+            long slot = Interlocked.Read(ref this.nextRead) % RingBufferSize;
+            allEntries[slot].Reset();
+            Thread.MemoryBarrier();
+            Interlocked.Increment(ref this.nextRead);
         }
 
         private bool IsFull() {

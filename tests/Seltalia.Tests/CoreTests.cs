@@ -150,6 +150,36 @@ namespace Seltalia.Tests
 			Assert.Equal(Player.PLAYER_NAME_MAX_LENGTH, Player.NameSanityCheck(new string('x', 30)).Length);
 		}
 
+		private class RecordingLog : LogBuffer
+		{
+			public readonly List<string> Taken = new List<string>();
+			public RecordingLog() : base("core-tests") { }
+			public override int GetFrameCount() { return 0; }
+			public override void PauseServer(string messageHeader, string message, string stacktrace) { }
+
+			// Runs on the writer thread for each entry it takes from the buffer.
+			protected override void CreateContextString(ref LogEntry entry)
+			{
+				lock (Taken)
+					Taken.Add(entry.Message);
+				base.CreateContextString(ref entry);
+			}
+		}
+
+		[Fact]
+		public void LogKeepsWritingAfterAnEntryThatCannotBeFormatted()
+		{
+			var log = new RecordingLog();
+			// As LoggingBase.Info passes it: a text with braces and no arguments.
+			log.LogInfo(false, LogModuleEn.Default, null, "loaded Header { SaveName = monday }", new object[0]);
+			log.LogInfo(false, LogModuleEn.Default, null, "saved", new object[0]);
+			// Dispose waits until the writer thread has emptied the buffer.
+			log.Dispose();
+
+			lock (log.Taken)
+				Assert.Contains("saved", log.Taken);
+		}
+
 		private class GameTimer : ITimer
 		{
 			private readonly Updater updater = new Updater();
