@@ -516,9 +516,10 @@ namespace Seltalia.Shared
         {
             LogPacketData(packet);
             // The data is copied into the BitStream, so it stays valid after the packet is
-            // deallocated. The first Read takes the target GUID from the start of the stream.
+            // deallocated. The message ID byte is skipped, then the target GUID is read.
             BitStream bitStream = new BitStream(packet.data, packet.length, true);
             RakNetGUID guid = new RakNetGUID();
+            bitStream.IgnoreBytes(1);
             bitStream.Read(guid);
             Warn("\tNat target not connected guid: " + guid.g);
             OnGameConnectionFailed(packet.systemAddress, guid.g, ConnectionFailedReason.NAT_TargetNotConnected);
@@ -529,6 +530,7 @@ namespace Seltalia.Shared
             LogPacketData(packet);
             BitStream bitStream = new BitStream(packet.data, packet.length, true);
             RakNetGUID guid = new RakNetGUID();
+            bitStream.IgnoreBytes(1);
             bitStream.Read(guid);
             Warn("\tNat target unresponsive guid: " + guid.g);
             OnGameConnectionFailed(packet.systemAddress, guid.g, ConnectionFailedReason.NAT_TargetUnresponsive);
@@ -539,6 +541,7 @@ namespace Seltalia.Shared
             LogPacketData(packet);
             BitStream bitStream = new BitStream(packet.data, packet.length, true);
             RakNetGUID guid = new RakNetGUID();
+            bitStream.IgnoreBytes(1);
             bitStream.Read(guid);
             Warn("\tNat connection to target lost guid: " + guid.g);
             OnGameConnectionFailed(packet.systemAddress, guid.g, ConnectionFailedReason.NAT_ConnectionToTargetLost);
@@ -549,6 +552,7 @@ namespace Seltalia.Shared
             LogPacketData(packet);
             BitStream bitStream = new BitStream(packet.data, packet.length, true);
             RakNetGUID guid = new RakNetGUID();
+            bitStream.IgnoreBytes(1);
             bitStream.Read(guid);
             Warn("\tNat already in progress guid: " + guid.g);
             OnGameConnectionFailed(packet.systemAddress, guid.g, ConnectionFailedReason.NAT_AlreadyInProgress);
@@ -559,6 +563,7 @@ namespace Seltalia.Shared
             LogPacketData(packet);
             BitStream bitStream = new BitStream(packet.data, packet.length, true);
             RakNetGUID guid = new RakNetGUID();
+            bitStream.IgnoreBytes(1);
             bitStream.Read(guid);
             Warn("\tNat punchthrough failed guid: " + guid.g);
             OnGameConnectionFailed(packet.systemAddress, guid.g, ConnectionFailedReason.NAT_PunchThroughFailed);

@@ -298,6 +298,11 @@ namespace RakNet
 			used += (int)numberOfBytes;
 		}
 
+		public void IgnoreBytes(uint numberOfBytes)
+		{
+			readOffset += (int)numberOfBytes;
+		}
+
 		public bool Read(RakNetGUID outTemplateVar)
 		{
 			if (readOffset + sizeof(ulong) > used)
