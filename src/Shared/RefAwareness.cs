@@ -98,10 +98,13 @@ namespace Seltalia.Shared
         {
             bool ret;
             // Results are cached per type. The check walks interfaces and reads attributes.
-            if (!cache.TryGetValue(type, out ret))
+            lock (cache)
             {
-                ret = SupportsReferenceAwarenessInt(type);
-                cache.Add(type, ret);
+                if (!cache.TryGetValue(type, out ret))
+                {
+                    ret = SupportsReferenceAwarenessInt(type);
+                    cache.Add(type, ret);
+                }
             }
             return ret;
         }
@@ -138,13 +141,15 @@ namespace Seltalia.Shared
         }
 
         /// <summary>
-        /// Starts the second run. Ids are cleared and renumbered from 1, while the required set is
-        /// kept.
+        /// Starts the second run. Ids are cleared and renumbered from above the highest restored id,
+        /// while the required set is kept.
         /// </summary>
         public void SecondRun()
         {
             secondRun = true;
             idCounter = 1;
+            foreach (int restoredId in originalIds.Values)
+                idCounter = Math.Max(idCounter, restoredId + 1);
             references.Clear();
             reverse.Clear();
         }
