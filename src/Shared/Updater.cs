@@ -304,6 +304,7 @@ namespace Seltalia.Shared
                 EventTime = (this.internalTime + interval) + (scatter ? RandomUtil.NextFloat(-interval * 0.5f, interval * 0.5f) : 0.0f),
                 Callback = callback,
                 Interval = interval,
+                Target = target,
             };
             Enqueue(timedEvent, false);
             return timedEvent;
@@ -345,6 +346,8 @@ namespace Seltalia.Shared
         public void RemoveAllEvents(IValidatableObject target)
         {
             // All events of the target are removed; already-null slots are skipped.
+            if (currentTimedEvent != null && currentTimedEvent.Target == target)
+                currentTimedEvent.Interval = 0;
             timedEvents.RemoveWhere((kv) => kv.Value.Target == target);
 
             for (int i = 0; i < nextFrame.Count; i++)
