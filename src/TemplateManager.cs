@@ -107,7 +107,17 @@ public class TemplateManager {
             // child templates are kept even without their own object.
             if (t.Parent == null && t.NonInheritedClientPrefab == null)
             {
-                _EditorRemoveTemplate(t);
+                if (t.EntityId == 0)
+                {
+                    // EntityId 0 is not matched by _EditorRemoveTemplate, so this entry is removed here directly.
+                    dungeon.AllSceneTemplates.Remove(t);
+                    GameObject.DestroyImmediate(t);
+                    EditorUtility.SetDirty(dungeon);
+                }
+                else
+                {
+                    _EditorRemoveTemplate(t);
+                }
                 goto retry;
             }
         }
