@@ -40,7 +40,7 @@ public static class TextureExtensions
 			{
 				// Adds each mip level at half the width and height of the one before. For example,
 				// 256x256 at 32 bits gives 262144 bytes at the first level and 65536 at the next.
-				result += (int)w * h * bits / 8;
+				result += (int)((long)w * h * bits / 8);
 				w /= 2;
 				h /= 2;
 			}
@@ -49,12 +49,12 @@ public static class TextureExtensions
 		if (self is Texture3D)
 		{
 			Texture3D tex = (Texture3D)self;
-			return w * h * bits / 8;
+			return (int)((long)w * h * tex.depth * bits / 8);
 		}
 		if (self is Cubemap)
 		{
 			Cubemap cube = self as Cubemap;
-			return w * h * 6 * bits / 8; // i wonder, does cube textures have mipmaps?
+			return (int)((long)w * h * 6 * bits / 8); // i wonder, does cube textures have mipmaps?
 		}
 		if (self is RenderTexture)
 		{
@@ -63,7 +63,7 @@ public static class TextureExtensions
 			do
 			{
 				// Clamping to 1 keeps the smallest mip from counting as zero bytes.
-				result += Mathf.Max(1, w) * Mathf.Max(1, h) * bits / 8;
+				result += (int)((long)Mathf.Max(1, w) * Mathf.Max(1, h) * bits / 8);
 
 				w /= 2;
 				h /= 2;
