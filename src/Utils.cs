@@ -865,7 +865,7 @@ public static class Utils
       bool en2Exhausted = false;
       while( en1.MoveNext() )
       {
-        if( en2Exhausted || en2.MoveNext() )
+        if( !en2Exhausted && en2.MoveNext() )
         {
           yield return Pair.Create( en1.Current, en2.Current );
         }
