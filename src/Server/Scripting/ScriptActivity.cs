@@ -159,12 +159,12 @@ namespace Seltalia.Server.Scripting {
                     this.Parent.ScriptActionStarted = this.index; // startet ausgetrommelt
                 }
                 ScriptAction action = this.Parent.Actions[this.index];
-                bool tmpAdvanceToNextAction = true;
+                bool advanceToNextAction = true;
                 // Immediate actions return null and advance, so several of them run in a single
                 // frame inside this loop.
-                BrainInstruction brainInstruction = this.NextBrainInstruction(action, out tmpAdvanceToNextAction, ref this.multiActionData);
+                BrainInstruction brainInstruction = this.NextBrainInstruction(action, out advanceToNextAction, ref this.multiActionData);
 
-                if(tmpAdvanceToNextAction) {
+                if(advanceToNextAction) {
                     if(this.Parent.ScriptActionFinished < this.index) {
                         this.Parent.ScriptActionFinished = this.index; // finished ausgetrommelt
                     }
@@ -176,7 +176,7 @@ namespace Seltalia.Server.Scripting {
                 }
                 // A null instruction that does not advance would repeat the same action forever,
                 // so the loop is left instead.
-                if(!tmpAdvanceToNextAction) {
+                if(!advanceToNextAction) {
                     Fail(this, "null-instructions should always advance the script. Tell Dana.");
                     break;
                 }
