@@ -269,14 +269,13 @@ namespace Seltalia.Server.Scripting
 
         public void DoTrigger(IScriptVariable[] triggerVariables)
         {
-            const bool enabledVal = true;
             if (!this.Enabled)
             {
                 return;
             }
 
-            // enabledVal is a constant true, so this asserts the state already checked above.
-            Logging.Assert(this.Enabled == enabledVal);
+            // Asserts the state already checked above.
+            Logging.Assert(this.Enabled);
 
             // Trigger variables are set before conditions, which may read them.
             this.variableContainer.SetTriggerVariables(triggerVariables);
