@@ -63,12 +63,12 @@ namespace Seltalia.Server.Scripting.Condition
                 left = workshopManager.Toolboxes;
                 break;
             case ResourceTypeEnum.Beer:
-                BeerManager brewery = CurrencyManager<BeerManager, Brewery>.GetInstance(this.owner);
-                if (brewery == null) {
+                BeerManager beerManager = CurrencyManager<BeerManager, Brewery>.GetInstance(this.owner);
+                if (beerManager == null) {
                     return false;
                 }
                 // Beer counts both usable and non-usable stock.
-                left = brewery.Current + brewery.CurrentNonUsable;
+                left = beerManager.Current + beerManager.CurrentNonUsable;
                 break;
             case ResourceTypeEnum.Evilness:
                 EvilnessManager evilnessManager = Seltalia.Server.ManagerComponent<EvilnessManager>.GetInstance(this.owner, true);
@@ -78,18 +78,18 @@ namespace Seltalia.Server.Scripting.Condition
                 left = evilnessManager.Evilness;
                 break;
             case ResourceTypeEnum.FocusPoints:
-                ImpersonateManager manager = Seltalia.Server.ManagerComponent<ImpersonateManager>.GetInstance(this.owner, true);
-                if(manager == null) {
+                ImpersonateManager focusPointsManager = Seltalia.Server.ManagerComponent<ImpersonateManager>.GetInstance(this.owner, true);
+                if(focusPointsManager == null) {
                     return false;
                 }
-                left = manager.FocusPoints;
+                left = focusPointsManager.FocusPoints;
                 break;
             case ResourceTypeEnum.FocusPointsMax:
-                ImpersonateManager manager2 = Seltalia.Server.ManagerComponent<ImpersonateManager>.GetInstance(this.owner, true);
-                if(manager2 == null) {
+                ImpersonateManager focusPointsMaxManager = Seltalia.Server.ManagerComponent<ImpersonateManager>.GetInstance(this.owner, true);
+                if(focusPointsMaxManager == null) {
                     return false;
                 }
-                left = manager2.FocusPointsMax;
+                left = focusPointsMaxManager.FocusPointsMax;
                 break;
             }
             // Exact float equality with equal or notEqual only matches values that are stored
