@@ -29,8 +29,7 @@ namespace Seltalia.Server.Scripting.Condition
         public override bool CheckCondition(ScriptVariableContainer variableContainer) {
             // Counts every unit of the owner whose type matches; dead units are not excluded here.
             int count = 0;
-            IEnumerable<UnitType> enumerable = World.CmpList<UnitType>(this.owner);
-            foreach(UnitType unitType in enumerable) {
+            foreach(UnitType unitType in World.CmpList<UnitType>(this.owner)) {
                 if(unitType.HasType(this.unitType)) {
                     count++;
                 }

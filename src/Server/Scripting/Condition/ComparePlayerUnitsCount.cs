@@ -28,8 +28,7 @@ namespace Seltalia.Server.Scripting.Condition
         public override bool CheckCondition(ScriptVariableContainer variableContainer) {
             // Counts the owner's hired units; dead ones are skipped when onlyAliveOnes is set.
             int count = 0;
-            IEnumerable<HiringInfo> enumerable = World.CmpList<HiringInfo>(this.owner);
-            foreach(HiringInfo hiringInfo in enumerable) {
+            foreach(HiringInfo hiringInfo in World.CmpList<HiringInfo>(this.owner)) {
                 // Assumes every hired unit has a Combat component.
                 if(this.onlyAliveOnes && hiringInfo.Entity.Cmp<Combat>().IsDead()) {
                     continue;
