@@ -49,11 +49,11 @@ namespace Seltalia.Server.Scripting.Action
             }
 
             
-            switch ((StageEn)((int)dataObj))
+            switch ((StageEn)dataObj)
             {
                 case StageEn.Wait1stFrame:
                 case StageEn.Wait2ndFrame:
-                    dataObj = ((StageEn)((int)dataObj)) + 1;
+                    dataObj = (StageEn)dataObj + 1;
                     return parent.Wait();
 
                 case StageEn.Finish:
@@ -68,7 +68,7 @@ namespace Seltalia.Server.Scripting.Action
                             info.FocusPoints = 0;
                         }
                     }
-                    dataObj = ((StageEn) ((int) dataObj)) + 1;
+                    dataObj = (StageEn)dataObj + 1;
                     break;
             }
             return null;
