@@ -25,7 +25,7 @@ namespace Seltalia.Server.Scripting.Action
             var tileManager = World.Cmp<TileManager>();
             if (tileManager == null) {
                 // set the value to null
-                targetVariable.SetValue(parent, (Entity) null);
+                targetVariable.SetValue(parent, null);
                 return;
             }
 
