@@ -72,11 +72,11 @@ namespace Seltalia.Server
 			if (buff.BuffTargetEntity == Buff.BuffTargetEntityEn.Auto)
 			{
 				buff.AddTarget(target);
-				this.Log("Add Buff {0} to {1}", (object)template, (object)target);
+				this.Log("Add Buff {0} to {1}", template, target);
 			}
 			else
 			{
-				this.Log("Create Buff {0} because affected entity {1}", (object)template, (object)target);
+				this.Log("Create Buff {0} because affected entity {1}", template, target);
 			}
 			// Caster and target must be set between BeginCreate and EndCreate, so they exist
 			// before the buff starts.
@@ -99,7 +99,7 @@ namespace Seltalia.Server
 				{
 					if (buff != null && buff.HasTarget(target))
 					{
-						this.Log("Remove Buff {0} from {1}", (object)buff, (object)target);
+						this.Log("Remove Buff {0} from {1}", buff, target);
 						// Returns right after removing, because the set cannot be modified while
 						// it is being enumerated. Only the first matching buff is removed.
 						this.buffs.Remove(buff);

@@ -70,7 +70,7 @@ namespace Seltalia.Server
 			}
 
 			Damage dam = target != this.Skill.Data.Target ? this.nonPrimaryDamage : this.damage;
-			this.Log("Damaging {0} for {1}", (object)target, (object)dam);
+			this.Log("Damaging {0} for {1}", target, dam);
 			this.Deal(target, dam);
 		}
 

@@ -30,7 +30,7 @@ namespace Seltalia.Server
 			// Evaluated per target, using the caster owner's research state at hit time.
 			if (RingMenuManager.IsResearched(this.Skill.Master.Owner, this.researchForImprovement))
 			{
-				this.Log("Improve damage by {1} because {0} is researched", (object)this.researchForImprovement, (object)this.improvementFactor);
+				this.Log("Improve damage by {1} because {0} is researched", this.researchForImprovement, this.improvementFactor);
 				// Both factors stack: 30 damage with factor 2 becomes 60, then the caster's damage
 				// factor is applied.
 				base.Deal(target, dam * this.improvementFactor);

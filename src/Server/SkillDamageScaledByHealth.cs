@@ -36,14 +36,14 @@ namespace Seltalia.Server
 			}
 			if (source == null)
 			{
-				this.Log("Could not find {0} to calculate health", (object)this.sourceOfHealth);
+				this.Log("Could not find {0} to calculate health", this.sourceOfHealth);
 				return;
 			}
 
 			Combat healthSource = source.Combat;
 			if (healthSource == null)
 			{
-				this.Log("Cannot calculate health of {0}, because {1} does not have a Combat", (object)this.sourceOfHealth, (object)source);
+				this.Log("Cannot calculate health of {0}, because {1} does not have a Combat", this.sourceOfHealth, source);
 				return;
 			}
 
