@@ -44,7 +44,7 @@ namespace Seltalia.Server
 		{
 			get
 			{
-				return this.Leader == (object)this;
+				return this.Leader == this;
 			}
 		}
 

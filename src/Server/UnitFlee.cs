@@ -98,7 +98,7 @@ public class UnitFlee : Activity, IActivityPerformAll, IActivityPriorized, IBrai
         // get my AE position
         Tile myTile = Entity.Location.Tile;
         TileFieldAccess tf = myTile.GetTileField();
-        if ((object)tf == null)
+        if (tf == null)
         {
             // Without a tile field the unit's own tile is the target, so the loop keeps running
             // instead of aborting.

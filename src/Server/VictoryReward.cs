@@ -59,7 +59,7 @@ namespace Seltalia.Server
                         LoggingBase<IComponent>.Assert(stat, stat.Entity.Owner != OwnerEn.Invalid, "PlayerStats has invalid owner");
                         // Allies of the owner receive the same points. The owner is skipped here
                         // because the line after the loop credits them.
-                        if ((object) stat != sender && stat.Alliance == sender.Alliance && stat.Entity.Owner != OwnerEn.Neutral)
+                        if (stat != sender && stat.Alliance == sender.Alliance && stat.Entity.Owner != OwnerEn.Neutral)
                         {
                             stat.VicotryPoints += Points;
                         }

@@ -24,7 +24,7 @@ namespace Seltalia.Server
                 }
                 foreach (BringCurrencyBackToRoom c in World.CmpList<BringCurrencyBackToRoom>(Entity.Owner))
                 {
-                    if ((object)c.manager == this)
+                    if (c.manager == this)
                     {
                         result += c.CarriedAmount;
                     }
