@@ -39,11 +39,11 @@ namespace Seltalia.Server.Scripting
 
 		// Returns default(T) if:
 		// - The Entity is null
-		// - The Entity's Lifetime is Destroying or Destroyed
+		// - The Entity's Lifetime is Dispose or Destroyed
 		public T Cmp<T>(ScriptVariableContainer container) where T : IComponent
 		{
 			var entity = this.GetValue(container);
-			// Relies on Lifetime ordering, so states before Destroying count as alive.
+			// Relies on Lifetime ordering, so states before Dispose count as alive.
 			return (entity != null && entity.Lifetime < Entity.LifetimeEn.Dispose) ? entity.Cmp<T>() : default(T);
 		}
 	}
