@@ -285,7 +285,7 @@ namespace Seltalia.Server
 					return new EvilBounds(Pos.Zero, Pos.Zero);
 				int minX = tileArea.Tiles.Min(t => t.X), minZ = tileArea.Tiles.Min(t => t.Z);
 				int maxX = tileArea.Tiles.Max(t => t.X), maxZ = tileArea.Tiles.Max(t => t.Z);
-				return new EvilBounds() { Min = new Pos(minX * 3f, minZ * 3f), Max = new Pos((maxX + 1) * 3f, (maxZ + 1) * 3f) };
+				return new EvilBounds() { Min = new Pos(minX * Tile.SIZE, minZ * Tile.SIZE), Max = new Pos((maxX + 1) * Tile.SIZE, (maxZ + 1) * Tile.SIZE) };
 			}
 		}
 	}

@@ -135,7 +135,7 @@ namespace Seltalia.Server
         public static Region GetRegion(Tile tile)
         {
             // A tile spans three world units, so tile (2, 5) is sampled at its corner pos (6, 15).
-            Pos pos = new Pos(tile.X * 3f, tile.Z * 3f);
+            Pos pos = new Pos(tile.X * Tile.SIZE, tile.Z * Tile.SIZE);
             return GetRegion(pos);
         }
 
@@ -316,8 +316,8 @@ namespace Seltalia.Server
         {
             // Unlike the tile overload, the upper bounds are inclusive, so a point on the shared
             // edge of two neighbouring regions counts as inside both.
-            return pos.X >= position.X * 3f && pos.X <= (position.X + size.X) * 3f
-                   && pos.Z >= position.Z * 3f && pos.Z <= (position.Z + size.Z) * 3f;
+            return pos.X >= position.X * Tile.SIZE && pos.X <= (position.X + size.X) * Tile.SIZE
+                   && pos.Z >= position.Z * Tile.SIZE && pos.Z <= (position.Z + size.Z) * Tile.SIZE;
         }
 
         public override string ToString()

@@ -79,7 +79,7 @@ namespace Seltalia.Server
             // The tile search box spans distance / 3 tiles, rounded up, on each side; with
             // distance 7 that is 3 tiles each way, a 7 by 7 block before the circular distance
             // test.
-            var tileDist = (int)System.Math.Ceiling(distance / 3f);
+            var tileDist = (int)System.Math.Ceiling(distance / Tile.SIZE);
             var distSq = distance * distance;
             var pos = center.Center;
             for (int iy = center.Z - tileDist; iy <= center.Z + tileDist; iy++)
