@@ -339,8 +339,7 @@ namespace Seltalia.Server {
             // A point at distance dist straight ahead, turned by up to ±praiseArc degrees, then
             // placed relative to the heart location; with the defaults it lies 3 to 5 units out
             // within ±50 degrees.
-            Pos lp = heartLocation * (new Pos(0, dist).RotateDeg(angle));
-            return lp;
+            return heartLocation * (new Pos(0, dist).RotateDeg(angle));
         }
 
         #endregion

@@ -509,8 +509,7 @@ public class BringCurrencyBackToRoom: JobActivity<BringCurrencyBackToRoomJob>, I
 	}
 	private Tile FindNearestStorageTile() {
 		var storageTiles = Data.Manager.AllStorageTiles.Where((t => !Data.Manager.IsTileFull(t)));
-		var tile = ServerUtils.FindNearestTile(Entity.Region.CostFieldUnitsInHomeRegion, Entity.Location.Tile, (t => t), storageTiles);
-		return tile;
+		return ServerUtils.FindNearestTile(Entity.Region.CostFieldUnitsInHomeRegion, Entity.Location.Tile, (t => t), storageTiles);
 	}
 
 	private Pos GetMoveTargetPos(Tile tile) {
