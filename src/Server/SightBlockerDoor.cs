@@ -62,8 +62,8 @@ namespace Seltalia.Server
 			{
 				return false;
 			}
-			int num = !horizontal ? cell.X : cell.Z;
-			return num > 0 && num < 3;
+			int index = !horizontal ? cell.X : cell.Z;
+			return index > 0 && index < 3;
 		}
 
 		public byte GetHeight(NavCell cell)
@@ -74,8 +74,8 @@ namespace Seltalia.Server
 		public override void OnEndCreate(bool isNewCreated)
 		{
 			this.position = this.Entity.Location.Tile;
-			float num = Math.Abs(this.Entity.Location.Heading.Angle - 180f);
-			this.horizontal = (num <= 45f || num >= 135f);
+			float angleFrom180 = Math.Abs(this.Entity.Location.Heading.Angle - 180f);
+			this.horizontal = (angleFrom180 <= 45f || angleFrom180 >= 135f);
 			this.door = this.Entity.Cmp<Door>();
 			this.gimmick = this.Entity.Cmp<Gimmick>();
 			// The sensor is persisted, so it is built only on first creation and reloaded
@@ -119,13 +119,13 @@ namespace Seltalia.Server
 
 		private void UpdateVisualOpenState()
 		{
-			bool flag = this.FindOpenState();
+			bool open = this.FindOpenState();
 			// Unchanged state raises nothing, avoiding needless sight recomputation.
-			if (flag == this.visualOpen)
+			if (open == this.visualOpen)
 			{
 				return;
 			}
-			this.visualOpen = flag;
+			this.visualOpen = open;
 			this.DirtyHeight.Raise(this.Bounds, this);
 		}
 
