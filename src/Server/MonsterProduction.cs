@@ -274,10 +274,10 @@ namespace Seltalia.Server
             // switching would abandon that progress.
             if (ActiveWorkstation.IsValid() && Running)
             {
-                ResearchStation researchStation1 = ActiveWorkstation.Entity.Cmp<ResearchStation>();
-                if (researchStation1 != null && researchStation1.CurrentlyResearching != null)
+                ResearchStation activeResearchStation = ActiveWorkstation.Entity.Cmp<ResearchStation>();
+                if (activeResearchStation != null && activeResearchStation.CurrentlyResearching != null)
                 {
-                    BuildCost buildCost = researchStation1.CurrentlyResearching.Entity.Cmp<BuildCost>();
+                    BuildCost buildCost = activeResearchStation.CurrentlyResearching.Entity.Cmp<BuildCost>();
                     if (buildCost == null || buildCost.Gold > 0)
                     {
                         return ActiveWorkstation;
