@@ -233,14 +233,14 @@ namespace Seltalia.Server
                 return int.MinValue;
             }
 
-            FightActivity ainputController = m.Entity.Cmp<FightActivity>();
+            FightActivity fightActivity = m.Entity.Cmp<FightActivity>();
 
-            if (ainputController == null)
+            if (fightActivity == null)
             {
                 return 0;
             }
 
-            return -ainputController.LeaderPriority;
+            return -fightActivity.LeaderPriority;
         }
 
         public EntityCreationPriority EntityConstructionPriority { get { return EntityCreationPriority.Raid; } }
