@@ -32,8 +32,8 @@ namespace Seltalia.Server
             {
                 return;
             }
-            var dineper = Entity.Cmp<UnitSpawner>().EnemyPlayer;
-            if (dineper == OwnerEn.None)
+            var enemyPlayer = Entity.Cmp<UnitSpawner>().EnemyPlayer;
+            if (enemyPlayer == OwnerEn.None)
             {
                 Fail("UnitSpawnerPortalRandomOpen is used, but the EnemyPlayer is invalid.");
                 return;
@@ -42,11 +42,11 @@ namespace Seltalia.Server
             // The usability check uses the first unit's owner, so all units are assumed to share
             // an owner.
             var spawnsOwner = units[0].Owner;
-            var enemyHomeRegion = Region.GetHomeRegion(dineper);
-            var heart = World.CmpList<DungeonHeart>(dineper).FirstOrDefault();
+            var enemyHomeRegion = Region.GetHomeRegion(enemyPlayer);
+            var heart = World.CmpList<DungeonHeart>(enemyPlayer).FirstOrDefault();
             if (heart == null)
             {
-                Fail("Enemy '{0}' doesn't have a dungeon heart", dineper);
+                Fail("Enemy '{0}' doesn't have a dungeon heart", enemyPlayer);
                 return;
             }
             var enemyDungeonHeartAttackSpot = heart.AttackSpot;
