@@ -32,8 +32,8 @@ namespace Seltalia.Server
             var bounds = costField.Bounds;
             // Four cells per bounds unit along each axis. For example, a 10x8 bounds gives a 40x32
             // grid of 1280 cells.
-            width = bounds.Size.X * 4;
-            height = bounds.Size.Z * 4;
+            width = bounds.Size.X * NavCell.PER_TILE;
+            height = bounds.Size.Z * NavCell.PER_TILE;
             data = new ushort[width * height];
 
             // get direct access to the costfield, instead of calling GetCost() for every cell
