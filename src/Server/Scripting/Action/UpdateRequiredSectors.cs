@@ -28,8 +28,8 @@ namespace Seltalia.Server.Scripting.Action
 			var missionGoalManager = ManagerComponent<MissionGoalManager>.GetInstance(player);
             if (missionGoalManager != null) {
 				var requiredAmount = required != null ? required.GetValue(parent) : -1;
-                // The achieved count is always passed as -1 so only the required number of sectors
-                // changes; a null required variable also passes -1.
+                // The achieved count is always passed as -1, so the manager recounts the owned
+                // sectors; a null required variable also passes -1 and keeps the required number.
                 missionGoalManager.UpdateSectorGoal(goal, -1, requiredAmount);
             }
         }
