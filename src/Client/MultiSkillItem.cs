@@ -60,19 +60,19 @@ namespace Seltalia.Client
 					int count = 1;
 					for (int i = 0; i < ringItems.Count; i++)
 					{
-						int num2 = 0;
+						int sameIconCount = 0;
 						Sprite sprite = ringItems[i].Icon(providers[i]);
 						for (int j = 0; j < ringItems.Count; j++)
 						{
 							if (ringItems[j].Icon(providers[j]) == sprite)
 							{
-								num2++;
+								sameIconCount++;
 							}
 						}
 
-						if (num2 > count)
+						if (sameIconCount > count)
 						{
-							count = num2;
+							count = sameIconCount;
 							bestIndex = i;
 						}
 					}
