@@ -16,19 +16,19 @@ namespace Seltalia.Client
         {
             // Accepts "x y z" or "x z"; with only two values y becomes 0 and the second value is
             // z.
-            int index = value.IndexOf(' ');
-            int index2 = value.IndexOf(' ', index + 1);
+            int firstSpace = value.IndexOf(' ');
+            int secondSpace = value.IndexOf(' ', firstSpace + 1);
             
-            float x = float.Parse(value.Substring(0, index), CultureInfo.InvariantCulture);
+            float x = float.Parse(value.Substring(0, firstSpace), CultureInfo.InvariantCulture);
 
             // Example: "1 5" gives (1, 0, 5); a string without any space makes Substring throw.
-            float y = index2 == -1
+            float y = secondSpace == -1
                       ? 0
-                      : float.Parse(value.Substring(index + 1, index2 - index - 1), CultureInfo.InvariantCulture);
+                      : float.Parse(value.Substring(firstSpace + 1, secondSpace - firstSpace - 1), CultureInfo.InvariantCulture);
 
-            float z = float.Parse(index2 == -1
-                                  ? value.Substring(index + 1)
-                                  : value.Substring(index2 + 1), CultureInfo.InvariantCulture);
+            float z = float.Parse(secondSpace == -1
+                                  ? value.Substring(firstSpace + 1)
+                                  : value.Substring(secondSpace + 1), CultureInfo.InvariantCulture);
 
             return new Vector3(x, y, z);
         }
