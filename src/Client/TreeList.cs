@@ -179,8 +179,8 @@ namespace Seltalia.Client {
 
             Vector3 terrainPos = terrain.transform.position;
             Vector3 terrainSize = terrain.terrainData.size;
-            Vector3 pos2 = new Vector3(position2D[i].x, heights[i], position2D[i].y);
-            float3 pos = UnityToRf.Convert(pos2.CmpMultiply(terrainSize) + terrainPos);
+            Vector3 normalizedPos = new Vector3(position2D[i].x, heights[i], position2D[i].y);
+            float3 pos = UnityToRf.Convert(normalizedPos.CmpMultiply(terrainSize) + terrainPos);
             var prot = prototypeData.GetPrototype(persistentPrototypeIndex[i]);
             float3 size = new float3(widthScale[i] * prot.bounds.size.x,
                                      heightScale[i] * prot.bounds.size.y,
