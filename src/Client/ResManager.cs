@@ -12,8 +12,7 @@ namespace Seltalia.Client
         /// </summary>
         public static MovieTexture LoadVideo(string filename)
         {
-            MovieTexture movTex = Resources.Load<MovieTexture>(filename);
-            return movTex;
+            return Resources.Load<MovieTexture>(filename);
         }
     }
 }
