@@ -532,8 +532,8 @@ namespace Seltalia.Client
     public void GetMetaResolution(out int width, out int height)
     {
       Pos tileSize = TerrainSize;
-      width = Mathf.CeilToInt((float)tileSize.X * 1 / 3);
-      height = Mathf.CeilToInt((float)tileSize.Z * 1 / 3);
+      width = Mathf.CeilToInt((float)tileSize.X * PIXELS_PER_TILE / Tile.SIZE);
+      height = Mathf.CeilToInt((float)tileSize.Z * PIXELS_PER_TILE / Tile.SIZE);
     }
 
     public int GetMetaPixelsPerTile()
@@ -678,7 +678,7 @@ namespace Seltalia.Client
       Vector3 tilePos = tile.GetCenterVec3();
       // Half of the three-unit tile size on each side of the centre.
       Vector2 leftUpXZ = new Vector2(tilePos.x - 1.5f, tilePos.z - 1.5f);
-      Vector2 rightDownXZ = new Vector2(leftUpXZ.x + 3f, leftUpXZ.y + 3f);
+      Vector2 rightDownXZ = new Vector2(leftUpXZ.x + Tile.SIZE, leftUpXZ.y + Tile.SIZE);
 
       Vector2 leftUpInd = new Vector2(leftUpXZ.x * worldToTexel.x + worldToTexel.z, leftUpXZ.y * worldToTexel.y + worldToTexel.w);
       Vector2 rightDownInd = new Vector2(rightDownXZ.x * worldToTexel.x + worldToTexel.z, rightDownXZ.y * worldToTexel.y + worldToTexel.w);

@@ -75,9 +75,9 @@ namespace Seltalia.Client
 			}
 			else
 			{
-				// Divides by 3, so the tile span is taken as 3 units. A distance of 7 covers ±3
-				// tiles before the circular check.
-				var tileDist = (int)Math.Ceiling(distance / 3f);
+				// The distance in tiles, rounded up. A distance of 7 covers ±3 tiles before the
+				// circular check.
+				var tileDist = (int)Math.Ceiling(distance / Tile.SIZE);
 				var distSq = distance * distance;
 				var c = tile.Center;
 				for (int iy = tile.Z - tileDist; iy <= tile.Z + tileDist; ++iy)

@@ -880,9 +880,9 @@ namespace Seltalia.Client {
 
             SeltaliaAsync.Evil.Tile middle;
             var pos = go.transform.position;
-            // World position is divided by 3, the tile size in world units, and rounded; e.g. x =
+            // World position is divided by the tile size in world units and rounded; e.g. x =
             // 10.4 gives tile 3.
-            middle = new SeltaliaAsync.Evil.Tile (Mathf.RoundToInt (pos.x / 3), Mathf.RoundToInt (go.transform.position.z / 3));
+            middle = new SeltaliaAsync.Evil.Tile (Mathf.RoundToInt (pos.x / SeltaliaAsync.Evil.Tile.SIZE), Mathf.RoundToInt (go.transform.position.z / SeltaliaAsync.Evil.Tile.SIZE));
 
             tm.minX = middle.X;
             tm.minY = middle.Z;
@@ -936,7 +936,7 @@ namespace Seltalia.Client {
                     var pos = tileCenter;
                     // Each subtile covers one quarter of the 3-unit tile, offset 1.5 units from
                     // the centre by its Dx/Dz sign.
-                    var off = new Pos (subtile.Dx * 3f * 0.5f, subtile.Dz * 3f * 0.5f);
+                    var off = new Pos (subtile.Dx * SeltaliaAsync.Evil.Tile.SIZE * 0.5f, subtile.Dz * SeltaliaAsync.Evil.Tile.SIZE * 0.5f);
 
                     var corners = new [] { new Pos (tileCenter.X, tileCenter.Z).ToVector3 (2.45f), new Pos (pos.X + off.X, tileCenter.Z).ToVector3 (2.45f), new Pos (pos.X + off.X, pos.Z + off.Z).ToVector3 (2.45f), new Pos (tileCenter.X, pos.Z + off.Z).ToVector3 (2.45f) };
 

@@ -29,9 +29,9 @@ namespace Seltalia.Client {
         private bool initialized;
 
         public void OnRegionResize(Tile newSize) {
-            // The tile size is scaled by 3 to get the region size in the units the trees are
-            // rescaled in.
-            OnRegionResize(originalSize, new Pos(newSize.X, newSize.Z) * 3f);
+            // The size in tiles is scaled by the tile size to get the region size in the units
+            // the trees are rescaled in.
+            OnRegionResize(originalSize, new Pos(newSize.X, newSize.Z) * Tile.SIZE);
         }
 
         private void OnRegionResize(Pos oldSize, Pos newSize) {
