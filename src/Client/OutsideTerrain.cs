@@ -531,9 +531,9 @@ namespace Seltalia.Client
     /// </summary>
     public void GetMetaResolution(out int width, out int height)
     {
-      Pos tileSize = TerrainSize;
-      width = Mathf.CeilToInt((float)tileSize.X * PIXELS_PER_TILE / Tile.SIZE);
-      height = Mathf.CeilToInt((float)tileSize.Z * PIXELS_PER_TILE / Tile.SIZE);
+      Pos terrainSize = TerrainSize;
+      width = Mathf.CeilToInt((float)terrainSize.X * PIXELS_PER_TILE / Tile.SIZE);
+      height = Mathf.CeilToInt((float)terrainSize.Z * PIXELS_PER_TILE / Tile.SIZE);
     }
 
     public int GetMetaPixelsPerTile()
@@ -734,9 +734,9 @@ namespace Seltalia.Client
       tex.filterMode = FilterMode.Bilinear;
       material.SetTexture(MaterialProperties.metaTexture.nameId, tex);
       Pos pos = TerrainPosition;
-      Pos tileSize = TerrainSize;
+      Pos terrainSize = TerrainSize;
       // Maps the whole terrain size onto 0 to 1 UV. A 100-unit-wide terrain gives a scale of 0.01.
-      Vector2 scale = new Vector2(1f / tileSize.X, 1f / tileSize.Z);
+      Vector2 scale = new Vector2(1f / terrainSize.X, 1f / terrainSize.Z);
       Vector2 offset = new Vector2(0, 0);
       if (useTrue_toRemove_setOffset)
       {
