@@ -642,7 +642,7 @@ namespace Seltalia.Client
 			go.SetHideFlags(GoodHideFlags.DontSave);
 			go.name = string.Intern("Bucket #" + bucketIndex);
 			go.GetComponent<TileBucket>().Init(this, bucketIndex);
-			go.layer = 2;
+			go.layer = (int)ConstantsClient.Layers.IgnoreRaycast;
 			go.transform.parent = bucketHolder.transform;
 			go.transform.localPosition = GetBucketOrigin(bucketIndex);
 
