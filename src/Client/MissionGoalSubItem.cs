@@ -138,7 +138,7 @@ namespace Seltalia.Client
 			switch(param)
 			{
 			case "Countdown":
-				countdown = goal.type == MissionGoal.GoalType.Countdown ? (float)goal.endTime : 0f;
+				countdown = goal.type == MissionGoal.GoalType.Countdown ? goal.endTime : 0f;
 				// Remaining seconds are clamped at zero. Example: 3725 s gives "01:02:05", 125 s
 				// gives "02:05" with no hour part.
 				countdownSeconds = Mathf.Max(0, Mathf.RoundToInt(countdown - ServerTime.time));
