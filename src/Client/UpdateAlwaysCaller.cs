@@ -65,7 +65,7 @@ namespace Seltalia.Client
         /// </summary>
         public static void Register(IUpdateAlwaysEditor toAdd)
         {
-            Register(toAdd, 1);
+            Register(toAdd, UpdateAlwaysPriority.Default);
         }
 
         public static void Register(IUpdateAlwaysEditor toAdd, UpdateAlwaysPriority priority)
