@@ -221,53 +221,53 @@ public struct Block : IEquatable<Block> {
       if (!this.neverSimple && this._children.Length == 0)
         return id + "{}";
       // Indentation is cut from 128 spaces; deeper levels are padded one space at a time.
-      string str1 = new string(' ', 128);
-      if (indentation <= str1.Length)
+      string indent = new string(' ', 128);
+      if (indentation <= indent.Length)
       {
-        str1 = str1.Substring(0, indentation);
+        indent = indent.Substring(0, indentation);
       }
       else
       {
-        for (int i = str1.Length; i < indentation; ++i)
-          str1 += " ";
+        for (int i = indent.Length; i < indentation; ++i)
+          indent += " ";
       }
-      StringBuilder stringBuilder1 = new StringBuilder(id);
-      stringBuilder1.Append(str1);
+      StringBuilder builder = new StringBuilder(id);
+      builder.Append(indent);
       if (!topLevel)
-        stringBuilder1.Append("{\n");
+        builder.Append("{\n");
       foreach (Block block in this.Children)
       {
-        stringBuilder1.Append(str1);
+        builder.Append(indent);
         if (!topLevel)
-          stringBuilder1.Append("  ");
-        bool flag = false;
+          builder.Append("  ");
+        bool quoteName = false;
         // Unlike values, names are quoted when they contain a space anywhere.
-        string str2 = " \r\n\t={}\"";
-        for (int index = 0; index < str2.Length; ++index)
+        string nameDelimiters = " \r\n\t={}\"";
+        for (int index = 0; index < nameDelimiters.Length; ++index)
         {
-          char ch = str2[index];
+          char ch = nameDelimiters[index];
           if (block.Name != null && block.Name.IndexOf(ch) != -1)
           {
-            flag = true;
+            quoteName = true;
             break;
           }
         }
-        if (flag)
-          stringBuilder1.Append('"').Append(block.Name.Replace("\"", "\\\"")).Append('"');
+        if (quoteName)
+          builder.Append('"').Append(block.Name.Replace("\"", "\\\"")).Append('"');
         else
-          stringBuilder1.Append(block.Name);
+          builder.Append(block.Name);
         // A child goes inline as "name = value" when it has a value or is null/empty, unless it is
         // marked NeverSimple. Otherwise the name and any "#id#" go on their own line, followed by
         // the nested braced body.
         if (!block.neverSimple && (block.Value != null || block.IsNullOrEmpty || (block.IsEmpty && block.Id != null)))
         {
-          stringBuilder1.Append(" = ").Append(block.ToString());
+          builder.Append(" = ").Append(block.ToString());
         }
         else
         {
           if (block.Id != null)
-            stringBuilder1.Append(" #").Append(block.Id).Append("#");
-          StringBuilder stringBuilder2 = stringBuilder1.Append("\n");
+            builder.Append(" #").Append(block.Id).Append("#");
+          StringBuilder stringBuilder2 = builder.Append("\n");
           // The Id was already written after the child's name, so it is cleared here; without
           // this, the nested call would print it a second time before the opening brace.
           Block block1 = block.WithId((string) null);
@@ -275,12 +275,12 @@ public struct Block : IEquatable<Block> {
           string str3 = block1.ToString(indentation1, false);
           stringBuilder2.Append(str3);
         }
-        stringBuilder1.Append("\n");
+        builder.Append("\n");
       }
-      stringBuilder1.Append(str1);
+      builder.Append(indent);
       if (!topLevel)
-        stringBuilder1.Append("}");
-      return stringBuilder1.ToString();
+        builder.Append("}");
+      return builder.ToString();
     }
 
     public static string EncodeStringValue(string Value)
@@ -291,21 +291,21 @@ public struct Block : IEquatable<Block> {
         return "\"\"";
       // A leading '#' would look like the "#id# " prefix written before values. Leading or
       // trailing spaces and any of the delimiters also force quoting.
-      bool flag = Value.StartsWith("#") || Value.StartsWith(" ") || Value.EndsWith(" ");
-      if (!flag)
+      bool quote = Value.StartsWith("#") || Value.StartsWith(" ") || Value.EndsWith(" ");
+      if (!quote)
       {
-        string str = "\r\n\t={}\"";
-        for (int index = 0; index < str.Length; ++index)
+        string delimiters = "\r\n\t={}\"";
+        for (int index = 0; index < delimiters.Length; ++index)
         {
-          char ch = str[index];
+          char ch = delimiters[index];
           if ((int) Value.IndexOf(ch) != -1)
           {
-            flag = true;
+            quote = true;
             break;
           }
         }
       }
-      if (flag)
+      if (quote)
         return "\"" + Value.Replace("\"", "\\\"") + "\"";
       return Value;
     }
@@ -381,10 +381,10 @@ public struct Block : IEquatable<Block> {
         {
       if (str.StartsWith("#") || str.StartsWith(" ") || str.EndsWith(" "))
         return true;
-      string str1 = "\r\n\t={}\"";
-      for (int index = 0; index < str1.Length; ++index)
+      string delimiters = "\r\n\t={}\"";
+      for (int index = 0; index < delimiters.Length; ++index)
       {
-        char ch = str1[index];
+        char ch = delimiters[index];
         if ((int) str.IndexOf(ch) != -1)
           return true;
       }
@@ -494,18 +494,18 @@ public struct Block : IEquatable<Block> {
             Block.WriteSpaces(sw, indentation);
             if (!topLevel)
               sw.Write("  ");
-            bool flag = false;
-            string str = " \r\n\t={}\"";
-            for (int index = 0; index < str.Length; ++index)
+            bool quoteName = false;
+            string nameDelimiters = " \r\n\t={}\"";
+            for (int index = 0; index < nameDelimiters.Length; ++index)
             {
-              char ch = str[index];
+              char ch = nameDelimiters[index];
               if (block.Name != null && block.Name.IndexOf(ch) != -1)
               {
-                flag = true;
+                quoteName = true;
                 break;
               }
             }
-            if (flag)
+            if (quoteName)
               Block.WriteSpecialSring(sw, block.Name);
             else
               sw.Write(block.Name);
@@ -550,18 +550,18 @@ public struct Block : IEquatable<Block> {
       {
         if (intendent)
           sw.Write("  ");
-        bool flag = false;
-        string str = " \r\n\t={}\"";
-        for (int index = 0; index < str.Length; ++index)
+        bool quoteName = false;
+        string nameDelimiters = " \r\n\t={}\"";
+        for (int index = 0; index < nameDelimiters.Length; ++index)
         {
-          char ch = str[index];
+          char ch = nameDelimiters[index];
           if (this.Name != null && this.Name.IndexOf(ch) != -1)
           {
-            flag = true;
+            quoteName = true;
             break;
           }
         }
-        if (flag)
+        if (quoteName)
           Block.WriteSpecialSring(sw, this.Name);
         else
           sw.Write(this.Name);
@@ -642,13 +642,13 @@ public struct Block : IEquatable<Block> {
         return this;
       // A new array is always allocated, so copies that share the old array (including Empty's
       // zero-length one) never see the added child.
-      Block[] blockArray = new Block[this._children == null ? 1 : this._children.Length + 1];
+      Block[] children = new Block[this._children == null ? 1 : this._children.Length + 1];
       if (this._children != null)
-        Array.Copy((Array) this._children, (Array) blockArray, this._children.Length);
+        Array.Copy((Array) this._children, (Array) children, this._children.Length);
       // The stored child takes the name passed in, replacing whatever name it had.
-      blockArray[blockArray.Length - 1] = bd.Named(name);
+      children[children.Length - 1] = bd.Named(name);
       Block block = this;
-      block._children = blockArray;
+      block._children = children;
       return block;
     }
 
@@ -668,9 +668,9 @@ public struct Block : IEquatable<Block> {
       // times. When nothing matches, the same instance is returned without allocating.
       if (!this.IsValid || this._children == null || !this._children.Any<Block>(removeThese))
         return this;
-      Block[] blockArray = this._children.Where<Block>((Func<Block, bool>) (c => !removeThese(c))).ToArray<Block>();
+      Block[] children = this._children.Where<Block>((Func<Block, bool>) (c => !removeThese(c))).ToArray<Block>();
       Block block = this;
-      block._children = blockArray;
+      block._children = children;
       return block;
     }
 
@@ -686,10 +686,10 @@ public struct Block : IEquatable<Block> {
         return this.IsNull == bd.IsNull;
       if (this.Value != null || bd.Value != null)
         return this.Value == bd.Value;
-      bool flag1 = this._children == null || this._children.Length == 0;
-      bool flag2 = bd._children == null || bd._children.Length == 0;
-      if (flag1 || flag2)
-        return flag1 == flag2;
+      bool thisEmpty = this._children == null || this._children.Length == 0;
+      bool otherEmpty = bd._children == null || bd._children.Length == 0;
+      if (thisEmpty || otherEmpty)
+        return thisEmpty == otherEmpty;
       if (this._children.Length != bd._children.Length)
         return false;
       for (int index = 0; index < this._children.Length; ++index)
@@ -717,10 +717,10 @@ public struct Block : IEquatable<Block> {
         return this.Value.GetHashCode();
       if (this._children == null)
         return 0;
-      int num1 = 23 * this._children.Length;
+      int hash = 23 * this._children.Length;
       foreach (Block block in this._children)
-        num1 = 16127 * block.GetHashCode();
-      return num1;
+        hash = 16127 * block.GetHashCode();
+      return hash;
     }
 
     /// <summary>
