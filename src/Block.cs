@@ -267,13 +267,10 @@ public struct Block : IEquatable<Block> {
         {
           if (block.Id != null)
             builder.Append(" #").Append(block.Id).Append("#");
-          StringBuilder stringBuilder2 = builder.Append("\n");
+          builder.Append("\n");
           // The Id was already written after the child's name, so it is cleared here; without
           // this, the nested call would print it a second time before the opening brace.
-          Block block1 = block.WithId((string) null);
-          int indentation1 = indentation + (!topLevel ? 2 : 0);
-          string str3 = block1.ToString(indentation1, false);
-          stringBuilder2.Append(str3);
+          builder.Append(block.WithId(null).ToString(indentation + (!topLevel ? 2 : 0), false));
         }
         builder.Append("\n");
       }
@@ -298,7 +295,7 @@ public struct Block : IEquatable<Block> {
         for (int index = 0; index < delimiters.Length; ++index)
         {
           char ch = delimiters[index];
-          if ((int) Value.IndexOf(ch) != -1)
+          if (Value.IndexOf(ch) != -1)
           {
             quote = true;
             break;
@@ -354,25 +351,25 @@ public struct Block : IEquatable<Block> {
         Block.WriteSpaces(sw, indentation);
         // refId 0 means no reference id; only non-zero ids are written as "#id#".
         if (refId != 0)
-          sw.WriteLine("{0} = #{1}# {2}", (object) name, (object) refId, (object) "{}");
+          sw.WriteLine("{0} = #{1}# {2}", name, refId, "{}");
         else
-          sw.WriteLine("{0} = {1}", (object) name, (object) "{}");
+          sw.WriteLine("{0} = {1}", name, "{}");
     }
 
         public static void WriteNameSimple(StreamWriter sw, string name, int refId, int indentation)
         {
       Block.WriteSpaces(sw, indentation);
       if (refId != 0)
-        sw.Write("{0} = #{1}# ", (object) name, (object) refId);
+        sw.Write("{0} = #{1}# ", name, refId);
       else
-        sw.Write("{0} = ", (object) name);
+        sw.Write("{0} = ", name);
         }
 
         public static void WriteNameComplex(StreamWriter sw, string name, int refId, int indentation)
         {
       Block.WriteSpaces(sw, indentation);
       if (refId != 0)
-        sw.WriteLine("{0} #{1}#", (object) name, (object) refId);
+        sw.WriteLine("{0} #{1}#", name, refId);
       else
         sw.WriteLine(name);
         }
@@ -385,7 +382,7 @@ public struct Block : IEquatable<Block> {
       for (int index = 0; index < delimiters.Length; ++index)
       {
         char ch = delimiters[index];
-        if ((int) str.IndexOf(ch) != -1)
+        if (str.IndexOf(ch) != -1)
           return true;
       }
       return false;
@@ -576,7 +573,7 @@ public struct Block : IEquatable<Block> {
       get
       {
         // Never null; null children enumerate as empty, the same as a zero-length array.
-        return (IEnumerable<Block>) this._children ?? EvilEnumerable.Empty<Block>();
+        return this._children ?? EvilEnumerable.Empty<Block>();
       }
     }
 
@@ -644,7 +641,7 @@ public struct Block : IEquatable<Block> {
       // zero-length one) never see the added child.
       Block[] children = new Block[this._children == null ? 1 : this._children.Length + 1];
       if (this._children != null)
-        Array.Copy((Array) this._children, (Array) children, this._children.Length);
+        Array.Copy(this._children, children, this._children.Length);
       // The stored child takes the name passed in, replacing whatever name it had.
       children[children.Length - 1] = bd.Named(name);
       Block block = this;
@@ -659,7 +656,7 @@ public struct Block : IEquatable<Block> {
 
     public Block Remove(string childName)
     {
-      return this.RemoveWhere((Func<Block, bool>) (c => c.Name == childName));
+      return this.RemoveWhere(c => c.Name == childName);
     }
 
     public Block RemoveWhere(Func<Block, bool> removeThese)
@@ -668,7 +665,7 @@ public struct Block : IEquatable<Block> {
       // times. When nothing matches, the same instance is returned without allocating.
       if (!this.IsValid || this._children == null || !this._children.Any<Block>(removeThese))
         return this;
-      Block[] children = this._children.Where<Block>((Func<Block, bool>) (c => !removeThese(c))).ToArray<Block>();
+      Block[] children = this._children.Where<Block>(c => !removeThese(c)).ToArray<Block>();
       Block block = this;
       block._children = children;
       return block;
