@@ -358,8 +358,8 @@ public class EvilColorGradingSettings : ScriptableObject
     private static double[] hsbToRgb(double h, double s, double b)
     {
         double red, green, blue;
-        var num1 = b;
-        var num2 = s * num1;
+        var max = b;
+        var chroma = s * max;
         // Hue above 5/6 is wrapped to a negative sector so magenta to red is handled by the red
         // branch.
         h *= 6;
@@ -369,44 +369,44 @@ public class EvilColorGradingSettings : ScriptableObject
         }
         if (h > 3)
         {
-            blue = num1;
+            blue = max;
             if (h > 4)
             {
-                green = num1 - num2;
-                red = (h - 4) * num2 + green;
+                green = max - chroma;
+                red = (h - 4) * chroma + green;
             }
             else
             {
-                red = num1 - num2;
-                green = red - (h - 4) * num2;
+                red = max - chroma;
+                green = red - (h - 4) * chroma;
             }
         }
         else if (h > 1)
         {
-            green = num1;
+            green = max;
             if (h > 2)
             {
-                red = num1 - num2;
-                blue = (h - 2) * num2 + red;
+                red = max - chroma;
+                blue = (h - 2) * chroma + red;
             }
             else
             {
-                blue = num1 - num2;
-                red = blue - (h - 2) * num2;
+                blue = max - chroma;
+                red = blue - (h - 2) * chroma;
             }
         }
         else
         {
-            red = num1;
+            red = max;
             if (h > 0)
             {
-                blue = num1 - num2;
-                green = h * num2 + blue;
+                blue = max - chroma;
+                green = h * chroma + blue;
             }
             else
             {
-                green = num1 - num2;
-                blue = green - h * num2;
+                green = max - chroma;
+                blue = green - h * chroma;
             }
         }
 
