@@ -235,9 +235,9 @@ public class LoggingUnity : ILogging
 		}
 
 		string text;
-		UnityEngine.Object context2;
-		this.FindUnityContext(context, out context2, out text);
-		this.LogExceptionWithContext(context2, exception, text);
+		UnityEngine.Object uContext;
+		this.FindUnityContext(context, out uContext, out text);
+		this.LogExceptionWithContext(uContext, exception, text);
 	}
 
 	public void LogExceptionWithContext(UnityEngine.Object uContext, Exception exception, string contextString)
