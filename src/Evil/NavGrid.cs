@@ -280,7 +280,7 @@ namespace Seltalia.Evil
       {
         NavCell cell = openSet.Pop();
         if (cell.Equals(goalCell))
-          return realScore[goalCell] * 3f;
+          return realScore[goalCell] * Tile.SIZE;
 
         closedSet.Add(cell);
         neighbors.Clear();
