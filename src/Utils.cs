@@ -603,8 +603,7 @@ public static class Utils
           zipStream.SetLevel(1);
           return zipStream;
         }
-        var zipStream2 = new GZipInputStream(fileStream);
-        return zipStream2;
+        return new GZipInputStream(fileStream);
         
       }
       return fileStream;

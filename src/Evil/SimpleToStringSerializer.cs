@@ -52,8 +52,7 @@ namespace Seltalia.Evil
     public override Block SerializeBlock(T obj)
     {
       string str = obj == null ? null : obj.ToString();
-      Block block = Block.Simple(str);
-      return block;
+      return Block.Simple(str);
     }
 
     public override void SerializeBlockToStream(StreamWriter sw, string name, int refId, T obj, int indentation)

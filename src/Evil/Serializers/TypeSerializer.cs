@@ -208,8 +208,7 @@ namespace Seltalia.Evil.Serializers
 
     public static Type CreateType(String assemblyName, String typeName)
     {
-      Type t = Assembly.Load(assemblyName).GetType(typeName);
-      return t;
+      return Assembly.Load(assemblyName).GetType(typeName);
     }
 
     private class TypeDescriptionComparer : IEqualityComparer<TypeDescription>
