@@ -443,14 +443,12 @@ namespace Seltalia.Shared
 
 		private bool CheckWhen()
 		{
-			bool r = this.when();
-			return r;
+			return this.when();
 		}
 
 		private bool CheckUnless()
 		{
-			bool r = this.unless();
-			return r;
+			return this.unless();
 		}
 
 		private bool DoHandleWork()
