@@ -226,11 +226,10 @@ namespace Seltalia.Shared
                 childs = new List<GenericReflection.GenericProperty>();
                 foreach (MemberInfo info in GenericPropertyAccessBase.GetPersistableInfos(_type, false))
                 {
-                    MemberInfo curInfo = info;
                     childs.Add(new GenericReflection.GenericProperty()
                     {
-                        Id = curInfo.GetPropertyName(),
-                        Type = GenericReflection.Get(curInfo.GetMemberType())
+                        Id = info.GetPropertyName(),
+                        Type = GenericReflection.Get(info.GetMemberType())
                     });
                 }
             }
