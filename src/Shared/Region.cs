@@ -13,7 +13,7 @@ namespace Seltalia.Shared
 		/// <summary>
 		/// This assumes 3 metres per tile, which gives 3000 metres per region.
 		/// </summary>
-		public const float RegionMeterDistance = (float)RegionTileDistance*3.0f;
+		public const float RegionMeterDistance = (float)RegionTileDistance*Tile.SIZE;
 
 		public readonly int Index;
 		public readonly Tile Position;
