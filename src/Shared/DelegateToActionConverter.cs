@@ -25,19 +25,19 @@ namespace Seltalia.Shared
         private static void CreateActionType()
         {
             try{
-            var e = "Cannot convert '" + typeof(T).Name + "' to an Action. ";
+            var messagePrefix = "Cannot convert '" + typeof(T).Name + "' to an Action. ";
             if (!typeof(Delegate).IsAssignableFrom(typeof(T)))
-            { LoggingBase<int>.Fail(e + "{0} must be a delegate", typeof(T).Name); return; }
+            { LoggingBase<int>.Fail(messagePrefix + "{0} must be a delegate", typeof(T).Name); return; }
             var invoke = typeof(T).GetMethod("Invoke");
             var abort = false;
             if (invoke.ReturnType != typeof(void))
-            { LoggingBase<int>.Fail(e + "Return value of delegate type must be void"); abort = true; }
+            { LoggingBase<int>.Fail(messagePrefix + "Return value of delegate type must be void"); abort = true; }
             if (invoke.GetParameters().Length > 4)
-            { LoggingBase<int>.Fail(e + "Only up to 4 parameter are supported in .NET's Action type."); abort = true; }
+            { LoggingBase<int>.Fail(messagePrefix + "Only up to 4 parameter are supported in .NET's Action type."); abort = true; }
             if (abort) return;
             var d = typeof(T).GetMethod("Invoke");
-            var e2 = d.GetParameters();
-            if (e2.Length == 0)
+            var parameters = d.GetParameters();
+            if (parameters.Length == 0)
             {
                 _paramTypes = Type.EmptyTypes;
                 _paramTypesVoidFilled = _allVoid;
@@ -45,7 +45,7 @@ namespace Seltalia.Shared
             }
             else
             {
-                _paramTypes = e2.Select(p => p.ParameterType).ToArray();
+                _paramTypes = parameters.Select(p => p.ParameterType).ToArray();
                 // Always four entries, parameters first then void, e.g. (int, string) gives int,
                 // string, void, void.
                 _paramTypesVoidFilled = new Type[4];
@@ -63,7 +63,7 @@ namespace Seltalia.Shared
                 // bypassed.
                 _actionType = act == null ? null : act.MakeGenericType(_paramTypes);
             }
-            } catch (Exception e2) { LoggingBase<int>.Error(e2); }
+            } catch (Exception ex) { LoggingBase<int>.Error(ex); }
     }
     }
 }
