@@ -197,7 +197,7 @@ namespace Seltalia.Shared
                     }
                     return enumerator.Current;
                 }
-                return getter.Invoke(collection, new object[] { (int)index });
+                return getter.Invoke(collection, new object[] { index });
             }
         }
 
