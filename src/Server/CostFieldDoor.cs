@@ -68,24 +68,24 @@ namespace Seltalia.Server
 		/// </summary>
 		public int GetCost(NavCell cell)
 		{
-			int num = !horizontal ? cell.X : cell.Z;
-			bool flag = num < 1 || num > 2;
+			int acrossIndex = !horizontal ? cell.X : cell.Z;
+			bool outsideStrip = acrossIndex < 1 || acrossIndex > 2;
 			if (this.Active)
 			{
 				// An active door makes the doorway strip impassable (-1) and leaves the edges
 				// free.
-				return !flag ? -1 : 0;
+				return !outsideStrip ? -1 : 0;
 			}
-			int num2 = !horizontal ? cell.Z : cell.X;
-			bool flag2 = num2 < 1 || num2 > 2;
+			int alongIndex = !horizontal ? cell.Z : cell.X;
+			bool outsideCentre = alongIndex < 1 || alongIndex > 2;
 			// Inactive: cells inside both 1..2 ranges, the door centre, cost nothing.
-			if (!flag && !flag2)
+			if (!outsideStrip && !outsideCentre)
 			{
 				return 0;
 			}
 			// Doorway strip outside the centre costs 200, other cells 100, so paths still prefer
 			// to go around.
-			return !flag ? 200 : 100;
+			return !outsideStrip ? 200 : 100;
 		}
 
 		public bool IsOpaque(NavCell cell)
@@ -109,8 +109,8 @@ namespace Seltalia.Server
 			Heading heading = this.Entity.Location.Heading;
 			// Headings within 45 degrees of 0 or 180 count as horizontal; e.g. 170 gives 10 and 20
 			// gives 160, both horizontal, while 90 gives 90 and is not.
-			float num = Math.Abs(heading.Angle - 180f);
-			this.horizontal = (num <= 45f || num >= 135f);
+			float angleFrom180 = Math.Abs(heading.Angle - 180f);
+			this.horizontal = (angleFrom180 <= 45f || angleFrom180 >= 135f);
 		}
 
 		public int _Debug_GetMemoryUsage()
