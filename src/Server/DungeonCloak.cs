@@ -96,28 +96,28 @@ namespace Seltalia.Server
 				tileField.SetDiscovered(tile, false);
 				return;
 			}
-			// Breadth-first flood from the dug tile over undiscovered dug four-neighbours. list2
-			// records the running count of added tiles at the end of each ring.
-			List<Tile> list = new List<Tile>();
-			List<int> list2 = new List<int>();
-			list.Add(tile);
+			// Breadth-first flood from the dug tile over undiscovered dug four-neighbours.
+			// ringEndCounts records the running count of added tiles at the end of each ring.
+			List<Tile> revealedTiles = new List<Tile>();
+			List<int> ringEndCounts = new List<int>();
+			revealedTiles.Add(tile);
 			int added = 0;
-			int num = 1;
-			for (int i = 0; i < num; i++)
+			int ringBound = 1;
+			for (int i = 0; i < ringBound; i++)
 			{
-				Tile tile2 = list[i];
-				tileField.SetDiscovered(tile2, true);
-				SmallTileList smallTileList = tile2.FourNeighbours(tileField.internalData);
-				for (int j = 0; j < smallTileList.Length; j++)
+				Tile current = revealedTiles[i];
+				tileField.SetDiscovered(current, true);
+				SmallTileList neighbours = current.FourNeighbours(tileField.internalData);
+				for (int j = 0; j < neighbours.Length; j++)
 				{
-					Tile tile3 = smallTileList[j];
-					if (tileField.IsInTileField(tile3))
+					Tile neighbour = neighbours[j];
+					if (tileField.IsInTileField(neighbour))
 					{
-						if (tileField.IsDigged(tile3) && !tileField.GetDiscovered(tile3))
+						if (tileField.IsDigged(neighbour) && !tileField.GetDiscovered(neighbour))
 						{
 							// AddUniqueStruct keeps a tile from being queued twice when two ring
 							// tiles share it.
-							if (list.AddUniqueStruct(tile3))
+							if (revealedTiles.AddUniqueStruct(neighbour))
 							{
 								added++;
 							}
@@ -126,26 +126,26 @@ namespace Seltalia.Server
 				}
 				// On the last tile of a ring the bound grows to all tiles added so far; if nothing
 				// new was added it stays equal and the loop ends.
-				if (i == num - 1)
+				if (i == ringBound - 1)
 				{
-					num = added + 1;
-					list2.Add(added);
+					ringBound = added + 1;
+					ringEndCounts.Add(added);
 				}
 			}
 			// Notifies only for a human owner when more than two tiles were revealed, so a single
 			// dig next to known ground stays quiet.
-			if (list.Count > 2 && this.Entity.Owner.IsHuman())
+			if (revealedTiles.Count > 2 && this.Entity.Owner.IsHuman())
 			{
-				RTileManagerClient.DiscoverTiles(this, list, list2);
-				NotificationManager instance = NotificationManager.GetInstance(this.Entity.Owner, false);
-				if (instance != null)
+				RTileManagerClient.DiscoverTiles(this, revealedTiles, ringEndCounts);
+				NotificationManager notificationManager = NotificationManager.GetInstance(this.Entity.Owner, false);
+				if (notificationManager != null)
 				{
-					instance.Notify(NotificationType.NoTreasureNearby, list[0].Center);
+					notificationManager.Notify(NotificationType.NoTreasureNearby, revealedTiles[0].Center);
 				}
-				MissionGoalManager instance2 = MissionGoalManager.GetInstance(this.Entity.Owner, true);
-				if (instance2 != null)
+				MissionGoalManager missionGoalManager = MissionGoalManager.GetInstance(this.Entity.Owner, true);
+				if (missionGoalManager != null)
 				{
-					instance2.AddPing(list[0].Center, PingType.TreasureHunt);
+					missionGoalManager.AddPing(revealedTiles[0].Center, PingType.TreasureHunt);
 				}
 			}
 		}
@@ -153,7 +153,7 @@ namespace Seltalia.Server
 		private void RecalculateWholeFow()
 		{
 			Region region = this.Region;
-			List<Tile> list = new List<Tile>();
+			List<Tile> observerTiles = new List<Tile>();
 			// Only observers in this dungeon's region are sources.
 			foreach (DungeonCloakObserver dungeonCloakObserver in World.CmpList<DungeonCloakObserver>())
 			{
@@ -161,7 +161,7 @@ namespace Seltalia.Server
 				{
 					continue;
 				}
-				list.Add(dungeonCloakObserver.GetTilePos());
+				observerTiles.Add(dungeonCloakObserver.GetTilePos());
 			}
 			TileFieldAccess tileField = this.TileField;
 			foreach (Tile tile in tileField.all)
@@ -169,11 +169,11 @@ namespace Seltalia.Server
 				bool discovered = false;
 				if (tileField.IsDigged(tile))
 				{
-					foreach (Tile tile2 in list)
+					foreach (Tile observerTile in observerTiles)
 					{
 						// A dug tile is discovered if any observer can reach it over the enemy
 						// cost field, so closed doors limit it.
-						if (FlowFieldManager.Instance.IsReachable(this.Region.CostFieldEnemy, tile.Center, tile2.Center))
+						if (FlowFieldManager.Instance.IsReachable(this.Region.CostFieldEnemy, tile.Center, observerTile.Center))
 						{
 							discovered = true;
 							break;
