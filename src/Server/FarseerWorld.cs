@@ -32,9 +32,9 @@ namespace Seltalia.Server
 
 		private void HandleBody(Body body)
 		{
-			Vector2 vector2 = body.Position;
+			Vector2 bodyPosition = body.Position;
 			// A NaN body is logged and disabled for good, so it can't spread NaN into the solver.
-			if (float.IsNaN(vector2.X) || float.IsNaN(body.Position.Y))
+			if (float.IsNaN(bodyPosition.X) || float.IsNaN(body.Position.Y))
 			{
 				LoggingBase<IComponent>.Fail(body.GetFarseerBody(), "Farseer Body {0} is at NaN. Call Morgan.", body.GetEntity());
 				body.Enabled = false;
@@ -114,8 +114,8 @@ namespace Seltalia.Server
 			// if farseer glitched, reset it to our currently known (server) position
 			if (float.IsNaN(position.X) || float.IsNaN(position.Y))
 			{
-				var lLoc2 = loc.location;
-				body.SetTransform(lLoc2.Position.ToV2(), -lLoc2.Heading.Angle * Mathf.Deg2Rad);
+				var serverLoc = loc.location;
+				body.SetTransform(serverLoc.Position.ToV2(), -serverLoc.Heading.Angle * Mathf.Deg2Rad);
 				return;
 			}
 
