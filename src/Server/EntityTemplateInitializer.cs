@@ -149,15 +149,15 @@ namespace Seltalia.Server
 			{
 				if (!include.IsSimple)
 					continue;
-				Block block2;
-				if (!Blocks.TryGetValue(include.Value, out block2))
+				Block includedBlock;
+				if (!Blocks.TryGetValue(include.Value, out includedBlock))
 				{
 					// A missing include is logged and skipped; the rest of the template still
 					// merges.
 					LoggingBase<IComponent>.Fail("Template {0} referenced in template {1} not found.", include.Value, block.Name);
 					continue;
 				}
-				MergeComponentsRecursive(template, block2, removedComponents); 
+				MergeComponentsRecursive(template, includedBlock, removedComponents); 
 			}
 			MergeComponents(template, block, removedComponents);
 		}
