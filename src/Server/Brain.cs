@@ -532,12 +532,12 @@ namespace Seltalia.Server
             Type re = null;
             foreach (T pri in Entity.CmpList<T>())
             {
-                var act2 = pri as IBrainStartActivity;
-                if (act2 != null)
+                var startActivity = pri as IBrainStartActivity;
+                if (startActivity != null)
                 {
-                    if (act2 is IBrainStartActivityDeactivatable)
+                    if (startActivity is IBrainStartActivityDeactivatable)
                     {
-                        if (!((IBrainStartActivityDeactivatable)act2).CanBeUsedAsStartActivity)
+                        if (!((IBrainStartActivityDeactivatable)startActivity).CanBeUsedAsStartActivity)
                             continue;
                     }
                 }
