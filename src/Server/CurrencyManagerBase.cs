@@ -850,8 +850,8 @@ namespace Seltalia.Server
 		}
 		foreach (var kv in pileToTiles)
 		{
-			var string1 = string.Join(", ", kv.Value.Select(v => v.ToString()).ToArray());
-			var string2 = string.Empty;
+			var pileTiles = string.Join(", ", kv.Value.Select(v => v.ToString()).ToArray());
+			var boundsTiles = string.Empty;
 			var dim = kv.Key.Cmp<GimmickDimensionRequirement>();
 			if (dim != null)
 			{
@@ -859,12 +859,12 @@ namespace Seltalia.Server
 				var region = Region.GetRegion(kv.Key.Location.Position);
 				foreach (var t in bounds.GetAllTouchedTiles(region.TileField.internalData))
 				{
-					if (string2 != string.Empty) 
-						string2 += ", ";
-					string2 += t;
+					if (boundsTiles != string.Empty) 
+						boundsTiles += ", ";
+					boundsTiles += t;
 				}
 			}
-			kv.Key.Location.Info(kv.Key + " - " + string1 + " - " + string2);
+			kv.Key.Location.Info(kv.Key + " - " + pileTiles + " - " + boundsTiles);
 		}
 
 	}
