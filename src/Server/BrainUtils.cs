@@ -221,11 +221,11 @@ namespace Seltalia.Server
 			// closest one.
 			for (int i = 0; i < neighbourDeltasLarge.Count; i++)
 			{
-				var nave = new NavCell(start.X + neighbourDeltasLarge[i].X, start.Z + neighbourDeltasLarge[i].Z);
-				if (!nave.IsValid(size) || costField.IsWall(nave))
+				var cell = new NavCell(start.X + neighbourDeltasLarge[i].X, start.Z + neighbourDeltasLarge[i].Z);
+				if (!cell.IsValid(size) || costField.IsWall(cell))
 					continue;
 				
-				return nave.GetCenter(costField.Bounds.Start);
+				return cell.GetCenter(costField.Bounds.Start);
 			}
 			// Pos.Zero means nothing was found, the same value returned when there is no region.
 			return Pos.Zero;
