@@ -374,7 +374,7 @@ namespace Seltalia.Server
                 if (!hasOrders || !puppet.ExecuteOrdersWhenDead)
                 {
                     if (DiedActivity != null)
-                        return new ActivityAndParam((Activity)(object)Entity.Cmp(DiedActivity), DiedActivityParam);
+                        return new ActivityAndParam((Activity)Entity.Cmp(DiedActivity), DiedActivityParam);
                     return new ActivityAndParam();    //that's all folks
                 }
             }
@@ -413,7 +413,7 @@ namespace Seltalia.Server
             if (StartActivity != null)
             {
                 Assert(Entity.Has(StartActivity), "Trying to start an activity {0} which is not part of entity {1}", StartActivity.Name, Entity);
-                return new ActivityAndParam((Activity)(object)Entity.Cmp(StartActivity), StartActivityParam);
+                return new ActivityAndParam((Activity)Entity.Cmp(StartActivity), StartActivityParam);
             }
 
             CanBeRallied ball = Entity.Cmp<CanBeRallied>();
@@ -427,7 +427,7 @@ namespace Seltalia.Server
             Type tmpHighestPrioritizedActivity = FindHighestPrioritizedActivity<IBrainStartActivity>();
             if (tmpHighestPrioritizedActivity != null)
             {
-                return new ActivityAndParam((Activity)(object)Entity.Cmp(tmpHighestPrioritizedActivity));
+                return new ActivityAndParam((Activity)Entity.Cmp(tmpHighestPrioritizedActivity));
             }
 
             // Fallbacks for non-AI owners inside a region: RTS control away from home, the think
