@@ -205,8 +205,7 @@ namespace Seltalia.Server
             Pos bd = from - bp;
             float aDist = ad.LengthSq;
             float bDist = bd.LengthSq;
-            int comp = aDist.CompareTo(bDist);
-            return comp;
+            return aDist.CompareTo(bDist);
         }
     }
 }
