@@ -162,10 +162,10 @@ public class CostFieldCheap: IComponent, ICostField, ICostFieldChangeable, IVali
 		{
 			for (var x = start.X; x < start.X + row; ++x)
 			{
-				for (var i = 0; i < 4 * 4; ++i)
+				for (var i = 0; i < NavCell.PER_TILE * NavCell.PER_TILE; ++i)
 				{
-					var pos = new Pos(x * 3f + (i % 4 * 3f / 4f) + 3f / 8f,
-										 z * 3f + (i / 4 * 3f / 4f) + 3f / 8f);
+					var pos = new Pos(x * Tile.SIZE + (i % NavCell.PER_TILE * Tile.SIZE / NavCell.PER_TILE) + Tile.SIZE / 8f,
+										 z * Tile.SIZE + (i / NavCell.PER_TILE * Tile.SIZE / NavCell.PER_TILE) + Tile.SIZE / 8f);
 
 					var w				= isWalkable(pos);
 					var cell			= new NavCell(start, new Tile(x, z), i);

@@ -93,11 +93,11 @@ namespace Seltalia.Server
 			// The bounds start is in tiles, and each tile spans 3 world units, so the offset is in
 			// world units.
 			var start = field.Bounds.Start;
-			Pos offset = new Pos( start.X * 3f, start.Z * 3f );
+			Pos offset = new Pos( start.X * Tile.SIZE, start.Z * Tile.SIZE );
 
 			// The 0.75 cell size is one quarter of a 3-unit tile, which matches four nav cells per
 			// tile.
-			var lr = new LineRasterizer2D( from, to, offset, new Pos( 0.75f, 0.75f ) );
+			var lr = new LineRasterizer2D( from, to, offset, new Pos( NavCell.Width, NavCell.Width ) );
 			int step = 0, row = 0, column = 0, row2 = 0, column2 = 0;
 
 			lastWalkableCell = new NavCell();
@@ -136,9 +136,9 @@ namespace Seltalia.Server
 				collisionCell = new NavCell();
 				return true;
 			}
-			Pos offset = new Pos( start.X * 3f, start.Z * 3f );
+			Pos offset = new Pos( start.X * Tile.SIZE, start.Z * Tile.SIZE );
 
-			var lr = new LineRasterizer2D( from, to, offset, new Pos( 0.75f, 0.75f ) );
+			var lr = new LineRasterizer2D( from, to, offset, new Pos( NavCell.Width, NavCell.Width ) );
 			int step = 0, row = 0, column = 0, row2 = 0, column2 = 0;
 			while ( lr.Next( ref step, ref row, ref column, ref row2, ref column2 ) ) {
 				NavCell cell = new NavCell( row, column );

@@ -33,8 +33,8 @@ namespace Seltalia.Server
 				var bounds = blocking.Bounds;
 				// World bounds are divided by 3 to give tiles. Floor on the minimum and ceiling on
 				// the maximum make a partly covered tile count as covered.
-				Tile start = new Tile( MathEx.FloorToInt( bounds.Min.X / 3f ), MathEx.FloorToInt( bounds.Min.Z / 3f ) );
-				Tile end = new Tile( MathEx.CeilToInt( bounds.Max.X / 3f ), MathEx.CeilToInt( bounds.Max.Z / 3f ) );
+				Tile start = new Tile( MathEx.FloorToInt( bounds.Min.X / Tile.SIZE ), MathEx.FloorToInt( bounds.Min.Z / Tile.SIZE ) );
+				Tile end = new Tile( MathEx.CeilToInt( bounds.Max.X / Tile.SIZE ), MathEx.CeilToInt( bounds.Max.Z / Tile.SIZE ) );
 				return new TileBounds( start, end - start );
 			}
 		}
