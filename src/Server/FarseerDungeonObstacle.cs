@@ -96,7 +96,7 @@ namespace Seltalia.Server
 				var nc = new NavCell(bounds.Start, tile, found);
 				if (costField.IsWall(nc))
 				{
-					PolygonShape box = new PolygonShape(PolygonTools.CreateRectangle(0.5f * 0.75f, 0.5f * 0.75f), 0);
+					PolygonShape box = new PolygonShape(PolygonTools.CreateRectangle(0.5f * NavCell.Width, 0.5f * NavCell.Width), 0);
 					Body body = BodyFactory.CreateBody(world, nc.GetCenter(costField.Bounds.Start).ToV2(), 0, BodyType.Static);
 					body.UserData = new FarseerInfo(Entity, null, body);
 

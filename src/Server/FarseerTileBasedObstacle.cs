@@ -26,7 +26,7 @@ namespace Seltalia.Server
 		private Dictionary<Vector2i, Fixture> fixtures = new Dictionary<Vector2i, Fixture>(Vector2iComparer.Default);
 
 		[System.NonSerialized]
-		protected float extend = 0.5f * 0.75f;
+		protected float extend = 0.5f * NavCell.Width;
 
 		public Entity             Entity      { get; private set; }
 
