@@ -148,7 +148,7 @@ namespace Seltalia.Server
             {
                 // Despite its name this is 1.5 times size, which is half the footprint in world
                 // units, e.g. size 2 gives 3.
-                Pos halfSize = new Pos(size.X * 3f / 2f, size.Z * 3f / 2f);
+                Pos halfSize = new Pos(size.X * Tile.SIZE / 2f, size.Z * Tile.SIZE / 2f);
                 tries.Sort((a, b) => CompareDistanceToPoint(a, b, fromPoint, halfSize));
             }
 
@@ -159,12 +159,12 @@ namespace Seltalia.Server
                 Tile t = pair.First;
                 bool flip = pair.Second;
 
-                Pos p = new Pos(t.X * 3f, t.Z * 3f);
+                Pos p = new Pos(t.X * Tile.SIZE, t.Z * Tile.SIZE);
 
                 // NOTE: Check if all touched tiles are free.
-                EvilBounds place = new EvilBounds() {Min = p, Max = p + (flip ? new Pos(size.Z * 3f, size.X * 3f) : (size * 3f))};
+                EvilBounds place = new EvilBounds() {Min = p, Max = p + (flip ? new Pos(size.Z * Tile.SIZE, size.X * Tile.SIZE) : (size * Tile.SIZE))};
 
-                bool free = place.GetAllTouchedCells(3f).All(c => freeTiles.Contains(new Tile(c.X, c.Z)));
+                bool free = place.GetAllTouchedCells(Tile.SIZE).All(c => freeTiles.Contains(new Tile(c.X, c.Z)));
                 if (free)
                 {
                     // A flipped place is turned by -90 degrees, so its swapped footprint matches
