@@ -205,11 +205,11 @@ namespace Seltalia.Server {
                 if(snapping == GimmickBuildSnapping.NavCell) {
                     // Navcell snapping uses a 0.75 grid. The offset is half the footprint scaled
                     // by 3 per unit, so odd-sized gimmicks land centred.
-                    location.Position = location.Position.SnapTo(0.75f, GetSnapOffset(template, location.Heading));
+                    location.Position = location.Position.SnapTo(NavCell.Width, GetSnapOffset(template, location.Heading));
                 } else if(snapping == GimmickBuildSnapping.Tile) {
                     // Tile snapping uses a 3-unit grid, which is the size one footprint unit is
                     // scaled to in GetSnapOffset.
-                    location.Position = location.Position.SnapTo(3, GetSnapOffset(template, location.Heading));
+                    location.Position = location.Position.SnapTo(Tile.SIZE, GetSnapOffset(template, location.Heading));
                 } else if(snapping == GimmickBuildSnapping.Crystal) {
                     Pos position = location.Position;
                     // Only crystals of this owner are considered. The position snaps to the
@@ -315,8 +315,8 @@ namespace Seltalia.Server {
             Pos ret = Pos.Zero;
 
             if(htemplate != null) {
-                ret.X = htemplate.GetDefaultValue<float>("X") / 2.0f * 3.0f;
-                ret.Z = htemplate.GetDefaultValue<float>("Y") / 2.0f * 3.0f;
+                ret.X = htemplate.GetDefaultValue<float>("X") / 2.0f * Tile.SIZE;
+                ret.Z = htemplate.GetDefaultValue<float>("Y") / 2.0f * Tile.SIZE;
             }
 
 

@@ -57,7 +57,7 @@ namespace Seltalia.Server
             {
                 // With no dimension component the bounds are either one full tile (3x3) or
                 // zero-sized at the position.
-                return new EvilBounds(location.Position, defaultToOneTile ? new Pos(1f, 1f) * 3f : Pos.Zero);
+                return new EvilBounds(location.Position, defaultToOneTile ? new Pos(1f, 1f) * Tile.SIZE : Pos.Zero);
             }
             float x = component.GetDefaultValue<float>("X");
             float y = component.GetDefaultValue<float>("Y");
@@ -86,7 +86,7 @@ namespace Seltalia.Server
                 yTile = tmp;
             }
             // Tile counts become world units at 3 per tile.
-            return new EvilBounds(location.Position, new Pos(xTile, yTile) * 3f);
+            return new EvilBounds(location.Position, new Pos(xTile, yTile) * Tile.SIZE);
         }
 
         public static IEnumerable<Tile> PossibleTilesInArea(EntityTemplate o, TileArea area)
@@ -164,7 +164,7 @@ namespace Seltalia.Server
         {
             var freeTiles = GetFreeCells(room);
 
-            Pos size = GetDimRequirement(template) * 3f;
+            Pos size = GetDimRequirement(template) * Tile.SIZE;
             bool rotate = (size.X - size.Z).Abs() > 0.00001f;
             List<Pair<Vector2i, bool>> tries = new List<Pair<Vector2i, bool>>(freeTiles.Count * (rotate ? 2 : 1));
             foreach (var t in freeTiles)
@@ -190,8 +190,8 @@ namespace Seltalia.Server
             {
                 // Cells are 0.75 units, four to each 3-unit tile, so world point 6 lands in cell
                 // 8.
-                Vector2i fpi = new Vector2i((int)(fromPoint.X / 0.75f), (int)(fromPoint.Z / 0.75f));
-                Vector2i halfSize = new Vector2i((int)((size.X / 2) / 0.75f), (int)((size.Z / 2) / 0.75f));
+                Vector2i fpi = new Vector2i((int)(fromPoint.X / NavCell.Width), (int)(fromPoint.Z / NavCell.Width));
+                Vector2i halfSize = new Vector2i((int)((size.X / 2) / NavCell.Width), (int)((size.Z / 2) / NavCell.Width));
                 tries.Sort((a, b) => CompareDistanceToPoint(a, b, fpi, halfSize));
             }
 
@@ -200,11 +200,11 @@ namespace Seltalia.Server
                 var tt = pair.First;
                 bool turn = pair.Second;
 
-                Pos p = new Pos(tt.X * 0.75f, tt.Z * 0.75f);
+                Pos p = new Pos(tt.X * NavCell.Width, tt.Z * NavCell.Width);
 
                 // NOTE: Check if all touched tiles are free.
                 EvilBounds place = new EvilBounds() { Min = p, Max = p + (turn ? new Pos(size.Z, size.X) : size) };
-                var all = place.GetAllTouchedCells(0.75f);
+                var all = place.GetAllTouchedCells(NavCell.Width);
                 var tx = all.All(c => freeTiles.Contains(c));
                 if (tx)
                 {
@@ -259,7 +259,7 @@ namespace Seltalia.Server
             foreach (GimmickDimensionRequirement b in World.CmpList<GimmickDimensionRequirement>(room.Owner))
             {
                 EvilBounds evilBounds = b.GetBounds();
-                foreach (Vector2i i in evilBounds.GetAllTouchedCells(0.75f))
+                foreach (Vector2i i in evilBounds.GetAllTouchedCells(NavCell.Width))
                 {
                     freeCells.Remove(i);
                 }
@@ -270,12 +270,12 @@ namespace Seltalia.Server
 
         private static IEnumerable<Vector2i> AllCellsInTile(Tile tile)
         {
-            for (int z = 0; z < 4; z++)
+            for (int z = 0; z < NavCell.PER_TILE; z++)
             {
-                for (int x = 0; x < 4; x++)
+                for (int x = 0; x < NavCell.PER_TILE; x++)
                 {
                     // Tile (1,0) covers cells 4 to 7 on x and 0 to 3 on z.
-                    yield return new Vector2i(tile.X * 4 + x, tile.Z * 4 + z);
+                    yield return new Vector2i(tile.X * NavCell.PER_TILE + x, tile.Z * NavCell.PER_TILE + z);
                 }
             }
         }
