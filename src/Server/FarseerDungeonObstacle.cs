@@ -75,8 +75,8 @@ namespace Seltalia.Server
 		private void AddWholeTileCollider(Tile tile)
 		{
 			// A tile is 3 units wide. Tile (2,1) gets a 3x3 box centred at (7.5, 4.5).
-			PolygonShape box = new PolygonShape(PolygonTools.CreateRectangle(0.5f*3, 0.5f*3), 0);
-			Body body = BodyFactory.CreateBody(world, new Vector2(tile.X * 3 + 0.5f * 3, tile.Z * 3 + 0.5f * 3), 0, BodyType.Static);
+			PolygonShape box = new PolygonShape(PolygonTools.CreateRectangle(0.5f*Tile.SIZE, 0.5f*Tile.SIZE), 0);
+			Body body = BodyFactory.CreateBody(world, new Vector2(tile.X * Tile.SIZE + 0.5f * Tile.SIZE, tile.Z * Tile.SIZE + 0.5f * Tile.SIZE), 0, BodyType.Static);
 			body.UserData = new FarseerInfo(Entity, null, body);
 						
 			Fixture fixture = body.CreateFixture(box, body.UserData);
