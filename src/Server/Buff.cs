@@ -566,7 +566,7 @@ namespace Seltalia.Server
                     return;
                 }
 
-                IComponent cmp = (IComponent)e.Cmp(Component);
+                IComponent cmp = e.Cmp(Component);
                 if (cmp == null)
                     return;
 
@@ -579,7 +579,7 @@ namespace Seltalia.Server
                 if (Property == null)
                     return;
 
-                IComponent cmp = (IComponent)e.Cmp(Component);
+                IComponent cmp = e.Cmp(Component);
                 if (cmp == null)
                     return;
 
