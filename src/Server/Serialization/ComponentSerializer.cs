@@ -67,7 +67,7 @@ namespace Seltalia.Server.Serialization
       var entityBlock = block.FindChild(typeof(Entity).Name);
       if (!entityBlock.IsValid)
       {
-        Entity entity = obj == null ? null : (Entity)obj.Entity;
+        Entity entity = obj == null ? null : obj.Entity;
         if (block.Value != null)
         {
           int dot = block.Value.IndexOf('.');
@@ -97,7 +97,7 @@ namespace Seltalia.Server.Serialization
       {
         System.Type type = obj == null ? null : obj.GetType();
         Factory<System.Type>.Instance.DeserializeBlock(ref type, block.FindChild("Class"), context);
-        Entity entity = obj == null ? null : (Entity)obj.Entity;
+        Entity entity = obj == null ? null : obj.Entity;
         Factory<Entity>.Instance.DeserializeBlock(ref entity, entityBlock, context);
         if (entity != null)
           obj = (T)entity.Cmp(type);
