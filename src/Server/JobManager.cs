@@ -193,7 +193,7 @@ namespace Seltalia.Server
                 {
                     // Fortify jobs are kept ordered by distance from the heart, nearest first.
                     // OrderBy is stable, so jobs at equal distance keep their order of discovery.
-                    this.jobs[9] = (from j in this.jobs[9]
+                    this.jobs[(int) Job.CategoryEn.Fortify] = (from j in this.jobs[(int) Job.CategoryEn.Fortify]
                                     orderby ((FortifyWallJob) j).DistanceFromHeart
                                     select j).ToList<Job>();
                     this.fortifyJobNeedsSorting = false;
@@ -346,7 +346,7 @@ namespace Seltalia.Server
                 // patient's area, and each one uses up a bed. For example, with 1 free bed and 2
                 // such jobs, the first is kept and the count goes to 0. The second is not kept and
                 // the count goes to -1.
-                foreach (DragMonsterJob job in this.jobs[0])
+                foreach (DragMonsterJob job in this.jobs[(int) Job.CategoryEn.DragMonster])
                 {
                     if (job.ResponsibleWorker.IsValid())
                     {
@@ -535,7 +535,7 @@ namespace Seltalia.Server
         {
             // Bring-loot jobs that have a worker are kept even if the finders below no longer
             // produce them. This way a worker carrying loot is not dropped mid-way.
-            foreach (Job job in this.jobs[6])
+            foreach (Job job in this.jobs[(int) Job.CategoryEn.CleanupCurrency])
             {
                 if (job.ResponsibleWorker != null)
                 {
@@ -725,7 +725,7 @@ namespace Seltalia.Server
 
         public List<Job> GetFortifyWallJobs()
         {
-            return this.jobs[9];
+            return this.jobs[(int) Job.CategoryEn.Fortify];
         }
 
         public FortifyWallJob GiveFortifyWallJob(Entity worker)
@@ -735,7 +735,7 @@ namespace Seltalia.Server
             // sooner.
             FortifyWallJob job = null;
             float bestTime = float.MaxValue;
-            foreach (FortifyWallJob candidate in this.jobs[9])
+            foreach (FortifyWallJob candidate in this.jobs[(int) Job.CategoryEn.Fortify])
             {
                 if ((candidate.Stage != Job.Progress.Working) && (candidate.Stage != Job.Progress.Finished))
                 {
