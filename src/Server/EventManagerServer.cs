@@ -1328,13 +1328,13 @@ namespace Seltalia.Server
                     foreach (var i in e.Value)
                         b.AppendFormat(!csv ? "  {0}.{1}: valid={2} total={3}\n" : "{0}.{1},{2},{3}\n", i.Key, e.Key, i.Value.Count(a => a.IsValid()), i.Value.Count);
             }
-            var file2 = b.ToString();
+            var stats = b.ToString();
 
             // Appends to the file instead of replacing it, so repeated calls accumulate.
             if (file != null)
-                System.IO.File.AppendAllText(file, file2);
+                System.IO.File.AppendAllText(file, stats);
 
-            return file2;
+            return stats;
         }
     }
 }
