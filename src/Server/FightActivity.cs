@@ -378,8 +378,8 @@ namespace Seltalia.Server
 					var whiteboard = raidMember.WhiteboardRaid;
 					whiteboard.Remove(Role);
 				}
-				var whiteboard2 = Entity.WhiteboardOwner;
-				whiteboard2.Remove(Role);
+				var ownerWhiteboard = Entity.WhiteboardOwner;
+				ownerWhiteboard.Remove(Role);
 			}
 			Set(ref inFight, false);
 			combatStartedAt = 0;
@@ -891,8 +891,8 @@ namespace Seltalia.Server
 				// If we are in a dungeon ignore the enemy if he is unreachable
 				if (myRegion.TileField != null)
 				{
-					var dist2 = enemy.Entity.Cmp<PathDistanceTracker>();
-					if (dist2 != null && !dist2.IsInRange(myPosition.ToTile()))
+					var distanceTracker = enemy.Entity.Cmp<PathDistanceTracker>();
+					if (distanceTracker != null && !distanceTracker.IsInRange(myPosition.ToTile()))
 						return false;
 				}
 			}
