@@ -123,7 +123,7 @@ namespace Seltalia.Server
 		{
 			// The body rotation is in radians and Heading is in degrees, with the sign flipped in
 			// both the getter and the setter.
-			get { return new Heading( -Body.Rotation*57.29578f ); }
+			get { return new Heading( -Body.Rotation*UnityEngine.Mathf.Rad2Deg ); }
 			set { Body.Rotation = -value.Angle*0.01745329f; }
 		}
 
