@@ -37,7 +37,7 @@ namespace Seltalia.Server
 
 			// Heading degrees become radians. The sign is flipped to match the body rotation used
 			// in FarseerWorld.
-			PolygonShape box = new PolygonShape(PolygonTools.CreateRectangle(halfWidth, halfHeight, new Vector2(r.Position.X, r.Position.Z), -r.Heading.Angle * 0.0174532925f), 0);
+			PolygonShape box = new PolygonShape(PolygonTools.CreateRectangle(halfWidth, halfHeight, new Vector2(r.Position.X, r.Position.Z), -r.Heading.Angle * UnityEngine.Mathf.Deg2Rad), 0);
 
 			Fixture fixture = body.CreateFixture(box, new FarseerInfo(Entity, null, body));
 			fixture.CollisionCategories = Category.Cat1;
