@@ -89,10 +89,10 @@ namespace Seltalia.Server
                         continue;
                     }
 
-                    EvilBounds ws2 = GimmickDimensionRequirement.GetBounds(ws.Entity.Template, ws.Entity.Location.location, defaultToOneTile: true);
+                    EvilBounds wsBounds = GimmickDimensionRequirement.GetBounds(ws.Entity.Template, ws.Entity.Location.location, defaultToOneTile: true);
                     // The 0.01 tolerance keeps places that only share an edge from counting as
                     // overlapping.
-                    if (!EvilBounds.IntersectNoBorder(place, ws2, 0.01f))
+                    if (!EvilBounds.IntersectNoBorder(place, wsBounds, 0.01f))
                     {
                         continue;
                     }
