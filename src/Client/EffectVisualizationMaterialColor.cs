@@ -26,9 +26,9 @@ public class EffectVisualizationMaterialColor : EffectStageHandler {
 		}
 		if( ev == startTime ) {
 			// With no endTime the colorizer is told so and no token is kept.
-			var e2 = endTime == SkillEvent.None;
-			var t = targ.GetOrAddComponent<GameObjectColorizer>().PushRimColorOverride( this.color, this.rimPower, e2 );
-			if( !e2 ) {
+			var permanent = endTime == SkillEvent.None;
+			var t = targ.GetOrAddComponent<GameObjectColorizer>().PushRimColorOverride( this.color, this.rimPower, permanent );
+			if( !permanent ) {
 				tokens[ targ ] = t;
 			}
 		}
