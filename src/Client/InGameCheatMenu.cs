@@ -213,7 +213,7 @@ namespace Seltalia.Client
         {
             var items = GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
 
-            var i2 = 0;
+            var cheatIndex = 0;
             for (var i = 0; i < items.Length; i++)
             {
                 var method = items[i];
@@ -230,9 +230,9 @@ namespace Seltalia.Client
                     continue;
                 }
 
-                // i2 counts only the methods that survive the filters, so it lines up with the
+                // cheatIndex counts only the methods that survive the filters, so it lines up with the
                 // position in the cheats list.
-                if (i2++ == index)
+                if (cheatIndex++ == index)
                 {
                     method.Invoke(null, null);
 
