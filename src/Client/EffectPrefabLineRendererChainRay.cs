@@ -55,8 +55,8 @@ public class EffectPrefabLineRendererChainRay : EffectVisualizationInitMultiTarg
 				if(positionsAreThesame) if(t[j] != this.lastTo[j]) positionsAreThesame = false;
 				// -1 marks a mismatch and stays once set.
 				if(regionIndex != -1) {
-					int t1 = (int)(t[j].x / 3000);
-					if(t1 != regionIndex) regionIndex = -1;
+					int targetRegionIndex = (int)(t[j].x / 3000);
+					if(targetRegionIndex != regionIndex) regionIndex = -1;
 				}
 			}
 			
