@@ -18,16 +18,16 @@ namespace Seltalia.Client
 
         private GameObject emptyBarrelFillParticleSystem;
 
-        [SynchFromAttribute((ushort) 60448)]
+        [SynchFromAttribute(60448)]
         private int workplaceFlags;
 
         [NonSerialized]
         private GameObject emptyBarrel;
 
-        [SynchFromAttribute((ushort) 36224)]
+        [SynchFromAttribute(36224)]
         private float producedCurrency;
 
-        [SynchFromAttribute((ushort) 24073)]
+        [SynchFromAttribute(24073)]
         private GameObject[] workingUnits;
 
         private bool waitingForBarrelRespawn;
@@ -40,7 +40,7 @@ namespace Seltalia.Client
         /// <summary>
         /// Fires on the true-to-false transition of the synced value.
         /// </summary>
-        [SynchFromAttribute((ushort) 924)]
+        [SynchFromAttribute(924)]
         private void OnProducedCurrencyChanged(bool o, bool n)
         {
             if (n == false && o == true)
@@ -53,7 +53,7 @@ namespace Seltalia.Client
 
             if (emptyBarrelPrefab != null)
                 emptyBarrel =
-                    ((Transform) EvilBehaviour.Instantiate(emptyBarrelPrefab, productionOutputSpawnLocation)).
+                    EvilBehaviour.Instantiate(emptyBarrelPrefab, productionOutputSpawnLocation).
                         gameObject;
             else
                 Warn(this, "Missing Empty Barrel Prefab");

@@ -10,7 +10,7 @@ namespace Seltalia.Client
     {
         private GameObject[] disableObjectsWhileNotProducing;
 
-        [SynchFromAttribute((ushort) 24073)]
+        [SynchFromAttribute(24073)]
         private GameObject[] workingUnits;
 
         private bool isCurrentlyProducing
@@ -31,7 +31,7 @@ namespace Seltalia.Client
             OnIsCurrentlyProducing();
         }
 
-        [SynchFromAttribute((ushort) 24073)]
+        [SynchFromAttribute(24073)]
         private void OnIsCurrentlyProducing()
         {
             for (int i = 0; i < this.disableObjectsWhileNotProducing.Length; i++)

@@ -87,7 +87,7 @@ namespace Seltalia.Client
             playing = new string[entries.Length];
         }
 
-        [SynchFromAttribute((ushort) 60448)]
+        [SynchFromAttribute(60448)]
         void OnWorkingChanged(int oldValue, int newValue)
         {
             // playing is null until EvilAwake has run, so a sync that arrives earlier is ignored.

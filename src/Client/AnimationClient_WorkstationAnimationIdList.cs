@@ -11,7 +11,7 @@ namespace Seltalia.Client
     public class AnimationClient_WorkstationAnimationIdList : EvilBehaviour
     {
         [NonSerialized]
-        [SynchFromAttribute((ushort) 947)]
+        [SynchFromAttribute(947)]
         string[] animationIds;
 
         [NonSerialized]
@@ -26,7 +26,7 @@ namespace Seltalia.Client
             anim = GetComponent<Animation>();
         }
 
-        [SynchFromAttribute((ushort) 947)]
+        [SynchFromAttribute(947)]
         void Evaluate()
         {
             if (animationIds == null || anim == null)

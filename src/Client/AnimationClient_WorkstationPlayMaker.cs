@@ -31,7 +31,7 @@ namespace Seltalia.Client
         Entry[] playmakerScripts;
 
         [NonSerialized]
-        [SynchFromAttribute((ushort) 947)]
+        [SynchFromAttribute(947)]
         string[] animationIds;
 
         protected override void EvilAwake()
@@ -47,7 +47,7 @@ namespace Seltalia.Client
             }
         }
 
-        [SynchFromAttribute((ushort) 947)]
+        [SynchFromAttribute(947)]
         void Evaluate()
         {
             for (int i = 0; i < playmakerScripts.Length; i++)

@@ -11,7 +11,7 @@ namespace Seltalia.Client
 		private AnimationPropsManager propsManager;
 		private SageInternal.SageFloatVariable weapon_drawn;
 		
-		[SynchFromAttribute((ushort)1780)]
+		[SynchFromAttribute(1780)]
 		private int weaponDrawn;
 		
 		private SageInternal.SageTriggerVariable triggerIdleAnimation;
@@ -29,7 +29,7 @@ namespace Seltalia.Client
 		
 		#region Sync
 		
-		[SynchFromAttribute((ushort)17279)]
+		[SynchFromAttribute(17279)]
 		private void OnServerAnimationAssignmentId(string s)
 		{
 			choosenAnimationAssignment = s;

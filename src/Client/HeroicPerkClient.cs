@@ -10,11 +10,11 @@ namespace Seltalia.Client
     /// </summary>
     public class HeroicPerkClient : EvilBehaviour
     {
-        [SynchFrom((ushort)7031, Synced = false)]
+        [SynchFrom(7031, Synced = false)]
         private Seltalia.Shared.SkillLocaEffect[] effectsLoca;
         private LocaEffectProvider provider = new LocaEffectProvider();
 
-        [SynchFrom((ushort)6512)]
+        [SynchFrom(6512)]
         public Entry NameSuffix { get; private set; }
 
         public string GetDescription()
