@@ -93,8 +93,7 @@ namespace Seltalia.Client
                 {
                     if (ParseEndOfValue(character))
                     {
-                        string result = buffer.ToString();
-                        return result;
+                        return buffer.ToString();
                     }
                     LoggingBase<UnityEngine.Object>.Assert(character != textDelimiter, "Found a text delimiter in an unquoted value of a csv stream");
                     buffer.Append((char)character);

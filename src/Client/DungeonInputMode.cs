@@ -159,8 +159,7 @@ namespace Seltalia.Client
                 
 				// Reached only when nothing was picked up or carried, after the room selection was
 				// updated.
-				InputResult returnValue = TryEvilHandInteractable(false);
-				return returnValue; 
+				return TryEvilHandInteractable(false);
 			}
 			else if (e.Right)
 			{

@@ -600,8 +600,7 @@ namespace Seltalia.Client
         UnityEngine.Color GetMetaSample(int x, int y)
         {
             float evil = ((float)evilificationData[y * evilificationWidth + x] / 255);
-            Color ret = new Color(1, 1 - evil, evil, 1);
-            return ret;
+            return new Color(1, 1 - evil, evil, 1);
         }
 
         void SetObjectsVisibility(bool state)

@@ -251,8 +251,7 @@ namespace Seltalia.Client {
 				var tex2 = new Texture2D(ping.width, ping.height, TextureFormat.ARGB32, false);
 				tex2.ReadPixels(new Rect(0f, 0f, ping.width, ping.height), 0, 0);
 
-				byte[] texture = tex2.EncodeToPNG();
-				return texture;
+				return tex2.EncodeToPNG();
 			}
 			finally
 			{
