@@ -47,7 +47,7 @@ public class EffectPrefabLineRendererChainRay : EffectVisualizationInitMultiTarg
 			bool positionsAreThesame = (f == this.lastFrom);
 			// Positions are bucketed into regions 3000 units wide along x; a ray spanning regions
 			// is hidden.
-			int regionIndex = (int)(f.x / 3000);
+			int regionIndex = (int)(f.x / RegionShared.RegionMeterDistance);
 			
 			for(int j=0;j<this.allTargets.Length;j++) {
 				t[j] = this.toPosition.GetPosition(this.allTargets[j], CommonBones.None);
@@ -55,7 +55,7 @@ public class EffectPrefabLineRendererChainRay : EffectVisualizationInitMultiTarg
 				if(positionsAreThesame) if(t[j] != this.lastTo[j]) positionsAreThesame = false;
 				// -1 marks a mismatch and stays once set.
 				if(regionIndex != -1) {
-					int targetRegionIndex = (int)(t[j].x / 3000);
+					int targetRegionIndex = (int)(t[j].x / RegionShared.RegionMeterDistance);
 					if(targetRegionIndex != regionIndex) regionIndex = -1;
 				}
 			}

@@ -74,7 +74,7 @@ public class EffectPrefabLineRendererRay : EffectVisualizationInit {
 			this.lastFrom = f;
 			this.lastTo = t;
 			
-			bool sameRegion = ((int)(f.x / 3000) == (int)(t.x / 3000));
+			bool sameRegion = ((int)(f.x / RegionShared.RegionMeterDistance) == (int)(t.x / RegionShared.RegionMeterDistance));
 			// About one vertex per unit of length, plus 2 so both ends exist: 10.4 units gives 12.
 			int segments = (int)(t - f).magnitude + 2;
 			
