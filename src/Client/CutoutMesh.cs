@@ -512,7 +512,7 @@ namespace Seltalia.Client
 			// One tile step of 3 world units along X and Z, expressed in the cutout's local space.
 			// The tile quad is built there, so the cutout triangles are not transformed.
 			Pos tileTransX = (worldToLocal.MultiplyVector(new Vector3(
-				3f,
+				Tile.SIZE,
 				0,
 				0
 			))).ToPos();
@@ -520,7 +520,7 @@ namespace Seltalia.Client
 			Pos tileTransZ = (worldToLocal.MultiplyVector(new Vector3(
 				0,
 				0,
-				3f
+				Tile.SIZE
 			))).ToPos();
 
 			Pos orgPos = (worldToLocal.MultiplyPoint3x4(Vector3.zero)).ToPos();

@@ -130,7 +130,7 @@ namespace Seltalia.Client {
             var pos = transform.position;
             // One tile is 3 world units, rounded to the nearest tile. For example, x=31.4 gives
             // 10.47, which becomes tile 10.
-            return new Tile((int)Mathf.RoundToInt(pos.x / 3), (int)Mathf.RoundToInt(transform.position.z / 3));
+            return new Tile((int)Mathf.RoundToInt(pos.x / Tile.SIZE), (int)Mathf.RoundToInt(transform.position.z / Tile.SIZE));
         }
 
         public Tile GetSize()
@@ -142,7 +142,7 @@ namespace Seltalia.Client {
 
             // Size is in tiles with the same 3-unit rule. For example, 200 units gives 66.7, which
             // becomes 67 tiles.
-            return new Tile((int)Mathf.RoundToInt(size.X / 3), (int)Mathf.RoundToInt(size.Z / 3));
+            return new Tile((int)Mathf.RoundToInt(size.X / Tile.SIZE), (int)Mathf.RoundToInt(size.Z / Tile.SIZE));
         }
 
         public Pos GetCenterPosition()
@@ -159,8 +159,8 @@ namespace Seltalia.Client {
         {
             // The inverse of GetPosition/GetSize: tiles times 3 gives world units. The height and
             // the Y position are kept.
-            terrain.terrainData.size = new Vector3(size.X * 3, terrain.terrainData.size.y, size.Z * 3);
-            terrain.transform.position = new Vector3(position.X * 3, terrain.transform.position.y, position.Z * 3);
+            terrain.terrainData.size = new Vector3(size.X * Tile.SIZE, terrain.terrainData.size.y, size.Z * Tile.SIZE);
+            terrain.transform.position = new Vector3(position.X * Tile.SIZE, terrain.transform.position.y, position.Z * Tile.SIZE);
         }
 
 

@@ -48,7 +48,7 @@ namespace Seltalia.Client {
 			WriteChanges();
 
 			bounds = new EvilBounds();
-			bounds.SetMinMax(new Pos(pos.X * 3.0f + 0.5f * 0.75f, pos.Z * 3.0f + 0.5f * 0.75f), new Pos((pos.X + siz.X) * 3.0f - 0.5f * 0.75f, (pos.Z + siz.Z) * 3.0f - 0.5f * 0.75f));
+			bounds.SetMinMax(new Pos(pos.X * Tile.SIZE + 0.5f * 0.75f, pos.Z * Tile.SIZE + 0.5f * 0.75f), new Pos((pos.X + siz.X) * Tile.SIZE - 0.5f * 0.75f, (pos.Z + siz.Z) * Tile.SIZE - 0.5f * 0.75f));
 
 
 			GetComponent<TileManagerClient>().TileDiscovered += onTileDiscoveredChanged;

@@ -294,11 +294,11 @@ namespace Seltalia.Client
                     {
                         // Snaps to a 0.75 grid; the offset keeps footprints of even size aligned
                         // to the grid.
-                        location.Position = Seltalia.Shared.PosExtensions.SnapTo(location.Position, 0.75f, GetSnapOffset(template, location.Heading));
+                        location.Position = Seltalia.Shared.PosExtensions.SnapTo(location.Position, NavCell.Width, GetSnapOffset(template, location.Heading));
                     }
                     else if (dimSnap == GimmickBuildSnapping.Tile)
                     {
-                        location.Position = Seltalia.Shared.PosExtensions.SnapTo(location.Position, 3f, GetSnapOffset(template, location.Heading));
+                        location.Position = Seltalia.Shared.PosExtensions.SnapTo(location.Position, Tile.SIZE, GetSnapOffset(template, location.Heading));
                     }
                     else if (dimSnap == GimmickBuildSnapping.Crystal)
                     {
@@ -430,8 +430,8 @@ namespace Seltalia.Client
             {
                 // Half the footprint in world units, where one tile is 3 units: X = 2 gives an
                 // offset of 3.
-                ans.X = cmp.GetValue<float>("X") / 2f * 3f;
-                ans.Z = cmp.GetValue<float>("Y") / 2f * 3f;
+                ans.X = cmp.GetValue<float>("X") / 2f * Tile.SIZE;
+                ans.Z = cmp.GetValue<float>("Y") / 2f * Tile.SIZE;
             }
 
             // Headings within 45 degrees of 90 or 270 swap X and Z, for example 80 or 260.
@@ -447,8 +447,8 @@ namespace Seltalia.Client
             if (cmp != null)
             {
                 // The footprint is given in tiles and one tile is 3 units, so X = 2 gives 6 units.
-                validDimSize.X = cmp.GetValue<float>("X") * 3f;
-                validDimSize.Z = cmp.GetValue<float>("Y") * 3f;
+                validDimSize.X = cmp.GetValue<float>("X") * Tile.SIZE;
+                validDimSize.Z = cmp.GetValue<float>("Y") * Tile.SIZE;
             }
 
             bool flip90degs = Math.Abs((loc.Heading.Angle % 180f) - 90f) < 45f;
