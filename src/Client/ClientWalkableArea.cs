@@ -160,7 +160,7 @@ namespace Seltalia.Client {
 			meshContainer = GameObjectUtil.CreateTemp(DEBUG_GEOMETRY + " " + GetInstanceID());
 			// Layer 2 is Unity's built-in Ignore Raycast layer, so overlay meshes do not catch
 			// raycasts.
-			meshContainer.layer = 2;
+			meshContainer.layer = (int)ConstantsClient.Layers.IgnoreRaycast;
 			int[] triangles = null;
 			for( int i = 0; i < area.Count; i++ )
 			{
