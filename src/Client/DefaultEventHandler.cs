@@ -29,7 +29,7 @@ namespace Seltalia.Client
 		[ContextMenu("Find Bones")]
 		public void _Editor_FindCommonBones ()
 		{
-			CommonBones[] values = (CommonBones[])Enum<CommonBones>.GetValues();
+			CommonBones[] values = Enum<CommonBones>.GetValues();
 
 			bones = new Transform[values.Length];
 			

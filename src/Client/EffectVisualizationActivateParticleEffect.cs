@@ -14,7 +14,7 @@ public class EffectVisualizationActivateParticleEffect : EffectStageHandler {
 
 	protected override void EvilStart() {
 		base.EvilStart();
-		var parent = ( AssetLink )transform.parent.GetComponent<AssetLink>();
+		var parent = transform.parent.GetComponent<AssetLink>();
 		var obj = parent == null ? null : parent.GetAssetInstance();
 		if( obj != null ) {
 			systems = obj.GetComponentsInChildren<ParticleSystem>();

@@ -130,7 +130,7 @@ namespace Seltalia.Client {
             var pos = transform.position;
             // One tile is 3 world units, rounded to the nearest tile. For example, x=31.4 gives
             // 10.47, which becomes tile 10.
-            return new Tile((int)Mathf.RoundToInt(pos.x / Tile.SIZE), (int)Mathf.RoundToInt(transform.position.z / Tile.SIZE));
+            return new Tile(Mathf.RoundToInt(pos.x / Tile.SIZE), Mathf.RoundToInt(transform.position.z / Tile.SIZE));
         }
 
         public Tile GetSize()
@@ -142,7 +142,7 @@ namespace Seltalia.Client {
 
             // Size is in tiles with the same 3-unit rule. For example, 200 units gives 66.7, which
             // becomes 67 tiles.
-            return new Tile((int)Mathf.RoundToInt(size.X / Tile.SIZE), (int)Mathf.RoundToInt(size.Z / Tile.SIZE));
+            return new Tile(Mathf.RoundToInt(size.X / Tile.SIZE), Mathf.RoundToInt(size.Z / Tile.SIZE));
         }
 
         public Pos GetCenterPosition()

@@ -102,7 +102,7 @@ namespace Seltalia.Client
             Camera camera = GetComponent<Camera>();
 
             // This effect will render its own uncovered areas 
-            camera.cullingMask &= ~(int)ConstantsClient.Layers.FogOfWarUncover.Mask();
+            camera.cullingMask &= ~ConstantsClient.Layers.FogOfWarUncover.Mask();
 
             // This effect should clear the entire screen
             camera.clearFlags = CameraClearFlags.Color;
