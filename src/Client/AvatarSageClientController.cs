@@ -2,7 +2,6 @@ using System;
 using Seltalia.Shared;
 using Biped;
 using UnityEngine;
-using UtilsClient = Seltalia.Client.UtilsClient;
 
 namespace Seltalia.Client
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using SageInternal;
 using Seltalia.Shared;
-using UtilsClient = Seltalia.Client.UtilsClient;
 
 namespace Seltalia.Client
 {
