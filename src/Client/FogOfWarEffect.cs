@@ -118,10 +118,12 @@ namespace Seltalia.Client
         {
             Camera cam = GetComponent<Camera>();
 
-            // With no fog maps in the scene, the method returns without blitting, so dest is not
-            // written this frame.
+            // With no fog maps in the scene, the image is passed through unchanged.
             if (fow.Length == 0)
+            {
+                Graphics.Blit(source, dest);
                 return;
+            }
 
             Pos centerPos = this.cam.LookAtPosition;
             int closestFow = 0;
@@ -139,9 +141,12 @@ namespace Seltalia.Client
             }
 
             // A fog map that was destroyed after Start still sits in the cached array and compares
-            // equal to null here. In that case the frame is skipped.
+            // equal to null here. In that case the image is passed through unchanged.
             if (fow[closestFow] == null)
+            {
+                Graphics.Blit(source, dest);
                 return;
+            }
 
             // The blur chain runs at the fog map's own resolution, not the screen's.
             RenderTexture temp = RenderTexture.GetTemporary(fow[closestFow].Texture.width, fow[closestFow].Texture.height);
