@@ -62,15 +62,15 @@ namespace Seltalia.Client
 		}
 
 		/// <summary>
-		/// Init runs before the replacement shader is looked up, so a sub-camera created here gets
-		/// whatever replacementShader held at that moment.
+		/// The replacement shader is looked up before Init, so a sub-camera created here gets it
+		/// even after OnDisable has cleared it.
 		/// </summary>
 		void OnEnable ()
 		{
+			replacementShader = Shader.Find ("Seltalia/Engine/FoggyBloomObjects/Replacement");
 			if (mainCamera != null) {
 				Init (mainCamera);
 			}
-			replacementShader = Shader.Find ("Seltalia/Engine/FoggyBloomObjects/Replacement");
 
 			outputBlend = CreateMaterial ("Seltalia/Engine/FoggyBloomObjects/OutputBlend");
 			screenBlend = CreateMaterial ("Seltalia/Engine/FoggyBloomObjects/BlendForBloom");
