@@ -74,14 +74,14 @@ namespace Seltalia.Client
 
 			if (background != null)
 			{
-				background.CrossFadeAlpha(1.0f, log.fadeInTime, false);
 				background.GetComponent<CanvasRenderer>().SetAlpha(0.0f);
+				background.CrossFadeAlpha(1.0f, log.fadeInTime, false);
 			}
 
 			if (highlight != null)
 			{
-				highlight.CrossFadeAlpha(1.0f, log.fadeInTime, false);
 				highlight.GetComponent<CanvasRenderer>().SetAlpha(0.0f);
+				highlight.CrossFadeAlpha(1.0f, log.fadeInTime, false);
 			}
 
 			Vector3 notificationTransform = transform.localPosition;
