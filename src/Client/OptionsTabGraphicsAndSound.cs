@@ -579,11 +579,11 @@ namespace Seltalia.Client
                 evilLaughter = Seltalia.Shared.Config.EvilLaughter;
                 if (evilLaughterSlider != null)
                 {
-                    evilLaughterSlider.value = evilLaughter;
                     if (EvilLaughterManager.instance != null)
                     {
                         evilLaughterSlider.maxValue = EvilLaughterManager.instance.laughters.Length - 1;
                     }
+                    evilLaughterSlider.value = evilLaughter;
                 }
 
                 HasChanges = false;

@@ -101,6 +101,31 @@ namespace Seltalia.Tests
 			}
 		}
 
+		[Fact]
+		public void SoundOptionsShowStoredLaughter()
+		{
+			var oldLaughter = Config.EvilLaughter;
+			var go = new GameObject("sound options");
+			try
+			{
+				go.AddComponent<EvilLaughterManager>().laughters = new EvilLaughterManager.LaughterEntry[4];
+				var tab = go.AddComponent<OptionsTabSound>();
+				tab.evilLaughterSlider = go.AddComponent<UnityEngine.UI.Slider>();
+				tab.evilLaughterSlider.wholeNumbers = true;
+				Config.EvilLaughter = 3;
+
+				tab.Reload();
+
+				Assert.Equal(3f, tab.evilLaughterSlider.value);
+				Assert.False(tab.HasChanges);
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(go);
+				Config.EvilLaughter = oldLaughter;
+			}
+		}
+
 		/// <summary>The server's synch message for one value: the synch id, then the value.</summary>
 		private static byte[] SynchMessage(ushort synchId, float value)
 		{
