@@ -30,7 +30,6 @@ namespace Seltalia.Client {
 		{
 			if(enabled && ((e.buttons & mouseButton) != 0))
 			{
-				pressed_ = false;
 				return InputResult.Completed;
 			}
 			return base.OnMouseButtonUp(e);
@@ -40,6 +39,7 @@ namespace Seltalia.Client {
 		{
 			if(pressed_)
 			{
+				pressed_ = false;
 				// menu must be assigned in the inspector, otherwise this throws.
 				menu.CloseNoSubmit();
 				return InputResult.Completed;

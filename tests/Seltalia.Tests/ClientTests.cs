@@ -126,6 +126,35 @@ namespace Seltalia.Tests
 			}
 		}
 
+		[Fact]
+		public void CloseButtonClosesRingMenuOnClick()
+		{
+			var go = new GameObject("ring menu");
+			try
+			{
+				var menu = go.AddComponent<RingMenu>();
+				var button = new GameObject("button").AddComponent<ActionButton>();
+				button.transform.SetParent(go.transform, false);
+				// The menu's buttons as the scene holds them.
+				((List<ActionButton>)typeof(RingMenu).GetField("buttons", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menu)).Add(button);
+				var close = go.AddComponent<CloseRingMenu>();
+				close.menu = menu;
+				var left = new MouseEventArgs(Vector2.zero, Vector2.zero, MouseButton.Left);
+
+				// A click: press, release, then the click itself.
+				close.OnMouseButtonDown(left);
+				close.OnMouseButtonUp(left);
+				close.OnClick();
+				UnityEngine.StandIn.Engine.RunFrame();
+
+				Assert.True(button == null);
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(go);
+			}
+		}
+
 		/// <summary>The server's synch message for one value: the synch id, then the value.</summary>
 		private static byte[] SynchMessage(ushort synchId, float value)
 		{
