@@ -115,11 +115,13 @@ namespace Seltalia.Client {
 				LoggingBase<UnityEngine.Object>.Info(this, Time.frameCount + ": SetProps(" + props + ")");
 			}
 
-			// Without attachments the request is stored for EvilStart to apply, and nothing is
-			// shown or hidden now.
+			// Without attachments the request is stored for EvilStart to apply; entries that need
+			// them are not shown or hidden now, while a manager with only plain props toggles them.
 			if (this.assetLinkAttachments == null) {
 				this.startProp = props;
-				return;
+				if (this.allProps.Any(a => !string.IsNullOrEmpty(a.assetLinkId))) {
+					return;
+				}
 			}
 
 			for (int i = 0; i < this.allProps.Length; ++i) {

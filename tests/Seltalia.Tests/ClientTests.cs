@@ -155,6 +155,36 @@ namespace Seltalia.Tests
 			}
 		}
 
+		[Fact]
+		public void PlainPropsManagerShowsOneGroup()
+		{
+			var go = new GameObject("imp");
+			try
+			{
+				var weapon = new GameObject("weapon");
+				weapon.transform.SetParent(go.transform, false);
+				var pickAxe = new GameObject("pick axe");
+				pickAxe.transform.SetParent(go.transform, false);
+				var props = go.AddComponent<AnimationPropsManager>();
+				props.allProps = new[] {
+					new AnimationPropsManager.Entry { propEn = AnimationPropsEn.Weapon, prop = weapon.transform },
+					new AnimationPropsManager.Entry { propEn = AnimationPropsEn.PickAxe, prop = pickAxe.transform },
+				};
+				UnityEngine.StandIn.Engine.RunFrame();
+				Assert.True(weapon.activeSelf);
+				Assert.False(pickAxe.activeSelf);
+
+				props.SetProps(AnimationPropsEn.PickAxe);
+
+				Assert.False(weapon.activeSelf);
+				Assert.True(pickAxe.activeSelf);
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(go);
+			}
+		}
+
 		/// <summary>The server's synch message for one value: the synch id, then the value.</summary>
 		private static byte[] SynchMessage(ushort synchId, float value)
 		{
