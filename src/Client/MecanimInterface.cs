@@ -160,15 +160,15 @@ namespace Seltalia.Client {
 		}
 
 		public void SetTrigger( MecanimParameter parameter ) {
-			if (!AssertType(parameter, MecanimParameterType.Trigger)) { return; }
 			if (this.animator == null) { return; }
+			if (!AssertType(parameter, MecanimParameterType.Trigger)) { return; }
 			this.animator.SetTrigger( IdOf( parameter) );
 			OnParameterSet( parameter );
 		}
 
 		public void Set( MecanimParameter parameter, bool value ) {
-			if (!AssertType(parameter,MecanimParameterType.Boolean)) { return; } 	// Do not execute if wrong type
 			if (this.animator == null) { return; }
+			if (!AssertType(parameter,MecanimParameterType.Boolean)) { return; } 	// Do not execute if wrong type
 			this.animator.SetBool( IdOf( parameter ), value );
 			OnParameterSet( parameter );
 			// on_<name> fires only on a false-to-true style write. Writing false fires nothing.
@@ -178,22 +178,22 @@ namespace Seltalia.Client {
 		}
 
 		public void Set( MecanimParameter parameter, float value ) {
-			if (!AssertType(parameter,MecanimParameterType.Float)) { return; } 	// Do not execute if wrong type
 			if (this.animator == null) { return; }
+			if (!AssertType(parameter,MecanimParameterType.Float)) { return; } 	// Do not execute if wrong type
 			this.animator.SetFloat( IdOf( parameter ), value );
 			OnParameterSet( parameter );
 		}
 
 		public void Set( MecanimParameter parameter, float value, float dampTime, float deltaTime ) {
-			if (!AssertType(parameter,MecanimParameterType.Float)) { return; } 	// Do not execute if wrong type
 			if (this.animator == null) { return; }
+			if (!AssertType(parameter,MecanimParameterType.Float)) { return; } 	// Do not execute if wrong type
 			this.animator.SetFloat( IdOf( parameter ), value, dampTime, deltaTime );
 			OnParameterSet( parameter );
 		}
 
 		public void Set( MecanimParameter parameter, int value ) {
-			if (!AssertType(parameter,MecanimParameterType.Int)) { return; } 	// Do not execute if wrong type
 			if (this.animator == null) { return; }
+			if (!AssertType(parameter,MecanimParameterType.Int)) { return; } 	// Do not execute if wrong type
 			this.animator.SetInteger( IdOf( parameter ), value );
 			OnParameterSet( parameter );
 		}

@@ -11,8 +11,9 @@ namespace Seltalia.Tests
 {
 	/// <summary>
 	/// Jobs of the client that run without a screen: translations from a language file, the
-	/// hotkey file, a setting applied in the options, a synched value reaching a client component
-	/// and the sector border test.
+	/// hotkey file, settings applied and shown in the options, a ring menu's close button, a
+	/// unit's props, the animator wrapper, a synched value reaching a client component and the
+	/// sector border test.
 	/// </summary>
 	public class ClientTests : IDisposable
 	{
@@ -178,6 +179,25 @@ namespace Seltalia.Tests
 
 				Assert.False(weapon.activeSelf);
 				Assert.True(pickAxe.activeSelf);
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(go);
+			}
+		}
+
+		[Fact]
+		public void MecanimWithoutAnimatorIgnoresWrites()
+		{
+			var go = new GameObject("no animator");
+			try
+			{
+				var mecanim = ScriptableObject.CreateInstance<MecanimInterface>();
+				mecanim.Init(go);
+
+				// Without an animator every write returns early.
+				mecanim.SetTrigger(MecanimParameter.attack);
+				mecanim.Set(MecanimParameter.random, 0.5f);
 			}
 			finally
 			{
