@@ -179,7 +179,7 @@ namespace Seltalia.Client
 	    public event SageStateExitedDelegate inactive_Exit { add { callback_inactive_Exit += value; SetStateExitedDelegate("Default", "inactive", callback_inactive_Exit); } remove { callback_inactive_Exit -= value; SetStateExitedDelegate("Default", "inactive", callback_inactive_Exit); } }
 	}
 
-	/// <summary>GENERATED INSTANCED EVENT MANAGER FOR SageStateMachine 'Workstation_SimpleInactiveActive'</summary>
+	/// <summary>GENERATED INSTANCED EVENT MANAGER FOR SageStateMachine 'Workstation_SimpleInteractiveActive'</summary>
 	public abstract class Workstation_SimpleInteractiveActive_BaseController : SeltaliaSageController
 	{
 	    /// <summary>
@@ -196,7 +196,7 @@ namespace Seltalia.Client
 	    {
 	        base.Reset();
 	        SageLibraryAsset[] p = (SageLibraryAsset[])Resources.FindObjectsOfTypeAll(typeof(SageLibraryAsset));
-	        for (int i = 0; i < p.Length; ++i) { if (p[i].name.Equals("Workstation_SimpleInactiveActive", StringComparison.CurrentCultureIgnoreCase)) { libraryAsset = p[i]; break; } }
+	        for (int i = 0; i < p.Length; ++i) { if (p[i].name.Equals("Workstation_SimpleInteractiveActive", StringComparison.CurrentCultureIgnoreCase)) { libraryAsset = p[i]; break; } }
 	    }
 	    public override void DoAwake()
 	    {
