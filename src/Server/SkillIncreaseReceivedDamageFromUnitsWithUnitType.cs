@@ -5,8 +5,8 @@ using UnityEngine;
 namespace Seltalia.Server
 {
 	/// <summary>
-	/// Despite the name, the registered handler never scales damage; it drops every attack from
-	/// anyone the defender is not in close combat with.
+	/// Affected units receive factorToReceivedDamage times the damage of attacks from units with
+	/// the given unit type.
 	/// </summary>
 	public class SkillIncreaseReceivedDamageFromUnitsWithUnitType : SkillComponent
 	{
@@ -33,10 +33,9 @@ namespace Seltalia.Server
 		void OnAttackReceived (Combat.DamageData data, Combat defender)
 		{
 			if (defender == null || data.Attacker == null) return;
-			// Only attackers in close combat with the defender get through; ranged or distant hits
-			// are ignored.
-			if (defender.InCloseCombatWith (data.Attacker)) return;
-			data.IgnoreAttack = true;
+			// Only attackers of the unit type deal more damage; all others hit as usual.
+			if (!UnitType.HasType (data.Attacker.Entity, unitType)) return;
+			data.Damage *= factorToReceivedDamage;
 		}
 	}
 }

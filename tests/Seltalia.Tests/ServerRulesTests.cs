@@ -11,11 +11,57 @@ using Xunit;
 namespace Seltalia.Tests
 {
 	/// <summary>
-	/// Game rules of the server (payments, buffs), each in a small world booted from template blocks
-	/// the way GameLogicServer.BootServer does.
+	/// Game rules of the server (payments, buffs, skills), each in a small world booted
+	/// from template blocks the way GameLogicServer.BootServer does.
 	/// </summary>
 	public class ServerRulesTests : IDisposable
 	{
+		/// <summary>The templates as a map file writes them.</summary>
+		private const string Templates = @"
+Curse
+{
+	Skill = {}
+	SkillCasterOnly = {}
+	SkillIncreaseReceivedDamageFromUnitsWithUnitType
+	{
+		UnitType = Orc
+		FactorToReceivedDamage = 2
+	}
+	SkillTimingConstantTime
+	{
+		EffectTime = 100
+	}
+}
+Caster
+{
+	Child = Curse
+	Location = {}
+	PhxStimulus = {}
+	Combat = {}
+	SkillMaster = {}
+	Brain = {}
+}
+Orc
+{
+	Location = {}
+	PhxStimulus = {}
+	Combat = {}
+	UnitType
+	{
+		Types
+		{
+			Item = Orc
+		}
+	}
+}
+Imp
+{
+	Location = {}
+	PhxStimulus = {}
+	Combat = {}
+}
+";
+
 		private readonly TestServer test = new TestServer();
 
 		public ServerRulesTests()
@@ -42,7 +88,7 @@ namespace Seltalia.Tests
 					.Add("Duration", "1")
 					.Add("PartsData", Factory<Buff.PartData[]>.Instance.SerializeBlock(new[] { part }, null, false, null)));
 			test.Boot(new[] { TestServer.WorldTemplate().Add("PlayerEntityManager", Block.Empty), TestServer.DungeonTemplate(), player, player2 },
-				new[] { buff, pile });
+				new[] { buff, pile }.Concat(Block.Parse(Templates, true).Children).ToArray());
 		}
 
 		public void Dispose()
@@ -62,6 +108,20 @@ namespace Seltalia.Tests
 			foreach (Tile tile in tiles)
 				vault.Area.AddTile(tile);
 			World.EndCreate(vault);
+		}
+
+		private static Entity Create(string template, OwnerEn owner, Pos position)
+		{
+			Entity e = World.BeginCreate(EntityTemplate.Parse(template));
+			e.Owner = owner;
+			e.Location.Position = position;
+			World.EndCreate(e);
+			return e;
+		}
+
+		private static Skill FindSkill(Entity master, string template)
+		{
+			return master.Cmp<SkillMaster>().Skills.Single(s => s.Entity.Template.Name == template);
 		}
 
 		[Fact]
@@ -111,6 +171,25 @@ namespace Seltalia.Tests
 				Tick();
 			Assert.Equal(gold, treasure.GoldPerTile);
 			Assert.False(buff.Entity.IsValid());
+		}
+
+		[Fact]
+		public void CursedUnitTakesMoreDamageFromTheCursingUnitType()
+		{
+			Entity cursed = Create("Caster", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			Combat orc = Create("Orc", OwnerEn.AIPlayer5, new Tile(4, 3).Center).Combat;
+			Combat imp = Create("Imp", OwnerEn.AIPlayer5, new Tile(4, 4).Center).Combat;
+			Skill curse = FindSkill(cursed, "Curse");
+			curse.StartSkillOnMyself();
+			for (int i = 0; i < 20 && curse.Stage != SkillStage.Effect; i++)
+				Tick();
+			Assert.Equal(SkillStage.Effect, curse.Stage);
+
+			cursed.Combat.ReceiveDamage(imp, Damage.Parse("10"));
+			float impDamage = cursed.Combat.MaxHealth - cursed.Combat.Health;
+			cursed.Combat.ReceiveDamage(orc, Damage.Parse("10"));
+
+			Assert.Equal(impDamage * 3, cursed.Combat.MaxHealth - cursed.Combat.Health);
 		}
 	}
 }
