@@ -57,9 +57,9 @@ namespace Seltalia.Server
         {
             CleanupThoughts();
             Log("StopIfInEffect - stage: " + Skill.Stage);
-            // The skill stops only once the effect has been reached. Earlier stages only drop the
-            // watchers.
-            if (Skill.Stage >= SkillStage.Effect)
+            // The skill stops while it has not reached the effect yet; from then on, target death
+            // or invalidity no longer stops it.
+            if (Skill.Stage < SkillStage.Effect)
             {
                 return Skill.Stop();
             }

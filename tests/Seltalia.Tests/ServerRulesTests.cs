@@ -32,9 +32,19 @@ Curse
 		EffectTime = 100
 	}
 }
+Gaze
+{
+	Skill = {}
+	SkillTargetAnyUnit = {}
+	SkillTimingConstantTime
+	{
+		CastingTime = 100
+	}
+}
 Caster
 {
 	Child = Curse
+	Child = Gaze
 	Location = {}
 	PhxStimulus = {}
 	Combat = {}
@@ -190,6 +200,23 @@ Imp
 			cursed.Combat.ReceiveDamage(orc, Damage.Parse("10"));
 
 			Assert.Equal(impDamage * 3, cursed.Combat.MaxHealth - cursed.Combat.Health);
+		}
+
+		[Fact]
+		public void SkillStopsWhenItsTargetDiesBeforeTheEffect()
+		{
+			Entity caster = Create("Caster", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			Combat target = Create("Imp", OwnerEn.AIPlayer5, new Tile(4, 3).Center).Combat;
+			Skill gaze = FindSkill(caster, "Gaze");
+			gaze.Execute(target.Entity, Pos.Zero);
+			for (int i = 0; i < 20 && gaze.Stage != SkillStage.Casting; i++)
+				Tick();
+			Assert.Equal(SkillStage.Casting, gaze.Stage);
+
+			target.Kill();
+			Tick();
+
+			Assert.Equal(SkillStage.Unstarted, gaze.Stage);
 		}
 	}
 }
