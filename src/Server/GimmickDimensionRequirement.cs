@@ -208,9 +208,9 @@ namespace Seltalia.Server
                 var tx = all.All(c => freeTiles.Contains(c));
                 if (tx)
                 {
-                    // Always returns Heading.Identity even when the turned footprint matched,
-                    // unlike FinalRestingPlace, which rotates the place.
-                    return new PosHead(place.Center, Heading.Identity);
+                    // A turned place is rotated by -90 degrees, as in FinalRestingPlace, so its
+                    // swapped footprint matches the checked cells.
+                    return new PosHead(place.Center, turn ? new Heading(-90f) : Heading.Identity);
                 }
             }
             return PosHead.Zero;

@@ -11,13 +11,21 @@ using Xunit;
 namespace Seltalia.Tests
 {
 	/// <summary>
-	/// Game rules of the server (payments, buffs, skills), each in a small world booted
+	/// Game rules of the server (payments, buffs, skills, placing), each in a small world booted
 	/// from template blocks the way GameLogicServer.BootServer does.
 	/// </summary>
 	public class ServerRulesTests : IDisposable
 	{
 		/// <summary>The templates as a map file writes them.</summary>
 		private const string Templates = @"
+Bench
+{
+	GimmickDimensionRequirement
+	{
+		X = 2
+		Y = 1
+	}
+}
 Curse
 {
 	Skill = {}
@@ -111,13 +119,14 @@ Imp
 			TestServer.Tick();
 		}
 
-		private static void CreateVault(OwnerEn owner, params Tile[] tiles)
+		private static Entity CreateVault(OwnerEn owner, params Tile[] tiles)
 		{
 			Entity vault = World.BeginCreate(typeof(Room), typeof(Treasury), typeof(TileArea), typeof(Location));
 			vault.Owner = owner;
 			foreach (Tile tile in tiles)
 				vault.Area.AddTile(tile);
 			World.EndCreate(vault);
+			return vault;
 		}
 
 		private static Entity Create(string template, OwnerEn owner, Pos position)
@@ -181,6 +190,20 @@ Imp
 				Tick();
 			Assert.Equal(gold, treasure.GoldPerTile);
 			Assert.False(buff.Entity.IsValid());
+		}
+
+		[Fact]
+		public void PlaceThatFitsOnlyTurnedIsPlacedTurned()
+		{
+			// A 2x1 bench in a room two tiles wide and three tiles deep, where it only fits turned.
+			Entity room = CreateVault(OwnerEn.SinglePlayer, new Tile(2, 2), new Tile(3, 2), new Tile(2, 3), new Tile(3, 3), new Tile(2, 4), new Tile(3, 4));
+			EntityTemplate bench = EntityTemplate.Parse("Bench");
+
+			PosHead place = GimmickDimensionRequirement.FindFittingPosition(bench, room, Pos.Zero);
+
+			EvilBounds bounds = GimmickDimensionRequirement.GetBounds(bench, place);
+			Assert.Equal(new Pos(3, 6), bounds.Max - bounds.Min);
+			Assert.True(bounds.Min.X >= 6 && bounds.Min.Z >= 6 && bounds.Max.X <= 12 && bounds.Max.Z <= 15);
 		}
 
 		[Fact]
