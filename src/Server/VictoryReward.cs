@@ -20,7 +20,7 @@ namespace Seltalia.Server
         private float victoryPointsDomination = 1;
 
         /// <summary>
-        /// Only KingOfTheHill and Domination award points; every other mode gives 0.
+        /// Only KingOfTheHill, Domination and TeamDomination award points; every other mode gives 0.
         /// </summary>
         public override float Points
         {
@@ -30,7 +30,7 @@ namespace Seltalia.Server
                 {
                     return victoryPointsKingOfTheHill;
                 }
-                if (Internal.Server.NetworkServer.Instance.CurrentGameMode == GameMode.Domination)
+                if (Internal.Server.NetworkServer.Instance.CurrentGameMode == GameMode.Domination || Internal.Server.NetworkServer.Instance.CurrentGameMode == GameMode.TeamDomination)
                 {
                     return victoryPointsDomination;
                 }

@@ -11,7 +11,7 @@ using Xunit;
 namespace Seltalia.Tests
 {
 	/// <summary>
-	/// Game rules of the server (payments, buffs, skills, placing), each in a small world booted
+	/// Game rules of the server (payments, buffs, skills, rewards, placing), each in a small world booted
 	/// from template blocks the way GameLogicServer.BootServer does.
 	/// </summary>
 	public class ServerRulesTests : IDisposable
@@ -24,6 +24,14 @@ Bench
 	{
 		X = 2
 		Y = 1
+	}
+}
+Flag
+{
+	Location = {}
+	VictoryReward
+	{
+		SecondsBetweenRewards = 0
 	}
 }
 Curse
@@ -204,6 +212,24 @@ Imp
 			EvilBounds bounds = GimmickDimensionRequirement.GetBounds(bench, place);
 			Assert.Equal(new Pos(3, 6), bounds.Max - bounds.Min);
 			Assert.True(bounds.Min.X >= 6 && bounds.Min.Z >= 6 && bounds.Max.X <= 12 && bounds.Max.Z <= 15);
+		}
+
+		[Fact]
+		public void VictoryPointsInTeamDominationGoToTheOwnerAndItsAllies()
+		{
+			typeof(NetworkShared).GetProperty("CurrentGameMode").SetValue(test.Server, GameMode.TeamDomination);
+			PlayerStats owner = PlayerStats.GetInstance(OwnerEn.SinglePlayer);
+			PlayerStats ally = PlayerStats.GetInstance(OwnerEn.Player2);
+			owner.Alliance = AllianceEn.Alliance1;
+			ally.Alliance = AllianceEn.Alliance1;
+			var sector = new Sector(new Seltalia.Polygon(new List<Pos> { new Pos(0, 0), new Pos(24, 0), new Pos(24, 24), new Pos(0, 24) }), "Sector", OwnerEn.SinglePlayer, 1);
+			Region.GetRegion(new Tile(3, 3)).Entity.CmpOrAdd<RegionSectors>().sectorList.Add(sector);
+			Create("Flag", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+
+			Tick();
+
+			Assert.Equal(1f, owner.VicotryPoints);
+			Assert.Equal(1f, ally.VicotryPoints);
 		}
 
 		[Fact]
