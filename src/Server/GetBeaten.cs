@@ -47,7 +47,7 @@ namespace Seltalia.Server
                 var praiseTheLordBrain = this.Entity.Cmp<PraiseTheLord>();
                 if(praiseTheLordBrain != null && praiseTheLordBrain.Running)
                 {
-                    return true;
+                    return false;
                 }
 
                 var wc = this.Entity.Cmp<WorkerBrain>();

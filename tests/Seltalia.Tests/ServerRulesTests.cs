@@ -11,7 +11,7 @@ using Xunit;
 namespace Seltalia.Tests
 {
 	/// <summary>
-	/// Game rules of the server (payments, buffs, skills, rewards, placing), each in a small world booted
+	/// Game rules of the server (payments, buffs, skills, rewards, placing, workers), each in a small world booted
 	/// from template blocks the way GameLogicServer.BootServer does.
 	/// </summary>
 	public class ServerRulesTests : IDisposable
@@ -86,6 +86,46 @@ Imp
 	PhxStimulus = {}
 	Combat = {}
 }
+Throne
+{
+	Child = Throne.DungeonHeart
+	Child = Throne.TheLord
+	Location = {}
+	TileArea = {}
+	Room = {}
+	ThroneRoom
+	{
+		DismissHole
+		{
+			Radius = 2
+		}
+		RoyalTreasuryPosition
+		{
+			Item = 3 3
+		}
+	}
+}
+Throne.DungeonHeart
+{
+	Location = {}
+	Combat = {}
+	DungeonHeart = {}
+}
+Throne.TheLord
+{
+	Location = {}
+}
+Worker
+{
+	Location = {}
+	PhxStimulus = {}
+	Combat = {}
+	Mover = {}
+	Brain = {}
+	WorkerBrain = {}
+	HordeCommonBrainData = {}
+	GetBeaten = {}
+}
 ";
 
 		private readonly TestServer test = new TestServer();
@@ -95,7 +135,8 @@ Imp
 			Block player = Block.Empty.Named("Player")
 				.Add("Owner", "SinglePlayer")
 				.Add("PlayerStats", Block.Empty)
-				.Add("TreasureManager", Block.Empty.Add("StartingGold", "0").Add("PileTemplate1x1", "GoldPile"));
+				.Add("TreasureManager", Block.Empty.Add("StartingGold", "0").Add("PileTemplate1x1", "GoldPile"))
+				.Add("JobManager", Block.Empty).Add("ThroneRoomSpawner", Block.Empty).Add("EvilnessManager", Block.Empty).Add("RingMenuManager", Block.Empty);
 			Block player2 = Block.Empty.Named("Player2")
 				.Add("Owner", "Player2")
 				.Add("PlayerStats", Block.Empty)
@@ -113,7 +154,7 @@ Imp
 				.Add("Buff", Block.Empty
 					.Add("Duration", "1")
 					.Add("PartsData", Factory<Buff.PartData[]>.Instance.SerializeBlock(new[] { part }, null, false, null)));
-			test.Boot(new[] { TestServer.WorldTemplate().Add("PlayerEntityManager", Block.Empty), TestServer.DungeonTemplate(), player, player2 },
+			test.Boot(new[] { TestServer.WorldTemplate().Add("PlayerEntityManager", Block.Empty).Add("DoorManager", Block.Empty).Add("FlowFieldManager", Block.Empty), TestServer.DungeonTemplate(), player, player2 },
 				new[] { buff, pile }.Concat(Block.Parse(Templates, true).Children).ToArray());
 		}
 
@@ -266,6 +307,25 @@ Imp
 			Tick();
 
 			Assert.Equal(SkillStage.Unstarted, gaze.Stage);
+		}
+
+		[Fact]
+		public void PraisingWorkerIsNotBeaten()
+		{
+			// The lord stands on (5, 3); its praise spots lie up to two tiles north of it.
+			for (int x = 3; x <= 7; x++)
+				for (int z = 3; z <= 5; z++)
+					Region.GetRegion(new Tile(x, z)).TileManager.DestroyTileAndCreateLoot(null, new Tile(x, z));
+			Entity throne = World.BeginCreate(EntityTemplate.Parse("Throne"));
+			throne.Owner = OwnerEn.SinglePlayer;
+			throne.Location.Position = new Tile(5, 3).Center;
+			throne.Area.AddTile(new Tile(5, 3));
+			World.EndCreate(throne);
+			Entity worker = Create("Worker", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			Tick();
+			Assert.True(worker.Cmp<PraiseTheLord>().Running);
+
+			Assert.False(worker.Cmp<GetBeaten>().CanBeBeaten);
 		}
 	}
 }
