@@ -8,7 +8,8 @@ namespace Seltalia.Tests
 {
 	/// <summary>
 	/// The rules that rest on the foundation types: damage with shield, armour and crit; the
-	/// resurrection delay formula; the updater's timed and periodic events; which fields a save keeps.
+	/// resurrection delay formula; the updater's timed and periodic events; which fields a save keeps;
+	/// the reflection wrapper's instance members.
 	/// </summary>
 	public class FoundationTests
 	{
@@ -120,6 +121,18 @@ namespace Seltalia.Tests
 			StrictChest strictLoaded = Factory<StrictChest>.Instance.DeserializeBlock(Block.Parse(Factory<StrictChest>.Instance.SerializeBlock(strict).ToString()));
 			Assert.Equal(7, strictLoaded.gold);
 			Assert.Null(strictLoaded.label);
+		}
+
+		[Fact]
+		public void InternalClassReachesInstanceMembersAndConstructorArguments()
+		{
+			InternalClass vector = InternalClass.InstantiateInternal("Vector3", 1f, 2f, 3f);
+			Assert.Equal(2f, vector.Get<float>("y"));
+
+			var terrainData = new UnityEngine.TerrainData();
+			new InternalClass(terrainData).Call("SetHeights", 0, 0, new float[,] { { 0.5f } });
+			Assert.Equal(300f, terrainData.GetHeight(0, 0));
+			Assert.Equal(16, Seltalia.Evil.TerrainDataExtensions.GetAlphamapTexture(terrainData, 0).width);
 		}
 	}
 }
