@@ -2184,8 +2184,8 @@ namespace Seltalia.Client
 					if (!found)
 					{
 						references.Add(this._template);
-						_value = this._template.evilIdentifier;
 					}
+					_value = this._template.evilIdentifier;
 				}
 				if (DynamicType == Type && _internalPropertyType == PropertyAccessType.Simple && (_childs == null || _childs.Count == 0))
 					return Block.Simple(_value).Named(Id); // can take the nicer simple representation

@@ -62,6 +62,32 @@ namespace Seltalia.Tests
 		}
 
 		[Fact]
+		public void TemplateSaveKeepsEveryReferenceToARenamedTemplate()
+		{
+			var skill = UnityEngine.ScriptableObject.CreateInstance<Seltalia.Client.Template>();
+			skill.name = "CoreTestsSkill";
+			skill.OnValidate();
+			var instructor = UnityEngine.ScriptableObject.CreateInstance<Seltalia.Client.Template>();
+			instructor.name = "CoreTestsInstructor";
+			instructor.OnValidate();
+			var component = instructor.GetOrAddComponent("MonsterInstructor");
+			foreach (string id in new[] { "KillWorkerSkill", "ActivationWorkerSkill" })
+				instructor.GetOrAddProperty(component.Get(id)).Value = skill.name;
+
+			skill.name = "CoreTestsRenamedSkill";
+			skill.OnValidate();
+			instructor.SetTemplateDirty();
+			instructor.OnBeforeSerialize();
+			instructor.OnAfterDeserialize();
+
+			component = instructor.GetOrAddComponent("MonsterInstructor");
+			Assert.Equal("CoreTestsRenamedSkill", component.Get("KillWorkerSkill").Value);
+			Assert.Equal("CoreTestsRenamedSkill", component.Get("ActivationWorkerSkill").Value);
+			UnityEngine.Object.DestroyImmediate(instructor);
+			UnityEngine.Object.DestroyImmediate(skill);
+		}
+
+		[Fact]
 		public void ReloadConfigReadsTheUserConfigFile()
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(Utils.GetConfigFilePath()));
