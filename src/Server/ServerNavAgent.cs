@@ -225,7 +225,7 @@ public class ServerNavAgent : IComponent, IComponentCreationCallback, IComponent
             if (velocity.AlmostEquals(Pos.Zero, 0.0001f))
                 Entity.Location.SetPositionEx(ServerPosition, raiseOnTeleport: false);
             else
-                Entity.Location.SetLocationEx(new PosHead(ServerPosition, (-SlapOrKnockbackVelocity).ToHeading()), raiseOnTeleport: false);
+                Entity.Location.SetLocationEx(new PosHead(ServerPosition, velocity.ToHeading()), raiseOnTeleport: false);
         }
     }    
 

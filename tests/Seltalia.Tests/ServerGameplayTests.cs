@@ -70,6 +70,11 @@ Worker
 	HordeCommonBrainData = {}
 	EvilHandPickup = {}
 }
+Walker
+{
+	Location = {}
+	Mover = {}
+}
 Hand
 {
 	Location = {}
@@ -208,6 +213,20 @@ MarkerSpawner
 
 			Assert.True(wall.IsDigged());
 			Assert.False(DigManager.GetInstance(OwnerEn.SinglePlayer).IsMarkedForDigging(wall));
+		}
+
+		[Fact]
+		public void UnitWithoutABodyFacesAlongItsPath()
+		{
+			Dig(new Tile(3, 3), new Tile(4, 3), new Tile(5, 3));
+			Entity walker = Create("Walker", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			walker.Cmp<ServerNavAgent>().Move(new Tile(5, 3).Center, walker.Region.CostFieldUnitsInHomeRegion, 0, null, Pos.Zero);
+
+			Tick(5);
+
+			// Eastward, along +X.
+			Assert.True(walker.Location.Position.X > new Tile(3, 3).Center.X);
+			Assert.Equal(90f, walker.Location.Heading.Angle, 1);
 		}
 
 		[Fact]
