@@ -40,14 +40,11 @@ namespace Seltalia.Server
 			tf = tm.TileField;
 			this.costField = Entity.Cmp<ICostField>();
 
-			// Undug tiles only get a whole-tile box when they touch a dug tile. Dug tiles get
-			// their own colliders later through the cost field callback.
+			// Undug tiles only get a whole-tile box when they touch a dug tile. Dug tiles get a
+			// collider for each wall cell, and later changes come through the cost field callback.
 			foreach (var tile in tf.all)
 			{
-				if (!tf.IsDigged(tile))
-				{
-					UpdateTile(tile);
-				}
+				UpdateTile(tile);
 			}
 
 			// Register only on first creation, so reloading an entity doesn't add the callback

@@ -323,4 +323,47 @@ MarkerSpawner
 			}
 		}
 	}
+	/// <summary>
+	/// The static colliders of the physics world, in a world booted like ServerGameplayTests' with a dungeon
+	/// whose cost field was scanned from its models: tile (3, 3) is dug and has a pillar in one nav cell.
+	/// </summary>
+	public class FarseerObstacleTests : IDisposable
+	{
+		private static readonly Tile Pillar = new Tile(3, 3);
+		private readonly TestServer test = new TestServer();
+
+		public FarseerObstacleTests()
+		{
+			byte[] flags = null;
+			var field = new TileFieldAccess(new AsyncTileFieldData(0, 0, 8, 8, ref flags));
+			field.SetDigged(Pillar, true);
+			var costField = new CostFieldCheap();
+			costField.ResetFromTileField(field);
+			costField.SetBlocked(new NavCell(new Tile(0, 0), Pillar, 5));
+			Block cheap = Block.Empty.Add("Data", string.Join(" ", costField._EditorGetDataRef()))
+				.Add("HeightField", string.Join(" ", costField._EditorGetHeightRef())).Add("Row", "8").Add("Start", Block.SerializeBlock(new Tile(0, 0)));
+			Block dungeon = TestServer.DungeonTemplate().Remove("TileManager")
+				.Add("TileManager", Block.Empty.Add("Base64Flags", Convert.ToBase64String(flags)))
+				.Add("CostFieldCheap", cheap).Add("FarseerDungeonObstacle", Block.Empty);
+			test.Boot(new[] { TestServer.WorldTemplate().Add("FlowFieldManager", Block.Empty).Add("FarseerWorld", Block.Empty), dungeon });
+		}
+
+		public void Dispose()
+		{
+			test.Dispose();
+		}
+
+		private static List<FarseerPhysics.Dynamics.Body> Bodies
+		{
+			get { return World.Cmp<FarseerWorld>().World.BodyList; }
+		}
+
+		[Fact]
+		public void DugTileOfANewDungeonGetsAColliderForItsWallCell()
+		{
+			Pos pillar = new NavCell(new Tile(0, 0), Pillar, 5).GetCenter(new Tile(0, 0));
+
+			Assert.Single(Bodies, b => b.Position.X == pillar.X && b.Position.Y == pillar.Z);
+		}
+	}
 }
