@@ -14,7 +14,7 @@ namespace Seltalia.Server
 	/// Base for obstacles built from square colliders on a grid. All fixtures hang off one static
 	/// parent body, keyed by grid cell, so each cell has at most one fixture.
 	/// </summary>
-	public abstract class FarseerTileBasedObstacle : IComponent, IComponentCreationCallback, IValidatableObject
+	public abstract class FarseerTileBasedObstacle : System.IDisposable, IComponent, IComponentCreationCallback, IValidatableObject
 	{
 		[System.NonSerialized]
 		private Body parent;
@@ -66,6 +66,12 @@ namespace Seltalia.Server
 			fixture.CollidesWith = Category.Cat1;
 
 			fixtures[place] = fixture;
+		}
+
+		public void Dispose()
+		{
+			// The fixtures belong to the parent body, so disposing it removes them all.
+			parent.Dispose();
 		}
 	}
 }

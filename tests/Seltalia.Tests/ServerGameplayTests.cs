@@ -329,6 +329,15 @@ MarkerSpawner
 	/// </summary>
 	public class FarseerObstacleTests : IDisposable
 	{
+		/// <summary>A grid obstacle on an entity without a region: only its parent body, no fixtures.</summary>
+		private const string Blocker = @"
+Blocker
+{
+	Location = {}
+	FarseerCostFieldObstacle = {}
+}
+";
+
 		private static readonly Tile Pillar = new Tile(3, 3);
 		private readonly TestServer test = new TestServer();
 
@@ -345,7 +354,8 @@ MarkerSpawner
 			Block dungeon = TestServer.DungeonTemplate().Remove("TileManager")
 				.Add("TileManager", Block.Empty.Add("Base64Flags", Convert.ToBase64String(flags)))
 				.Add("CostFieldCheap", cheap).Add("FarseerDungeonObstacle", Block.Empty);
-			test.Boot(new[] { TestServer.WorldTemplate().Add("FlowFieldManager", Block.Empty).Add("FarseerWorld", Block.Empty), dungeon });
+			test.Boot(new[] { TestServer.WorldTemplate().Add("FlowFieldManager", Block.Empty).Add("FarseerWorld", Block.Empty), dungeon },
+				Block.Parse(Blocker, true).Children.ToArray());
 		}
 
 		public void Dispose()
@@ -364,6 +374,19 @@ MarkerSpawner
 			Pos pillar = new NavCell(new Tile(0, 0), Pillar, 5).GetCenter(new Tile(0, 0));
 
 			Assert.Single(Bodies, b => b.Position.X == pillar.X && b.Position.Y == pillar.Z);
+		}
+
+		[Fact]
+		public void DestroyedGridObstacleLeavesNoBodyBehind()
+		{
+			int before = Bodies.Count;
+			Entity blocker = World.BeginCreate(EntityTemplate.Parse("Blocker"));
+			World.EndCreate(blocker);
+			Assert.Equal(before + 1, Bodies.Count);
+
+			World.Destroy(blocker);
+
+			Assert.Equal(before, Bodies.Count);
 		}
 	}
 }
