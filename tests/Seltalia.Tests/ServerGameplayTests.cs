@@ -144,21 +144,12 @@ MarkerSpawner
 				Region.GetRegion(tile).TileManager.DestroyTileAndCreateLoot(null, tile);
 		}
 
-		private static Entity Create(string template, OwnerEn owner, Pos position)
-		{
-			Entity e = World.BeginCreate(EntityTemplate.Parse(template));
-			e.Owner = owner;
-			e.Location.Position = position;
-			World.EndCreate(e);
-			return e;
-		}
-
 		[Fact]
 		public void UnitAttacksAnEnemyInRange()
 		{
 			Dig(new Tile(3, 3), new Tile(4, 3));
-			Entity monster = Create("Monster", OwnerEn.SinglePlayer, new Pos(10, 10.5f));
-			Combat enemy = Create("Enemy", OwnerEn.AIPlayer5, new Pos(12, 10.5f)).Combat;
+			Entity monster = TestServer.Create("Monster", OwnerEn.SinglePlayer, new Pos(10, 10.5f));
+			Combat enemy = TestServer.Create("Enemy", OwnerEn.AIPlayer5, new Pos(12, 10.5f)).Combat;
 			Damage bite = monster.Cmp<SkillMaster>().Skills.Single().Entity.Cmp<SkillBasicAttack>().Damage;
 			float shield = 0;
 			bool bonus;
@@ -175,8 +166,8 @@ MarkerSpawner
 		{
 			// The enemy's path distance tracker tells which tiles it can reach; the monster stands one row south.
 			Dig(new Tile(3, 3), new Tile(3, 4));
-			Create("Monster", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
-			Combat enemy = Create("TrackedEnemy", OwnerEn.AIPlayer5, new Tile(3, 4).Center).Combat;
+			TestServer.Create("Monster", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			Combat enemy = TestServer.Create("TrackedEnemy", OwnerEn.AIPlayer5, new Tile(3, 4).Center).Combat;
 
 			for (int i = 0; i < 100 && enemy.Health == enemy.MaxHealth; i++)
 				Tick(1);
@@ -188,15 +179,15 @@ MarkerSpawner
 		public void SkillCastFilterCountsTheEnemiesAroundTheSpellTarget()
 		{
 			Dig(new Tile(3, 3), new Tile(4, 3), new Tile(5, 3), new Tile(6, 3), new Tile(7, 3));
-			Entity slammer = Create("Slammer", OwnerEn.SinglePlayer, new Pos(10, 10.5f));
-			Entity target = Create("Enemy", OwnerEn.AIPlayer5, new Pos(20, 10.5f));
+			Entity slammer = TestServer.Create("Slammer", OwnerEn.SinglePlayer, new Pos(10, 10.5f));
+			Entity target = TestServer.Create("Enemy", OwnerEn.AIPlayer5, new Pos(20, 10.5f));
 			var filter = slammer.Cmp<SkillMaster>().Skills.Single().Entity.Cmp<SkillAiCastFilterNumberOfOtherUnitsAround>();
 			var data = new Skill.SkillData { Target = target };
 
-			Create("Enemy", OwnerEn.AIPlayer5, new Pos(11, 10.5f));
+			TestServer.Create("Enemy", OwnerEn.AIPlayer5, new Pos(11, 10.5f));
 			Assert.False(filter.ShouldCast(data));
 
-			Create("Enemy", OwnerEn.AIPlayer5, new Pos(21, 10.5f));
+			TestServer.Create("Enemy", OwnerEn.AIPlayer5, new Pos(21, 10.5f));
 			Assert.True(filter.ShouldCast(data));
 		}
 
@@ -204,7 +195,7 @@ MarkerSpawner
 		public void WorkerDigsAMarkedTile()
 		{
 			Dig(new Tile(3, 3), new Tile(4, 3));
-			Create("Worker", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			TestServer.Create("Worker", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
 			var wall = new Tile(5, 3);
 			DigManager.GetInstance(OwnerEn.SinglePlayer).AddTiles(new List<Tile> { wall }, new Commander(OwnerEn.SinglePlayer));
 
@@ -219,7 +210,7 @@ MarkerSpawner
 		public void UnitWithoutABodyFacesAlongItsPath()
 		{
 			Dig(new Tile(3, 3), new Tile(4, 3), new Tile(5, 3));
-			Entity walker = Create("Walker", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			Entity walker = TestServer.Create("Walker", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
 			walker.Cmp<ServerNavAgent>().Move(new Tile(5, 3).Center, walker.Region.CostFieldUnitsInHomeRegion, 0, null, Pos.Zero);
 
 			Tick(5);
@@ -259,7 +250,7 @@ MarkerSpawner
 		{
 			var sector = new Sector(new Seltalia.Polygon(new List<Pos> { new Pos(0, 0), new Pos(24, 0), new Pos(24, 24), new Pos(0, 24) }), "Sector", OwnerEn.NeutralPlayer16, 1);
 			Region.GetRegion(new Tile(3, 3)).Entity.CmpOrAdd<RegionSectors>().sectorList.Add(sector);
-			Entity spawner = Create("MarkerSpawner", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			Entity spawner = TestServer.Create("MarkerSpawner", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
 
 			sector.Owner = OwnerEn.SinglePlayer;
 			Entity marker = World.All.Single(e => e.Template.Name == "Marker");
@@ -273,8 +264,8 @@ MarkerSpawner
 		[Fact]
 		public void HandCommandAfterADismissDropIsHandled()
 		{
-			ServerEvilHand hand = Create("Hand", OwnerEn.SinglePlayer, new Pos(2, 2)).Cmp<ServerEvilHand>();
-			Entity worker = Create("Worker", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			ServerEvilHand hand = TestServer.Create("Hand", OwnerEn.SinglePlayer, new Pos(2, 2)).Cmp<ServerEvilHand>();
+			Entity worker = TestServer.Create("Worker", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
 			var player = new Commander(OwnerEn.SinglePlayer);
 			test.Server.AllPlayers.Add(player);
 

@@ -178,15 +178,6 @@ Worker
 			return vault;
 		}
 
-		private static Entity Create(string template, OwnerEn owner, Pos position)
-		{
-			Entity e = World.BeginCreate(EntityTemplate.Parse(template));
-			e.Owner = owner;
-			e.Location.Position = position;
-			World.EndCreate(e);
-			return e;
-		}
-
 		private static Skill FindSkill(Entity master, string template)
 		{
 			return master.Cmp<SkillMaster>().Skills.Single(s => s.Entity.Template.Name == template);
@@ -265,7 +256,7 @@ Worker
 			ally.Alliance = AllianceEn.Alliance1;
 			var sector = new Sector(new Seltalia.Polygon(new List<Pos> { new Pos(0, 0), new Pos(24, 0), new Pos(24, 24), new Pos(0, 24) }), "Sector", OwnerEn.SinglePlayer, 1);
 			Region.GetRegion(new Tile(3, 3)).Entity.CmpOrAdd<RegionSectors>().sectorList.Add(sector);
-			Create("Flag", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			TestServer.Create("Flag", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
 
 			Tick();
 
@@ -276,9 +267,9 @@ Worker
 		[Fact]
 		public void CursedUnitTakesMoreDamageFromTheCursingUnitType()
 		{
-			Entity cursed = Create("Caster", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
-			Combat orc = Create("Orc", OwnerEn.AIPlayer5, new Tile(4, 3).Center).Combat;
-			Combat imp = Create("Imp", OwnerEn.AIPlayer5, new Tile(4, 4).Center).Combat;
+			Entity cursed = TestServer.Create("Caster", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			Combat orc = TestServer.Create("Orc", OwnerEn.AIPlayer5, new Tile(4, 3).Center).Combat;
+			Combat imp = TestServer.Create("Imp", OwnerEn.AIPlayer5, new Tile(4, 4).Center).Combat;
 			Skill curse = FindSkill(cursed, "Curse");
 			curse.StartSkillOnMyself();
 			for (int i = 0; i < 20 && curse.Stage != SkillStage.Effect; i++)
@@ -295,8 +286,8 @@ Worker
 		[Fact]
 		public void SkillStopsWhenItsTargetDiesBeforeTheEffect()
 		{
-			Entity caster = Create("Caster", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
-			Combat target = Create("Imp", OwnerEn.AIPlayer5, new Tile(4, 3).Center).Combat;
+			Entity caster = TestServer.Create("Caster", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			Combat target = TestServer.Create("Imp", OwnerEn.AIPlayer5, new Tile(4, 3).Center).Combat;
 			Skill gaze = FindSkill(caster, "Gaze");
 			gaze.Execute(target.Entity, Pos.Zero);
 			for (int i = 0; i < 20 && gaze.Stage != SkillStage.Casting; i++)
@@ -321,7 +312,7 @@ Worker
 			throne.Location.Position = new Tile(5, 3).Center;
 			throne.Area.AddTile(new Tile(5, 3));
 			World.EndCreate(throne);
-			Entity worker = Create("Worker", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
+			Entity worker = TestServer.Create("Worker", OwnerEn.SinglePlayer, new Tile(3, 3).Center);
 			Tick();
 			Assert.True(worker.Cmp<PraiseTheLord>().Running);
 

@@ -70,6 +70,16 @@ namespace Seltalia.Tests
 			World.Cmp<ServerMainLoop>().Tick(GameLogicServer.ServerFrameDt);
 		}
 
+		/// <summary>Creates an entity of the template for the owner at the position.</summary>
+		public static Entity Create(string template, OwnerEn owner, Pos position)
+		{
+			Entity e = World.BeginCreate(EntityTemplate.Parse(template));
+			e.Owner = owner;
+			e.Location.Position = position;
+			World.EndCreate(e);
+			return e;
+		}
+
 		public void Shutdown()
 		{
 			Logic.ShutdownServer();
