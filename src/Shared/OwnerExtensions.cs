@@ -12,7 +12,7 @@ namespace Seltalia.Shared
 		public static bool IsHuman( this OwnerEn owner ){ return owner >= OwnerEn.Player1 && owner <= OwnerEn.Player4; }
 		public static bool IsInvalid( this OwnerEn owner ){ return owner == OwnerEn.Invalid; }
 		/// <summary>
-		/// Covers AI1 up to and including NeutralMonster, so it can reach beyond AI16.
+		/// Covers AI1 up to and including NeutralMonster, so it leaves out AI16.
 		/// </summary>
 		public static bool IsAINonNeutral ( this OwnerEn owner ) { return owner >= OwnerEn.AI1 && owner <= OwnerEn.NeutralMonster; }
 	}
