@@ -133,6 +133,7 @@ namespace Seltalia.Tests
 			new InternalClass(terrainData).Call("SetHeights", 0, 0, new float[,] { { 0.5f } });
 			Assert.Equal(300f, terrainData.GetHeight(0, 0));
 			Assert.Equal(16, Seltalia.Evil.TerrainDataExtensions.GetAlphamapTexture(terrainData, 0).width);
+			Assert.NotNull(InternalClass.GetMethod(typeof(UnityEngine.TerrainData), "GetAlphamapTexture", new[] { typeof(int) }));
 		}
 	}
 }
