@@ -88,7 +88,7 @@ namespace Seltalia.Server
 			}
 			if(Entity.Region != null && Entity.Region.TileManager != null)
 			{
-				TileManager.TileDiggedStatusChanged.Register0(this.Calculate);
+				TileManager.TileDiggedStatusChanged.Register0_NonSerialized(this.Calculate);
 			}
 
 			Calculate();

@@ -121,10 +121,15 @@ MarkerSpawner
 
 		public ServerGameplayTests()
 		{
+			Boot(null);
+		}
+
+		private void Boot(string savegame)
+		{
 			Block[] templates = Block.Parse(Templates, true).Children.ToArray();
 			Block world = TestServer.WorldTemplate()
 				.Add("PlayerEntityManager", Block.Empty).Add("DoorManager", Block.Empty).Add("FlowFieldManager", Block.Empty);
-			test.Boot(new[] { world, TestServer.DungeonTemplate().Add("DungeonCloak", Block.Empty), templates[0] }, templates.Skip(1).ToArray());
+			test.Boot(new[] { world, TestServer.DungeonTemplate().Add("DungeonCloak", Block.Empty), templates[0] }, templates.Skip(1).ToArray(), savegame);
 		}
 
 		public void Dispose()
@@ -173,6 +178,25 @@ MarkerSpawner
 				Tick(1);
 
 			Assert.True(enemy.Health < enemy.MaxHealth);
+		}
+
+		[Fact]
+		public void PathDistanceTrackerListensOnceForDugTilesAfterALoad()
+		{
+			Dig(new Tile(3, 3));
+			int id = TestServer.Create("TrackedEnemy", OwnerEn.AIPlayer5, new Tile(3, 3).Center).Id;
+			test.Logic.DoSaveGame("tracker", new SavedClientData());
+			test.Logic.PerformSave();
+			test.Shutdown();
+			Boot(Path.GetFileNameWithoutExtension(Directory.GetFiles(Utils.GetSavegamePath(), "tracker*").Single()));
+			PathDistanceTracker tracker = World.Get(id).Cmp<PathDistanceTracker>();
+
+			// Both maps of the event manager, the saved one and the one that is not saved.
+			var events = (EventManagerServer)EventManager.instance;
+			var unsaved = (Dictionary<string, List<EventManagerServer.Entry>>)typeof(EventManagerServer).GetField("globalEntriesNonSerialized", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(events);
+			int listeners = new[] { events._Editor_GetGlobalEntries(), unsaved }.Where(m => m.ContainsKey("TileDiggedStatusChanged"))
+				.Sum(m => m["TileDiggedStatusChanged"].Count(e => e != null && e.target == tracker));
+			Assert.Equal(1, listeners);
 		}
 
 		[Fact]
