@@ -603,7 +603,7 @@ namespace Seltalia.Server
             public BuffManipulator Manipulator;
 
             [Persist, Hidden]
-            protected object oldValue;
+            protected Dictionary<int, object> oldValues = new Dictionary<int, object>();
 
             public override void FillFromData(PartData data, Entity caster, float strength)
             {
@@ -686,10 +686,9 @@ namespace Seltalia.Server
                         break;
 
                     case BuffManipulator.Set:
-                        // Set keeps the previous value so that un-applying restores it. Only one
-                        // value is stored per part, even though one part can be applied to many
-                        // targets.
-                        oldValue = val;
+                        // Set keeps the previous value of each target, by the target's entity id,
+                        // so that un-applying restores that target's own value.
+                        oldValues[cmp.Entity.Id] = val;
                         Property.SetValue(cmp, Value);
                         break;
 
@@ -724,7 +723,7 @@ namespace Seltalia.Server
                         break;
 
                     case BuffManipulator.Set:
-                        Property.SetValue(cmp, oldValue);
+                        Property.SetValue(cmp, oldValues[cmp.Entity.Id]);
                         break;
 
                     case BuffManipulator.Toggle:
@@ -902,11 +901,11 @@ namespace Seltalia.Server
                         break;
 
                     case BuffManipulator.Set:
-                        // The previous contents are kept in oldValue as List<T> so that
-                        // un-applying can restore them.
+                        // The previous contents of each target are kept in oldValues as List<T> so
+                        // that un-applying can restore them.
                         if (clearMethod != null && addMethod != null)
                         {
-                            oldValue = new List<T>((IEnumerable<T>)Property.GetValue(cmp));
+                            oldValues[cmp.Entity.Id] = new List<T>((IEnumerable<T>)Property.GetValue(cmp));
                             clearMethod.Invoke(cmp, null);
                             if (addMethod.GetParameters().Length == 2)
                                 addMethod.Invoke(cmp, new object[] { Value, Buff.Caster });
@@ -916,7 +915,7 @@ namespace Seltalia.Server
                         else
                         {
                             ICollection<T> list = (ICollection<T>)Property.GetValue(cmp);
-                            oldValue = new List<T>(list);
+                            oldValues[cmp.Entity.Id] = new List<T>(list);
                             list.Clear();
                             list.Add(Value);
                         }
@@ -949,9 +948,9 @@ namespace Seltalia.Server
                         {
                             clearMethod.Invoke(cmp, null);
                             bool useOwner = addMethod.GetParameters().Length == 2;
-                            // Restores the contents saved in oldValue, one item at a time, through
+                            // Restores the contents saved in oldValues, one item at a time, through
                             // the component's own Add method.
-                            foreach (T e in (List<T>)oldValue)
+                            foreach (T e in (List<T>)oldValues[cmp.Entity.Id])
                             {
                                 if (useOwner)
                                     addMethod.Invoke(cmp, new object[] { e, Buff.Caster });
@@ -963,7 +962,7 @@ namespace Seltalia.Server
                         {
                             ICollection<T> list = (ICollection<T>)Property.GetValue(cmp);
                             list.Clear();
-                            foreach (T item in (List<T>)oldValue)
+                            foreach (T item in (List<T>)oldValues[cmp.Entity.Id])
                                 list.Add(item);
                         }
                         break;

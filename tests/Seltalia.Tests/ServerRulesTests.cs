@@ -154,8 +154,12 @@ Worker
 				.Add("Buff", Block.Empty
 					.Add("Duration", "1")
 					.Add("PartsData", Factory<Buff.PartData[]>.Instance.SerializeBlock(new[] { part }, null, false, null)));
+			// A buff that sets the gold per tile of its targets to 50 until it is destroyed.
+			part.Manipulator = BuffManipulator.Set;
+			Block setBuff = Block.Empty.Named("GoldSetBuff")
+				.Add("Buff", Block.Empty.Add("PartsData", Factory<Buff.PartData[]>.Instance.SerializeBlock(new[] { part }, null, false, null)));
 			test.Boot(new[] { TestServer.WorldTemplate().Add("PlayerEntityManager", Block.Empty).Add("DoorManager", Block.Empty).Add("FlowFieldManager", Block.Empty), TestServer.DungeonTemplate(), player, player2 },
-				new[] { buff, pile }.Concat(Block.Parse(Templates, true).Children).ToArray());
+				new[] { buff, setBuff, pile }.Concat(Block.Parse(Templates, true).Children).ToArray());
 		}
 
 		public void Dispose()
@@ -230,6 +234,25 @@ Worker
 				Tick();
 			Assert.Equal(gold, treasure.GoldPerTile);
 			Assert.False(buff.Entity.IsValid());
+		}
+
+		[Fact]
+		public void SetBuffGivesEachTargetItsOwnValueBack()
+		{
+			Entity first = World.BeginCreate(typeof(TreasureManager));
+			World.EndCreate(first);
+			Entity second = World.BeginCreate(typeof(TreasureManager));
+			World.EndCreate(second);
+			second.Cmp<TreasureManager>().GoldPerTile = 200f;
+
+			Buff buff = Buff.Create(first, EntityTemplate.Parse("GoldSetBuff"), first);
+			buff.AddTarget(second);
+			Assert.Equal(50f, first.Cmp<TreasureManager>().GoldPerTile);
+			Assert.Equal(50f, second.Cmp<TreasureManager>().GoldPerTile);
+
+			World.Destroy(buff);
+			Assert.Equal(100f, first.Cmp<TreasureManager>().GoldPerTile);
+			Assert.Equal(200f, second.Cmp<TreasureManager>().GoldPerTile);
 		}
 
 		[Fact]
